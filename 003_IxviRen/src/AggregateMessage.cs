@@ -1,0 +1,9 @@
+namespace IxviRen
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    class AggregateMessage
+    {
+    }
+}

@@ -1,0 +1,27 @@
+namespace IxviRen
+{
+	public enum UserLevel
+	{
+		NotSet = 0,
+		User = 0xA1,
+		Technician = 0xC5,
+		Engineer = 231
+	}
+
+	public enum TaskType : byte
+	{
+		TASK_NONE,
+		TASK_CANCEL,
+		TASK_SCAN,
+		TASK_QUERYTLS,
+		TASK_UPLOADFIRMWARE,
+		TASK_GETBHINFO,
+		TASK_READINIFILE,
+		TASK_GETPAGE,
+		TASK_WRITEPARAM,
+		TASK_SENDMSGRAW,
+		TASK_RESOLVEADDRESSCONFLICT,
+		TASK_SINGLETLSREQ,
+		TASK_SENDBROADCASTMSGRAW
+	}
+}

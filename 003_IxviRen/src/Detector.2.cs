@@ -1,0 +1,7 @@
+namespace IxviRen
+{
+    public partial class Detector
+    {
+
+    }
+}

@@ -1,0 +1,15 @@
+namespace IxviRen
+{
+	public enum VehicleClass : byte
+	{
+		Car,
+		Motorcycle,
+		DeliverVan,
+		Unidentified,
+		Truck,
+		TruckWithTrailer,
+		Semitrailer,
+		Bus,
+		CarWithTrailer
+	}
+}

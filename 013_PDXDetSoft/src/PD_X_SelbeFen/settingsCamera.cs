@@ -1,0 +1,50 @@
+using System;
+using System.Windows.Forms;
+
+namespace PD_X_SelbeFen
+{
+    /// <summary>
+    /// XmlSerializer writes its public fields; xmlFileName is static and not written to the file.
+    /// </summary>
+    [Serializable]
+    public class settingsCamera
+        {
+        #region public Member
+        public static String xmlFileName = "cameraSettings.xml";
+        public String camIp;
+        public Boolean pictureOnTriggerOn;
+        public Boolean pictureOnIntervallOn;
+        public String autoIntervallStr;
+        public Boolean isAxis;
+        public Boolean soundOn;
+        #endregion
+
+        #region Constructors
+        public settingsCamera()
+            {
+            this.camIp = "192.168.100.12";
+            this.pictureOnTriggerOn = true;
+            this.pictureOnIntervallOn = true;
+            // Parsed by getAutoIntervall(): "00:01:00" gives one minute.
+            this.autoIntervallStr = "00:01:00";
+            }
+        #endregion
+
+        #region public Functions
+        /// <summary>
+        /// A string that cannot be parsed gives TimeSpan.Zero instead of an exception.
+        /// </summary>
+        public TimeSpan getAutoIntervall()
+            {
+            TimeSpan ret = new TimeSpan();
+            try
+                {
+                ret = TimeSpan.Parse(autoIntervallStr);
+                }
+            catch
+                {}
+            return ret;
+            }
+        #endregion
+        }
+}
