@@ -98,11 +98,12 @@ namespace LorbeTec
            
             this._dispatchDelegateBySource = new Dictionary<string, List<NewLogEntryDispatchDelegate>>();
 
-            this._dispatcher.RunWorkerAsync();
-
             this._accruedSourcesList = new List<string>();
 
-            LoggingSystemIsActive = false;
+            // Active before the dispatcher starts, which returns at once when it finds it inactive.
+            LoggingSystemIsActive = true;
+
+            this._dispatcher.RunWorkerAsync();
         }
 
         /// <summary>Create a new logging system instance on first call. Subsequent calls return the singleton</summary>
