@@ -21,9 +21,10 @@ namespace TelmeTro
     public delegate void SYSAZAUpdateDelegate(object sender, CloudTrafficData tradata, SYSAZAStatusByte newStatus);
 
     /// <summary>
-    /// Where a detector or base station instance lives: local, cloud, or only in the GUI.
+    /// Where a detector or base station instance lives: local, cloud, or only in the GUI. Callers
+    /// also spell them local, cloud and remote (a base station reached through the cloud).
     /// </summary>
-    public enum Location : byte { Local, Cloud, GUIOnly };
+    public enum Location : byte { Local, Cloud, GUIOnly, local = Local, cloud = Cloud, remote = Cloud };
 
     #region interfaces
 

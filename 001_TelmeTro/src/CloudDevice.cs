@@ -75,6 +75,7 @@ namespace TelmeTro
         public enum FWUploadManagerStatus : byte
         {
             ready = 0x00,
+            Ok = ready,
             PODUpload = 0x01,
             SYSAZAUpload = 0x02,
             BS2Upload = 0x03,
@@ -265,7 +266,7 @@ namespace TelmeTro
             string str = name;
             // The name is sent in a PUT body that sets only info.description.name. The reply's
             // name, not the requested one, becomes the local name.
-            string str2 = HttpHelper.GetResponseFromHttpPut((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/devices/" + ResourceID.ToString()), string.Format("{{\"info\":{{\"description\":{{\"name\":\"{0}\"}}}}}}", str));
+            string str2 = HttpHelper.GetResponseFromHttpPut((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "devices/" + ResourceID.ToString()), string.Format("{{\"info\":{{\"description\":{{\"name\":\"{0}\"}}}}}}", str));
             if (str2 != null)
             {
                 str = (string)((dynamic)JToken.Parse(str2)).info.description.name;
@@ -300,7 +301,7 @@ namespace TelmeTro
             bool flag = false;
             List<string[]> list = new List<string[]>();
             Dictionary<string, string> dictionary = null;
-            JArray array = JArray.Parse(HttpHelper.GetResponseFromHttpGet((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/devices/" + this._rid.ToString() + "/data-sources")));
+            JArray array = JArray.Parse(HttpHelper.GetResponseFromHttpGet((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "devices/" + this._rid.ToString() + "/data-sources")));
             for (int i = 0; i < array.Count; i++)
             {
                 string str = array[i].SelectToken("info.description.name").ToString();
@@ -858,7 +859,7 @@ namespace TelmeTro
                 throw new Exception("neither '_bs' nor '_info' dataports on this device!");
             }
 
-            string ret = JArray.Parse(HttpHelper.GetResponseFromHttpGet((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/data-sources/" + resourceID + "/data")))[0][1].ToString();
+            string ret = JArray.Parse(HttpHelper.GetResponseFromHttpGet((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "data-sources/" + resourceID + "/data")))[0][1].ToString();
             MakeRealJson(ret);
             try
             {
@@ -972,7 +973,7 @@ namespace TelmeTro
 
             try
             {
-                HttpHelper.GetResponseFromHttpPost((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/data-sources/" + resourceID + "/json"), cloudCommand);
+                HttpHelper.GetResponseFromHttpPost((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "data-sources/" + resourceID + "/json"), cloudCommand);
             }
             catch (Exception ex)
             {
@@ -991,7 +992,7 @@ namespace TelmeTro
             string resourceID = _dataportByAlias["_input"].ResourceID;
             try
             {
-                HttpHelper.GetResponseFromHttpPost((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/data-sources/" + resourceID + "/json"), cloudCommand);
+                HttpHelper.GetResponseFromHttpPost((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "data-sources/" + resourceID + "/json"), cloudCommand);
             }
             catch (Exception ex)
             {
@@ -1007,7 +1008,7 @@ namespace TelmeTro
             string resourceID = _dataportByAlias["_input"].ResourceID;
             try
             {
-                HttpHelper.GetResponseFromHttpPost((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/data-sources/" + resourceID + "/json"), cloudCommand);
+                HttpHelper.GetResponseFromHttpPost((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "data-sources/" + resourceID + "/json"), cloudCommand);
             }
             catch (Exception ex)
             {
@@ -1022,9 +1023,9 @@ namespace TelmeTro
         {
             string uid = macAdr.ToLower();
             // This command uses unquoted keys in the form shown above, unlike the other commands.
-            string cloudCommand = (string.Format("{{cmd:setParam,ref:name," + uid + ":{{locLat:"+latitude +",locLong:"+longitude+",locRot:"+rot+"}}", new object[0]));
+            string cloudCommand = (string.Format("{{cmd:setParam,ref:name," + uid + ":{{locLat:"+latitude +",locLong:"+longitude+",locRot:"+rot+"}}}}", new object[0]));
             string resourceID = _dataportByAlias["_input"].ResourceID;
-            HttpHelper.GetResponseFromHttpPost((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/data-sources/" + resourceID + "/json"), cloudCommand);
+            HttpHelper.GetResponseFromHttpPost((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "data-sources/" + resourceID + "/json"), cloudCommand);
         }
 
         /// <summary>
@@ -1074,7 +1075,7 @@ namespace TelmeTro
             string uid = macAdr.ToLower();
             string cloudCommand = string.Format("{{\"cmd\":\"delPOD\",\"uid\":\"{0}\"}}", uid);
             string resourceID = _dataportByAlias["_input"].ResourceID;
-            HttpHelper.GetResponseFromHttpPost((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/data-sources/" + resourceID + "/json"), cloudCommand);
+            HttpHelper.GetResponseFromHttpPost((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "data-sources/" + resourceID + "/json"), cloudCommand);
         }
 
         /// <summary>
@@ -1088,7 +1089,7 @@ namespace TelmeTro
             try
             {
                 string resourceID = _dataportByAlias["UID list"].ResourceID;
-                string ret = JArray.Parse(HttpHelper.GetResponseFromHttpGet((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/data-sources/" + resourceID + "/data")))[0][1].ToString();
+                string ret = JArray.Parse(HttpHelper.GetResponseFromHttpGet((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "data-sources/" + resourceID + "/data")))[0][1].ToString();
                 Dictionary<string, string> macListMembers = JsonConvert.DeserializeObject<Dictionary<string, string>>(ret);
                 foreach (string key in macListMembers.Keys)
                 {
@@ -1132,7 +1133,7 @@ namespace TelmeTro
             string uid = macAdr.ToLower();
             if (!uid.StartsWith("0x")) uid = "0x" + uid;
             string resourceID = _dataportByAlias[uid].ResourceID;
-            string ret = JArray.Parse(HttpHelper.GetResponseFromHttpGet((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/data-sources/" + resourceID + "/data")))[0][1].ToString();
+            string ret = JArray.Parse(HttpHelper.GetResponseFromHttpGet((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "data-sources/" + resourceID + "/data")))[0][1].ToString();
             
             JObject j = JObject.Parse(MakeRealJson(ret));
             GPSData data = new GPSData();
@@ -1194,7 +1195,7 @@ namespace TelmeTro
                 }
                 b.Append("}");
                 string cmd = b.ToString();
-                HttpHelper.GetResponseFromHttpPost((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/data-sources/" + resourceID + "/json"), cmd);
+                HttpHelper.GetResponseFromHttpPost((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "data-sources/" + resourceID + "/json"), cmd);
             }
             return jobLdetails.currentJobName;
         }
@@ -1203,7 +1204,7 @@ namespace TelmeTro
         {
             CloudJobListDetails details = new CloudJobListDetails();
             string resourceID = _dataportByAlias["_msgQueue"].ResourceID;
-            JObject jMsgQueue = JObject.Parse(HttpHelper.GetResponseFromHttpGet((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/data-sources/" + resourceID)));
+            JObject jMsgQueue = JObject.Parse(HttpHelper.GetResponseFromHttpGet((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "data-sources/" + resourceID)));
              
             try
             {                
@@ -1246,7 +1247,7 @@ namespace TelmeTro
             // opening quote instead.
             newMeta.Remove(newMeta.Length - 1, 1);
             newMeta.Append("],\\\"jobId\\\"{0},\\\"datasource\\\":{\\\"description\\\":\\\"\\\",\\\"unit\\\":\\\"\\\"}}\"");
-            HttpHelper.GetResponseFromHttpPut((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/data-sources/" + resourceID), newMeta.ToString());
+            HttpHelper.GetResponseFromHttpPut((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "data-sources/" + resourceID), newMeta.ToString());
         }                            
 
         internal void HandleNewStatus(string Status, string key)
@@ -1269,7 +1270,7 @@ namespace TelmeTro
                             this._cik = null;
                             break;
 
-                        case "not activated":                        
+                        case "notactivated":
                             this._activationStatus = ActivationStatus.notActivated;
                             this._cik = null;
                             break;
@@ -1359,7 +1360,7 @@ namespace TelmeTro
             string resourceID = _dataportByAlias["_input"].ResourceID;
             try
             {
-                HttpHelper.GetResponseFromHttpPost((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/data-sources/" + resourceID + "/json"), cloudCommand);
+                HttpHelper.GetResponseFromHttpPost((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "data-sources/" + resourceID + "/json"), cloudCommand);
             }
             catch (Exception ex)
             {
@@ -1370,7 +1371,7 @@ namespace TelmeTro
 
         internal string WriteValueToDataport(Dataport dp, string outputString)
         {
-            return HttpHelper.GetResponseFromHttpPost((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/data-sources/" + dp.ResourceID + "/json"), outputString);
+            return HttpHelper.GetResponseFromHttpPost((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "data-sources/" + dp.ResourceID + "/json"), outputString);
         }
 
 
@@ -1381,7 +1382,7 @@ namespace TelmeTro
             try
             {
                 Console.WriteLine(cloudCommand);
-                HttpHelper.GetResponseFromHttpPost((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/data-sources/" + resourceID + "/json"), cloudCommand);
+                HttpHelper.GetResponseFromHttpPost((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "data-sources/" + resourceID + "/json"), cloudCommand);
             }
             catch (Exception ex)
             {

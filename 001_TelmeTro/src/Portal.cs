@@ -23,7 +23,7 @@ namespace TelmeTro
         string _name, _rid, _cik, _role, _domain;
         string _id, _rawJson;
         List<CloudDevice> _deviceList;
-        DetSoftTimer _timer;
+        SelbeFenTimer _timer;
         int _activationStatusCheckIndex;
 
         public string name { get { return _name; } }
@@ -64,7 +64,7 @@ namespace TelmeTro
 
 
             // The first status check runs after 20 ms; each later tick reschedules itself.
-            _timer = new DetSoftTimer(this.TimerExpired);
+            _timer = new SelbeFenTimer(this.TimerExpired);
             _timer.ExpireIn(20);
         }
 
@@ -83,7 +83,7 @@ namespace TelmeTro
                
                 try
                 {
-                    string json = HttpHelper.GetResponseFromHttpGet((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/devices/" + _deviceList[_activationStatusCheckIndex].ResourceID));
+                    string json = HttpHelper.GetResponseFromHttpGet((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "devices/" + _deviceList[_activationStatusCheckIndex].ResourceID));
                     JObject jit = JObject.Parse(json);
                     string statustr = jit.SelectToken("info.basic.status").ToObject<string>();
                     string cik = jit.SelectToken("info.key").ToObject<string>();
@@ -117,7 +117,7 @@ namespace TelmeTro
             List<CloudDevice> cdlist = new List<CloudDevice>();
             // If the request or parse throws, the old list stays in place although the removal
             // events have already fired.
-            foreach (JToken jsondevice in JArray.Parse(HttpHelper.GetResponseFromHttpGet((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/portals/" + _id.ToString() + "/devices"))))
+            foreach (JToken jsondevice in JArray.Parse(HttpHelper.GetResponseFromHttpGet((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "portals/" + _id.ToString() + "/devices"))))
             {
                 CloudDevice cd = new CloudDevice(this, jsondevice);
                 cdlist.Add(cd);         
@@ -144,14 +144,14 @@ namespace TelmeTro
             // Quotes are stripped so the IDs form a bracketed, comma-separated path segment, e.g.
             // ["a","b"] becomes [a,b].
             string id_list = jar.ToString(Newtonsoft.Json.Formatting.None).Replace("\"", "");
-            string JsonString = HttpHelper.GetResponseFromHttpGet((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/users/_this/devices/" + id_list));
+            string JsonString = HttpHelper.GetResponseFromHttpGet((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "users/_this/devices/" + id_list));
             return JArray.Parse(JsonString);
 
         }
 
         internal string getKeyOfPortal()
         {
-            string response = HttpHelper.GetResponseFromHttpGet((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/portals/" + _id));
+            string response = HttpHelper.GetResponseFromHttpGet((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "portals/" + _id));
             dynamic item = JToken.Parse(response);                 
             return (string)item.info.key;       
         }
@@ -182,12 +182,12 @@ namespace TelmeTro
             }
         }
 
-            public CloudDevice AddNewDevice(string vendor, string model, string sn, string name, string timezone, string location)
+            public CloudDevice AddNewDevice(string sn, string password, string name, string hardwareVersion, string firmwareVersion, string model)
             {
                 // A leading "0x" is removed from the serial, e.g. "0x1A2B" becomes "1A2B". The
                 // stripped form is both sent and stored.
                 if (sn.StartsWith("0x")) { sn = sn.Substring(2); };
-                string content = HttpHelper.GetResponseFromHttpPost((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/portals/" + _id + "/devices"), "{\"type\":\"vendor\", \"model\":\"" + model + "\", \"sn\":\"" + sn + "\", \"vendor\":\"traffic\"}");
+                string content = HttpHelper.GetResponseFromHttpPost((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "portals/" + _id + "/devices"), "{\"type\":\"vendor\", \"model\":\"" + model + "\", \"sn\":\"" + sn + "\", \"vendor\":\"traffic\"}");
                 // The new device is renamed and added to the list only on a non-null response;
                 // otherwise null is returned.
                 if(content != null)// all went well
@@ -258,7 +258,7 @@ namespace TelmeTro
         internal bool DeleteDevice(CloudDevice device)
         {
             bool rv = false;
-            var resp = HttpHelper.GetResponseFromHttpDelete((HttpWebRequest)WebRequest.Create("https://traffic.exosite.com/api/portals/v1/devices/" + device.ResourceID.ToString()));
+            var resp = HttpHelper.GetResponseFromHttpDelete((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "devices/" + device.ResourceID.ToString()));
            
             // Both 200 and 204 count as a successful delete; any other status leaves the local
             // list untouched.

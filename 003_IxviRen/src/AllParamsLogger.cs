@@ -32,7 +32,7 @@ namespace IxviRen
         private Dictionary<Detector, StreamReader> _streamReader;
         private Dictionary<Detector, StreamWriter> _streamWriter;
 
-        DetSoftTimer _pollAllTimer;
+        SelbeFenTimer _pollAllTimer;
         private String _FolderForAllParamDump;
         private String _cultureName;
         private String _separator;
@@ -105,7 +105,7 @@ namespace IxviRen
             _captureParamState = new Dictionary<Detector, CaptureAllParamsState>();
             _streamReader = new Dictionary<Detector, StreamReader>();
             _streamWriter = new Dictionary<Detector, StreamWriter>();
-            _pollAllTimer = new DetSoftTimer(new TimerCallback(timeToPoll));
+            _pollAllTimer = new SelbeFenTimer(new TimerCallback(timeToPoll));
             _cultureName = String.Copy(Thread.CurrentThread.CurrentUICulture.Name);
             _separator = CultureInfo.CurrentCulture.TextInfo.ListSeparator;
             _lastPageNumberQueried = new Dictionary<Detector, int>();

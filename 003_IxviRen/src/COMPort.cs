@@ -15,7 +15,7 @@ namespace IxviRen
 {
     public class COMPort : IEnumerable
     {
-        private DetSoftLib      _dsl;
+        private SelbeFenLib      _dsl;
         //transient variables
         private byte[]          _incomingMsg;
         private bool            _removed;
@@ -263,7 +263,7 @@ namespace IxviRen
         public delegate void PortStatusUpdateDelegate(object sender, PortStatusChangeEvent e);
         public event PortStatusUpdateDelegate PortStatusUpdate;
 
-        //events declared by DetSoftLib
+        //events declared by SelbeFenLib
         internal delegate void AddressConflictEventHandler(object sender, Detector det);
         internal delegate void COMPortEventHandler(object sender, COMPortEventArgs e);
         internal delegate void FirmwareUploadDoneEventHandler(object sender, FirmwareUploadEvent result);
@@ -319,7 +319,7 @@ namespace IxviRen
 
         public void PingDetector(Detector det)
         {
-            QueueTask(TaskType.TASK_PINGDETECTOR, det, (byte[])null);
+            QueueTask(TaskType.TASK_GETBHINFO, det, (byte[])null);
         }
         /// <summary>
         /// The first free name CAPTURE_yyMMdd_NNN.txt for today is returned, counting NNN from 000.
@@ -356,7 +356,7 @@ namespace IxviRen
         {
             return _portName;
         }
-        internal bool Open(EventLog log, DetSoftLib dsl)
+        internal bool Open(EventLog log, SelbeFenLib dsl)
         {
             EventLog = log;
             _dsl     = dsl;
@@ -669,7 +669,7 @@ namespace IxviRen
                 {
                     try
                     {
-                        COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.COMPORT_CLOSED));
+                        COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.PORT_EXCEPTION));
                     }
                     catch (NullReferenceException)
                     {
@@ -727,7 +727,7 @@ namespace IxviRen
             {
                 if (COMPortDataHasArrived != null)
                 {
-                    COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.WORKER_THRD_FINISH, e.Result as Detector));
+                    COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.DET_DONE, e.Result as Detector));
                 }
             }
             catch (Exception x)
@@ -837,7 +837,7 @@ namespace IxviRen
                             thisTask = TaskType.TASK_RESOLVEADDRESSCONFLICT;
                             break;
 
-                        // An unknown task type, such as TASK_SENDUSERMSG, is only logged; it still
+                        // An unknown task type is only logged; it still
                         // raises the finish event with the detector of the previous task, because
                         // det is not cleared between iterations.
                         default:
@@ -857,7 +857,7 @@ namespace IxviRen
                         //notify user interface
                         if (COMPortDataHasArrived != null)
                         {
-                            COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.WORKER_THRD_FINISH, det, thisTask));
+                            COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.DET_DONE, det, thisTask));
                         }
                     }
 
@@ -987,12 +987,12 @@ namespace IxviRen
                 // no echo.
                 if (CompareBuffer(_incomingMsg, args.Data) && (ExtractDetectorIDFromMsg(_incomingMsg) == det.IDOfDetector))
                 {
-                    COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.WRITE_PARAM_RESPONSE, det, _incomingMsg));
+                    COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.DET_WRITEPARAM_SUCCESS, det, _incomingMsg));
                     return 0;   //sucess
                 }
                 else
                 {
-                    COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.WRITE_PARAM_NO_ECHO_RESPONSE, det, _incomingMsg));
+                    COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.DET_WRITEPARAM_FAILED, det, _incomingMsg));
                 }
             }
             return 0;   //indirectly writing failure, because an id difference means something else was addressed
@@ -1064,7 +1064,7 @@ namespace IxviRen
  
             if (COMPortDataHasArrived != null)
             {
-                COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.CUSTOM_RESPONSE, det, _incomingMsg));
+                COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.DET_RAWDATA, det, _incomingMsg));
             }
 
             return 0;
@@ -1154,9 +1154,10 @@ namespace IxviRen
         }
         
         /// <summary>
-        /// A raw message is queued only while the port is idle, or while it is reading a page or
-        /// writing a parameter. During a scan, INI read or firmware upload it is refused and false
-        /// is returned, so no extra traffic is mixed into those sequences.
+        /// A set-parameter message is queued as a parameter write (its echo tells success) only
+        /// while the port is idle, or while it is reading a page or writing a parameter. During a
+        /// scan, INI read or firmware upload it is refused and false is returned, so no extra
+        /// traffic is mixed into those sequences.
         /// </summary>
         internal bool SendAsync(Detector det, object data)
         {
@@ -1164,7 +1165,7 @@ namespace IxviRen
                 (CurrentTask == TaskType.TASK_GETPAGE) ||
                 (CurrentTask == TaskType.TASK_WRITEPARAM) )
             {
-                this.QueueTask(TaskType.TASK_SENDMSGRAW, det, (byte[])data);
+                this.QueueTask(TaskType.TASK_WRITEPARAM, det, (byte[])data);
                 return true;
             }
             return false;
@@ -1185,7 +1186,7 @@ namespace IxviRen
                 target = _detectorList.GetDetectorWithID(this.ExtractDetectorIDFromMsg(msg));
                 if (target != null)
                 {
-                    this.QueueTask(TaskType.TASK_SENDUSERMSG, target, msg);
+                    this.QueueTask(TaskType.TASK_SENDMSGRAW, target, msg);
                 }
             }
             catch (NullReferenceException)
@@ -1235,7 +1236,7 @@ namespace IxviRen
                 else
                 {
                     COMPortDataHasArrived(this, 
-                        new COMPortEventArgs(MessageType.PAGE_RESPONSE, 
+                        new COMPortEventArgs(MessageType.DET_PARAMVALUESPAGE, 
                                             det, 
                                             _incomingMsg)); 
                 }
@@ -1285,7 +1286,7 @@ namespace IxviRen
                     //Send notification for detectors removed by scan
                     if (COMPortDataHasArrived != null)
                     {
-                        COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.STATUS_CHANGE, det));
+                        COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.DET_ONLINESTATUS_UPDATE, det));
                     }
                 }
                 //send notification for detectors discovered by scan
@@ -1415,7 +1416,7 @@ namespace IxviRen
                     }
                     if (COMPortDataHasArrived != null)
                     {
-                        COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.STATUS_CHANGE, det));
+                        COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.DET_ONLINESTATUS_UPDATE, det));
                     }
                 }
             }
@@ -1495,7 +1496,7 @@ namespace IxviRen
                     _transactionIDManager.Release(trxID);
                     if (COMPortDataHasArrived != null && !worker.CancellationPending)
                     {
-                        COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.PAGE_INFO_RESPONSE, det, _incomingMsg));
+                        COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.DET_NEWPAGEINFO, det, _incomingMsg));
                     }
 
                 }
@@ -1505,7 +1506,7 @@ namespace IxviRen
                 if (COMPortDataHasArrived != null && !worker.CancellationPending)
                 {
                     // Null data tells subscribers that the page-info phase is complete.
-                    COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.PAGE_INFO_RESPONSE, det, null));
+                    COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.DET_NEWPAGEINFO, det, null));
                 }
 
 
@@ -1530,7 +1531,7 @@ namespace IxviRen
                             //notify application that detector is about to be refreshed
                             if (COMPortDataHasArrived != null && !worker.CancellationPending)
                             {
-                                COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.READ_INI_FILE_PROGRESS_CHANGE, det));
+                                COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.DET_PROGRESS_UPDATE, det));
                             }
 
                             //start at 0 if no parameter 0 gets nr 0, etc.
@@ -1556,7 +1557,7 @@ namespace IxviRen
                                 //notify subscribers
                                 if (COMPortDataHasArrived != null && !worker.CancellationPending)
                                 {
-                                    COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.PAR_INFO_RESPONSE, det, _incomingMsg));
+                                    COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.DET_INIFILEDATA, det, _incomingMsg));
                                 }
                             }
                         }//else page not on ini file, no parameter info
@@ -1597,7 +1598,7 @@ namespace IxviRen
             {
                 if (COMPortDataHasArrived != null && !worker.CancellationPending)
                 {
-                    COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.PAR_INFO_RESPONSE, det, null));
+                    COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.DET_INIFILEDATA, det, null));
                 }
 
                 //notify event subscribers that all messages have been handled
@@ -1998,7 +1999,7 @@ namespace IxviRen
                     det.OnlineStatus = DetectorOnlineStatus.Online;
                     if (COMPortDataHasArrived != null)
                     {
-                        COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.STATUS_CHANGE, det));
+                        COMPortDataHasArrived(this, new COMPortEventArgs(MessageType.DET_ONLINESTATUS_UPDATE, det));
                     }
                 }
             }

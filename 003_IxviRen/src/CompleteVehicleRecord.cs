@@ -178,7 +178,7 @@ namespace IxviRen
             speed = 0;
             length = -1;
             classID = 6;
-            position = VehiclePosition.unknown;
+            position = VehiclePosition.Unknown;
             occupancy = 0;
             timegap = 0;
             status = 0;
@@ -260,7 +260,7 @@ namespace IxviRen
                             obj.position = VehiclePosition.Right;
                             break;
                         default:
-                            obj.position = VehiclePosition.unknown;
+                            obj.position = VehiclePosition.Unknown;
                             break;
                     }
                 }
@@ -397,7 +397,7 @@ namespace IxviRen
             // The cast truncates rather than rounds, so a float just below a whole value such as
             // 4.35 can give 434.
             rec.length = (int)(Length * 100);
-            rec.position = VehiclePosition.unknown;
+            rec.position = VehiclePosition.Unknown;
             rec.status = 0;
             rec.syncTimer = 0;
             return rec;

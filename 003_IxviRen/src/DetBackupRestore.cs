@@ -138,7 +138,7 @@ namespace IxviRen
                 _busy = false;
                 throw new ELRIVANException("352#This SelbeFen cannot properly read this Backup File");
             }
-            if (_det.OnlineStatus == OnlineStatus.OnLine)
+            if (_det.OnlineStatus == DetectorOnlineStatus.Online)
             {
                 _det.WriteParamFailed += new Detector.WriteParamFailedEventHandler(_det_WriteParamFailed);
                 _det.WriteParamSucceeded += new Detector.WriteParamSucceededEventHandler(_det_WriteParamSucceeded);
@@ -344,7 +344,7 @@ namespace IxviRen
         {
             try
             {
-                if ((targetFileName.Substring(targetFileName.Length - 4, 4).ToUpper().Contains(".SYSAZA")))
+                if (targetFileName.ToUpper().EndsWith(".SYSAZA"))
                 {
                     FileStream fs = new FileStream(targetFileName, FileMode.Create);
                     System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();

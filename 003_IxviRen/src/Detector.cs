@@ -7,7 +7,7 @@ using System.Threading;
 
 namespace IxviRen
 {
-    public class Detector : IEnumerable
+    public partial class Detector : IEnumerable
     {
         #region events
 
@@ -299,12 +299,12 @@ namespace IxviRen
             {
                 // The serial number packs each field into fixed decimal places: index takes 3
                 // digits, week 2, year 2, det type 2, family 2, and HWID the rest. Example: HWID
-                // 1, family 2, type 3, year 15, week 20, index 7 gives 100203015020007. The
-                // multiplications are done in long arithmetic before the cast, because the first
-                // literal does not fit in an int.
+                // 1, family 2, type 3, year 15, week 20, index 7 gives 102031520007. The
+                // multiplications are done in 64-bit arithmetic, because family and type times
+                // their place values can exceed an int.
                 UInt64 res = (UInt64)(_bhHWID * 100000000000) +
-                       (UInt64)(_bhFamily * 1000000000) +
-                       (UInt64)(_bhDetType * 10000000) +
+                       (UInt64)_bhFamily * 1000000000 +
+                       (UInt64)_bhDetType * 10000000 +
                        (UInt64)(_bhMfgYear * 100000) +
                        (UInt64)(_bhMfgWeek * 1000) +
                        (UInt64)_bhUniqueMfgIndex;
@@ -449,7 +449,7 @@ namespace IxviRen
         {
             if ((_port.CurrentTask != TaskType.TASK_READINIFILE) && (_port.CurrentTask != TaskType.TASK_UPLOADFIRMWARE))
             {
-                _port.QueueTask(TaskType.TASK_DETWRITEINST, this, n.ToString());
+                _port.QueueTask(TaskType.TASK_GETPAGE, this, n.ToString());
                 return true;
             }
             else
@@ -460,7 +460,7 @@ namespace IxviRen
         
         public void StopGraph()
         {
-            _port.QueueTask(TaskType.TASK_STOPGRAPH, this, (byte[])null);
+            _port.QueueTask(TaskType.TASK_CANCEL, this, (byte[])null);
         }
 
         /// <summary>
@@ -746,7 +746,7 @@ namespace IxviRen
                     TLSDataDecoded tdd = null;
                     WelranoDataDecoded wdd = null;
 
-                    if (this._bhCustomerID != (byte)CustomerTypes.Welrano)
+                    if (this._bhCustomerID != (byte)Protocol.BHCustomer.Braroro1Welrano)
                         tdd = _tlsDecoder.DecodeTLSTrafficData(msg);
                     else
                     {
@@ -1204,7 +1204,7 @@ namespace IxviRen
 
             // Nothing is sent, and false is returned, until the ini file is present and fully
             // loaded. After that, an unknown name throws.
-            if((this.IniFile != null) && (this.IniFile.IsFull))
+            if((this.IniFile != null) && (this.IniFile.IniFileStatus == IniFile.Status.IsFull))
             { 
                 // search for dp for desired paramname
                 foreach (DetParam d in IniFile)
@@ -1428,7 +1428,7 @@ namespace IxviRen
 
         private DateTime _offlineSince;
         private bool _COMPortEventsSubscribed = false;
-        private volatile DetectorOnlineStatus _detOnline = DetectorOnlineStatus.None;
+        private volatile DetectorOnlineStatus _detOnline = DetectorOnlineStatus.Offline;
 
         #region to string display functions
         public override string ToString()
@@ -1787,7 +1787,7 @@ namespace IxviRen
             if (this.BHFamily == 4)
             {
                 byte[] msg = ComposeSYSAZA1SyncMessage();
-                _port.QueueTask(TaskType.TASK_UNKNOWN, null, msg);
+                _port.QueueTask(TaskType.TASK_SENDBROADCASTMSGRAW, null, msg);
             }
             else
                 throw new ELRIVANException("This detector does not support his broadcast message type, only for SYSAZA1-PIR detectors");
@@ -1803,7 +1803,7 @@ namespace IxviRen
             if ((BHFamily == 0) || (BHFamily == 1))
             {
                 byte[] msg = ComposeSYSAZA1SyncMessage();
-                _port.QueueTask(TaskType.TASK_UNKNOWN, null, msg);
+                _port.QueueTask(TaskType.TASK_SENDBROADCASTMSGRAW, null, msg);
             }
             else
                 throw new ELRIVANException("this detector does not support this broadcast message type");
@@ -2235,7 +2235,7 @@ namespace IxviRen
                     //check and see if we have a vehicle counter != 0 then compare; for ALL but
                     // BSx' we need to compare to avoid that vehicles get displayed twice in the
                     // system.
-                    if ((this._lifetimeVehicleCounter == tdd.VehicleCounter) && (_bhDetType != 255) && (_bhCustomerID != (byte)CustomerTypes.Welrano) && (_bhCustomerID != 16))
+                    if ((this._lifetimeVehicleCounter == tdd.VehicleCounter) && (_bhDetType != 255) && (_bhCustomerID != (byte)Protocol.BHCustomer.Braroro1Welrano) && (_bhCustomerID != 16))
                         bNewVC = false;
                     this._lifetimeVehicleCounter = tdd.VehicleCounter;
                     _tlsStatusAccrued.UpdateUsing(tdd.TLSStatusByte);

@@ -92,7 +92,7 @@ namespace IxviRen
         {
             Detector tmpDet = GetNextDetector(detector);
             if (tmpDet == null) return null;
-            while (tmpDet != detector && tmpDet.OnlineStatus != Detector.DetOnlineStatus.online)
+            while (tmpDet != detector && tmpDet.OnlineStatus != DetectorOnlineStatus.Online)
             {
                 tmpDet = GetNextDetector(tmpDet);
             }

@@ -74,6 +74,19 @@ namespace IxviRen
     }
     #endregion GUITaskState
 
+    #region VehiclePosition
+    /// <summary>
+    /// Lane of a vehicle record; Unknown where the record carries no lane.
+    /// </summary>
+    public enum VehiclePosition
+    {
+        Unknown,
+        Left,
+        Middle,
+        Right
+    }
+    #endregion VehiclePosition
+
     #region LanePosition
     /// <summary>
     /// These values match the raw lane bits 6 and 7 that Vehicle.v_lanePos keeps; Middle is 0, so a

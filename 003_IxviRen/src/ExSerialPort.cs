@@ -1,5 +1,8 @@
+using System;
 using System.IO;
 using System.IO.Ports;
+using System.Reflection;
+using System.Threading;
 
 namespace IxviRen
 {
@@ -12,6 +15,18 @@ namespace IxviRen
     internal class ExSerialPort : SerialPort
     {
         private Stream _baseStream;
+        private static readonly bool _onMono = Type.GetType("Mono.Runtime") != null;
+        private int _receivedBytesThreshold = 1;
+
+        /// <summary>
+        /// Mono does not implement the threshold (its setter throws); there the reader thread
+        /// started by Open applies it.
+        /// </summary>
+        public new int ReceivedBytesThreshold
+        {
+            get { return _onMono ? _receivedBytesThreshold : base.ReceivedBytesThreshold; }
+            set { if (_onMono) _receivedBytesThreshold = value; else base.ReceivedBytesThreshold = value; }
+        }
 
         /// <summary>
         /// Initializes a new instance of the SerialPort class and 
@@ -49,6 +64,36 @@ namespace IxviRen
             // Stream is cached after opening so Dispose can release it even after the port state
             // changes.
             _baseStream = this.BaseStream;
+            // Mono declares DataReceived but never raises it; there a reader thread raises it
+            // while bytes are waiting, as long as the port is open.
+            if (_onMono)
+            {
+                Thread reader = new Thread(RaiseDataReceived);
+                reader.IsBackground = true;
+                reader.Start();
+            }
+        }
+
+        private void RaiseDataReceived()
+        {
+            MethodInfo raise = typeof(SerialPort).GetMethod("OnDataReceived", BindingFlags.NonPublic | BindingFlags.Instance,
+                                                            null, new Type[] { typeof(SerialDataReceivedEventArgs) }, null);
+            object args = Activator.CreateInstance(typeof(SerialDataReceivedEventArgs), BindingFlags.NonPublic | BindingFlags.Instance,
+                                                   null, new object[] { SerialData.Chars }, null);
+            while (IsOpen)
+            {
+                try
+                {
+                    if (BytesToRead >= _receivedBytesThreshold)
+                        raise.Invoke(this, new object[] { args });
+                }
+                catch (Exception)
+                {
+                    // the port was closed under the reader, or a handler failed; the loop ends
+                    // once the port is closed
+                }
+                Thread.Sleep(1);
+            }
         }
 
         /// <summary>

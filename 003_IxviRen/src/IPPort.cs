@@ -329,14 +329,14 @@ namespace IxviRen
             {
                 if (ConnectionUpdate != null)
                 {
-                    ConnectionUpdate(this, new ConnectionUpdateEvent(ConnectionUpdateEvent.ChangeEnum.ConnectionHalted, e.Message));
+                    ConnectionUpdate(this, new ConnectionUpdateEvent(ConnectionUpdateEvent.ChangeEnum.connectionLost, e.Message));
                 }
             }
             catch (System.IO.IOException e)
             {
                 if (ConnectionUpdate != null)
                 {
-                    ConnectionUpdate(this, new ConnectionUpdateEvent(ConnectionUpdateEvent.ChangeEnum.ConnectionHalted, e.Message));
+                    ConnectionUpdate(this, new ConnectionUpdateEvent(ConnectionUpdateEvent.ChangeEnum.connectionLost, e.Message));
                 }
             }
         }
@@ -395,14 +395,14 @@ namespace IxviRen
             {
                 if (ConnectionUpdate != null)
                 {
-                    ConnectionUpdate(this, new ConnectionUpdateEvent(ConnectionUpdateEvent.ChangeEnum.ConnectionHalted, e.Message));
+                    ConnectionUpdate(this, new ConnectionUpdateEvent(ConnectionUpdateEvent.ChangeEnum.connectionLost, e.Message));
                 }
             }
             catch (System.IO.IOException e)
             {
                 if (ConnectionUpdate != null)
                 {
-                    ConnectionUpdate(this, new ConnectionUpdateEvent(ConnectionUpdateEvent.ChangeEnum.ConnectionHalted, e.Message));
+                    ConnectionUpdate(this, new ConnectionUpdateEvent(ConnectionUpdateEvent.ChangeEnum.connectionLost, e.Message));
                 }
             }
         }
@@ -783,7 +783,7 @@ namespace IxviRen
             // ConnectionHalted is raised on every call, including a second Disconnect.
             if (ConnectionUpdate != null)
             {
-                ConnectionUpdate(this, new ConnectionUpdateEvent(ConnectionUpdateEvent.ChangeEnum.ConnectionHalted, msg));
+                ConnectionUpdate(this, new ConnectionUpdateEvent(ConnectionUpdateEvent.ChangeEnum.connectionLost, msg));
             }
         }
 

@@ -97,7 +97,7 @@ namespace IxviRen
             _detParamListUser = new System.Collections.Generic.List<DetParam>();
             _priorityPageList = new System.Collections.Generic.List<int>();
 
-            _userLevelManager = DetSoftLib.GetDetSoftLib().GetUserLevelManager();
+            _userLevelManager = SelbeFenLib.GetSelbeFenLib().GetUserLevelManager();
             _userLevelManager.UserLevelChanged += new UserLevelManager.UserLevelChangedDelegate(ulm_UserLevelChanged);
 
             _listOfPages = new System.Collections.Generic.List<PageInfo>();
@@ -136,7 +136,7 @@ namespace IxviRen
 
         internal void PrepareFileFromDisk()
         {
-            _userLevelManager = DetSoftLib.GetDetSoftLib().GetUserLevelManager();
+            _userLevelManager = SelbeFenLib.GetSelbeFenLib().GetUserLevelManager();
             _userLevelManager.UserLevelChanged += new UserLevelManager.UserLevelChangedDelegate(ulm_UserLevelChanged);
 
             InstantiateLocaleInformation();
@@ -179,7 +179,7 @@ namespace IxviRen
             {
                 case UserLevel.Engineer: return dp.AccessDevR;
                 case UserLevel.Technician: return dp.AccessTechR;
-                case UserLevel.Customer:
+                case UserLevel.User:
                 default: return dp.AccessCustomerR;
             }
         }

@@ -26,7 +26,7 @@ namespace IxviRen
             }
             _timer = new SelbeFenTimer(new TimerCallback(timerCB));
             // The timer fires at midnight, which is when the dated folder name changes.
-            _timer.ExpireOn(SelbeFenTimer.PointInTime.midnight);
+            _timer.ExpireOn(SelbeFenTimer.PointInTime.Midnight);
         }
 
         public string ActualPath

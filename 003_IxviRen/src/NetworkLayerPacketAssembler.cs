@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using LorbeTec;
 
-using ProtocolInternal;
-
 namespace IxviRen
 {
 	/// <summary>
@@ -26,7 +24,7 @@ namespace IxviRen
         /// together with _position.
         /// </summary>
         private int _lastNewBytesPos;
-        private MessageType _currentMessageType;
+        private ProtocolInternal.MessageType _currentMessageType;
         /// <summary>
         /// Holds the unread bytes of the frame that was just reset, so that NewBytes can still
         /// return them once the buffer is cleared.
@@ -255,21 +253,21 @@ namespace IxviRen
             //// Attempt to manage an incomplete packet from a site (e.g., TrafficData), and missing a byte
             //// prior to a sync message from the site direct.
             if (_lastByteArrived + TimeSpan.FromMilliseconds(OLD_RENVINEX_TIMEOUT_MS) < DateTime.Now &&
-                _currentMessageType != MessageType.Unknown)
+                _currentMessageType != ProtocolInternal.MessageType.Unknown)
             {
                     ResetAssembler();
             }
 
             _lastByteArrived = DateTime.Now;
 
-            if (_currentMessageType == MessageType.Unknown)
+            if (_currentMessageType == ProtocolInternal.MessageType.Unknown)
             {
                 try
                 {
                     // A byte that is not a known start byte, arriving while no frame is open, is
                     // still stored below because the switch has no matching case. It is not added
                     // to the buffer.
-                    if (DetermineMessageType(nextbyte) != MessageType.Unknown)
+                    if (DetermineMessageType(nextbyte) != ProtocolInternal.MessageType.Unknown)
                     {
                         // Resetting here saves any unread stray bytes into _prevNewBytes before
                         // the new frame begins.
@@ -296,7 +294,7 @@ namespace IxviRen
 
                     //New DETECTOR comms
 
-                    case MessageType.TLSSingleByte:
+                    case ProtocolInternal.MessageType.TLSSingleByte:
                         //TLS single byte message (Infrared sync message)
                         _buffer[_position++] = nextbyte;
                         _packetComplete = true;
@@ -305,7 +303,7 @@ namespace IxviRen
                             MessageComplete(this, Protocol.MessageType.TLSSingleByte);
                         break;
 
-                    case MessageType.TLSShortFrame:
+                    case ProtocolInternal.MessageType.TLSShortFrame:
                         //TLS short frame message
                         _buffer[_position] = nextbyte;
 
@@ -336,7 +334,7 @@ namespace IxviRen
 
                         break;
 
-                    case MessageType.TLSLongFrame:
+                    case ProtocolInternal.MessageType.TLSLongFrame:
                         //TLS long frame message
                         _buffer[_position] = nextbyte;
 
@@ -412,7 +410,7 @@ namespace IxviRen
                         }
                         break;
 
-                    case MessageType.RENVINEXProp:
+                    case ProtocolInternal.MessageType.RENVINEXProp:
 
                         _buffer[_position] = nextbyte;
 
@@ -462,7 +460,7 @@ namespace IxviRen
 			// cleared only when someone calls ResetAssembler.
 			if (_packetComplete)
             {
-                _currentMessageType = MessageType.Unknown;
+                _currentMessageType = ProtocolInternal.MessageType.Unknown;
 				_packetComplete = false;
             }
 
@@ -472,15 +470,15 @@ namespace IxviRen
         /// <summary>
         /// Assumes the MessageType enum values equal the start bytes on the wire.
         /// </summary>
-        private MessageType DetermineMessageType(byte nextbyte)
+        private ProtocolInternal.MessageType DetermineMessageType(byte nextbyte)
         {
-            if (nextbyte == (byte)MessageType.RENVINEXProp ||
-                nextbyte == (byte)MessageType.TLSShortFrame ||
-                nextbyte == (byte)MessageType.TLSSingleByte ||
-                nextbyte == (byte)MessageType.TLSLongFrame)
-                return (MessageType)nextbyte;
+            if (nextbyte == (byte)ProtocolInternal.MessageType.RENVINEXProp ||
+                nextbyte == (byte)ProtocolInternal.MessageType.TLSShortFrame ||
+                nextbyte == (byte)ProtocolInternal.MessageType.TLSSingleByte ||
+                nextbyte == (byte)ProtocolInternal.MessageType.TLSLongFrame)
+                return (ProtocolInternal.MessageType)nextbyte;
             else
-                return MessageType.Unknown;
+                return ProtocolInternal.MessageType.Unknown;
         }
 
         /// <summary>
@@ -500,7 +498,7 @@ namespace IxviRen
             _lastNewBytesPos = 0;
             _checksumIsOK = false;
             _packetComplete = false;
-            _currentMessageType = MessageType.Unknown;
+            _currentMessageType = ProtocolInternal.MessageType.Unknown;
         }
 	}
 }

@@ -185,7 +185,7 @@ namespace IxviRen
             _userLevelForLeastRestrictiveParameter = UserLevel.Engineer;
 
             // Get access to UserLevelManager to register for userlevel change events
-            _ulm = DetSoftLib.GetDetSoftLib().GetUserLevelManager();
+            _ulm = SelbeFenLib.GetSelbeFenLib().GetUserLevelManager();
             // Register event
             _ulm.UserLevelChanged += new UserLevelManager.UserLevelChangedDelegate(userLevelManager_UserLevelChanged);
 
@@ -198,7 +198,7 @@ namespace IxviRen
         public void PrepareDeserializedPageInfo()
         {
             // Get access to UserLevelManager to register for userlevel change events
-            _ulm = DetSoftLib.GetDetSoftLib().GetUserLevelManager();
+            _ulm = SelbeFenLib.GetSelbeFenLib().GetUserLevelManager();
             // Register event
             _ulm.UserLevelChanged += new UserLevelManager.UserLevelChangedDelegate(userLevelManager_UserLevelChanged);
 
@@ -312,7 +312,7 @@ namespace IxviRen
             // Removing the handler needs the same manager that was subscribed to.
             if (_ulm == null)
             {
-                _ulm = DetSoftLib.GetDetSoftLib().GetUserLevelManager();
+                _ulm = SelbeFenLib.GetSelbeFenLib().GetUserLevelManager();
             }
             // DeRegister event
             _ulm.UserLevelChanged -= new UserLevelManager.UserLevelChangedDelegate(userLevelManager_UserLevelChanged);

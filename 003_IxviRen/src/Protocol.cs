@@ -185,6 +185,17 @@ namespace IxviRen
         /// Byte-sized so values can go straight into a frame.
         /// </summary>
         public enum instructions : byte { bootHandler = 1, randomAddress = 4 };
+
+        /// <summary>
+        /// First byte of a frame sent to a detector, by where its detector ID sits: offset 1 in
+        /// 0x5F and 0xFF frames, offset 5 in a 0x68 long frame.
+        /// </summary>
+        public enum requests : byte { getPage = 0x5F, normal = 0xFF, bootHandler = 0x68 };
+
+        /// <summary>
+        /// First byte of a reply: E5 acknowledges, a 0x10 short frame carries the ID at offset 2.
+        /// </summary>
+        public enum Responses : byte { Complete = 0xE5, OpaqueResponse = 0x10 };
         
         /// <summary>
         /// Request/response codes grouped by high nibble: each request is followed by its success

@@ -179,7 +179,7 @@ namespace IxviRen
             // Files are searched next to the entry executable. GetEntryAssembly is null when
             // called from unmanaged hosts.
             string detsoftfolder = System.Reflection.Assembly.GetEntryAssembly().Location;
-            string currdir = detsoftfolder.Substring(0, detsoftfolder.LastIndexOfAny(new [] {'\\'}));
+            string currdir = detsoftfolder.Substring(0, detsoftfolder.LastIndexOfAny(new [] {'\\', '/'}));
 
             System.Xml.Serialization.XmlSerializer ser = new System.Xml.Serialization.XmlSerializer(typeof(RestrictionSet));
 

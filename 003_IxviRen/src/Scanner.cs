@@ -160,7 +160,7 @@ namespace IxviRen
             PortStatusChangeEvent.NewStatus stat = e.newStatus;
             switch (stat)
             {
-                case PortStatusChangeEvent.NewStatus.erroneus:
+                case PortStatusChangeEvent.NewStatus.Closed:
                     this.Abort();
                     break;
                 default:
@@ -240,6 +240,7 @@ namespace IxviRen
                 // timer, so the next address is probed only after a reply or a timeout for this
                 // one.
                 det.scanMode = true;
+                _probed = det;
                 det.OnlineStatusChanged += new Detector.OnlineStatusChangedEventHandler(det_OnlineStatusChanged);
 
                 if (ScanMode == ScanModeEnum.RENVINEX)
@@ -294,6 +295,9 @@ namespace IxviRen
 
 		private void _port_DetectorFound(object sender, Detector det)
 		{
+            // A probed detector may be reported twice (timeout and empty reply); only the first report moves the scan on.
+            if (det != _probed) return;
+            _probed = null;
             // Unsubscribing first keeps the same detector from advancing the scan twice through
             // both the port event and its own status change.
             det.OnlineStatusChanged -= new Detector.OnlineStatusChangedEventHandler(det_OnlineStatusChanged); //prevent multiple calls on online status
@@ -316,6 +320,8 @@ namespace IxviRen
         private void det_OnlineStatusChanged(object sender, DetectorOnlineStatus newStatus)
         {
             Detector det = sender as Detector;
+            if (det != _probed) return;
+            _probed = null;
             det.OnlineStatusChanged -= new Detector.OnlineStatusChangedEventHandler(det_OnlineStatusChanged); //prevent multiple calls on online status
             
             // Any status change of the probed detector moves the scan on to the next address.
@@ -329,6 +335,8 @@ namespace IxviRen
         /// <param name="det">the detector with the conflicting address</param>
         private void _port_AddressConflict(object sender, Detector det)
         {
+            if (det != _probed) return;
+            _probed = null;
             det.OnlineStatusChanged -= new Detector.OnlineStatusChangedEventHandler(det_OnlineStatusChanged); //prevent multiple calls on online status
             // Conflicting detectors are still listed, but they are marked as unknown.
             det.MakeUnknown();
@@ -347,6 +355,8 @@ namespace IxviRen
         /// <param name="det">the detector that sent the message</param>
         private void _port_IncompleteMessageReceived(object sender, Detector det)
         {
+            if (det != _probed) return;
+            _probed = null;
             det.OnlineStatusChanged -= new Detector.OnlineStatusChangedEventHandler(det_OnlineStatusChanged); //prevent multiple calls on online status
             if (UnknownFound != null)
             {
@@ -357,6 +367,8 @@ namespace IxviRen
 
         void _port_NoResponseFromThisDetector(object sender, Detector det)
         {
+            if (det != _probed) return;
+            _probed = null;
             det.OnlineStatusChanged -= new Detector.OnlineStatusChangedEventHandler(det_OnlineStatusChanged); //prevent multiple calls on online status
             if (NoDeviceFound != null)
             {
@@ -427,6 +439,7 @@ namespace IxviRen
 		private SelbeFenTimer _timer;
 	    private DateTime _startTime;
         private string _mainThreadCulture;
+        private Detector _probed;
         #endregion //private memberdata
         #endregion //Member Variables
     }

@@ -86,7 +86,7 @@ namespace IxviRen
 
         private void _port_PortStatusUpdate(object sender, PortStatusChangeEvent e)
         {
-            if (e.newStatus == PortStatus.Closed)
+            if (e.newStatus == PortStatusChangeEvent.NewStatus.Closed)
             {
                 Stop();
             }

@@ -99,7 +99,7 @@ namespace ElraLia
             if (_timerIsRunning == false)
             {
                 _timerIsRunning = true;
-                _timer.ExpireIn(SelbeFenTimer.Delay.MS_1000);
+                _timer.ExpireIn(SelbeFenTimer.Delay.ExpireIn1s);
             }
         }
 
@@ -155,9 +155,9 @@ namespace ElraLia
 
                 // remove the buffer elements for which writing was successful!!!
                 if (startTimerAgainImmediately == true)                  
-                    _timer.ExpireIn(SelbeFenTimer.Delay.MS_2000);
+                    _timer.ExpireIn(SelbeFenTimer.Delay.ExpireIn2s);
                 else                
-                    _timer.ExpireIn(SelbeFenTimer.Delay.MS_10000);                
+                    _timer.ExpireIn(SelbeFenTimer.Delay.ExpireIn10s);                
             }
             else
             {
@@ -166,7 +166,7 @@ namespace ElraLia
                 if (_trafficBuffer.Count > 0) // check if the dbLink is valid!
                 {
                     if (Connect(_serverEntry, _tableName) == DBConnectionError.OK)
-                        _timer.ExpireIn(SelbeFenTimer.Delay.MS_0500); // retry immediately
+                        _timer.ExpireIn(SelbeFenTimer.Delay.ExpireIn500ms); // retry immediately
                     else
                         _timer.ExpireIn(60000);// retry in 60 seconds
                 }

@@ -1,3 +1,4 @@
+using System;
 using System.Text;
 using System.Runtime.InteropServices;
 
@@ -6,7 +7,7 @@ namespace ElraLia
     public class ODBCWrapper
     {
         [DllImport("odbc32.dll")]
-        public static extern int SQLDataSources(int EnvHandle, int Direction, 
+        public static extern int SQLDataSources(IntPtr EnvHandle, int Direction, 
                                                 StringBuilder ServerName, 
                                                 int ServerNameBufferLenIn,
                                                 ref int ServerNameBufferLenOut,
@@ -14,7 +15,7 @@ namespace ElraLia
                                                 ref int DriverBufferLenOut);                                                
 
         [DllImport("odbc32.dll")]
-        public static extern int SQLAllocEnv(ref int EnvHandle);
+        public static extern int SQLAllocEnv(ref IntPtr EnvHandle);
                /// <summary>
                /// Opens an ODBC environment and walks the user data source list:
                /// SQL_FETCH_FIRST_USER returns the first entry, SQL_FETCH_NEXT each further one
@@ -22,7 +23,7 @@ namespace ElraLia
                /// </summary>
                public void ListODBCsources()
         {
-            int henv = 0;
+            IntPtr henv = IntPtr.Zero; // a handle is pointer-sized; an int truncates it on 64-bit
             int result = SQLAllocEnv(ref henv);
             if (result != -1) // SQL_ERROR
             {

@@ -20,9 +20,9 @@ namespace EasyPark
         internal static String Authorization = String.Empty;
         internal static String Username = String.Empty;
 
-        private const string registerParkingAreaURL = "https://pgimport-staging.easyparksystem.net/sensor/register/parkingarea";
-        private const string getRegisteredParkingAreasURL = "https://pgimport-staging.easyparksystem.net/sensor/parkingareas";
-        private const string updateAddPODURL = "https://pgimport-staging.easyparksystem.net/sensor/import";
+        private static string registerParkingAreaURL { get { return Properties.Settings.Default.ServiceUrl + "register/parkingarea"; } }
+        private static string getRegisteredParkingAreasURL { get { return Properties.Settings.Default.ServiceUrl + "parkingareas"; } }
+        private static string updateAddPODURL { get { return Properties.Settings.Default.ServiceUrl + "import"; } }
 
         public static string RegisterParkingArea(string country, string city, string zoneId, string locLat, string locLong)
         {

@@ -16,13 +16,13 @@ namespace IxviRen.Properties {
         /// so callers never share the stored instance.
         /// </summary>
         [global::System.Configuration.UserScopedSettingAttribute()]
-        public byte[] DetSoftLibTechKey {
+        public byte[] SelbeFenLibTechKey {
             get {
                 // A missing value stays null rather than becoming an empty array.
-                if ((this["DetSoftLibTechKey"] == null)) {
+                if ((this["SelbeFenLibTechKey"] == null)) {
                     return null;
                 }
-                byte[] returnValue = ((byte[])(this["DetSoftLibTechKey"]));
+                byte[] returnValue = ((byte[])(this["SelbeFenLibTechKey"]));
                 // clone array to prevent array changes on fetched settings value. This method has to be called settings framework.
                 byte[] returnValueClone = new byte[returnValue.Length];
                 Buffer.BlockCopy(returnValue, 0, returnValueClone, 0, returnValue.Length);
@@ -36,17 +36,17 @@ namespace IxviRen.Properties {
                     valueCloneClone = new byte[valueClone.Length];
                     Buffer.BlockCopy(valueClone, 0, valueCloneClone, 0, valueClone.Length);
                 }
-                this["DetSoftLibTechKey"] = valueCloneClone;
+                this["SelbeFenLibTechKey"] = valueCloneClone;
             }
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        public byte[] DetSoftLibEngKey {
+        public byte[] SelbeFenLibEngKey {
             get {
-                if ((this["DetSoftLibEngKey"] == null)) {
+                if ((this["SelbeFenLibEngKey"] == null)) {
                     return null;
                 }
-                byte[] returnValue = ((byte[])(this["DetSoftLibEngKey"]));
+                byte[] returnValue = ((byte[])(this["SelbeFenLibEngKey"]));
                 // clone array to prevent array changes on fetched settings value. This method has to be called settings framework.
                 byte[] returnValueClone = new byte[returnValue.Length];
                 Buffer.BlockCopy(returnValue, 0, returnValueClone, 0, returnValue.Length);
@@ -60,7 +60,7 @@ namespace IxviRen.Properties {
                     valueCloneClone = new byte[valueClone.Length];
                     Buffer.BlockCopy(valueClone, 0, valueCloneClone, 0, valueClone.Length);
                 }
-                this["DetSoftLibEngKey"] = valueCloneClone;
+                this["SelbeFenLibEngKey"] = valueCloneClone;
             }
         }
         
