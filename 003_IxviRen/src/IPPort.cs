@@ -57,6 +57,7 @@ namespace IxviRen
         private LatencyTracker _latencyTracker;
         private NetworkStream _networkStream;
         private PortList _portList;
+        private readonly object _disconnectLock = new object();
         private IPEndPoint _remoteIPEndPoint;
         private Socket _socket;
         /// <summary>
@@ -757,6 +758,9 @@ namespace IxviRen
             {
                 _eventLog.Add(this, DateTime.Now.ToString("ss:fff ") + "IPPort.Disconnect: " + e.Message);
             }
+            // Shutting the socket down makes ReceiverThread call Disconnect as well, so the two
+            // calls take turns here; the later one finds _portList null.
+            lock (_disconnectLock)
             try
             {
                 // When _portList is null these lines throw first, so the null check below never

@@ -10,11 +10,6 @@ public class LorbeTecTests
     [Fact]
     public void LogSystemDispatchesEntriesToSourceSubscribers()
     {
-        // Created outside xunit's context: its dispatcher never ends, and xunit would wait for it.
-        var ctx = SynchronizationContext.Current;
-        SynchronizationContext.SetSynchronizationContext(null);
-        LogSystem.CreateLogSystem();
-        SynchronizationContext.SetSynchronizationContext(ctx);
         var got = new List<string>();
         var arrived = new ManualResetEventSlim();
         LogSystem.AddSource("test-source", m => { lock (got) got.Add(m); arrived.Set(); });

@@ -17,7 +17,7 @@ namespace PD_X_DetSoft
         internal Dictionary<tn, PODStatusByte> _statusByteByPODDict;
         private List<tn> tnList;
         private int actualTn;
-        private tnListForm tnListForm;
+        internal tnListForm tnListForm;
         private BsStatus smStatus;
         private BsStatus smStatusOld;
         private byte rs485Adr;
@@ -284,7 +284,7 @@ namespace PD_X_DetSoft
                     return;
 
                 case TePdBsEvent.tnInfo:
-                    this.tnListForm.print(UserLevel.trace, "; " + ((macAdresse)data[0]).ToString() + "; " + ((string)data[1]));
+                    this.tnListForm.print(UserLevel.Engineer, "; " + ((macAdresse)data[0]).ToString() + "; " + ((string)data[1]));
                     return;
 
                 case TePdBsEvent.resetBs:
@@ -340,7 +340,7 @@ namespace PD_X_DetSoft
 
         private void observeNetWorkTime()
         {
-            if (!Settings.Default.autoUpDateNetworkTime)
+            if (!PD_X_DetSoftSettings.Default.autoUpDateNetworkTime)
             {
                 return;
             }
@@ -567,7 +567,7 @@ namespace PD_X_DetSoft
             }
             this.observeNetWorkTime();
             this.observeBsStatusPage();
-            if (IxviRen.UserLevelManager.userLevel == IxviRen.UserLevel.trace)
+            if (IxviRen.UserLevelManager.userLevel == IxviRen.UserLevel.Engineer)
             {
                 this.observeTestPictures();
             }
@@ -581,8 +581,8 @@ namespace PD_X_DetSoft
             txFrame.buildGetPage(pageNr);
             this.pdPollerEvent(new PollerEvent(this, TePdPollerEvent.txRxFrame, txFrame, "get Bs Page"));
             String info = "BsAdr;" + this.rs485Adr + ";page;" + pageNr + ";";
-            this.tnListForm.print(UserLevel.trace, "; " + info);
-            this.tnListForm.setInfoLable(UserLevel.trace, info);
+            this.tnListForm.print(UserLevel.Engineer, "; " + info);
+            this.tnListForm.setInfoLable(UserLevel.Engineer, info);
             if (this.onApplicationInfo != null)
             {
                 onApplicationInfo(info + logHelper.byteArr2DecStr(txFrame.rxRaw, ';'));
@@ -724,15 +724,15 @@ namespace PD_X_DetSoft
                     TimeSpan diff = TimeSpan.Parse("00:01:00");
                     TimeSpan ts = now - newTime;
                     string difference = string.Format("{0:0.0}", ts.TotalSeconds);
-                    if (IxviRen.UserLevelManager.userLevel == IxviRen.UserLevel.user)
+                    if (IxviRen.UserLevelManager.userLevel == IxviRen.UserLevel.User)
                     {
-                        this.tnListForm.print(UserLevel.user, "; BS Time " + newTime.ToLongTimeString() + " " + newTime.ToShortDateString());
+                        this.tnListForm.print(UserLevel.User, "; BS Time " + newTime.ToLongTimeString() + " " + newTime.ToShortDateString());
                     }
                     else
                     {
-                        this.tnListForm.print(UserLevel.trace, "; BS Time " + newTime.ToLongTimeString() + " " + newTime.ToShortDateString() + " (difference to PC " + difference + "s)");
+                        this.tnListForm.print(UserLevel.Engineer, "; BS Time " + newTime.ToLongTimeString() + " " + newTime.ToShortDateString() + " (difference to PC " + difference + "s)");
                     }
-                    this.tnListForm.setInfoLable(UserLevel.user, "BS Time " + newTime.ToLongTimeString() + " " + newTime.ToShortDateString());
+                    this.tnListForm.setInfoLable(UserLevel.User, "BS Time " + newTime.ToLongTimeString() + " " + newTime.ToShortDateString());
                     if (onApplicationInfo != null)
                     {
                         onApplicationInfo("Time;BS;" + newTime.ToLongTimeString() + ";PC;" + now.ToLongTimeString() + ";Date;BS;" + newTime.ToShortDateString() + ";PC;" + now.ToShortDateString() + ";dif BS to PC;" + difference + "s");
@@ -746,7 +746,7 @@ namespace PD_X_DetSoft
                             onApplicationInfo("Networktime more then " + diff.ToString() + " incorrect ;Master;" +
                                 now.ToShortDateString() + ";" + now.ToLongTimeString() + ";Slave;" + newTime.ToShortDateString() + ";" + newTime.ToLongTimeString() + ";" + Environment.NewLine);
                         }
-                        if (Properties.Settings.Default.autoUpDateNetworkTime)
+                        if (PD_X_DetSoftSettings.Default.autoUpDateNetworkTime)
                         {
                             this.info("Auto update network time necessary.");
                             this.eventHandler(this, TePdBsEvent.setNetWorkTime, null, null);
@@ -759,7 +759,7 @@ namespace PD_X_DetSoft
                     else
                     {
                         this.info("Auto update network not necessary.");
-                        if (!Properties.Settings.Default.autoUpDateNetworkTime)
+                        if (!PD_X_DetSoftSettings.Default.autoUpDateNetworkTime)
                         {
                             this.info("Auto update network off!");
                         }
@@ -768,8 +768,8 @@ namespace PD_X_DetSoft
                 catch
                 {
                     string index = "Time Format incorrect!";
-                    this.tnListForm.print(UserLevel.trace, "; " + index);
-                    this.tnListForm.setInfoLable(UserLevel.trace, index);
+                    this.tnListForm.print(UserLevel.Engineer, "; " + index);
+                    this.tnListForm.setInfoLable(UserLevel.Engineer, index);
                     if (onApplicationInfo != null)
                     {
                         onApplicationInfo(index + ";" + logHelper.byteArr2Str(txFrame.rxRaw, ';'));
@@ -868,8 +868,8 @@ namespace PD_X_DetSoft
 
         private void info(string msg)
         {
-            this.tnListForm.print(UserLevel.trace, "; " + msg);
-            this.tnListForm.setInfoLable(UserLevel.trace, msg);
+            this.tnListForm.print(UserLevel.Engineer, "; " + msg);
+            this.tnListForm.setInfoLable(UserLevel.Engineer, msg);
             if (this.onApplicationInfo != null)
             {
                 onApplicationInfo(msg);
@@ -1103,7 +1103,7 @@ namespace PD_X_DetSoft
             this.bsRevisionKnown = false;
 
             this.autoPictureNextCheck = DateTime.MinValue;
-            if (IxviRen.UserLevelManager.userLevel == IxviRen.UserLevel.trace)
+            if (IxviRen.UserLevelManager.userLevel == IxviRen.UserLevel.Engineer)
             {
                 if (pdContainer._settings._cam.pictureOnIntervallOn || pdContainer._settings._cam.pictureOnTriggerOn)
                 {
@@ -1131,11 +1131,11 @@ namespace PD_X_DetSoft
             this.tnListForm.onSaveTnListToDisk += new Event_OnSaveTnListToDisk(this.saveTnListToDisk);
             this.tnListForm.Show();
             // The form is always shown first and only hidden afterwards for levels below fWUpdate.
-            if (IxviRen.UserLevelManager.userLevel < UserLevel.fWUpdate)
+            if (IxviRen.UserLevelManager.userLevel < UserLevel.Technician)
             {
                 this.tnListForm.Visible = false;
             }
-            if (IxviRen.UserLevelManager.userLevel > UserLevel.user)
+            if (IxviRen.UserLevelManager.userLevel > UserLevel.User)
             {
                 // The captions must match buildInfoLine: "Nr" plus 15 columns at the higher
                 // levels, "Nr" plus 8 below that.
@@ -1146,7 +1146,7 @@ namespace PD_X_DetSoft
                 this.tnListForm.setCaptions(new string[] { "Nr", "Address", "Type", "Status", "RxCnt[#]", "Rssi[dB]", "Srssi[dB]", "Δ Contact", "info" });
             }
             this.info("Start");
-            if (IxviRen.UserLevelManager.userLevel > UserLevel.user)
+            if (IxviRen.UserLevelManager.userLevel > UserLevel.User)
             {
                 if (pdContainer._settings._cam.pictureOnIntervallOn)
                 {
@@ -1192,7 +1192,7 @@ namespace PD_X_DetSoft
 
             if (_httpDataAPI == null)
             {
-                _httpDataAPI = new HttpDataAPI("https://m2.exosite.com/api:v1/stack/alias", 3);
+                _httpDataAPI = new HttpDataAPI(TelmeTro.Properties.TelmeTroSettings.Default.DataApiUrl, 3);
             }
 
             // The queue is shared with the polling side (AddToQueueForStatusUpdateToCloud), so
@@ -1594,7 +1594,7 @@ namespace PD_X_DetSoft
         private string[] buildInfoLine(tn Tn)
         {
             string[] retVal = null;
-            if (IxviRen.UserLevelManager.userLevel > UserLevel.user)
+            if (IxviRen.UserLevelManager.userLevel > UserLevel.User)
             {
                 retVal = new string[]{
                     Tn._mac.ToString(),
@@ -1781,7 +1781,7 @@ namespace PD_X_DetSoft
 
                 if (!Tn._rfTraceOff)
                 {
-                    this.tnListForm.print(UserLevel.user, "; " + Tn._mac.ToString() + "; Status Information; " + Tn.status.toStatusString(), Tn.spanLastContact);
+                    this.tnListForm.print(UserLevel.User, "; " + Tn._mac.ToString() + "; Status Information; " + Tn.status.toStatusString(), Tn.spanLastContact);
                 }
                 return;
             }
@@ -1804,7 +1804,7 @@ namespace PD_X_DetSoft
                 Tn.newRfData(rfData);
                 if (!Tn._rfTraceOff)
                 {
-                    this.tnListForm.print(UserLevel.trace, rfData.toLogWindowInfoString(), Tn.spanLastContact);
+                    this.tnListForm.print(UserLevel.Engineer, rfData.toLogWindowInfoString(), Tn.spanLastContact);
 
                 }
             }
@@ -1813,7 +1813,7 @@ namespace PD_X_DetSoft
                 string infoStr = data.toShellText();
                 if (!this.shellInfoOff)
                 {
-                    this.tnListForm.print(UserLevel.trace, infoStr, true);
+                    this.tnListForm.print(UserLevel.Engineer, infoStr, true);
                 }
                 if (onApplicationInfo != null)
                 {
@@ -1828,22 +1828,22 @@ namespace PD_X_DetSoft
                     // request.
                     if (data.rxData[0] == 2 && data.rxData[1] == 9)
                     {
-                        this.tnListForm.print(UserLevel.trace, "; PdBufferCtrResetGui");
+                        this.tnListForm.print(UserLevel.Engineer, "; PdBufferCtrResetGui");
                         eventHandler(this, TePdBsEvent.resetStatus, null, null);
                     }
                     else
                     {
-                        this.tnListForm.print(UserLevel.trace, rfData.toLogWindowInfoString());
+                        this.tnListForm.print(UserLevel.Engineer, rfData.toLogWindowInfoString());
                     }
                 }
                 else
                 {
-                    this.tnListForm.print(UserLevel.trace, rfData.toLogWindowInfoString());
+                    this.tnListForm.print(UserLevel.Engineer, rfData.toLogWindowInfoString());
                 }
             }
             else
             {
-                this.tnListForm.print(UserLevel.trace, rfData.toLogWindowInfoString());
+                this.tnListForm.print(UserLevel.Engineer, rfData.toLogWindowInfoString());
             }
         }
 
@@ -1866,7 +1866,7 @@ namespace PD_X_DetSoft
 
         public void setInfoLable(string txt)
         {
-            this.tnListForm.setInfoLable(UserLevel.trace, txt);
+            this.tnListForm.setInfoLable(UserLevel.Engineer, txt);
         }
 
         public void Close()
@@ -1898,7 +1898,7 @@ namespace PD_X_DetSoft
 
         public void infoMsg(string txt)
         {
-            this.tnListForm.print(UserLevel.trace, txt);
+            this.tnListForm.print(UserLevel.Engineer, txt);
         }
 
         public void debugResetPageHistory(long mac)
@@ -1908,7 +1908,7 @@ namespace PD_X_DetSoft
 
         private void Fkt_onPrint(string txt)
         {
-            this.tnListForm.print(UserLevel.trace, txt);
+            this.tnListForm.print(UserLevel.Engineer, txt);
         }
 
         private enum BsStatus

@@ -160,13 +160,13 @@ namespace PD_X_DetSoft
             }
             fileDialog = new System.Windows.Forms.OpenFileDialog();
             // An empty saved path falls back to the executable's folder.
-            if (Settings.Default.lastFwPfad == "") //Pfad initialisieren falls noch nicht bekannt
+            if (PD_X_DetSoftSettings.Default.lastFwPfad == "") //Pfad initialisieren falls noch nicht bekannt
             {
                 fileDialog.InitialDirectory = Path.GetDirectoryName(Application.ExecutablePath);
             }
             else
             {
-                fileDialog.InitialDirectory = Settings.Default.lastFwPfad;
+                fileDialog.InitialDirectory = PD_X_DetSoftSettings.Default.lastFwPfad;
             }
 
             fileDialog.FileName = "PD-X_ENC.txt";
@@ -213,8 +213,8 @@ namespace PD_X_DetSoft
         {
             // The folder is saved before the file is validated, so it is remembered even when
             // loading fails.
-            Settings.Default.lastFwPfad = Path.GetDirectoryName(fileDialog.FileName);
-            Settings.Default.Save();
+            PD_X_DetSoftSettings.Default.lastFwPfad = Path.GetDirectoryName(fileDialog.FileName);
+            PD_X_DetSoftSettings.Default.Save();
             String result = loadFw(fileDialog.FileName);
             if (result != "")
             {
@@ -414,7 +414,7 @@ namespace PD_X_DetSoft
                             // or not the acknowledgement was valid; a lost request ends through
                             // the timeout.
                             RfFrame = new rfFrame(_mac, TeRfFrameTyp.RfFrameTypeServiceMsg, new byte[] { 6 });
-                            pdTls tls = new pdTls(pdTls.TlsFkt.UserData, RfFrame._data);
+                            pdTls tls = new pdTls(pdTls.TlsFkt.UserData, RfFrame._rawFrame);
                             tls.addPreData(new byte[] { 3 });
                             bsPollerEvent(new PollerEvent(this, TePdPollerEvent.txRxFrame, tls, "set rf frame: fwLoadIfCompleteAndValid"));
                             if (tls.ValidAkn)
@@ -681,7 +681,7 @@ namespace PD_X_DetSoft
             String head = "";
             head += "Logfile; PD-X; Tn;" + _mac.ToString() + Environment.NewLine;
             // Frame-level log headers and logging are written only above user level 161.
-            if (IxviRen.UserLevelManager.userLevel > 161)
+            if (IxviRen.UserLevelManager.userLevel > IxviRen.UserLevel.User)
             {
                 head += rfFrame.toLogFileHeadStringTypPage() + Environment.NewLine;
                 head += rfFrame.toLogFileHeadStringTypService() + Environment.NewLine;
@@ -708,7 +708,7 @@ namespace PD_X_DetSoft
             _rssi = frame._RSSI;
             _srssi = frame._SRSSI;
             refresh();
-            if (IxviRen.UserLevelManager.userLevel > 161)
+            if (IxviRen.UserLevelManager.userLevel > IxviRen.UserLevel.User)
             {
                 _tnLogFile.logLn(_frameRecvTime, frame.toLogFileString());
             }
@@ -719,7 +719,7 @@ namespace PD_X_DetSoft
         private void checkRfDataCamTrigger(ref rfFrame frame, DateTime now)
         {
             // Camera triggering from page 0x32 is active only at user level 231.
-            if (IxviRen.UserLevelManager.userLevel == 231)
+            if (IxviRen.UserLevelManager.userLevel == IxviRen.UserLevel.Engineer)
             {
                 PD_X_DetSoftSettings settings = (PD_X_DetSoftSettings)PD_X_DetSoftSettings.Synchronized(_settings);
                 if (frame.isValid)
@@ -871,7 +871,7 @@ namespace PD_X_DetSoft
                 }
                 // Write paramPage data to a file
                 // Only for higher user levels (no one else needs these files)
-                if (IxviRen.UserLevelManager.userLevel > 161)
+                if (IxviRen.UserLevelManager.userLevel > IxviRen.UserLevel.User)
                 {
                     var _pageHistoryIsNew = _iniFileHelp.checkPageNew(page._pageNr);
                     if (_pageHistoryIsNew)
@@ -989,7 +989,7 @@ namespace PD_X_DetSoft
             // Below user level 197 only bit 0x10 of the status byte decides whether the cloud is
             // told. For example, a change from 0x11 to 0x01 notifies, but a change from 0x01 to
             // 0x03 does not, though it is still reported through the return value.
-            var mask = (IxviRen.UserLevelManager.userLevel >= 197) ? (byte)0xff : (byte)0x10;
+            var mask = (IxviRen.UserLevelManager.userLevel >= IxviRen.UserLevel.Technician) ? (byte)0xff : (byte)0x10;
             bool isInvalid = status.valid != retStatus.valid;
             bool changed = status.toByte() != retStatus.toByte();
             bool hasStatusChanged = (status.toByte() & mask) != (retStatus.toByte() & mask);
@@ -1044,10 +1044,10 @@ namespace PD_X_DetSoft
         {
             get
             {
-                // While the status is invalid the cloud receives a default status byte instead of
-                // the stored flags.
+                // Readers take 0x02 as occupied and 0x01 as free (as BaseStation.ConvertStatus);
+                // while the status is invalid they receive a default status byte.
                 if (status.valid)
-                    return new TelmeTro.PODStatusByte(status.toByte());
+                    return new TelmeTro.PODStatusByte((byte)(status.main ? 0x02 : 0x01));
                 else
                 {
                     return new TelmeTro.PODStatusByte();

@@ -7,7 +7,7 @@ namespace PD_X_DetSoft
 {
     public class iniFileHelp
     {
-        public DetSoftLib _dsl;
+        public SelbeFenLib _dsl;
         public UserLevelManager _ulm;
         public Detector _det;
         public bool _iniFileLoaded;
@@ -91,14 +91,14 @@ namespace PD_X_DetSoft
         /// </summary>
         public bool bindIniFile(ushort Family, ushort Device, ushort PdId)
         {
-            _dsl = DetSoftLib.GetDetSoftLib();
+            _dsl = SelbeFenLib.GetSelbeFenLib();
             _ulm = _dsl.GetUserLevelManager();
             IniFileManager iFM = new IniFileManager(null);
 
             iFM.LoadParameterDescriptors();
             try
             {
-                if (!iFM.IniFileExistsFor(PdId, Family) || iFM.IniFileFor(PdId, Family).IniFileStatus != IniFile.Status.READABLE)
+                if (!iFM.IniFileExistsFor(PdId, Family) || iFM.IniFileFor(PdId, Family).IniFileStatus != IniFile.Status.IsFull)
                 {
                     _iniFileLoaded = false;
                     return false;
@@ -109,7 +109,7 @@ namespace PD_X_DetSoft
                 _det.BHFamily = (byte)Family;
                 _det.AddEventHandler();
                 _iniFile = iFM.IniFileFor(PdId, Family);
-                if (_iniFile.IniFileStatus == IniFile.Status.READABLE)
+                if (_iniFile.IniFileStatus == IniFile.Status.IsFull)
                 {
                     _iniFile.InstantiateParamValueStructures(_det);
                     _iniFileLoaded = true;

@@ -19,7 +19,7 @@ namespace PD_X_DetSoft
         private COMPort _port;
         private Detector _det;
         private PdPoller _pdPoller;
-        public delegate void NewBaseStationFoundDelegate(object sender, TelmeTro.BaseStation bs);
+        public delegate void NewBaseStationFoundDelegate(object sender, BaseStation bs);
         public event NewBaseStationFoundDelegate NewBaseStationFound;
         public event NewPODFoundDelegate NewPODFound;
         public event PODRemovedDelegate PODRemoved;
@@ -84,7 +84,7 @@ namespace PD_X_DetSoft
             }
         }
 
-        public TelmeTro.BaseStation GetBaseStation()
+        public BaseStation GetBaseStation()
         {
             if (_pdPoller != null)
                 return _pdPoller.getBs();
@@ -131,13 +131,17 @@ namespace PD_X_DetSoft
 #region Check Events BS
             // These handlers must match the ones removed in Stop, otherwise the base station keeps
             // calling this container.
-            _pdPoller.getBs().ResourceChanged += new TelmeTro.BaseStation.ResourceChangedDelegate(pdContainer_ResourceChanged);
-            _pdPoller.getBs().CIKUpdate += new TelmeTro.BaseStation.CIKUpdateDelegate(pdContainer_CIKUpdate);
-            _pdPoller.getBs().SerialNumberUpdate += new TelmeTro.BaseStation.SNUpdateDelegate(pdContainer_SerialNumberUpdate);
+            _pdPoller.getBs().ResourceChanged += new BaseStation.ResourceChangedDelegate(pdContainer_ResourceChanged);
+            _pdPoller.getBs().CIKUpdate += new BaseStation.CIKUpdateDelegate(pdContainer_CIKUpdate);
+            _pdPoller.getBs().SerialNumberUpdate += new BaseStation.SNUpdateDelegate(pdContainer_SerialNumberUpdate);
             _pdPoller.getBs().HttpUplinkStatusChanged += new BaseStation.HttpUplinkStatusChangedDelegate(pdContainer_HttpUplinkStatusChanged);
 #endregion
            
             _pdPoller.detSoftEvent += new Event_DetSoft(_pdPoller_detSoftEvent);
+
+            // The owner places and titles the container's window, the detector list.
+            if (FormPositionRequest != null)
+                FormPositionRequest(_det, _pdPoller.getBs().tnListForm);
            
             _isRunning = true;
         }
@@ -151,9 +155,9 @@ namespace PD_X_DetSoft
                     BaseStation bs = _pdPoller.getBs();
                     if (bs != null)
                     {                        
-                        bs.ResourceChanged -= new TelmeTro.BaseStation.ResourceChangedDelegate(pdContainer_ResourceChanged);
-                        bs.CIKUpdate -= new TelmeTro.BaseStation.CIKUpdateDelegate(pdContainer_CIKUpdate);
-                        bs.SerialNumberUpdate -= new TelmeTro.BaseStation.SNUpdateDelegate(pdContainer_SerialNumberUpdate);
+                        bs.ResourceChanged -= new BaseStation.ResourceChangedDelegate(pdContainer_ResourceChanged);
+                        bs.CIKUpdate -= new BaseStation.CIKUpdateDelegate(pdContainer_CIKUpdate);
+                        bs.SerialNumberUpdate -= new BaseStation.SNUpdateDelegate(pdContainer_SerialNumberUpdate);
                         bs.HttpUplinkStatusChanged -=new BaseStation.HttpUplinkStatusChangedDelegate(pdContainer_HttpUplinkStatusChanged);
                     }                    
                                          
@@ -170,7 +174,7 @@ namespace PD_X_DetSoft
         }
 
        
-        void pdContainer_ResourceChanged(object sender, tn resource, TelmeTro.BaseStation.ResourceEvent re)
+        void pdContainer_ResourceChanged(object sender, tn resource, BaseStation.ResourceEvent re)
         {
             // Throws if called before Start has created the log file.
             _appLogFile.logLn(DateTime.Now, "DebugResourceChange;" + resource.mac + ";" + re.ToString());

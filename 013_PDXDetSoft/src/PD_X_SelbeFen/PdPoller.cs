@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using IxviRen;
 
-namespace PD_X_SelbeFen
+namespace PD_X_DetSoft
     {
     /// <summary>
     /// Owns the serial port traffic to the base station: a background thread drives the station's
@@ -31,7 +31,7 @@ namespace PD_X_SelbeFen
         private TimeSpan _pollingIntervallIstDebug;
         private TimeSpan _maxPollingIntervallDebug;
         private System.IO.Ports.SerialPort _com;
-        public event Event_SelbeFen selbeFenEvent;
+        public event Event_DetSoft detSoftEvent;
         public Event_OnComData onComData;
         public Event_OnApplicationInfo onApplicationInfo;
         private logHelper _logHelper;
@@ -252,9 +252,9 @@ namespace PD_X_SelbeFen
                     }
                 case TePdPollerEvent.close:
                     {
-                    if (this.selbeFenEvent != null)
+                    if (this.detSoftEvent != null)
                         {
-                        this.selbeFenEvent(this, TeSelbeFenEvent.close);
+                        this.detSoftEvent(this, TeDetSoftEvent.close);
                         }
                     break;
                     }
@@ -319,9 +319,11 @@ namespace PD_X_SelbeFen
             try
                 {
                 // Drops stale bytes so an old reply cannot be read as the answer to this telegram.
-                _com.ReadExisting();       // vorher evtl. vorhandene Daten vom Bus entleeren
+                // DiscardInBuffer, not ReadExisting: Mono's ReadExisting waits for data when there
+                // is none. The threshold is left as the port was opened with (1): Mono's SerialPort
+                // throws on setting it.
+                _com.DiscardInBuffer();       // vorher evtl. vorhandene Daten vom Bus entleeren
                 _com.ReadTimeout = _pollingTimeOut;
-                _com.ReceivedBytesThreshold = 1;
                 int j = 0;
                 _pollingInterleavingTimeOutSet = false;
 

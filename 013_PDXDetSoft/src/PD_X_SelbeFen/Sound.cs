@@ -2,7 +2,7 @@ using System;
 
 using System.Threading;
 
-namespace PD_X_SelbeFen
+namespace PD_X_DetSoft
     {
     class Sound
         {

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Diagnostics;
 
-namespace PD_X_SelbeFen
+namespace PD_X_DetSoft
 {
     /// <summary>
     /// Writes time-stamped lines to a per-day CSV file under the user's Personal folder; the file

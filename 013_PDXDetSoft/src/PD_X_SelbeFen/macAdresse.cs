@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-namespace PD_X_SelbeFen
+namespace PD_X_DetSoft
 {
     /// <summary>
     /// Device address limited to 24 bits, held in a long as 0xHHMMLL.

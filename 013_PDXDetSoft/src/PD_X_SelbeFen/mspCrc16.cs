@@ -1,4 +1,4 @@
-namespace PD_X_SelbeFen
+namespace PD_X_DetSoft
 {
     /// <summary>
     /// Table-driven CRC-16 using the reflected polynomial 0x8408 with a start value of 0xFFFF.

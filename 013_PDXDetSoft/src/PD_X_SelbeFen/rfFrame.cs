@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;       // Marshal
 using System.Net;                           // IPAddress
 using IxviRen;
 
-namespace PD_X_SelbeFen
+namespace PD_X_DetSoft
     {
     /// <summary>
     /// A radio frame, either built for sending or decoded from received bytes, and formatted for

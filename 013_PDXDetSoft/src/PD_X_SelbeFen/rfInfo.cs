@@ -1,6 +1,6 @@
 using System;
 
-namespace PD_X_SelbeFen
+namespace PD_X_DetSoft
 {
     /// <summary>
     /// The frame's first byte: bit 7 host, bit 6 direct address, bit 5 short, bit 4 acknowledge;

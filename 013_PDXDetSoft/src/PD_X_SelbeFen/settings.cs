@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 using System.Windows.Forms;
 using System.IO;
 
-namespace PD_X_SelbeFen
+namespace PD_X_DetSoft
 {
     public class settings
         {

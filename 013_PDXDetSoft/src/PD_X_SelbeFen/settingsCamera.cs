@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-namespace PD_X_SelbeFen
+namespace PD_X_DetSoft
 {
     /// <summary>
     /// XmlSerializer writes its public fields; xmlFileName is static and not written to the file.

@@ -5,6 +5,7 @@ namespace PD_X_DetSoft.Properties
     /// </summary>
     class PD_X_DetSoftSettings : global::System.Configuration.ApplicationSettingsBase
     {
+        public static PD_X_DetSoftSettings Default { get; } = (PD_X_DetSoftSettings)Synchronized(new PD_X_DetSoftSettings());
 
         /// <summary>
         /// Without a DefaultSettingValue attribute the stored value can be null, so the getter
