@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Drawing;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Windows.Forms;
 
@@ -57,6 +58,41 @@ namespace HistoryView
             _DictionarySYSAZADetectorByRS485ID = SYSAZADetectorByRS485ID;
             _dtBegin = dtBegin;
             _dtEnd = dtEnd;
+            FillCharts();
+        }
+
+        /// <summary>
+        /// One series per detector in each chart: vehicles counted per quarter hour on top, and
+        /// their average speed in km/h below, for the vehicles between _dtBegin and _dtEnd.
+        /// </summary>
+        private void FillCharts()
+        {
+            _chartTop.Series.Clear();
+            _chartBottom.Series.Clear();
+            Color[] colors = { Color.Blue, Color.Red, Color.Green, Color.Orange, Color.Purple };
+            int n = 0;
+            foreach (SYSAZADetector det in _DictionarySYSAZADetectorByRS485ID.Values)
+            {
+                Series counts = new Series(det.Name) { Color = colors[n % colors.Length] };
+                Series speeds = new Series(det.Name) { Color = colors[n++ % colors.Length] };
+                // A record loaded twice is counted once.
+                var quarters = det.Vehicles.Where(v => v.timeStamp >= _dtBegin && v.timeStamp <= _dtEnd)
+                    .GroupBy(v => new { v.timeStamp, v.lifetimeCounter }).Select(g => g.First())
+                    .GroupBy(v => new DateTime(v.timeStamp.Ticks - v.timeStamp.Ticks % (TimeSpan.TicksPerMinute * 15)))
+                    .OrderBy(g => g.Key);
+                foreach (var q in quarters)
+                {
+                    counts.Points.AddXY(q.Key, q.Count());
+                    // Speeds are kept in tenths of km/h.
+                    speeds.Points.AddXY(q.Key, q.Average(v => v.speed) / 10.0);
+                }
+                _chartTop.Series.Add(counts);
+                _chartBottom.Series.Add(speeds);
+            }
+            _tbChartTop.Text = string.Format("Vehicles per 15 minutes, {0} - {1}", _dtBegin, _dtEnd);
+            _tbChartBottom.Text = string.Format("Average speed (km/h) per 15 minutes, {0} - {1}", _dtBegin, _dtEnd);
+            _chartTop.Invalidate();
+            _chartBottom.Invalidate();
         }
 
     }

@@ -31,7 +31,7 @@ namespace HistoryView
         private int _nNextIndexInSelectedNodes;
         private Dictionary<TreeNode, Color> _colorByNodeDict;
         private DPSelectionManager _dataPortSelectionManager;
-        DetSoftTimer _timer;
+        SelbeFenTimer _timer;
 
         private struct TimeWindow
         {
@@ -49,7 +49,7 @@ namespace HistoryView
             tbBegin.Tag = null;
             tbEnd.Tag = null;
             _device = dev;
-            _timer = new DetSoftTimer(RefreshTimerExpired);
+            _timer = new SelbeFenTimer(RefreshTimerExpired);
             _dataportList = new List<Dataport>();
             _DictionarySYSAZADetectorByRS485ID = new Dictionary<int, SYSAZADetector>();
             _colorByNodeDict = new Dictionary<TreeNode, Color>();
@@ -373,6 +373,11 @@ namespace HistoryView
                 // int.MaxValue asks for every record in the range.
                 JArray ja = dp.GetRecords((DateTime)tbBegin.Tag, (DateTime)tbEnd.Tag, int.MaxValue);
                 Cursor.Current = Cursors.Default;
+                // The records holding a JSON object also feed the detector's vehicles that the
+                // charts show.
+                if (sysaza != null)
+                    foreach (JToken record in ja.Where(r => r[1].ToString().StartsWith("{")))
+                        sysaza.AddHistory(UnixTime.FromUnixTime(Convert.ToInt64(record[0])).ToLocalTime(), record[1].ToString());
 
                 return ja;
             }
@@ -465,7 +470,7 @@ namespace HistoryView
             Dataport dataport = _nodeUnderScrutiny.Tag as Dataport;
             string resourceID = dataport.ResourceID;
             // Get dataport info
-            JObject json = JObject.Parse(HttpHelper.GetResponseFromHttpGet(WebRequest.Create(@"https://portal.example/api/portals/v1/data-sources/" + resourceID) as HttpWebRequest));
+            JObject json = JObject.Parse(HttpHelper.GetResponseFromHttpGet(WebRequest.Create(TelmeTro.Properties.TelmeTroSettings.Default.PortalsApiUrl + "data-sources/" + resourceID) as HttpWebRequest));
             // get the storage min and max
             string dataBegin = json.SelectToken(@"info.storage.first").ToString();
             string dataEnd = json.SelectToken(@"info.storage.last").ToString();
@@ -488,7 +493,7 @@ namespace HistoryView
                 if (result == System.Windows.Forms.DialogResult.Cancel)
                     return;
             }
-            string strUrl = @"https://portal.example/api/portals/v1/data-sources/" + resourceID + "/data";
+            string strUrl = TelmeTro.Properties.TelmeTroSettings.Default.PortalsApiUrl + "data-sources/" + resourceID + "/data";
             if (deleteAllPoints)
             {
                 if (MessageBox.Show("Are you SURE to delete ALL entries of " + dataport.name + "(" + dataport.Alias + ")?", "Security Question", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
@@ -593,6 +598,9 @@ namespace HistoryView
 
         private void HVMain_SizeChanged(object sender, EventArgs e)
         {
+            // The columns come with Load; Mono's autoscaling resizes the form before that.
+            if (dataGridView1.Columns.Count == 0)
+                return;
             dataGridView1.Columns["Timestamp"].Width = 140;
             dataGridView1.Columns["Value"].Width = dataGridView1.Width - 140 - 20;
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LorbeTec;
+using IxviRen;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -53,6 +54,11 @@ namespace HistoryView
         {
             get { return _descriptorHistory; }
         }
+
+        /// <summary>
+        /// vehicles reconstructed by AddHistory
+        /// </summary>
+        internal List<CompleteVehicleRecord> Vehicles { get { return _listOfVehicles; } }
 
         /// <summary>
         /// default constructor, dummy values

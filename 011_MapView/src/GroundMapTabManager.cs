@@ -7,8 +7,6 @@ namespace MapView
   using System.IO;
   using System.Security.Cryptography;
   using System.Windows.Forms;
-  using LorbeTec.Utils;
-  using SDK;
 
   /// <summary>
   /// Holds one ground-plan image and its pan, rotation and scale, and redraws it onto the panel

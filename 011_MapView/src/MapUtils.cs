@@ -1,7 +1,6 @@
 namespace MapView
 {
   using System.Collections.Generic;
-  using Common.General;
   using TelmeTro;
 
   class MapUtils

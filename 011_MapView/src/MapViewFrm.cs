@@ -5,11 +5,9 @@ using GMap.NET;
 using GMap.NET.WindowsForms;
 using GMap.NET.WindowsForms.Markers;
 using System.Drawing;
-using GMap.NET.WindowsForms.ToolTips;
 using TelmeTro;
 using System.Xml.Serialization;
 using LorbeTec;
-using WelleRo;
 using System.Configuration;
 
 namespace MapView

@@ -3,8 +3,6 @@ namespace MapView
     using System.Collections.Generic;
     using System.Configuration;
     using System.IO;
-    using LorbeTec.Utils;
-    using SDK;
 
     internal class MapViewFrmSettings : ApplicationSettingsBase
     {

@@ -226,6 +226,12 @@ namespace CloudServer
                     answer = Records(port, request.QueryString).ToString();
                     return 200;
                 }
+                if (p.Length == 3 && p[2] == "data" && method == "DELETE")
+                {
+                    long start = long.Parse(request.QueryString["starttime"]), end = long.Parse(request.QueryString["endtime"]);
+                    port.values.RemoveAll(v => (long)v[0] >= start && (long)v[0] <= end);
+                    return 204;
+                }
                 if (p.Length == 3 && p[2] == "json" && method == "POST")
                 {
                     AddValue(port, body);
