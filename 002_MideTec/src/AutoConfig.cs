@@ -183,7 +183,7 @@ namespace MideTec
                 return _port;
             }
         }
-        private DetSoftTimer timer;
+        private SelbeFenTimer timer;
         #endregion
 
         #region Delegate Methods
@@ -308,7 +308,7 @@ namespace MideTec
 
             UpdateCursor4Invoke = new UpdateCursorDelegate(UpdateCursorCB);
             UpdateProgress4Invoke = new UpdateProgressBarDelegate(UpdateProgressBarCB);
-            timer = new DetSoftTimer(timerCB);
+            timer = new SelbeFenTimer(timerCB);
             AddDetectors();
            
             #region Select original instrument and hide radio button if unique instrument selected
@@ -433,7 +433,7 @@ namespace MideTec
                 if (det.IniFile != null)
                 {
                     IniFile.Status status = det.IniFile.IniFileStatus;
-                    if (det.IniFile.IniFileStatus != IniFile.Status.Loading)
+                    if (det.IniFile.IniFileStatus != IniFile.Status.IsFull)
                     {
                         _listOfDetectorsThatNeedInifile.Add(det); 
                     }
@@ -485,7 +485,7 @@ namespace MideTec
             int i = 0;
             while (i < _listOfDetectorsThatNeedInifile.Count)
             {
-                if (_listOfDetectorsThatNeedInifile[i].IniFile.IniFileStatus == IniFile.Status.Loading)
+                if (_listOfDetectorsThatNeedInifile[i].IniFile.IniFileStatus == IniFile.Status.IsFull)
                 {
                     _listOfDetectorsThatNeedInifile.RemoveAt(i);
                 }
@@ -669,7 +669,7 @@ namespace MideTec
             byte masterID = 0xff;
             foreach (Detector det in _port.detectorList)
             {
-                if ( det.OnlineStatus == DetectorOnlineStatus.OnLine && !det.isUnknown)
+                if ( det.OnlineStatus == DetectorOnlineStatus.Online && !det.isUnknown)
                 {
                     if (det.BHFamily == 0 || det.BHFamily == 2)
                     {
@@ -876,7 +876,7 @@ namespace MideTec
             SaveFileDialog saveOrigInstrumentFileDlog = new SaveFileDialog();
             FileInfo fileInfo = new FileInfo(_logFilename);
 
-            if (_port != null && _port.CurrentTask == TaskType.None)
+            if (_port != null && _port.CurrentTask == TaskType.TASK_NONE)
             {
                 saveOrigInstrumentFileDlog.Title =     Resources.String43;
                 saveOrigInstrumentFileDlog.Filter =    Resources.String44;
@@ -1477,7 +1477,7 @@ namespace MideTec
                     else
                     {
                         det = (Detector)checkedListBoxAutoConfigDetectors.Items[_currentDetIndex++];
-                        if (_port.IniFileManager.IniFileStatus((ushort)det.FWPDID, (ushort)det.BHFamily) != IniFile.Status.Loading)
+                        if (_port.IniFileManager.IniFileStatus((ushort)det.FWPDID, (ushort)det.BHFamily) != IniFile.Status.IsFull)
                         {
                             _TXstate = AutoConfigTXState.TX_ReadIniFile;
                             _port.IniFileManager.ReadIniFile(det);
@@ -1910,7 +1910,7 @@ namespace MideTec
                     else
                     {
                         det = (Detector)checkedListBoxAutoConfigDetectors.Items[_currentDetIndex++];
-                        if (_port.IniFileManager.IniFileStatus((ushort)det.FWPDID, (ushort)det.BHFamily) != IniFile.Status.Loading)
+                        if (_port.IniFileManager.IniFileStatus((ushort)det.FWPDID, (ushort)det.BHFamily) != IniFile.Status.IsFull)
                         {
                             _TXstate = AutoConfigTXState.TX_ReadIniFile;
                             _port.IniFileManager.ReadIniFile(det);
@@ -2773,7 +2773,7 @@ namespace MideTec
                         _suppressSyncTimerRadioButtonHandler = true;
                         _suppressRadioButtonUpdate = true;
                         det = (Detector)checkedListBoxAutoConfigDetectors.Items[_currentDetIndex++];
-                        if (det.OnlineStatus == DetectorOnlineStatus.OnLine)
+                        if (det.OnlineStatus == DetectorOnlineStatus.Online)
                         {
                             SendInquiryforParamValueByID(det, _uniqueIDApplikationByte, 100);
                             if (DetectorSupportsIRMasking(det))
@@ -2806,7 +2806,7 @@ namespace MideTec
                 // Reads only the head of the queue and does not re-arm the timer.
                 // IniFileManager_ProcessComplete removes finished entries and restarts the timer.
                 case AutoConfigTXState.TX_ReadIniFile:
-                    if (_listOfDetectorsThatNeedInifile.Count > 0 && _listOfDetectorsThatNeedInifile[0].IniFile.IniFileStatus != IniFile.Status.Loading)
+                    if (_listOfDetectorsThatNeedInifile.Count > 0 && _listOfDetectorsThatNeedInifile[0].IniFile.IniFileStatus != IniFile.Status.IsFull)
                     {
                         Output(string.Format(Resources.String298, _listOfDetectorsThatNeedInifile[0].ToString()), true); 
                         _port.IniFileManager.ReadIniFile(_listOfDetectorsThatNeedInifile[0]);

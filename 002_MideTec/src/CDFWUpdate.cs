@@ -870,7 +870,7 @@ namespace MideTec
                 _BS2TimeStamp = prop.ToString();
                 if (!_muteLongPollTimerTrigger)
                 {
-                    _timer.ExpireIn(SelbeFenTimer.Delay.Ms250);
+                    _timer.ExpireIn(SelbeFenTimer.Delay.ExpireIn250ms);
                 }
             }
         }

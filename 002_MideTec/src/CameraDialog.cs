@@ -192,7 +192,7 @@ namespace MideTec
 
 				// The expand button is shown only to administrators. The subscription below is
 				// removed in OnClosed.
-				btnMore.Visible = UserLevelManager.userLevel == UserLevel.Administrator;
+				btnMore.Visible = UserLevelManager.userLevel == UserLevel.Engineer;
 				_ulm.UserLevelChanged += _ulm_UserLevelChanged;
 
 				this.Cursor = Cursors.Default;
@@ -252,7 +252,7 @@ namespace MideTec
 
 		void _ulm_UserLevelChanged(object o, UserLevel newLevel)
 		{
-			if (newLevel == UserLevel.Administrator) {
+			if (newLevel == UserLevel.Engineer) {
 				MakeControlVisible(btnMore, true);
 				SetControlText(btnMore, ">");
 			}

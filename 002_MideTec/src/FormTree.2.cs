@@ -9,32 +9,20 @@ using System.Security.Cryptography;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using CloudClient;
 using IxviRen;
 using LorbeTec;
 
-using OrientedLabel;
 
 using System.Threading;
-using CacheManager;
-using GraphSetup;
 using GraphView;
 using PD_X_DetSoft;
 using MapView;
-using PeripheralBoardTest;
-using PanelTest;
-using DetectorTest;
 using ParamGridView;
 using LogView;
 using VLCInt;
 using VideoStream;
-using LogSetup;
 using HistoryView;
 using HistogramView;
-using PDContainer;
-using DetectorList;
-using ComSerAvail;
-using TreeSorting;
 using System.ComponentModel.Design;
 using EasyPark;
 
@@ -382,7 +370,7 @@ namespace MideTec
                 // port. It is released after ShowDialog and again from the Disposed handler.
                 if (p.GUIDialogPermissionManager.checkAndUse(GUIFunctionManager.Functions.PortScanRange, out Rejection))
                 {
-                    PortScanRangeDialog portScanDialog = new PortScanRangeDialog();
+                    PortScanRangeDialog portScanDialog = new PortScanRangeDialog(this.Location);
                     portScanDialog.Location = WindowPosAndSize.GetLocation((Form)this, (Form)portScanDialog);
                     portScanDialog.Port = p;
                     portScanDialog.RangeStart = p.ScanFrom;
@@ -402,7 +390,7 @@ namespace MideTec
                                 // The new range is scanned 200 ms later through the GUI task
                                 // queue. The trailing false is passed on as the task's last
                                 // argument.
-                                GUITask t = new GUITask(null, 200, null, null, GUITaskType.ScanForPolleeGUI, new object[] { p, portScanDialog.RangeStart, portScanDialog.RangeEnd, false });
+                                GUITask t = new GUITask(null, 200, null, null, GUITaskType.SCAN_PORT_CUSTOMRANGE, new object[] { p, portScanDialog.RangeStart, portScanDialog.RangeEnd, false });
                                 AddTaskToTaskQueue(t);
                             }
                             else
@@ -445,7 +433,7 @@ namespace MideTec
             if (p.GUIDialogPermissionManager.checkAndUse(GUIFunctionManager.Functions.Refresh_button))
 
             {
-                GUITask t = new GUITask(null, 0, null, null, GUITaskType.ScanForPolleeOnParent, p);
+                GUITask t = new GUITask(null, 0, null, null, GUITaskType.SCAN_PORT, p);
                 AddTaskToTaskQueue(t);
             }
             else
@@ -619,9 +607,9 @@ namespace MideTec
 
                 try
                 {
-                    if (p.CurrentTask != TaskType.Ready)
+                    if (p.CurrentTask != TaskType.TASK_NONE)
                     {
-                        p.QueueTask(TaskType.ClearQueue);
+                        p.QueueTask(TaskType.TASK_CANCEL, null);
                         // This sleep blocks the UI thread, because this callback runs there.
                         Thread.Sleep(500);
                     }
@@ -779,19 +767,19 @@ namespace MideTec
                             tDrop.Remove();
 
                         byte[] portCodeAndRange = { (byte)portCode, (byte)detRange };
-                        p.QueueTask(TaskType.RAC, selectedDetector, portCodeAndRange);
+                        p.QueueTask(TaskType.TASK_RESOLVEADDRESSCONFLICT, selectedDetector, portCodeAndRange);
 
                         // Scans from portCode to portCode plus 2^detRange, 200 ms later. For
                         // example, a portCode of 16 with a range of 8 scans 16 to 24.
                         // Convert.ToByte throws if 2^detRange is above 255.
-                        GUITask t = new GUITask(null, 200, null, null, GUITaskType.ScanForPolleeGUI, new object[] { p, portCode, portCode + Convert.ToByte(Math.Pow(2, detRange)), false });
+                        GUITask t = new GUITask(null, 200, null, null, GUITaskType.SCAN_PORT_CUSTOMRANGE, new object[] { p, portCode, portCode + Convert.ToByte(Math.Pow(2, detRange)), false });
                         AddTaskToTaskQueue(t);
 
                         if (tDrop != null)
                         {
                             // The removed node is queued for selection. It has been detached from
                             // the tree at this point.
-                            t = new GUITask(null, 200, null, null, GUITaskType.SetDetectorSelectedGUI, tDrop);
+                            t = new GUITask(null, 200, null, null, GUITaskType.NOT_ASSIGNED, tDrop);
                             AddTaskToTaskQueue(t);
                         }
                     }

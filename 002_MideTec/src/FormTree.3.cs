@@ -77,12 +77,12 @@ namespace MideTec
                     // The search walks the list at most Count steps from the first detector, so it
                     // ends even if GetNextDetector wraps around. If no SYSAZA3 or SYSAZA3E detector is
                     // found, det is left on some other family and the check below sends nothing.
-                    while (det.BHFamily != (int)BHFamilies.SYSAZA3Family && det.BHFamily !=(int)BHFamilies.SYSAZA3EFamily && k > 0) {
+                    while (det.BHFamily != (int)Protocol.BHFamily.SYSAZA3X_Overhead && det.BHFamily !=(int)Protocol.BHFamily.SYSAZA3X_SideMount && k > 0) {
                         det = port.detectorList.GetNextDetector(det);
                         k--;
                     }
                     if (det != null) {
-                        if (det.BHFamily == (int)BHFamilies.SYSAZA3Family || det.BHFamily == (int)BHFamilies.SYSAZA3EFamily) /// is a SyncSYSAZA3
+                        if (det.BHFamily == (int)Protocol.BHFamily.SYSAZA3X_Overhead || det.BHFamily == (int)Protocol.BHFamily.SYSAZA3X_SideMount) /// is a SyncSYSAZA3
                         {
                             det.SendSYSAZA3SyncTimerResetMessage();
                         }
@@ -104,13 +104,13 @@ namespace MideTec
           // The step count is read from the list on each tick, so detectors added or removed after
           // the timer started change how far the search goes.
           int k = port.detectorList.Count;
-          while(det.BHFamily != (int)BHFamilies.SYSAZA3Family && det.BHFamily != (int)BHFamilies.SYSAZA3EFamily && k > 0)
+          while(det.BHFamily != (int)Protocol.BHFamily.SYSAZA3X_Overhead && det.BHFamily != (int)Protocol.BHFamily.SYSAZA3X_SideMount && k > 0)
           {
               det = port.detectorList.GetNextDetector(det);
               k--;
           }
           if(det != null) {
-              if(det.BHFamily == (int)BHFamilies.SYSAZA3Family || det.BHFamily == (int)BHFamilies.SYSAZA3EFamily)
+              if(det.BHFamily == (int)Protocol.BHFamily.SYSAZA3X_Overhead || det.BHFamily == (int)Protocol.BHFamily.SYSAZA3X_SideMount)
               {
                   det.SendSYSAZA3SyncTimerResetMessage();
               }
@@ -130,7 +130,7 @@ namespace MideTec
             TreeNode[] node;
             switch (e.newStatus)
             {
-                case PortStatusChangeEvent.NewStatus.ErrorAccess:
+                case PortStatusChangeEvent.NewStatus.Disconnected:
                     MessageBox.Show(string.Format(Resources.String340, p.Path), Resources.String36,
                                      MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     ClosePortGUI(p);
@@ -141,7 +141,7 @@ namespace MideTec
                 case PortStatusChangeEvent.NewStatus.Open:
                     // A port that has just opened is put in the Scan state before its tree image,
                     // event handlers and extended settings are set up.
-                    _PORTState.SetState(p, PortState.States.Scan);
+                    _PORTState.SetState(p, PortState.States.Scan_Port);
 
                     node = FindCOMPortInTree(p);
                     if (node != null)
@@ -162,7 +162,7 @@ namespace MideTec
                     else
                         if (p.IsTDA1)
                         {
-                            var z = new GUITask(null, 1000, null, null, GUITaskType.TDA1IniPopulateNeeded, p);
+                            var z = new GUITask(null, 1000, null, null, GUITaskType.TDA1_CONFIGDLG, p);
                             _taskQueue.Add(z);
                         }
                     break;
@@ -211,7 +211,7 @@ namespace MideTec
         }
 
         /// <summary>
-        /// TaskType.none means "stop every open port's task"; any other value stops only ports
+        /// TaskType.TASK_NONE means "stop every open port's task"; any other value stops only ports
         /// whose current task matches it. Stopping works by queueing an exitTask, so the task ends
         /// later, not by the time this returns.
         /// </summary>
@@ -228,9 +228,9 @@ namespace MideTec
 
                 if (p != null && p.IsOpen)
                 {
-                    if (task == TaskType.none || (task == p.CurrentTask))
+                    if (task == TaskType.TASK_NONE || (task == p.CurrentTask))
                     {
-                        p.QueueTask(TaskType.exitTask, null, null);
+                        p.QueueTask(TaskType.TASK_CANCEL, null, (string)null);
                     }
                 }
             }
@@ -250,7 +250,7 @@ namespace MideTec
             {
                 COMPort p = _ixviRen.GetPortByName(pName);
 
-                if (p != null && p.CurrentTask != TaskType.none)
+                if (p != null && p.CurrentTask != TaskType.TASK_NONE)
                 {
                     return true;
                 }
@@ -442,11 +442,11 @@ namespace MideTec
             Logger lg=null;
             // Only V1 and V2022 base stations have a map logger mode; any other family gets the
             // message in the else branch.
-            if (b.BHFamily == (int)BHFamilies.V1 ) { 
+            if (b.BHFamily == (int)Protocol.BHFamily.PDBS_RFBridge ) { 
                  lg = new Logger(b, LoggerMode.PD2TMMap);
 
             }
-            if (b.BHFamily == (int)BHFamilies.V2022) {
+            if (b.BHFamily == (int)Protocol.BHFamily.BS2_Parking) {
                 lg = new Logger(b, LoggerMode.PD3Map);
             }
             if (lg != null)

@@ -92,10 +92,7 @@ namespace MideTec
             return owner;
         }
 
-        delegate void SelectNodeDelegate(System.Windows.Forms.TreeNode tn);
-        delegate void PerformClickDelegate(System.Windows.Forms.ToolStripMenuItem tsmi);
         
-        delegate System.Windows.Forms.TreeNode[] FindOwnerDelegate(string name, bool searchchildren);
         System.Windows.Forms.TreeNode[] FindNodeCB(string name, bool searchchildren)
         {
             // Searching children walks the whole tree, so a key held by nodes under different
@@ -103,8 +100,6 @@ namespace MideTec
             return treeView1.Nodes.Find(name, searchchildren);
         }
 
-        delegate System.Windows.Forms.TreeNode AddDetectorToCOMPortDelegate(System.Windows.Forms.TreeNode[] owner, Detector det, string name);
-        delegate void ExpandNodeDelegate(System.Windows.Forms.TreeNode[] owner);
 
         System.Windows.Forms.TreeNode AddDetectorToCOMPortNode(System.Windows.Forms.TreeNode[] owner,
         Detector det, string name)
@@ -154,7 +149,6 @@ namespace MideTec
             return null;
         }
 
-        delegate void UpdateImageDelegate(System.Windows.Forms.TreeNode tn);
         /// <summary>
         /// This always goes through Invoke, even from the UI thread, and a null node is skipped.
         /// </summary>
@@ -242,7 +236,7 @@ namespace MideTec
                     tn.SelectedImageIndex = 9;
                 }
             }
-            else if (D.OnlineStatus == DetectorOnlineStatus.OnlineTentative)
+            else if (D.OnlineStatus == DetectorOnlineStatus.ForcedOffline)
             {
                 if (D.BHFamily == 7 || D.BHFamily == 10 || D.BHFamily == 9)
                 {
@@ -269,7 +263,6 @@ namespace MideTec
         	}
         }
 
-        delegate void UpdatePortImageDelegate(System.Windows.Forms.TreeNode tn, int ImageIndex);
         private void UpdatePortImage(System.Windows.Forms.TreeNode tn, int ImageIndex)
         {
             if (treeView1.InvokeRequired)
@@ -291,7 +284,6 @@ namespace MideTec
             }
         }
         
-        delegate void UpdateProgressBarDelegate(int percentage, int remainder);
         private void UpdateProgressBar(int value, int remainder){
         	if(this.InvokeRequired){
         		UpdateProgressBarDelegate del = new UpdateProgressBarDelegate(UpdateProgressBarCB);
@@ -364,7 +356,6 @@ namespace MideTec
             toolStripStatusLabel2.Text = string.Format("{0:D2}:{1:D2}", value / 60, value % 60);
         }
 
-        delegate void UpdatePortMenuAvailabilityDelegate();
 
         private void UpdateMenuAvailability(){
         	try
@@ -391,13 +382,13 @@ namespace MideTec
                 return;
 
             // if the main view hasn't been switched to the tree already, do so here
-            if (_mainViewState == DETSoftFunction.Initial)
+            if (_mainViewState == DETSoftFunction.NormalState)
                 menuTreeForm.Visible = true;
 
             // IsAdmin and IsTechOrAdmin are true for different levels, so the checks below test
             // both when either level should qualify.
-            bool IsAdmin = _userLevelManager != null && IxviRen.UserLevelManager.userLevel == UserLevelManager.DetSoftUserLevel.admin;
-            bool IsTechOrAdmin = _userLevelManager != null && IxviRen.UserLevelManager.userLevel == UserLevelManager.DetSoftUserLevel.techsupport;
+            bool IsAdmin = _userLevelManager != null && IxviRen.UserLevelManager.userLevel == UserLevel.Engineer;
+            bool IsTechOrAdmin = _userLevelManager != null && IxviRen.UserLevelManager.userLevel == UserLevel.Technician;
 
             
             // The context menu is cleared first, so any branch that sets none leaves the tree
@@ -704,7 +695,7 @@ namespace MideTec
                             toolStripMenuItemDetectorRAC.Enabled = isUnknown && !isNone && portAttached;
                             toolStripMenuItemDetectorDelete.Visible = true;
                             toolStripMenuItemDetectorDelete.Enabled = P.IsOpen && portAttached;
-                            toolStripMenuItemDetectorBackup.Enabled = offline && D.IniFile != null && D.IniFile.IniFileStatus == IniFile.Status.LoadCompleted && portAttached;
+                            toolStripMenuItemDetectorBackup.Enabled = offline && D.IniFile != null && D.IniFile.IniFileStatus == IniFile.Status.IsFull && portAttached;
                             // Restore follows Backup, so both need an offline detector whose INI
                             // file has finished loading.
                             toolStripMenuItemDetectorRestore.Enabled =  toolStripMenuItemDetectorBackup.Enabled;
@@ -785,7 +776,6 @@ namespace MideTec
             toolStripCancelButton.BackColor = color;
         }
 
-        delegate void SetupProgressBarDelegate(string LabelText, bool EnableCancel, System.Drawing.Color parentcolor, bool EnableRemainder);
 
         /// <summary>
         /// This overload always hides the cancel button and the time label and uses a gray button

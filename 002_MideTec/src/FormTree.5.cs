@@ -103,7 +103,7 @@ namespace MideTec
                 case Keys.F12:                                                      //advanced SYSAZA1 pir configuration dialog
                     // The service keys F7 to F12 act only at the highest user level. At any other
                     // level they fall through to a plain break.
-                    if (UserLevelManager.userLevel == UserLevel.BluntforceTrauma)
+                    if (UserLevelManager.userLevel == UserLevel.Engineer)
                     {
                         COMPort pmp = FindOwningPort(treeView1.SelectedNode);  //find the port the detector is attached to  
                         var d = treeView1.SelectedNode.Tag as Detector;
@@ -119,7 +119,7 @@ namespace MideTec
                     }
                     break;
                 case Keys.F11:                                                          //side mount dialog
-                    if (UserLevelManager.userLevel == UserLevel.BluntforceTrauma)
+                    if (UserLevelManager.userLevel == UserLevel.Engineer)
                     {
                         COMPort pmp = FindOwningPort(treeView1.SelectedNode);
                         var d = treeView1.SelectedNode.Tag as Detector;
@@ -145,7 +145,7 @@ namespace MideTec
                     }
                     break;
                 case Keys.F10:                                                          //download firmware
-                    if (UserLevelManager.userLevel == UserLevel.BluntforceTrauma)
+                    if (UserLevelManager.userLevel == UserLevel.Engineer)
                     {
                         if(_currentTask != null){_currentTask = null;}  //safety 
                         var det = treeView1.SelectedNode.Tag as Detector;
@@ -153,11 +153,11 @@ namespace MideTec
                         // is swallowed, so F10 does nothing.
                         try
                         {
-                            var dl = new GUITask(null, 200, null, null, GUITaskType.DownloadFirmwareActionTask, new object[]
+                            var dl = new GUITask(null, 200, null, null, GUITaskType.READ_PARAMVALUE_BY_UNIQUEID, new object[]
                             {
                                 det.IDOfDetector,
                                 det.Port,
-                                Protocol.UniqueIDs.DetectorIdentifier,
+                                Protocol.UniqueIDs.cIDApplicationByte,
                                 1  // branchTo address in case of failure
                             });
                             AddTaskToTaskQueue(dl);
@@ -166,7 +166,7 @@ namespace MideTec
                     }
                     break;
                 case Keys.F9:
-                    if (UserLevelManager.userLevel == UserLevel.BluntforceTrauma)
+                    if (UserLevelManager.userLevel == UserLevel.Engineer)
                     {
                         Detector d = treeView1.SelectedNode.Tag as Detector;
                         COMPort p = (d == null) ? null : d.Port;
@@ -180,14 +180,14 @@ namespace MideTec
                     }
                     break;
                 case Keys.F8:                                                           //clear commissioned bit
-                    if (UserLevelManager.userLevel == UserLevel.BluntforceTrauma)
+                    if (UserLevelManager.userLevel == UserLevel.Engineer)
                     {
                         var det = treeView1.SelectedNode.Tag as Detector;
                         if (det != null) det.SetCommissionedBit(false);
                     }
                     break;
                 case Keys.F7:
-                    if (UserLevelManager.userLevel == UserLevel.BluntforceTrauma)
+                    if (UserLevelManager.userLevel == UserLevel.Engineer)
                     {
                         var test = new VideoStream.VideoStream();
                         test.FormClosing += VideoTestView_FormClosing;
@@ -400,7 +400,7 @@ namespace MideTec
                 var info = new FileInfo(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\DET-Soft Log.txt");
                 var sw = new StreamWriter(info.FullName, true);
 
-                foreach (EventLogEntry entry in _eventLog)
+                foreach (IxviRen.EventLogEntry entry in _eventLog)
                 {
                     try
                     {
@@ -756,9 +756,9 @@ namespace MideTec
                     // is ignored.
                     treeView1.Invoke(ani, new[] { state });
                 }
-                catch (ObjectDisposedException)
+                catch (InvalidOperationException)
                 {
-                    //happens on program exit!
+                    //happens on program exit! (ObjectDisposedException, or on Mono the missing handle)
                 }
             }
             else

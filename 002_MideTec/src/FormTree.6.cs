@@ -30,7 +30,7 @@ namespace MideTec
             {
                 // LAE and LNE share the generic AutoConfig dialog. SYSAZA1 and TDCxU have their own
                 // dialogs, and every other family falls through to SideMount.
-                if (selected_det.BHFamily == (int)BHFamilyList.LAE || selected_det.BHFamily == (int)BHFamilyList.LNE)
+                if (selected_det.BHFamily == (int)Protocol.BHFamily.SYSAZA4X_Overhead || selected_det.BHFamily == (int)Protocol.BHFamily.SYSAZA4X_SideMount)
                 {
                     if (p.GUIDialogPermissionManager.checkAndUse(GUIFunctionManager.Functions.AutoConfig, out dummyf))
                     {
@@ -46,7 +46,7 @@ namespace MideTec
                     else
                         this.DisplayErrorMessage(dummyf, p);
                 }
-                else if (selected_det.BHFamily == (int)BHFamilyList.SYSAZA1)
+                else if (selected_det.BHFamily == (int)Protocol.BHFamily.SYSAZA1_PIR)
                 {
                     if (p.GUIDialogPermissionManager.checkAndUse(GUIFunctionManager.Functions.SYSAZA1Config, out dummyf))
                     {
@@ -74,7 +74,7 @@ namespace MideTec
                     else
                         this.DisplayErrorMessage(dummyf, p);
                 }
-                else if (selected_det.BHFamily == (int)BHFamilyList.TDCxU)
+                else if (selected_det.BHFamily == (int)Protocol.BHFamily.TLS)
                 {
                     if (p.GUIDialogPermissionManager.checkAndUse(GUIFunctionManager.Functions.SYSAZA2Config, out dummyf))
                     {
@@ -212,7 +212,7 @@ namespace MideTec
                 foreach (Detector d in acr.ParticipatingDetectors)
                 {
                     AddTaskToTaskQueue(
-                        new GUITask(null, GUIFunctionManager.Functions.DAUConfig, null, null, GUITaskType.DAUConfig_OP_PARAMS,
+                        new GUITask(null, (int)GUIFunctionManager.Functions.DAUConfig, null, null, GUITaskType.SCAN_PORT_CUSTOMRANGE,
                                     new Object[] { acr.port, d.IDOfDetector, d.IDOfDetector, false })
                         );
                 }
@@ -309,14 +309,14 @@ namespace MideTec
         #region Task handling logic
 
         /// <summary>
-        /// The task is added and marked TaskReady under the mutex, so the timer thread never sees
+        /// The task is added and marked State_Queued under the mutex, so the timer thread never sees
         /// it in an earlier state.
         /// </summary>
         private void AddTaskToTaskQueue(GUITask gt)
         {
             this._mutex.WaitOne();
             this._taskQueue.Add(gt);
-            gt.State = GUITaskState.TaskReady;
+            gt.State = GUITaskState.State_Queued;
             this._mutex.ReleaseMutex();
         }
 
@@ -339,19 +339,19 @@ namespace MideTec
             {
                 switch (this._currentTask.State)
                 {
-                    case GUITaskState.TaskCompletedSuccessfully:
+                    case GUITaskState.State_CompleteSuccess:
                         this._currentTask = this._currentTask.NextTaskOnSuccess;
                         break;
-                    case GUITaskState.TaskCompletedWithFailure:
+                    case GUITaskState.State_CompleteFailed:
                         this._currentTask = this._currentTask.NextTaskOnFail;
                         break;
                     // Timed-out, in-process and deleted tasks stay current. ProcessTask is called
                     // for them again on every tick once StartTime has passed.
-                    case GUITaskState.TaskCompletedWithTimeOut:
+                    case GUITaskState.State_Waiting:
                         break;
-                    case GUITaskState.TaskInProcess:
+                    case GUITaskState.State_Running:
                         break;
-                    case GUITaskState.TaskDeleted:
+                    case GUITaskState.State_NotQueued:
                         break;
                 }
                 // While a task chain is active, the callback polls every 10 ms to follow state
@@ -422,7 +422,7 @@ namespace MideTec
             // move _currentTask to null, which ends its chain.
             if (this.CanDeleteTask(this._currentTask, p))
             {
-                this._currentTask.State = GUITaskState.TaskCompletedSuccessfully;
+                this._currentTask.State = GUITaskState.State_CompleteSuccess;
                 this._currentTask.NextTaskOnFail = null;
                 this._currentTask.NextTaskOnSuccess = null;
             }
@@ -431,7 +431,7 @@ namespace MideTec
         /// <summary>
         /// Each task type stores its port in a different place in TaskArg. Types that take a
         /// Detector reach the port through Detector.Port. Array-based types keep it at index 0,
-        /// except AckNoAckToSend and SMValidateConfigByFW, which keep the COMPort at index 1. Task
+        /// except READ_INIFILE_BY_PORT_AND_DETECTORID and SET_PARAMVALUE_BY_PORT_AND_DETECTORID, which keep the COMPort at index 1. Task
         /// types not listed are never deleted, and a null task returns false.
         /// </summary>
         private bool CanDeleteTask(GUITask task, COMPort p)
@@ -441,31 +441,30 @@ namespace MideTec
             {
                 switch (task.TaskType)
                 {
-                    case GUITaskType.GPSGet_OP_PARAMS:
-                    case GUITaskType.SYSAZA1Config_OP_PARAMS:
-                    case GUITaskType.SYSAZA2Config_OP_PARAMS:
-                    case GUITaskType.SideMountConfig_OP_PARAMS:
+                    case GUITaskType.CAMERA_QUERY_SETTINGS:
+                    case GUITaskType.CAMERA_INITIALIZE:
+                    case GUITaskType.UPLOAD_FIRMWARE:
                         if (((Detector)task.TaskArg).Port.Path == p.Path)
                             bResult = true;
                         break;
-                    case GUITaskType.UAConfig_OP_PARAMS:
+                    case GUITaskType.SCAN_PORT:
+                    case GUITaskType.OPEN_PORT:
+                    case GUITaskType.CLOSE_PORT:
+                    case GUITaskType.TDA1_CONFIGDLG:
                         if (((COMPort)task.TaskArg).Path == p.Path)
-                            bResult = true;
-                        break;
-                    case GUITaskType.GraphMsgSampling_INIT:
-                    case GUITaskType.READ_OP_PARAMS:
-                    case GUITaskType.DAUConfig_SEND_OP_PARAMS:
-                        if (((Detector)(task.TaskArg as object[])[0]).Port.Path == p.Path)
                             bResult = true;
                         break;
                     // The layout matches the array built in autoConfig_Completed: { port, detector
                     // id, detector id, false }.
-                    case GUITaskType.DAUConfig_OP_PARAMS:
+                    case GUITaskType.SCAN_PORT_CUSTOMRANGE:
+                    case GUITaskType.UPLOAD_FIRMWARE_BATCH:
+                    case GUITaskType.CHECK_SYSAZA1_VOLTAGE_BATCH:
+                    case GUITaskType.RELEASE_FUNCTION:
                         if (((COMPort)(task.TaskArg as object[])[0]).Path == p.Path)
                             bResult = true;
                         break;
-                    case GUITaskType.AckNoAckToSend:
-                    case GUITaskType.SMValidateConfigByFW:
+                    case GUITaskType.READ_INIFILE_BY_PORT_AND_DETECTORID:
+                    case GUITaskType.SET_PARAMVALUE_BY_PORT_AND_DETECTORID:
                         // A missing array is tolerated here, unlike in the other cases, where the
                         // casts assume TaskArg has the expected shape.
                         Object[] o = task.TaskArg as object[];

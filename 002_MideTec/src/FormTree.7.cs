@@ -15,7 +15,6 @@ using TelmeTro;
 using System.Linq;
 using VideoStream;
 
-using EasyPark.Services;
 
 
 namespace MideTec
@@ -32,20 +31,20 @@ namespace MideTec
         {
             // A task already Active is never entered twice; the state flips to Active before any
             // work so a re-entrant call for the same task returns at once.
-            if (_currentTask.State == GUITaskState.Active)
+            if (_currentTask.State == GUITaskState.State_Running)
                 return;
             else
-                _currentTask.State = GUITaskState.Active;
+                _currentTask.State = GUITaskState.State_Running;
             // The shape of TaskArg depends on TaskType. Object-array tasks index fixed positions,
             // so producers must keep the argument order matching each case below.
             switch (_currentTask.TaskType)
             {
-                case GUITaskType.SCAN_AND_OPEN_PORT:
+                case GUITaskType.SCAN_PORT:
                     {
                     IxviRen.COMPort port = (_currentTask.TaskArg as IxviRen.COMPort);
                     // Scanning touches the tree view, so off the UI thread the call is marshalled
-                    // with a blocking Invoke. The task stays Active because the scan itself does
-                    // not report back here.
+                    // with a blocking Invoke. The task stays running until the scan's end
+                    // (scanner_ScanComplet) completes it.
                     if (this.InvokeRequired)
                     {
                         ScanForDetectorsDelegate dgScanForDetectors = new ScanForDetectorsDelegate(ScanPortForDetectors);
@@ -57,7 +56,7 @@ namespace MideTec
                     }
                     }
                     break;
-                case GUITaskType.SCAN_AND_OPEN_PORT_CUSTOM_RANGE:
+                case GUITaskType.SCAN_PORT_CUSTOMRANGE:
                     // TaskArg holds: [0] port, [1] first ID, [2] last ID, [3] auto-connect flag.
                     // Convert accepts boxed ints, strings or bools in these slots.
                     object[] args = (_currentTask.TaskArg as object[]);
@@ -80,7 +79,7 @@ namespace MideTec
                         ScanPortForDetectors(port1, ScanIDsFrom, ScanIDsTo, AutoConnect);
                     }
                     break;
-                case GUITaskType.REMOVE_PORT:
+                case GUITaskType.REMOVE_TREENODE:
                     {
                         System.Windows.Forms.TreeNode node = (_currentTask.TaskArg as System.Windows.Forms.TreeNode);
                         IxviRen.Detector detector = node.Tag as IxviRen.Detector;
@@ -97,10 +96,10 @@ namespace MideTec
                             detector.WriteParamSucceeded -= new Detector.WriteParamSucceededEventHandler(det_WriteParamSucceeded);
                         }
                         RemoveNode(node);
-                        _currentTask.State = GUITaskState.Done;
+                        _currentTask.State = GUITaskState.State_CompleteSuccess;
                     }
                     break;
-                case GUITaskType.READ_FILE:
+                case GUITaskType.READ_INIFILE_BY_PORT_AND_DETECTORID:
                     {
                         // TaskArg holds: [0] RS485 ID, [1] COMPort. On success the task stays
                         // Active while the INI read runs in the background, shown with the wait
@@ -120,16 +119,16 @@ namespace MideTec
                             {
                                 // ReadIniFile returned false, so no async read began and nothing
                                 // else will complete this task.
-                                _currentTask.State = GUITaskState.Done;
+                                _currentTask.State = GUITaskState.State_CompleteSuccess;
                             }
                         }
                         else
                         {
-                            _currentTask.State = GUITaskState.Done;
+                            _currentTask.State = GUITaskState.State_CompleteSuccess;
                         }
                     }
                     break;
-                case GUITaskType.SET_RAW_DETECTOR_PARAM:
+                case GUITaskType.SET_PARAMVALUE_BY_PORT_AND_DETECTORID:
                     {
                         // TaskArg holds: [0] detector ID, [1] COMPort, [2] parameter ID, [3]
                         // value. When no detector has that ID the task is left Active.
@@ -151,14 +150,14 @@ namespace MideTec
                         }
                     }
                     break;
-                case GUITaskType.GET_CAMERASETTINGSIN:
+                case GUITaskType.CAMERA_QUERY_SETTINGS:
                     {
                         Detector det = (_currentTask.TaskArg as Detector);
                         if ((det != null) && (det.Camera != null))
                         {
                             // Camera settings are read only after the parameter descriptors are
                             // loaded; otherwise the user is told and the task fails at once.
-                            if ((det.IniFile != null) && (det.IniFile.IniFileStatus == IniFile.Status.InititalizedAndFilled))
+                            if ((det.IniFile != null) && (det.IniFile.IniFileStatus == IniFile.Status.IsFull))
                             {
                                 det.ProcessDone += new Detector.ProcessDoneEventHandler(det_ProcessDone);
                                 det.Camera.QueryCameraSettings();
@@ -166,16 +165,16 @@ namespace MideTec
                             else
                             {
                                 System.Windows.Forms.MessageBox.Show(String.Format(Properties.Resources.String369, Environment.NewLine), Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
-                                _currentTask.State = GUITaskState.Failed;
+                                _currentTask.State = GUITaskState.State_CompleteFailed;
                             }
                         }
                         else
                         {
-                            _currentTask.State = GUITaskState.Failed;
+                            _currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
-                case GUITaskType.SEND_CAMERASETTINGSIN:
+                case GUITaskType.CAMERA_INITIALIZE:
                     {
                         Detector det = (_currentTask.TaskArg as Detector);
                         if ((det != null) && (det.Camera != null))
@@ -185,11 +184,11 @@ namespace MideTec
                         }
                         else
                         {
-                            _currentTask.State = GUITaskState.Failed;
+                            _currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
-                case GUITaskType.PARAMDESCR_UPLOAD_PROCEDURE:
+                case GUITaskType.UPLOAD_FIRMWARE:
                     {
                         Detector det = (_currentTask.TaskArg as Detector);
                         // newFirmwareFileName must be set on the detector before this task is
@@ -212,16 +211,16 @@ namespace MideTec
                             }
                             else
                             {
-                                _currentTask.State = GUITaskState.Failed;
+                                _currentTask.State = GUITaskState.State_CompleteFailed;
                             }
                         }
                         else
                         {
-                            _currentTask.State = GUITaskState.Failed;
+                            _currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
-                case GUITaskType.PORT_OPEN:
+                case GUITaskType.OPEN_PORT:
                     {
                         IxviRen.COMPort port = null;
                         // The 'as' cast returns null rather than throwing, so the null check below
@@ -232,20 +231,20 @@ namespace MideTec
                         }
                         catch
                         {
-                            _currentTask.State = GUITaskState.Failed;
+                            _currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                         if (port != null)
                         {
                             OpenCOMPortCB(port);
-                            _currentTask.State = GUITaskState.Done;
+                            _currentTask.State = GUITaskState.State_CompleteSuccess;
                         }
                         else
                         {
-                            _currentTask.State = GUITaskState.Failed;
+                            _currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
-                case GUITaskType.PORT_CLOSE:
+                case GUITaskType.CLOSE_PORT:
                     {
                         IxviRen.COMPort port = null;
                         try
@@ -256,7 +255,7 @@ namespace MideTec
                         {
                             if (_remotesiteBatchManager != null)
                                 _remotesiteBatchManager.AddFeedback(Environment.NewLine + port.ToString() + " not closed, unknown error occured.");
-                            _currentTask.State = GUITaskState.Failed;
+                            _currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                         // Pending tasks for this port are dropped first, then every per-port
                         // dialog permission is released, and only after that is the port closed,
@@ -277,22 +276,22 @@ namespace MideTec
                             port.Close();
                             if (_remotesiteBatchManager != null)
                                 _remotesiteBatchManager.AddFeedback(Environment.NewLine + port.ToString() + " closed.");
-                            _currentTask.State = GUITaskState.Done;
+                            _currentTask.State = GUITaskState.State_CompleteSuccess;
                         }
                         else
                         {
-                            _currentTask.State = GUITaskState.Failed;
+                            _currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
-                case GUITaskType.RESTORE_FORMPOSITIONS_FROM_LASTSESSION:
+                case GUITaskType.RESTORE_FORMS:
                     {
                         SessionInfo sessionInfo = _currentTask.TaskArg as SessionInfo;
                         if (sessionInfo != null)
                         {
                             foreach (FormTypePosNSize formTypePosNSize in sessionInfo.listOfForms)
                             {
-                                if (formTypePosNSize.FormType == FormTypePosNSize.FormTypeEnum.MainWindow)
+                                if (formTypePosNSize.FormType == FormTypePosNSize.FormTypeEnum.MainView)
                                 {
                                     SetFormProperty(this, FormProperty.Location, formTypePosNSize.FormPosition);
                                     SetFormProperty(this, FormProperty.Size, formTypePosNSize.FormSize);
@@ -318,7 +317,7 @@ namespace MideTec
 
                                 switch (formTypePosNSize.FormType)
                                 {
-                                    case FormTypePosNSize.FormTypeEnum.DetectorGraphView:
+                                    case FormTypePosNSize.FormTypeEnum.Graph:
                                         {
                                             SelectNode(FindDetector(port, (byte)formTypePosNSize.RS485ID));
                                             Form form;
@@ -345,8 +344,8 @@ namespace MideTec
                                             }
                                         }
                                         break;
-                                    case FormTypePosNSize.FormTypeEnum.PORTLogger:
-                                    case FormTypePosNSize.FormTypeEnum.PortLoggerBH:
+                                    case FormTypePosNSize.FormTypeEnum.Logger:
+                                    case FormTypePosNSize.FormTypeEnum.PassiveLogger:
                                         {
                                             int formsOpen = System.Windows.Forms.Application.OpenForms.Count;
 
@@ -360,7 +359,7 @@ namespace MideTec
                                             }
                                         }
                                         break;
-                                    case FormTypePosNSize.FormTypeEnum.UARTSnifferSysaza1P:
+                                    case FormTypePosNSize.FormTypeEnum.Sniffer:
                                         {
                                             int formsOpen = System.Windows.Forms.Application.OpenForms.Count;
 
@@ -374,12 +373,12 @@ namespace MideTec
                                             }
                                         }
                                         break;
-                                    case FormTypePosNSize.FormTypeEnum.DetectorVehicleProfile:
+                                    case FormTypePosNSize.FormTypeEnum.ProfileViewer:
                                         {
                                             // The vehicle profile view is only restored for expert
                                             // users and above, matching who may open it from the
                                             // menu.
-                                            if (UserLevelManager.userLevel >= UserLevel.level_expert)
+                                            if (UserLevelManager.userLevel >= UserLevel.Technician)
                                             {
                                                 int formsOpen = System.Windows.Forms.Application.OpenForms.Count;
 
@@ -412,10 +411,10 @@ namespace MideTec
                             }
                         }
 
-                        _currentTask.State = GUITaskState.Done;
+                        _currentTask.State = GUITaskState.State_CompleteSuccess;
                     }
                     break;
-                case GUITaskType.REMOTE_CONNECT:
+                case GUITaskType.OPEN_REMOTE_SITE:
                     {
                         bool goForIt = false;
                         String host = string.Empty;
@@ -425,7 +424,7 @@ namespace MideTec
                         try
                         {
                             // TaskArg holds [0] host, [1] port as a string, [2] data port name.
-                            // Any parse failure queues REMOTE_CONNECT_FAILED as the fail
+                            // Any parse failure queues OPEN_REMOTE_SITE_FAILED_REASON as the fail
                             // follow-up, so the batch still moves on.
                             object[] objArr = (_currentTask.TaskArg as object[]);
                             host = (objArr[0] as String);
@@ -437,9 +436,9 @@ namespace MideTec
                         catch (Exception ex)
                         {
                             GUITask task = new GUITask(_currentTask,
-                                cStandardGUIScanInterval, null, null, GUITaskType.REMOTE_CONNECT_FAILED, new object[] { host, ex });
+                                cStandardGUIScanInterval, null, null, GUITaskType.OPEN_REMOTE_SITE_FAILED_REASON, new object[] { host, ex });
                             _currentTask.NextTaskOnFail = task;
-                            _currentTask.State = GUITaskState.Failed;
+                            _currentTask.State = GUITaskState.State_CompleteFailed;
                         }
 
                         if (goForIt)
@@ -469,28 +468,28 @@ namespace MideTec
                                         guiTask_portToRemoteSite_LoginResult);
                                     ipPort.SendQueryChallange();
 
-                                    _currentTask.State = GUITaskState.Done;
+                                    _currentTask.State = GUITaskState.State_CompleteSuccess;
                                 }
                                 else
                                 {
                                     GUITask task = new GUITask(_currentTask,
-                                        cStandardGUIScanInterval, null, null, GUITaskType.REMOTE_CONNECT_FAILED,
+                                        cStandardGUIScanInterval, null, null, GUITaskType.OPEN_REMOTE_SITE_FAILED_REASON,
                                             new object[] { host, new Exception("connect failed - no further information") });
                                     _currentTask.NextTaskOnFail = task;
-                                    _currentTask.State = GUITaskState.Failed;
+                                    _currentTask.State = GUITaskState.State_CompleteFailed;
                                 }
                             }
                             catch (Exception ex)
                             {
                                 GUITask task = new GUITask(_currentTask,
-                                        cStandardGUIScanInterval, null, null, GUITaskType.REMOTE_CONNECT_FAILED, new object[] { host, ex });
+                                        cStandardGUIScanInterval, null, null, GUITaskType.OPEN_REMOTE_SITE_FAILED_REASON, new object[] { host, ex });
                                 _currentTask.NextTaskOnFail = task;
-                                _currentTask.State = GUITaskState.Failed;
+                                _currentTask.State = GUITaskState.State_CompleteFailed;
                             }
                         }
                     }
                     break;
-                case GUITaskType.REMOTE_CONNECT_FAILED:
+                case GUITaskType.OPEN_REMOTE_SITE_FAILED_REASON:
                     {
                         String host;
 
@@ -503,13 +502,13 @@ namespace MideTec
 
                         // After each failure the batch goes on to its next site, so one
                         // unreachable host does not stop the run.
-                        GUITask BatchConnectTask = new GUITask(null, cStandardGUIScanInterval, null, null, GUITaskType.REMOTE_BATCH_NEXT, null);
+                        GUITask BatchConnectTask = new GUITask(null, cStandardGUIScanInterval, null, null, GUITaskType.GOTO_NEXT_REMOTE_SITE, null);
                         AddTaskToTaskQueue(BatchConnectTask);
 
-                        _currentTask.State = GUITaskState.Done;
+                        _currentTask.State = GUITaskState.State_CompleteSuccess;
                     }
                     break;
-                case GUITaskType.REMOTE_DISCONNECT:
+                case GUITaskType.DISCONNECT_FROM_REMOTE_SITE:
                     {
                         String host = "<unable to resolve>";
                         try
@@ -533,24 +532,24 @@ namespace MideTec
 
                                 if(_remotesiteBatchManager!=null)
                                     _remotesiteBatchManager.AddFeedback(Environment.NewLine + "Disconnected from " + host);
-                                _currentTask.State = GUITaskState.Done;
+                                _currentTask.State = GUITaskState.State_CompleteSuccess;
                             }
                             else
                             {
                                 if (_remotesiteBatchManager != null)
                                     _remotesiteBatchManager.AddFeedback(Environment.NewLine + "Disconnecting from " + host + ": Error occured");
-                                _currentTask.State = GUITaskState.Failed;
+                                _currentTask.State = GUITaskState.State_CompleteFailed;
                             }
                         }
                         catch (Exception e)
                         {
                             if (_remotesiteBatchManager != null)
                                 _remotesiteBatchManager.AddFeedback(Environment.NewLine + "Disconnecting from " + host + ": Exception occured: " + e.Message);
-                            _currentTask.State = GUITaskState.Failed;
+                            _currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
-                case GUITaskType.REMOTE_BATCH_NEXT:
+                case GUITaskType.GOTO_NEXT_REMOTE_SITE:
                     {
                         if (_remotesiteBatchManager != null)
                         {
@@ -558,10 +557,10 @@ namespace MideTec
                             {
                                 // The next site's connect is delayed by 2500 ms rather than the
                                 // standard interval. Site must be an object array in the order
-                                // REMOTE_CONNECT reads.
-                                GUITask guiTask = new GUITask(null, 2500, null, null, GUITaskType.REMOTE_CONNECT, (object[])_remotesiteBatchManager.Site);
+                                // OPEN_REMOTE_SITE reads.
+                                GUITask guiTask = new GUITask(null, 2500, null, null, GUITaskType.OPEN_REMOTE_SITE, (object[])_remotesiteBatchManager.Site);
                                 AddTaskToTaskQueue(guiTask);
-                                _currentTask.State = GUITaskState.Done;
+                                _currentTask.State = GUITaskState.State_CompleteSuccess;
                                 break;
                             }
 
@@ -573,15 +572,15 @@ namespace MideTec
                             _remotesiteBatchManager.FeedbackAvailable -= new RemoteSiteBatchManager.FeedbackAvailableDelegate(
                                 _remotesiteBatchUploader_FeedbackAvailable);
 
-                            _currentTask.State = GUITaskState.Done;
+                            _currentTask.State = GUITaskState.State_CompleteSuccess;
                         }
                         else
                         {
-                            _currentTask.State = GUITaskState.Failed;
+                            _currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
-                case GUITaskType.REMOTE_UPLOAD_FW:
+                case GUITaskType.UPLOAD_FIRMWARE_BATCH:
                     {
                         // TaskArg holds [0] COMPort, [1] boxed int ID, [2] binary file path. The
                         // ID is unboxed with a direct cast, so it must be a real int and not a
@@ -614,11 +613,11 @@ namespace MideTec
                             _remotesiteBatchManager.AddFeedback(Properties.Resources.String466);
                             _remotesiteBatchManager.AddFeedback(Environment.NewLine + "ID " + id +
                                 ": that ID not found in the detector list!! ");
-                            _currentTask.State = GUITaskState.Failed;
+                            _currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
-                case GUITaskType.REMOTE_READ_VOLTAGE:
+                case GUITaskType.CHECK_SYSAZA1_VOLTAGE_BATCH:
                     {
                         object[] objArr = (_currentTask.TaskArg as object[]);
                         COMPort port = (objArr[0] as COMPort);
@@ -630,7 +629,7 @@ namespace MideTec
                         // loaded. IniFile is not null-checked, so a detector without one throws
                         // here.
                         if (detector != null && detector.BHFamily == 4
-                            && detector.IniFile.IniFileStatus == IniFile.Status.InititalizedAndFilled)
+                            && detector.IniFile.IniFileStatus == IniFile.Status.IsFull)
                         {
                             detector.ProcessDone += new Detector.ProcessDoneEventHandler(guiTask_det_ProcessDone);
                             // OnlineStatusChanged is also watched so that a detector going offline
@@ -649,11 +648,11 @@ namespace MideTec
                             _remotesiteBatchManager.AddFeedback(Properties.Resources.String466);
                             _remotesiteBatchManager.AddFeedback(Environment.NewLine + "But ID " + id +
                                 " is not a SYSAZA1-PIR, or has its Parameter Descriptors are not available! ");
-                            _currentTask.State = GUITaskState.Failed;
+                            _currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
-                case GUITaskType.SHOWDELAYMSGCB:
+                case GUITaskType.SHOW_DELAY_DIALOG:
                     {
                         object[] objArr = (_currentTask.TaskArg as object[]);
                         String str = (objArr[0] as String);
@@ -671,11 +670,11 @@ namespace MideTec
                         {
                             ShowDelayMsgCB(str, 1000);
                         }
-                        _currentTask.State = GUITaskState.Done;
+                        _currentTask.State = GUITaskState.State_CompleteSuccess;
 
                     }
                     break;
-                case GUITaskType.RELEASE_GUIDIALOGPERMISSION:
+                case GUITaskType.RELEASE_FUNCTION:
                     {
                         object[] objArr = _currentTask.TaskArg as object[];
                         COMPort port = objArr[0] as COMPort;
@@ -683,10 +682,10 @@ namespace MideTec
 
                         port.GUIDialogPermissionManager.Release(function);
 
-                        _currentTask.State = GUITaskState.Done;
+                        _currentTask.State = GUITaskState.State_CompleteSuccess;
                     }
                     break;
-                case GUITaskType.TDA1CONFIG_CM:
+                case GUITaskType.TDA1_CONFIGDLG:
                     {
                         object obj = _currentTask.TaskArg;
 
@@ -695,7 +694,7 @@ namespace MideTec
                         // whichever thread processes the queue.
                         treeView1.Invoke(dgPerformClick, new object[] { toolStripMenuItemTDA1Config });
 
-                        _currentTask.State = GUITaskState.Done;
+                        _currentTask.State = GUITaskState.State_CompleteSuccess;
                     }
                     break;
                 case GUITaskType.CLOUD_GETDATAPORTS:
@@ -709,13 +708,13 @@ namespace MideTec
                                 cloudDevice.getDataports();
                             }
 
-                            _currentTask.State = GUITaskState.Done;
+                            _currentTask.State = GUITaskState.State_CompleteSuccess;
                         }
                         catch (Exception ex2)
                         {
                             LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_GETDATAPORTS", "Exception occured: " + ex2.Message));
                             MessageBox.Show(Properties.Resources.String559 + ": " + ex2.Message, Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                            _currentTask.State = GUITaskState.Failed;
+                            _currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
@@ -730,14 +729,14 @@ namespace MideTec
                             {
                                 portal.getDevices();
 
-                                _currentTask.State = GUITaskState.Done;
+                                _currentTask.State = GUITaskState.State_CompleteSuccess;
                             }
                         }
                         catch (Exception ex2)
                         {
                             LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_GETDEVICES", "Exception occured: " + ex2.Message));
                             MessageBox.Show(Properties.Resources.String569 + ": " + ex2.Message, Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                            _currentTask.State = GUITaskState.Failed;
+                            _currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
@@ -752,13 +751,13 @@ namespace MideTec
                         {
                             cloudPOD.Rename(name);
 
-                            _currentTask.State = GUITaskState.Done;
+                            _currentTask.State = GUITaskState.State_CompleteSuccess;
                         }
                         catch (Exception ex2)
                         {
                             LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_RENAMEPOD1", "Exception occured: " + ex2.Message));
                             MessageBox.Show(Properties.Resources.String570 + ": " + ex2.Message, Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                            _currentTask.State = GUITaskState.Failed;
+                            _currentTask.State = GUITaskState.State_CompleteFailed;
                             break;
                         }
                     }
@@ -770,13 +769,13 @@ namespace MideTec
                         {
                             device.ReadMacListVariable();
 
-                            _currentTask.State = GUITaskState.Done;
+                            _currentTask.State = GUITaskState.State_CompleteSuccess;
                         }
                         catch (Exception ex2)
                         {
                             LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_READMACLIST", "Exception occured: " + ex2.Message));
                             MessageBox.Show(Properties.Resources.String571 + ": " + ex2.Message, Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                            _currentTask.State = GUITaskState.Failed;
+                            _currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
@@ -798,18 +797,18 @@ namespace MideTec
                         {
                             portal.AddNewDevice(SN, password, friendlyname, hardwareVersion, firmwareVersion, thingCode);
 
-                            _currentTask.State = GUITaskState.Done;
+                            _currentTask.State = GUITaskState.State_CompleteSuccess;
                             break;
                         }
                         catch (Exception ex2)
                         {
                             LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_ADDNEWDEVICETOPORTAL", "Exception occured: " + ex2.Message));
                             MessageBox.Show(Properties.Resources.String572 + ": "+ ex2.Message, Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                            _currentTask.State = GUITaskState.Failed;
+                            _currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                         break;
                     }
-                case GUITaskType.READCLOUD:
+                case GUITaskType.CLOUD_GET_GPS_LOCATION_OF_POD:
                     {
                         var tmpObj = _currentTask.TaskArg;
                         var arguments = tmpObj as object[];
@@ -836,11 +835,11 @@ namespace MideTec
                                 }
                             }
                             pod.LatLongRot = gpsData;
-                            _currentTask.State = GUITaskState.Done;
+                            _currentTask.State = GUITaskState.State_CompleteSuccess;
                         }
                         break;
                     }
-                case GUITaskType.UPDATE_DEVICE_STATUS:
+                case GUITaskType.CLOUD_UPDATEOCCUPANCYSTATUS:
                     {
                         CloudDevice device = _currentTask.TaskArg as CloudDevice;
 
@@ -858,23 +857,27 @@ namespace MideTec
                             if (device.activationStatus == CloudDevice.ActivationStatus.Activated)
                             {
                                 device.GetAndUpdateStatus();
-                                _currentTask.State = GUITaskState.Done;
+                                _currentTask.State = GUITaskState.State_CompleteSuccess;
                             }
                             else
                             {
                                 MessageBox.Show(Properties.Resources.String558, Properties.Resources.String100, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                _currentTask.State = GUITaskState.Failed;
+                                _currentTask.State = GUITaskState.State_CompleteFailed;
                             }
                         }
                         catch (Exception e)
                         {
                             MessageBox.Show(Properties.Resources.String573 + ": " + e.Message, Properties.Resources.String100, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                            _currentTask.State = GUITaskState.Failed;
+                            _currentTask.State = GUITaskState.State_CompleteFailed;
                         }
 
                         break;
                     }
-
+                // A queued type with no case here (a follow-up poll, a node selection) ends at
+                // once, so its chain and the queue move on.
+                default:
+                    _currentTask.State = GUITaskState.State_CompleteFailed;
+                    break;
             }
         }
     }

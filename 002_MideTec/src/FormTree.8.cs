@@ -5,16 +5,13 @@ using System.Windows.Forms;
 using HistoryView;
 using IxviRen;
 using LogView;
-using Histogram;
 using MideTec.Properties;
 using LorbeTec;
 using System.IO;
 using System.Resources;
 using System.Reflection;
 using GraphView;
-using ComApplication;
 using TelmeTro;
-using TelmeTro.Logging;
 using System.Drawing;
 
 namespace MideTec
@@ -49,10 +46,10 @@ namespace MideTec
                 // The detector's Tag is expected to hold the GUITask that is driving it. Setting
                 // its State moves the task queue on to NextTaskOnSuccess or NextTaskOnFail.
                 GUITask det_gui = (sender as Detector).Tag as GUITask;
-                if (result.Result == FirmwareUploadEvent.FirmwareUploadResult.FirmwareUploadOK)
-                    det_gui.State = GUITaskState.Done;
+                if (result.Result == FirmwareUploadEvent.FirmwareUploadResult.SUCCESS)
+                    det_gui.State = GUITaskState.State_CompleteSuccess;
                 else
-                    det_gui.State = GUITaskState.Failed;
+                    det_gui.State = GUITaskState.State_CompleteFailed;
             }
             else
                 throw new ELRIVANException("Fatal error: _remotesiteBatchUploader == null in 'guiTask_det_FirmwareUploadDone()' event handler");
@@ -93,10 +90,10 @@ namespace MideTec
 
                         switch (_remotesiteBatchManager.OurJob)
                         {
-                            case RemoteSiteBatchManager.JobType.jobUploadFW:
+                            case RemoteSiteBatchManager.JobType.firmwareUpload:
                                 tasks = BuildFirmwareUploadTaskList(_ixviRen.GetRemotePortByName(ppRemote, pN));
                                 break;
-                            case RemoteSiteBatchManager.JobType.jobCheckVoltage:
+                            case RemoteSiteBatchManager.JobType.sysaza1VoltageCheck:
                                 tasks = BuildCheckVoltageTaskList(_ixviRen.GetRemotePortByName(ppRemote, pN));
                                 break;
                         }
@@ -112,18 +109,18 @@ namespace MideTec
                         // tasks[0] is read with no check on the count. If CurrentSetOfDetectorIDs
                         // is empty, or OurJob matches neither case, the list is empty and this
                         // line throws ArgumentOutOfRangeException.
-                        GUITask t1 = new GUITask(null, 1000, null, tasks[0], GUITaskType.PortLogon2RemoteSite, _ixviRen.GetRemotePortByName(ppRemote, pN));
-                        GUITask t2 = new GUITask(null, 1000, null, null, GUITaskType.MessageBoxNoButtons, _ixviRen.GetRemotePortByName(ppRemote, pN));
+                        GUITask t1 = new GUITask(null, 1000, null, tasks[0], GUITaskType.OPEN_PORT, _ixviRen.GetRemotePortByName(ppRemote, pN));
+                        GUITask t2 = new GUITask(null, 1000, null, null, GUITaskType.CLOSE_PORT, _ixviRen.GetRemotePortByName(ppRemote, pN));
                         AddTaskToTaskQueue(t1);
                         AddTaskToTaskQueue(t2);
                     }
 
                 // The disconnect and rescan tasks are queued whether or not any port name matched,
                 // so the remote session is always closed and scanning resumes.
-                GUITask tDisconnect = new GUITask(null, 1000, null, null, GUITaskType.PortDisconnect2RemoteSite, ppRemote);
+                GUITask tDisconnect = new GUITask(null, 1000, null, null, GUITaskType.DISCONNECT_FROM_REMOTE_SITE, ppRemote);
                 AddTaskToTaskQueue(tDisconnect);
 
-                GUITask tRestartScanning = new GUITask(null, cStandardGUIScanInterval, null, null, GUITaskType.EnableScanning, null);
+                GUITask tRestartScanning = new GUITask(null, cStandardGUIScanInterval, null, null, GUITaskType.GOTO_NEXT_REMOTE_SITE, null);
                 AddTaskToTaskQueue(tRestartScanning);
             }
         }
@@ -139,10 +136,10 @@ namespace MideTec
 
             foreach (int id in _remotesiteBatchManager.CurrentSetOfDetectorIDs)
             {
-                GUITask t2a2 = new GUITask(null, 1000, null, null, GUITaskType.REMOTEFWUpload, new object[] { port, id, _remotesiteBatchManager.CurrentFirmwareFile });
+                GUITask t2a2 = new GUITask(null, 1000, null, null, GUITaskType.UPLOAD_FIRMWARE_BATCH, new object[] { port, id, _remotesiteBatchManager.CurrentFirmwareFile });
                 // Passes the ID twice along with the flag true. The load has to finish before the
                 // upload task can run.
-                GUITask t2a1 = new GUITask(null, 1000, null, t2a2, GUITaskType.LoadParamDescrAndTableFiles, new object[] { port, id, id, true });
+                GUITask t2a1 = new GUITask(null, 1000, null, t2a2, GUITaskType.SCAN_PORT_CUSTOMRANGE, new object[] { port, id, id, true });
                 tasks.Add(t2a1);
                 tasks.Add(t2a2);
             }
@@ -160,8 +157,8 @@ namespace MideTec
 
             foreach (int id in _remotesiteBatchManager.CurrentSetOfDetectorIDs)
             {
-                GUITask t2a2 = new GUITask(null, 1000, null, null, GUITaskType.CheckVoltageTask, new object[] { port, id });
-                GUITask t2a1 = new GUITask(null, 1000, null, t2a2, GUITaskType.LoadParamDescrAndTableFiles, new object[] { port, id, id, true });
+                GUITask t2a2 = new GUITask(null, 1000, null, null, GUITaskType.CHECK_SYSAZA1_VOLTAGE_BATCH, new object[] { port, id });
+                GUITask t2a1 = new GUITask(null, 1000, null, t2a2, GUITaskType.SCAN_PORT_CUSTOMRANGE, new object[] { port, id, id, true });
                 tasks.Add(t2a1);
                 tasks.Add(t2a2);
             }
@@ -180,7 +177,7 @@ namespace MideTec
             // Only a disconnect is handled here. All three remote-site handlers are removed so
             // that a later connection to the same IPPort starts fresh, and then scanning is
             // re-enabled.
-            if (e.Change == ConnectionUpdateEvent.ChangeEnum.Disconnected)
+            if (e.Change == ConnectionUpdateEvent.ChangeEnum.connectionLost)
             {
                 ppRemote.RemotePortNamesReceived -= new IPPort.RemotePortNamesReceivedDelegate(guiTask_portToRemoteSite_COMPortNamesReceived);
                 ppRemote.ConnectionUpdate -= new IPPort.ConnectionUpdateDelegate(guiTask_portToRemoteSite_ConnectionUpdate);
@@ -189,7 +186,7 @@ namespace MideTec
                 if (_remotesiteBatchManager != null)
                     _remotesiteBatchManager.AddFeedback(Environment.NewLine + Properties.Resources.String462);
 
-                GUITask tDisconnect = new GUITask(null, cStandardGUIScanInterval, null, null, GUITaskType.EnableScanning, null);
+                GUITask tDisconnect = new GUITask(null, cStandardGUIScanInterval, null, null, GUITaskType.GOTO_NEXT_REMOTE_SITE, null);
                 AddTaskToTaskQueue(tDisconnect);
             }
         }
@@ -209,7 +206,7 @@ namespace MideTec
                 if (_remotesiteBatchManager != null)
                     _remotesiteBatchManager.AddFeedback(Environment.NewLine + Properties.Resources.String463);
 
-                GUITask tDisconnect = new GUITask(null, cStandardGUIScanInterval, null, null, GUITaskType.EnableScanning, null);
+                GUITask tDisconnect = new GUITask(null, cStandardGUIScanInterval, null, null, GUITaskType.GOTO_NEXT_REMOTE_SITE, null);
                 AddTaskToTaskQueue(tDisconnect);
             }
             else
@@ -223,7 +220,7 @@ namespace MideTec
 
             // Only acts while a voltage-check task is current. Completions from other tasks leave
             // the subscriptions in place.
-            if (_currentTask != null && _currentTask.TaskType == GUITaskType.CheckVoltageTask)
+            if (_currentTask != null && _currentTask.TaskType == GUITaskType.CHECK_SYSAZA1_VOLTAGE_BATCH)
             {
                 det.ProcessDone -= new Detector.ProcessDoneEventHandler(guiTask_det_ProcessDone);
                 det.OnlineStatusChanged -= new Detector.OnlineStatusChangedEventHandler(guiTask_det_OnlineStatusChanged);
@@ -246,7 +243,7 @@ namespace MideTec
                 if (_remotesiteBatchManager != null)
                     _remotesiteBatchManager.AddFeedback("; " + result);
 
-                _currentTask.State = GUITaskState.Done;
+                _currentTask.State = GUITaskState.State_CompleteSuccess;
             }
         }
 
@@ -254,7 +251,7 @@ namespace MideTec
         {
             Detector det = sender as Detector;
 
-            if (newStatus == DetectorOnlineStatus.Lost)
+            if (newStatus == DetectorOnlineStatus.Offline)
             {
                 det.ProcessDone -= new Detector.ProcessDoneEventHandler(guiTask_det_ProcessDone);
                 det.OnlineStatusChanged -= new Detector.OnlineStatusChangedEventHandler(guiTask_det_OnlineStatusChanged);
@@ -265,7 +262,7 @@ namespace MideTec
 
             // Runs on every status change, not only on Lost, and it dereferences _currentTask with
             // no null check.
-            _currentTask.State = GUITaskState.Failed;
+            _currentTask.State = GUITaskState.State_CompleteFailed;
         }
 
         private void toolStripMenuItemDetectorReloadParameterDescriptor_Click(object sender, EventArgs e)
@@ -275,7 +272,7 @@ namespace MideTec
 
             if (det.Port.GUIDialogPermissionManager.checkAndUse(GUIFunctionManager.Functions.LoadDetParDescFile, out lockStatus))
             {
-                GUITask t1 = new GUITask(null, 50, null, null, GUITaskType.ReloadParameterDescriptorFile, new object[] { det.IDOfDetector, det.Port });
+                GUITask t1 = new GUITask(null, 50, null, null, GUITaskType.READ_INIFILE_BY_PORT_AND_DETECTORID, new object[] { det.IDOfDetector, det.Port });
                 AddTaskToTaskQueue(t1);
                 IniFileManager im = det.Port.IniFileManager;
                 // The cached ini file for this firmware and family is removed right after the
@@ -293,16 +290,15 @@ namespace MideTec
         private void ManageParamDescriptorLoadProcessCompletion(Detector det, bool success)
         {
             det.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.LoadDetParDescFile);
-            if (_PORTState.StateByPort(det.Port) == PortState.States.PD_CR)
+            if (_PORTState.StateByPort(det.Port) == PortState.States.IniFile_Reload)
             {
                 _PORTState.ClearState(det.Port);
                 this.ChangeIDCB(det);
             }
             if (_currentTask != null &&
-                (_currentTask.TaskType == GUITaskType.ReloadParameterDescriptorFile ||
-                 _currentTask.TaskType == GUITaskType.LoadParameterDescriptorFile))
+                _currentTask.TaskType == GUITaskType.READ_INIFILE_BY_PORT_AND_DETECTORID)
             {
-                _currentTask.State = success ? GUITaskState.Done : GUITaskState.Failed;
+                _currentTask.State = success ? GUITaskState.State_CompleteSuccess : GUITaskState.State_CompleteFailed;
             }
         }
 
@@ -311,7 +307,7 @@ namespace MideTec
             Detector det = sender as Detector;
             RemoveProgressBar();
             SetCursor(Cursors.Default);
-            if (task == TaskType.LoadDetParDescr)
+            if (task == TaskType.TASK_READINIFILE)
                 this.ManageParamDescriptorLoadProcessCompletion(det, true);
         }
 
@@ -327,7 +323,7 @@ namespace MideTec
                     det.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.EditDetectorID);
                 }
                 else if (det.Port.IniFileManager.IniFileStatus(det.FWPDID, det.BHFamily) !=
-                    IniFile.Status.ParsedOK)
+                    IniFile.Status.IsFull)
                 {
                     // A second lock is taken for the descriptor load while EditDetectorID is still
                     // held. Every failure path below releases whatever locks it holds.
@@ -335,7 +331,7 @@ namespace MideTec
                     {
                         // Marks the port so that the descriptor-load completion knows to resume
                         // the change-ID dialog.
-                        _PORTState.SetState(det.Port, PortState.States.PD_CR);
+                        _PORTState.SetState(det.Port, PortState.States.IniFile_Reload);
                         if (!det.Port.IniFileManager.ReadIniFile(det))
                         {
                             MessageBox.Show(string.Format(Properties.Resources.String25, det.Port), Properties.Resources.String36);
@@ -392,7 +388,7 @@ namespace MideTec
                 // task is queued on the open port.
                 if (det.OnlineStatus == DetectorOnlineStatus.Offline)
                 {
-                    det.OnlineStatus = DetectorOnlineStatus.BringOnline;
+                    det.OnlineStatus = DetectorOnlineStatus.Online;
                 }
                 else if (port != null && port.IsOpen)
                 {
@@ -403,7 +399,7 @@ namespace MideTec
                         det.OnlineStatus = DetectorOnlineStatus.Offline;
                         det.ResetTimoutStats();
 
-                        port.QueueTask(TaskType.SetDetectorOnline, det, dsAppSettings.UseTLSScanRequest.ToString());
+                        port.QueueTask(TaskType.TASK_QUERYTLS, det, dsAppSettings.UseTLSScanRequest.ToString());
                         // The lock is released as soon as the task is queued, not when it
                         // completes.
                         port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.SetDetectorOnline);
@@ -504,7 +500,7 @@ namespace MideTec
                             filter = Resources.String416;
                         }
                     }
-                    else if (UserLevelManager.userLevel == (int)UserLevelManager.UserLevelType.Admin)
+                    else if (UserLevelManager.userLevel == UserLevel.Engineer)
                         filter = Resources.String416;
                     else
                     {

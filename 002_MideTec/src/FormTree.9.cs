@@ -92,10 +92,6 @@ namespace MideTec
         /// </summary>
         public delegate void COMPortPreRemoveDelegate(object sender, COMPort port);
         public delegate void DetectorPreDeleteDelegate(object sender, Detector det);
-        /// <summary>
-        /// Raised with the new culture so subscribed forms can reload their text.
-        /// </summary>
-        public delegate void LanguageChangedDelegate(object sender, CultureInfo newCulture);
         public delegate void UpdateTreeViewPODIconDelegate(object sender, PODStatusByte status);
         public delegate void UpdateTreeViewSYSAZAIconDelegate(object sender, CloudTrafficData trafficData, SYSAZAStatusByte status);
         #endregion

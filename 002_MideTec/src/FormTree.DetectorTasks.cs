@@ -11,13 +11,9 @@ namespace MideTec
 
 	using MideTec.Properties;
 	using IxviRen;
-	using DeviceList;
 	using LorbeTec;
-	using FridayBox_DetSoft;
-	using ParkingCountingSystem_DetSoft;
 	using PD_X_DetSoft;
 	using TelmeTro;
-	using Utilities;
 
 	public partial class FormTree : System.Windows.Forms.Form, IMessageFromChildForm
 	{
@@ -359,7 +355,7 @@ namespace MideTec
                 if ((det != null) && (sender == det))
                 {
                     det.ProcessDone -= new Detector.ProcessDoneEventHandler(det_ProcessDone);
-                    _currentTask.State = GUITaskState.Success;
+                    _currentTask.State = GUITaskState.State_CompleteSuccess;
                 }
             }
         }
@@ -383,7 +379,7 @@ namespace MideTec
 					// Remove this detector from the tree and resort the tree.
 
 					// Check if SetID failed.
-					if (_PORTState.StateByPort(det.Port) == PortState.States.WritingOccupied)
+					if (_PORTState.StateByPort(det.Port) == PortState.States.Detector_AwaitingNewID)
 					{
 						// This clears the WritingOccupied state set by ChangeIDCB and drops the
 						// handlers it added, so the next ID change starts clean.
@@ -458,18 +454,18 @@ namespace MideTec
 
 			switch (result.Result)
 			{
-				case FirmwareUploadEvent.FirmwareUploadResult.BootLoaderFlashFailed:
+				case FirmwareUploadEvent.FirmwareUploadResult.FAILED:
 					MessageBox.Show(Resources.String15, Resources.String11, MessageBoxButtons.OK);
-					if (_currentTask != null && _currentTask.TaskType == GUITaskType.FirmwareUpload)
+					if (_currentTask != null && _currentTask.TaskType == GUITaskType.UPLOAD_FIRMWARE)
 					{
-						_currentTask.State = GUITaskState.Failed;
+						_currentTask.State = GUITaskState.State_CompleteFailed;
 					}
 					break;
-				case FirmwareUploadEvent.FirmwareUploadResult.Cancel:
+				case FirmwareUploadEvent.FirmwareUploadResult.CANCELLED:
 					MessageBox.Show(result.Reason, Resources.String11 + " " + Resources.String100);
-					if (_currentTask != null && _currentTask.TaskType == GUITaskType.FirmwareUpload)
+					if (_currentTask != null && _currentTask.TaskType == GUITaskType.UPLOAD_FIRMWARE)
 					{
-						_currentTask.State = GUITaskState.Failed;
+						_currentTask.State = GUITaskState.State_CompleteFailed;
 					}
 					RefreshNode(port, det);
 					if (det.Camera!=null)
@@ -478,16 +474,16 @@ namespace MideTec
 					}
 					det.RemoveError();
 					break;
-				case FirmwareUploadEvent.FirmwareUploadResult.Success:
+				case FirmwareUploadEvent.FirmwareUploadResult.SUCCESS:
 					MessageBox.Show(Resources.String16, Resources.String11, MessageBoxButtons.OK);
-					if (_currentTask != null && _currentTask.TaskType == GUITaskType.FirmwareUpload)
+					if (_currentTask != null && _currentTask.TaskType == GUITaskType.UPLOAD_FIRMWARE)
 					{
-						_currentTask.State = GUITaskState.Success;
+						_currentTask.State = GUITaskState.State_CompleteSuccess;
 					}
 					// This follow-up polls the Version ID of the new firmware once the port has
 					// been detected again.
 					GUITask gtask2 = new GUITask(null, (int) GUITaskPriorities.COM_poll_current_dev_afterFWUpload, null, null,
-						GUITaskType.COM_poll_dev, new Object[] {det.IDOfDetector, det.Port, Protocol.UniqueIDs.Version, 1});
+						GUITaskType.READ_PARAMVALUE_BY_UNIQUEID, new Object[] {det.IDOfDetector, det.Port, Protocol.UniqueIDs.cIDApplicationByte, 1});
 
 					GUITask gtask;
 
@@ -496,18 +492,18 @@ namespace MideTec
 					{
                         // Clear current detectors, because they have the same IDs.
                         GUITask gtask3 = new GUITask(null, (int)GUITaskPriorities.COM_poll_dev_afterFWUpload, null, gtask2,
-                            GUITaskType.COM_auto_clear_port_internal, new Object[] { det.IDOfDetector, det.Port });
+                            GUITaskType.READ_INIFILE_BY_PORT_AND_DETECTORID, new Object[] { det.IDOfDetector, det.Port });
 
 						// Each task takes its successor as the fourth argument, so the chain is
 						// built from last to first: auto-detect, then clear where applicable, then
 						// poll.
 						gtask = new GUITask(null, (int) GUITaskPriorities.COM_auto_detect_after_FirmwareUpdateOK, null, gtask3,
-							GUITaskType.COM_auto_detect_port, port);
+							GUITaskType.SCAN_PORT, port);
 					}
 					else
 					{
 						gtask = new GUITask(null, (int) GUITaskPriorities.COM_auto_detect_after_FirmwareUpdateOK, null, gtask2,
-							GUITaskType.COM_auto_detect_port, port);
+							GUITaskType.SCAN_PORT, port);
 					}
 					AddTaskToTaskQueue(gtask);
 
@@ -517,11 +513,11 @@ namespace MideTec
 					// back under its new firmware.
 					RemoveNode(_uploadFirmwareNode);
 					break;
-				case FirmwareUploadEvent.FirmwareUploadResult.ChecksumFailed:
+				case FirmwareUploadEvent.FirmwareUploadResult.TIMEOUT:
 					MessageBox.Show(Resources.String206, Resources.String8, MessageBoxButtons.OK);
-					if (_currentTask != null && _currentTask.TaskType == GUITaskType.FirmwareUpload)
+					if (_currentTask != null && _currentTask.TaskType == GUITaskType.UPLOAD_FIRMWARE)
 					{
-						_currentTask.State = GUITaskState.Failed;
+						_currentTask.State = GUITaskState.State_CompleteFailed;
 					}
 					if (det.Camera!=null)
 					{
@@ -530,9 +526,9 @@ namespace MideTec
 					RefreshNode(port, det);
 					break;
 				default:
-					if (_currentTask != null && _currentTask.TaskType == GUITaskType.FirmwareUpload)
+					if (_currentTask != null && _currentTask.TaskType == GUITaskType.UPLOAD_FIRMWARE)
 					{
-						_currentTask.State = GUITaskState.Failed;
+						_currentTask.State = GUITaskState.State_CompleteFailed;
 					}
 					break;
 			}
@@ -569,7 +565,7 @@ namespace MideTec
 			Detector det = sender as Detector;
 			// Only a write started by ChangeIDCB, which set WritingOccupied, shows the failure
 			// message and is cleaned up.
-			if (_PORTState.StateByPort(det.Port) == PortState.States.WritingOccupied)
+			if (_PORTState.StateByPort(det.Port) == PortState.States.Detector_AwaitingNewID)
 			{
 				_PORTState.ClearState(det.Port);
 				det.ParamValueUpdate -= new Detector.ParamValueUpdateHandler(det_ParamValueUpdate);
@@ -585,9 +581,9 @@ namespace MideTec
 
 			// As written this holds only during BackupConfiguration while the detector answers.
 			// The UploadFirmware test adds nothing.
-			if (port.CurrentTask != TaskType.UploadFirmware
-				&& port.CurrentTask == TaskType.BackupConfiguration
-				&& newStatus != DetectorOnlineStatus.NotAnswering)
+			if (port.CurrentTask != TaskType.TASK_UPLOADFIRMWARE
+				&& port.CurrentTask == TaskType.TASK_GETPAGE
+				&& newStatus != DetectorOnlineStatus.Offline)
 			{
 				if (MessageBox.Show(
 					string.Format(Resources.String353,det.ToString(),port.ToString(),Environment.NewLine ),
@@ -679,7 +675,7 @@ namespace MideTec
 						// The state is set and the handlers attached before the async write. They
 						// are removed again by det_ParamValueUpdate or det_WriteParamFailed when
 						// the write answers.
-						_PORTState.SetState(det.Port, PortState.States.WritingOccupied);
+						_PORTState.SetState(det.Port, PortState.States.Detector_AwaitingNewID);
 						det.ParamValueUpdate += new Detector.ParamValueUpdateHandler(det_ParamValueUpdate);
 						det.WriteParamFailed += new Detector.WriteParamFailedEventHandler(det_WriteParamFailed);
 						det.SetRawParamAsync(19, newID);	// Address: 19.
@@ -889,7 +885,7 @@ namespace MideTec
 				{
 					// The permission is released before returning, so the camera dialog can be
 					// requested again once the ini file is loaded.
-					if (det.IniFile.IniFileStatus != IniFile.Status.Loaded)
+					if (det.IniFile.IniFileStatus != IniFile.Status.IsFull)
 					{
 						System.Windows.Forms.MessageBox.Show(string.Format(Resources.String224, Environment.NewLine), Resources.String100);
 						port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.CameraDialog);

@@ -12,7 +12,6 @@ using LorbeTec;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using MideTec.TimeSampling;
 using MideTec;
 using TelmeTro;
 using LogView;
@@ -29,17 +28,17 @@ namespace MideTec
     {
         #region command line argument handling
 
-        private DetSoftLib _ixviRen;
+        private SelbeFenLib _ixviRen;
 
         private PortState _PORTState;
-        private GUITask _currentTask = GUITask.taskNone;
+        private GUITask _currentTask = null;
         /// <summary>
         /// Pending GUI tasks wait in this queue; _currentTask holds the task being processed now,
-        /// and taskNone means nothing is running.
+        /// and null means nothing is running.
         /// </summary>
         private List<GUITask> _taskQueue = new List<GUITask>();
         private IPEntry _connectToRemoteSite = null;
-        private UsernamePasswordDlg _getCloudCredentialsDlg = null;
+        private frmUsernamePassword _getCloudCredentialsDlg = null;
         /// <summary>
         /// One cloud session is kept per username, so logging in again with the same name can reuse
         /// the existing entry instead of adding a second one.
@@ -85,11 +84,10 @@ namespace MideTec
 
         private DETSoftFunction _mainViewState;
 
-        private DetSoftTimer _timer;
+        private SelbeFenTimer _timer;
         private Mutex _mutex;
 
-        private DetSoftTimer _guiTimer;
-        private delegate void UpdateCursorDelegate(Cursor cursor);
+        private SelbeFenTimer _guiTimer;
         /// <summary>
         /// Cursor changes from other threads have to be marshalled to the UI thread through Invoke;
         /// this delegate is the target for that call.
@@ -105,7 +103,7 @@ namespace MideTec
         private TreeNode _uploadFirmwareNode = null;                // when in 'uploading firmware' mode, this is the node for the 'upolad' - dialog
 
         private GUIFunctionManager _globalFunctionManager;
-        private EventLog _eventLog;
+        private IxviRen.EventLog _eventLog;
 
         private FirmwareFileInformation _ffi;
 
@@ -282,13 +280,12 @@ namespace MideTec
 
         #region Culture Keys
 
-        public EventLog EventLogger { get { return _eventLog; } }
+        public IxviRen.EventLog EventLogger { get { return _eventLog; } }
 
         private string _mainThreadCulture;
         private string _assemblyCompany;
         public string AssemblyCompany { get { return _assemblyCompany; } }
 
-        public event LanguageChangedDelegate LanguageHasChanged;
         public event DetectorPreDeleteDelegate DetectorPreDelete;
         public event COMPortPreRemoveDelegate COMPortPreRemove;
 
@@ -394,6 +391,965 @@ namespace MideTec
             {
                 LanguageHasChanged(this, cultureFromSettings);
             }
+        }
+
+        #endregion
+
+        #region construction and start
+
+        /// <summary>
+        /// Builds the main window on the detector library, its settings and the user level, wires
+        /// the events the pieces expect and lists the serial ports. commandlinearg is a
+        /// remote-site batch CSV or a saved session, read in treeView1_Load.
+        /// </summary>
+        public FormTree(SelbeFenLib ixviRen, MideTecSettings appSettings, LogView.Properties.LogViewSettings lvSettings, string commandlinearg)
+        {
+            _ixviRen = ixviRen;
+            _dsAppSettings = appSettings;
+            _lvSettings = lvSettings;
+            _commandlinearg = commandlinearg;
+            _userLevelManager = _ixviRen.GetUserLevelManager();
+            _PORTState = new PortState();
+            _mutex = new Mutex();
+            _globalFunctionManager = new GUIFunctionManager();
+            _eventLog = new IxviRen.EventLog();
+            _aniManager = new AniManager();
+            _mainViewState = DETSoftFunction.NormalState;
+            UpdateCursor4Invoke = new UpdateCursorDelegate(UpdateCursorCB);
+            var company = (System.Reflection.AssemblyCompanyAttribute)Attribute.GetCustomAttribute(typeof(FormTree).Assembly, typeof(System.Reflection.AssemblyCompanyAttribute));
+            _assemblyCompany = company != null ? company.Company : string.Empty;
+
+            InitializeComponent();
+            Tag = new FormTypePosNSize(FormTypePosNSize.FormTypeEnum.MainView, _dsAppSettings.TreeWindowSize, _dsAppSettings.TreeWindowLocation);
+            Size = WindowPosAndSize.GetSize(this, this, _dsAppSettings.TreeWindowSize);
+            if (_dsAppSettings.TreeWindowLocation.X > 0 || _dsAppSettings.TreeWindowLocation.Y > 0)
+            {
+                StartPosition = FormStartPosition.Manual;
+                Location = Utils.GetValidLocation(this, _dsAppSettings.TreeWindowLocation, 100);
+            }
+
+            LanguageHasChanged += FormTree_LanguageHasChanged;
+            LocationChanged += LocationPositionChangedHandler;
+            SizeChanged += LocationPositionChangedHandler;
+            Resize += FormTree_Resize;
+            treeView1.KeyDown += treeView1_KeyDown;
+            _userLevelManager.UserLevelChanged += _userLevelManager_UserLevelChanged;
+
+            ApplyLanguageFromSettings();
+            Localize();
+            treeView1.ImageList = LoadTreeImageList(_dsAppSettings.TreeViewIconSize);
+            SetDefaultBaudRateOnLocalPorts(_dsAppSettings.DefaultBaudRate);
+            ScanForComPorts();
+
+            _detSoftUpdateChecker = UpdateChecker.CreateUpdateChecker(_dsAppSettings.UpdateCheckURL);
+            _detSoftUpdateChecker.UpdateAvailable += _detSoftUpdateChecker_UpdateAvailable;
+            _detSoftUpdateChecker.UpdateFeedback += _detSoftUpdateChecker_UpdateFeedback;
+            _detSoftUpdateChecker.NewDETSoftDownloadComplete += _detSoftUpdateChecker_NewDETSoftDownloadComplete;
+
+        }
+
+        /// <summary>
+        /// Starts the GUI task pump and the tree animation, reopens the ports open at the last
+        /// exit, then takes the command-line argument: a CSV
+        /// file starts the remote-site batch, any other file is a saved session.
+        /// </summary>
+        private void treeView1_Load(object sender, EventArgs e)
+        {
+            // Both timers Invoke on the window, so they start once its handle exists.
+            _timer = new SelbeFenTimer(timerCB, cStandardGUIScanInterval);
+            _guiTimer = new SelbeFenTimer(treeViewAnimUpdate, 125);
+            string[] openPorts = _dsAppSettings.OpenPorts;
+            if (openPorts != null)
+                foreach (string name in openPorts)
+                {
+                    COMPort p = _ixviRen.GetPortByName(name);
+                    if (p != null && !p.IsOpen)
+                        OpenCOMPort(p);
+                }
+
+            _detSoftUpdateChecker.CheckForUpdate(true);
+            if (string.IsNullOrEmpty(_commandlinearg))
+                return;
+            if (System.IO.Path.GetExtension(_commandlinearg).ToLowerInvariant() == ".csv")
+            {
+                _remotesiteBatchManager = RemoteSiteBatchManager.CreateInstance(_commandlinearg);
+                if (_remotesiteBatchManager == null)
+                    return;
+                _remotesiteBatchManager.FeedbackAvailable += new RemoteSiteBatchManager.FeedbackAvailableDelegate(_remotesiteBatchUploader_FeedbackAvailable);
+                _remotesiteBatchManager.OpenAndParseCSVFile();
+                frmLogWindow.OpenLogWindow();
+                if (_remotesiteBatchManager.NumberOfEntries > 0)
+                    AddTaskToTaskQueue(new GUITask(null, cStandardGUIScanInterval, null, null, GUITaskType.OPEN_REMOTE_SITE, (object[])_remotesiteBatchManager.Site));
+            }
+            else
+                RestoreSession(_commandlinearg);
+        }
+
+        private void _remotesiteBatchUploader_FeedbackAvailable(object sender, string message)
+        {
+            LogSystem.AddToLog(new LogEntry(Severity.INFO_L1, "RemoteSiteBatch", message));
+        }
+
+        /// <summary>A newer version was found: the user decides whether it is downloaded.</summary>
+        private bool _detSoftUpdateChecker_UpdateAvailable(object sender, UpdateChecker.UpdateCheckResult result)
+        {
+            return (DialogResult)Invoke(new ShowMessageBoxDelegate(MessageBox.Show), result.ToString(), Properties.Resources.String473, MessageBoxButtons.YesNo) == DialogResult.Yes;
+        }
+
+        private void _detSoftUpdateChecker_UpdateFeedback(object sender, UpdateChecker.UpdateCheckResult result)
+        {
+            BeginInvoke(new ShowMessageBoxDelegate(MessageBox.Show), result.ToString(), Properties.Resources.String473, MessageBoxButtons.OK);
+        }
+
+        private void _detSoftUpdateChecker_NewDETSoftDownloadComplete(object sender, string installerFilenameFullPath)
+        {
+            var appsettings = (MideTecSettings)MideTecSettings.Synchronized(_dsAppSettings);
+            appsettings.PathToNewDETSoftInstaller = installerFilenameFullPath;
+            appsettings.Save();
+        }
+
+        private void toolStripMenuItemHelpCheckForUpdates_Click(object sender, EventArgs e)
+        {
+            _detSoftUpdateChecker.CheckForUpdate(false);
+        }
+
+        /// <summary>
+        /// Reads a session saved by File > Save and queues its ports' opening, their detectors'
+        /// scans and the windows' places.
+        /// </summary>
+        private void RestoreSession(string filename)
+        {
+            SessionInfo info;
+            using (var fs = new System.IO.FileStream(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                info = (SessionInfo)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(fs);
+            foreach (COMPort p in _ixviRen)
+            {
+                if (!info.listOfOpenPorts.Contains(p.Path))
+                    continue;
+                if (!p.IsOpen)
+                    OpenCOMPort(p);
+                foreach (DetectorSessionInfo d in info.listOfDetectorsbyPort[p.Path])
+                    AddTaskToTaskQueue(new GUITask(null, 200, null, null, GUITaskType.SCAN_PORT_CUSTOMRANGE, new object[] { p, d.RS485ID, d.RS485ID, true }));
+            }
+            AddTaskToTaskQueue(new GUITask(null, 1000, null, null, GUITaskType.RESTORE_FORMS, info));
+        }
+
+        private void toolStripMenuItemFileOpen_Click(object sender, EventArgs e)
+        {
+            using (var dlg = new OpenFileDialog())
+            {
+                dlg.Filter = Resources.String406;
+                if (dlg.ShowDialog() == DialogResult.OK)
+                    RestoreSession(dlg.FileName);
+            }
+        }
+
+        #endregion
+
+        #region ports and scanning
+
+        /// <summary>Scans the port's own range (COMPort.ScanFrom … ScanTo) with a progress bar.</summary>
+        private void ScanPortForDetectors(COMPort p)
+        {
+            ScanPortForDetectors(p, p.ScanFrom, p.ScanTo, false);
+        }
+
+        /// <summary>
+        /// Probes the addresses firstID … lastID with RENVINEX pings (a TLS ping scan gets no
+        /// answer from a detector that is not yet polled). Found detectors join the port's list
+        /// and the tree; quietMode shows no progress bar. The scan ends the current scan task.
+        /// </summary>
+        private void ScanPortForDetectors(COMPort p, int firstID, int lastID, bool quietMode)
+        {
+            Scanner scanner = new Scanner(p, firstID, lastID);
+            scanner.ScanMode = Scanner.ScanModeEnum.RENVINEX;
+            scanner.DetectorFound += scanner_DetectorFound;
+            scanner.AddressConflict += scanner_DetectorFound;
+            scanner.UnknownFound += scanner_DetectorFound;
+            scanner.ScanComplet += scanner_ScanComplet;
+            scanner.ScanAbort += scanner_ScanComplet;
+            if (!quietMode)
+            {
+                scanner.ScanProgressUpdate += ProgressUpdateEventHandler;
+                SetupProgressBarCB(Properties.Resources.String63, true, System.Drawing.Color.Gray, true);
+                toolStripCancelButton.Tag = scanner;
+            }
+            SetCursor(Cursors.WaitCursor);
+            scanner.BeginScan();
+        }
+
+        private void scanner_DetectorFound(object sender, Detector det)
+        {
+            COMPort p = det.Port;
+            if (p.detectorList.GetDetectorWithID(det.IDOfDetector) == null)
+                AddDetector(det);
+            else
+                det = p.detectorList.GetDetectorWithID(det.IDOfDetector);
+            TreeNode[] owner = FindCOMPortInTree(p);
+            if (owner != null)
+                AddDetectorToCOMPortNode(owner, det, det.ToString());
+        }
+
+        private void scanner_ScanComplet(object sender)
+        {
+            Scanner scanner = sender as Scanner;
+            scanner.DetectorFound -= scanner_DetectorFound;
+            scanner.AddressConflict -= scanner_DetectorFound;
+            scanner.UnknownFound -= scanner_DetectorFound;
+            scanner.ScanComplet -= scanner_ScanComplet;
+            scanner.ScanAbort -= scanner_ScanComplet;
+            scanner.ScanProgressUpdate -= ProgressUpdateEventHandler;
+            COMPort p = scanner.port;
+            p.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.Refresh_button);
+            _PORTState.ClearState(p);
+            if (toolStripCancelButton.Tag == scanner)
+                toolStripCancelButton.Tag = null;
+            RemoveProgressBar();
+            SetCursor(Cursors.Default);
+            GUITask t = _currentTask;
+            if (t != null && (t.TaskType == GUITaskType.SCAN_PORT || t.TaskType == GUITaskType.SCAN_PORT_CUSTOMRANGE))
+                t.State = GUITaskState.State_CompleteSuccess;
+        }
+
+        /// <summary>Finds the node of detector id under its port's node, or null.</summary>
+        private TreeNode FindDetector(COMPort port, byte id)
+        {
+            TreeNode[] owner = FindCOMPortInTree(port);
+            if (owner == null)
+                return null;
+            TreeNode[] nodes = owner[0].Nodes.Find(id.ToString(), false);
+            return nodes.Length > 0 ? nodes[0] : null;
+        }
+
+        private void RemoveNode(TreeNode tn)
+        {
+            if (tn == null)
+                return;
+            if (treeView1.InvokeRequired)
+                treeView1.Invoke(new RemoveNodeDelegate(RemoveNode), new object[] { tn });
+            else
+            {
+                _aniManager.Remove(tn);
+                tn.Remove();
+            }
+        }
+
+        /// <summary>Redraws the detector's node after its data changed.</summary>
+        private void RefreshNode(COMPort sourcePort, Detector detector)
+        {
+            if (treeView1.InvokeRequired)
+            {
+                treeView1.Invoke(new RefreshNodeDelegate(RefreshNode), new object[] { sourcePort, detector });
+                return;
+            }
+            TreeNode tn = FindDetector(sourcePort, detector.IDOfDetector);
+            if (tn != null)
+            {
+                tn.Text = detector.ToString();
+                UpdateDetectorImage(tn);
+            }
+        }
+
+        private void ShowDelayMsgCB(string text, int waitTime)
+        {
+            toolStripStatusLabel1.Visible = true;
+            toolStripStatusLabel1.Text = text;
+            var t = new System.Windows.Forms.Timer { Interval = Math.Max(waitTime, 1) };
+            t.Tick += (s, e) => { t.Stop(); t.Dispose(); if (toolStripStatusLabel1.Text == text) toolStripStatusLabel1.Visible = false; };
+            t.Start();
+        }
+
+        /// <summary>Adds a detector by its ID without a scan (AddDetector dialog).</summary>
+        private void toolStripMenuItemPortAddDetector_Click(object sender, EventArgs e)
+        {
+            COMPort p = FindOwningPort(treeView1.SelectedNode);
+            if (p == null || _addDetDlgByPort.ContainsKey(p))
+                return;
+            var dlg = new AddDetector(p);
+            dlg.Location = WindowPosAndSize.GetLocation(this, dlg);
+            _addDetDlgByPort.Add(p, dlg);
+            if (dlg.ShowDialog(this) == DialogResult.OK && p.IsOpen)
+                AddTaskToTaskQueue(new GUITask(null, 200, null, null, GUITaskType.SCAN_PORT_CUSTOMRANGE, new object[] { p, (int)dlg.DetectorID, (int)dlg.DetectorID, false }));
+            _addDetDlgByPort.Remove(p);
+            dlg.Dispose();
+        }
+
+        /// <summary>
+        /// Gives the port's only detector (or the selected one) address 1 through the task queue:
+        /// its descriptors are read, the address is written, and address 1 is scanned.
+        /// </summary>
+        private void toolStripMenuItemPortSetToID1_Click(object sender, EventArgs e)
+        {
+            COMPort p = FindOwningPort(treeView1.SelectedNode);
+            Detector det = treeView1.SelectedNode.Tag as Detector;
+            if (det == null && p != null && p.detectorList.Count == 1)
+                det = p.detectorList.GetFirstDetector();
+            if (det == null || !p.IsOpen || det.IDOfDetector == 1 || p.detectorList.GetDetectorWithID(1) != null)
+                return;
+            RemoveNode(FindDetector(p, det.IDOfDetector));
+            GUITask scan = new GUITask(null, 1000, null, null, GUITaskType.SCAN_PORT_CUSTOMRANGE, new object[] { p, 1, 1, false });
+            GUITask write = new GUITask(null, 0, null, scan, GUITaskType.SET_PARAMVALUE_BY_PORT_AND_DETECTORID,
+                new object[] { det.IDOfDetector, p, (int)Protocol.UniqueIDs.cDeviceAddress, 1 });
+            AddTaskToTaskQueue(new GUITask(null, 0, null, write, GUITaskType.READ_INIFILE_BY_PORT_AND_DETECTORID, new object[] { det.IDOfDetector, p }));
+        }
+
+        private void treeView1_MouseDoubleClick(object sender, MouseEventArgs e)
+        {
+            TreeNode tn = treeView1.GetNodeAt(e.Location);
+            if (tn == null)
+                return;
+            if (tn.Tag is Detector)
+                toolStripMenuItemDetectorProperties_Click(sender, e);
+            else if (tn.Tag is COMPort && !((COMPort)tn.Tag).IsOpen)
+                toolStripMenuItemPortOpen_Click(sender, e);
+        }
+
+        #endregion
+
+        #region detector, user level and site
+
+        /// <summary>
+        /// Change type W0 … W5, S1, S2: writes the type's number into the detector's application
+        /// byte through the GUI task queue, then reads the detector's descriptors again.
+        /// </summary>
+        private void ChangeDetectorType(int type)
+        {
+            Detector det = treeView1.SelectedNode.Tag as Detector;
+            if (det == null || det.Port == null || !det.Port.IsOpen)
+                return;
+            GUITask read = new GUITask(null, 500, null, null, GUITaskType.READ_INIFILE_BY_PORT_AND_DETECTORID, new object[] { det.IDOfDetector, det.Port });
+            AddTaskToTaskQueue(new GUITask(null, 0, null, read, GUITaskType.SET_PARAMVALUE_BY_PORT_AND_DETECTORID,
+                new object[] { det.IDOfDetector, det.Port, (int)Protocol.UniqueIDs.cIDApplicationByte, type }));
+        }
+
+        private void toolStripMenuItemDetectorW0_Click(object sender, EventArgs e) { ChangeDetectorType(0); }
+        private void toolStripMenuItemDetectorW1_Click(object sender, EventArgs e) { ChangeDetectorType(1); }
+        private void toolStripMenuItemDetectorW2_Click(object sender, EventArgs e) { ChangeDetectorType(2); }
+        private void toolStripMenuItemDetectorW3_Click(object sender, EventArgs e) { ChangeDetectorType(3); }
+        private void toolStripMenuItemDetectorW4_Click(object sender, EventArgs e) { ChangeDetectorType(4); }
+        private void toolStripMenuItemDetectorW5_Click(object sender, EventArgs e) { ChangeDetectorType(5); }
+        private void toolStripMenuItemDetectorS1_Click(object sender, EventArgs e) { ChangeDetectorType(6); }
+        private void toolStripMenuItemDetectorS2_Click(object sender, EventArgs e) { ChangeDetectorType(7); }
+
+        private void toolStripMenuItemDetectorChangeSIM_Click(object sender, EventArgs e)
+        {
+            Detector det = treeView1.SelectedNode.Tag as Detector;
+            if (det == null)
+                return;
+            using (var dlg = new frmConfigureBS2Modem(det))
+            {
+                dlg.Location = WindowPosAndSize.GetLocation(this, dlg);
+                dlg.ShowDialog(this);
+            }
+        }
+
+        /// <summary>Reads the SYSAZA1 voltages and shows them with their state against the limits.</summary>
+        private void toolStripMenuItemDetectorCheckSYSAZA1Voltages_Click(object sender, EventArgs e)
+        {
+            Detector det = treeView1.SelectedNode.Tag as Detector;
+            if (det == null || det.VoltageStatus == null)
+                return;
+            det.VoltageStatus.SYSAZA1VoltageStatusUpdate += VoltageStatus_SYSAZA1VoltageStatusUpdate;
+            det.VoltageStatus.ReadVoltages();
+        }
+
+        private void VoltageStatus_SYSAZA1VoltageStatusUpdate(object sender, SYSAZA1VoltageStatus.Status status)
+        {
+            var vs = sender as SYSAZA1VoltageStatus;
+            vs.SYSAZA1VoltageStatusUpdate -= VoltageStatus_SYSAZA1VoltageStatusUpdate;
+            BeginInvoke((MethodInvoker)(() => MessageBox.Show(this, string.Format("{0}{1}Supply {2} mV, Sys {3} mV, IR {4} mV",
+                status, Environment.NewLine, vs.nVoltageSupply, vs.nVoltageSys, vs.nVoltageIR), Properties.Resources.String577)));
+        }
+
+        private void _userLevelManager_UserLevelChanged(object o, UserLevel newLevel)
+        {
+            UpdateUserLevelMenu(newLevel);
+        }
+
+        /// <summary>Shows the level in the View menu and applies what it allows to the menus.</summary>
+        private void UpdateUserLevelMenu(UserLevel uL)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new UpdateUserLevelMenuDelegate(UpdateUserLevelMenu), uL);
+                return;
+            }
+            toolStripMenuItemViewUserLevel.Text = uL.ToString();
+            if (treeView1.SelectedNode != null)
+                UpdateMenuAvailability();
+        }
+
+        /// <summary>Applies a technician or engineer key; a key that does not decode is refused.</summary>
+        private void toolStripMenuItemViewUserlevelChange_Click(object sender, EventArgs e)
+        {
+            using (var dlg = new frmUsernamePassword(Properties.Resources.String155, string.Empty, string.Empty, string.Empty, Properties.Resources.String102, Properties.Resources.String101))
+            {
+                if (dlg.ShowDialog(this) == DialogResult.OK && !_userLevelManager.ApplyKey(dlg.Username.Trim()))
+                    MessageBox.Show(this, Properties.Resources.String155, Properties.Resources.String100);
+            }
+        }
+
+        /// <summary>Shows the user level in force and the keys' state.</summary>
+        private void menuTreeHelpLicense_Click(object sender, EventArgs e)
+        {
+            var f = new frmRawTextOnly();
+            f.Text = toolStripMenuItemHelpLicense.Text;
+            f.tbRawJson.Text = string.Format("{0}{1}Technician key: {2}{1}Engineer key: {3}", UserLevelManager.userLevel, Environment.NewLine,
+                _userLevelManager.TechKey != null ? "yes" : "no", _userLevelManager.EngKey != null ? "yes" : "no");
+            f.Show(this);
+        }
+
+        private void menuTreeViewSiteSetup_Click(object sender, EventArgs e)
+        {
+            var dlg = new SiteSetup(_ixviRen);
+            dlg.Location = WindowPosAndSize.GetLocation(this, dlg);
+            dlg.Show(this);
+        }
+
+        private void cdlg_Disposed(object sender, EventArgs e)
+        {
+            var cdlg = sender as CameraDialog;
+            cdlg.Disposed -= new EventHandler(cdlg_Disposed);
+            _kidforms.Remove(cdlg);
+            if (cdlg.Port != null)
+                cdlg.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.CameraDialog);
+        }
+
+        #endregion
+
+        #region remote sites
+
+        /// <summary>Connects to a remote site (IPEntry, then its password) and lists it in the tree.</summary>
+        private void toolStripMenuItemViewAddRemoteSite_Click(object sender, EventArgs e)
+        {
+            _connectToRemoteSite = new IPEntry(System.Net.IPAddress.Loopback, _dsAppSettings.RemoteSiteDefaultPort);
+            _connectToRemoteSite.Location = WindowPosAndSize.GetLocation(this, _connectToRemoteSite);
+            bool ok = _connectToRemoteSite.ShowDialog(this) == DialogResult.OK && _connectToRemoteSite.Address != null;
+            var endPoint = ok ? new System.Net.IPEndPoint(_connectToRemoteSite.Address, _connectToRemoteSite.Port) : null;
+            _connectToRemoteSite.Dispose();
+            _connectToRemoteSite = null;
+            if (!ok)
+                return;
+            string password;
+            using (var pw = new frmUsernamePassword(string.Empty, Properties.Resources.String542, string.Empty, string.Empty, Properties.Resources.String102, Properties.Resources.String101))
+            {
+                if (pw.ShowDialog(this) != DialogResult.OK)
+                    return;
+                password = pw.Password;
+            }
+            var socket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+            try
+            {
+                socket.Connect(endPoint);
+            }
+            catch (System.Net.Sockets.SocketException ex)
+            {
+                MessageBox.Show(this, ex.Message, Properties.Resources.String100);
+                return;
+            }
+            IPPort site = _ixviRen.AddRemoteSite(socket, password);
+            site.SetEndPoint(endPoint);
+            TreeNode node = treeView1.Nodes.Add(site.ToString(), site.ToString());
+            node.Tag = site;
+            site.RemotePortNamesReceived += remoteSite_RemotePortNamesReceived;
+            site.SendQueryChallange();
+        }
+
+        /// <summary>Lists the remote site's serial ports under its node once it has logged in.</summary>
+        private void remoteSite_RemotePortNamesReceived(object sender, string[] PortNames)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new IPPort.RemotePortNamesReceivedDelegate(remoteSite_RemotePortNamesReceived), sender, PortNames);
+                return;
+            }
+            IPPort site = sender as IPPort;
+            TreeNode[] owner = FindRemotePort(site);
+            if (owner == null || owner.Length == 0 || PortNames == null)
+                return;
+            foreach (string name in PortNames)
+            {
+                COMPort p = _ixviRen.GetRemotePortByName(site, name);
+                if (p == null || owner[0].Nodes.ContainsKey(p.Path))
+                    continue;
+                TreeNode tn = owner[0].Nodes.Add(p.Path, name);
+                tn.ImageIndex = tn.SelectedImageIndex = 12;
+                tn.Tag = p;
+            }
+            owner[0].Expand();
+        }
+
+        private void toolStripMenuItemIPConnect_Click(object sender, EventArgs e)
+        {
+            IPPort site = treeView1.SelectedNode.Tag as IPPort;
+            if (site != null && (site.Connected || site.Connect()))
+                site.SendQueryChallange();
+        }
+
+        private void toolStripMenuItemIPGetCOMPorts_Click(object sender, EventArgs e)
+        {
+            IPPort site = treeView1.SelectedNode.Tag as IPPort;
+            if (site != null)
+                remoteSite_RemotePortNamesReceived(site, site.GetPortNames());
+        }
+
+        private void toolStripMenuItemIPDisconnect_Click(object sender, EventArgs e)
+        {
+            TreeNode node = treeView1.SelectedNode;
+            IPPort site = node.Tag as IPPort;
+            if (site == null)
+                return;
+            site.RemotePortNamesReceived -= remoteSite_RemotePortNamesReceived;
+            foreach (TreeNode c in node.Nodes)
+            {
+                COMPort p = c.Tag as COMPort;
+                if (p != null)
+                    CheckAndClosePort(p);
+            }
+            site.Disconnect();
+            _ixviRen.RemoveRemoteSite(site);
+            node.Remove();
+        }
+
+        #endregion
+
+        #region cloud
+
+        private void AddPODToTreeNode(TreeNode tn, GUIPod pod)
+        {
+            if (!tn.Nodes.ContainsKey(pod.mac))
+                tn.Nodes.Add(pod.mac, pod.mac).Tag = pod;
+        }
+
+        private void RemovePODFromTree(GUIPod pod)
+        {
+            foreach (TreeNode tn in treeView1.Nodes.Find(pod.mac, true))
+                if (tn.Tag is GUIPod)
+                    tn.Remove();
+        }
+
+        /// <summary>The cloud device a cloud node stands for: its own, or its parent's for a POD.</summary>
+        private CloudDevice SelectedCloudDevice()
+        {
+            TreeNode tn = treeView1.SelectedNode;
+            if (tn.Tag is GUIPod)
+                tn = tn.Parent;
+            return tn.Tag as CloudDevice;
+        }
+
+        private CloudPOD SelectedCloudPOD()
+        {
+            GUIPod pod = treeView1.SelectedNode.Tag as GUIPod;
+            CloudDevice device = SelectedCloudDevice();
+            return pod != null && device != null ? device.FindPODbyMAC(pod.mac) : null;
+        }
+
+        /// <summary>Asks one line of text; null when cancelled.</summary>
+        private string AskText(string label, string preset)
+        {
+            using (var dlg = new frmUsernamePassword(label, string.Empty, preset, string.Empty, Properties.Resources.String102, Properties.Resources.String101))
+                return dlg.ShowDialog(this) == DialogResult.OK ? dlg.Username : null;
+        }
+
+        private void ShowText(string caption, string text)
+        {
+            var f = new frmRawTextOnly();
+            f.Text = caption;
+            f.tbRawJson.Text = text;
+            f.Show(this);
+        }
+
+        /// <summary>Signs in to the cloud (UsernamePasswordDlg) and lists the user's portals.</summary>
+        private void toolStripMenuItemViewAddRemoteSiteCloud_Click(object sender, EventArgs e)
+        {
+            _getCloudCredentialsDlg = new frmUsernamePassword(Properties.Resources.String150.Split(' ')[0], string.Empty, _dsAppSettings.CloudUsername, string.Empty, Properties.Resources.String102, Properties.Resources.String101);
+            string user = null, password = null;
+            if (_getCloudCredentialsDlg.ShowDialog(this) == DialogResult.OK)
+            {
+                user = _getCloudCredentialsDlg.Username;
+                password = _getCloudCredentialsDlg.Password;
+            }
+            _getCloudCredentialsDlg.Dispose();
+            _getCloudCredentialsDlg = null;
+            if (user == null)
+                return;
+            CloudSingleton cloud = CloudSingleton.GetCloudInterface();
+            try
+            {
+                cloud.SignIn(user, password);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, ex.Message, Properties.Resources.String100);
+                return;
+            }
+            var appsettings = (MideTecSettings)MideTecSettings.Synchronized(_dsAppSettings);
+            appsettings.CloudUsername = user;
+            appsettings.Save();
+            foreach (TreeNode old in treeView1.Nodes.Find(user, false))
+                old.Remove();
+            _CloudsByUsername[user] = cloud;
+            TreeNode node = treeView1.Nodes.Add(user, user);
+            node.Tag = cloud;
+            AddPortalsToTree(cloud, node);
+        }
+
+        private void AddPortalsToTree(CloudSingleton cloud, TreeNode cloudNode)
+        {
+            foreach (Portal portal in cloud.Portals)
+            {
+                if (cloudNode.Nodes.ContainsKey(portal.ResourceID))
+                    continue;
+                cloudNode.Nodes.Add(portal.ResourceID, portal.ToString()).Tag = portal;
+                portal.DeviceAddedToPortal += portal_DeviceAddedToPortal;
+                portal.DeviceRemovedFromPortal += portal_DeviceRemovedFromPortal;
+            }
+            cloudNode.Expand();
+        }
+
+        private void portal_DeviceAddedToPortal(object sender, CloudDevice device)
+        {
+            if (InvokeRequired)
+            {
+                Invoke(new AddCloudDevicetoTreeDelegate(portal_DeviceAddedToPortal), sender, device);
+                return;
+            }
+            foreach (TreeNode portalNode in treeView1.Nodes.Find(((Portal)sender).ResourceID, true))
+                if (!portalNode.Nodes.ContainsKey(device.ResourceID))
+                {
+                    portalNode.Nodes.Add(device.ResourceID, device.ToString()).Tag = device;
+                    device.ResourceAdded += device_ResourceAdded;
+                    portalNode.Expand();
+                }
+        }
+
+        private void portal_DeviceRemovedFromPortal(object sender, CloudDevice device)
+        {
+            if (InvokeRequired)
+            {
+                Invoke(new AddCloudDevicetoTreeDelegate(portal_DeviceRemovedFromPortal), sender, device);
+                return;
+            }
+            device.ResourceAdded -= device_ResourceAdded;
+            foreach (TreeNode tn in treeView1.Nodes.Find(device.ResourceID, true))
+                tn.Remove();
+        }
+
+        /// <summary>A POD found among the device's dataports gets its node under the device.</summary>
+        private void device_ResourceAdded(object sender, Dataport dataport)
+        {
+            if (InvokeRequired)
+            {
+                Invoke(new AddDataportToCloudDeviceDelegate(device_ResourceAdded), sender, dataport);
+                return;
+            }
+            CloudPOD pod = dataport as CloudPOD;
+            if (pod != null)
+                foreach (TreeNode tn in treeView1.Nodes.Find(((CloudDevice)sender).ResourceID, true))
+                    AddPODToTreeNode(tn, new GUIPod(pod));
+        }
+
+        private void toolStripMenuItemCloudRefreshPortalList_Click(object sender, EventArgs e)
+        {
+            TreeNode node = treeView1.SelectedNode;
+            CloudSingleton cloud = node.Tag as CloudSingleton;
+            if (cloud == null)
+                return;
+            node.Nodes.Clear();
+            AddPortalsToTree(cloud, node);
+        }
+
+        private void toolStripMenuItemCloudAddPortal_Click(object sender, EventArgs e)
+        {
+            toolStripMenuItemCloudRefreshPortalList_Click(sender, e);
+        }
+
+        private void toolStripMenuItemCloudDisconnect_Click(object sender, EventArgs e)
+        {
+            TreeNode node = treeView1.SelectedNode;
+            CloudSingleton cloud = node.Tag as CloudSingleton;
+            if (cloud == null)
+                return;
+            cloud.SignOut();
+            _CloudsByUsername.Remove(node.Name);
+            node.Remove();
+        }
+
+        /// <summary>Signs out and forgets the stored user name.</summary>
+        private void toolStripMenuItemCloudDeleteAccount_Click(object sender, EventArgs e)
+        {
+            toolStripMenuItemCloudDisconnect_Click(sender, e);
+            var appsettings = (MideTecSettings)MideTecSettings.Synchronized(_dsAppSettings);
+            appsettings.CloudUsername = string.Empty;
+            appsettings.Save();
+        }
+
+        private void toolStripMenuItemCloudUserProperties_Click(object sender, EventArgs e)
+        {
+            CloudSingleton cloud = treeView1.SelectedNode.Tag as CloudSingleton;
+            if (cloud == null)
+                return;
+            var sb = new System.Text.StringBuilder(treeView1.SelectedNode.Name + Environment.NewLine + cloud.connectionStatus + Environment.NewLine);
+            foreach (Portal p in cloud.Portals)
+                sb.AppendLine(p.ToString() + "  " + p.portalID + "  " + p.Role + "  " + p.Domain);
+            ShowText(Properties.Resources.String589, sb.ToString());
+        }
+
+        private void toolstripMenuItemPortalGetDevices_Click(object sender, EventArgs e)
+        {
+            Portal portal = treeView1.SelectedNode.Tag as Portal;
+            if (portal != null)
+                AddTaskToTaskQueue(new GUITask(null, 0, null, null, GUITaskType.CLOUD_GETDEVICES, portal));
+        }
+
+        private void AddDeviceToPortal(string model)
+        {
+            Portal portal = treeView1.SelectedNode.Tag as Portal;
+            if (portal == null)
+                return;
+            using (var dlg = new frmUsernamePassword("SN", Properties.Resources.String542, string.Empty, string.Empty, Properties.Resources.String102, Properties.Resources.String101))
+            {
+                if (dlg.ShowDialog(this) != DialogResult.OK)
+                    return;
+                AddTaskToTaskQueue(new GUITask(null, 0, null, null, GUITaskType.CLOUD_ADDNEWDEVICETOPORTAL,
+                    new object[] { portal, dlg.Username, dlg.Password, model + " " + dlg.Username, string.Empty, string.Empty, model }));
+            }
+        }
+
+        private void toolstripMenuItemPortalAddDeviceBS2P_Click(object sender, EventArgs e) { AddDeviceToPortal("BS2-P"); }
+
+        private void toolstripMenuItemPortalAddDeviceBS2T_Click(object sender, EventArgs e) { AddDeviceToPortal("BS2-T"); }
+
+        private void toolstripMenuItemPortalRename_Click(object sender, EventArgs e)
+        {
+            Portal portal = treeView1.SelectedNode.Tag as Portal;
+            string name = portal != null ? AskText(Properties.Resources.String549, portal.name) : null;
+            if (!string.IsNullOrEmpty(name))
+                treeView1.SelectedNode.Text = CloudSingleton.GetCloudInterface().RenamePortal(portal.portalID, name);
+        }
+
+        /// <summary>Takes the portal out of this view; the cloud keeps it.</summary>
+        private void toolstripMenuItemPortalDelete_Click(object sender, EventArgs e)
+        {
+            Portal portal = treeView1.SelectedNode.Tag as Portal;
+            if (portal == null)
+                return;
+            portal.DeviceAddedToPortal -= portal_DeviceAddedToPortal;
+            portal.DeviceRemovedFromPortal -= portal_DeviceRemovedFromPortal;
+            CloudSingleton.GetCloudInterface().Portals.Remove(portal);
+            treeView1.SelectedNode.Remove();
+        }
+
+        private void toolStripMenuItemPortalDeviceGetDataports_Click(object sender, EventArgs e)
+        {
+            CloudDevice device = SelectedCloudDevice();
+            if (device != null)
+                AddTaskToTaskQueue(new GUITask(null, 0, null, null, GUITaskType.CLOUD_GETDATAPORTS, device));
+        }
+
+        private void toolStripMenuItemPortalDeviceUpdateStatus_Click(object sender, EventArgs e)
+        {
+            CloudDevice device = SelectedCloudDevice();
+            if (device != null)
+                AddTaskToTaskQueue(new GUITask(null, 0, null, null, GUITaskType.CLOUD_UPDATEOCCUPANCYSTATUS, device));
+        }
+
+        /// <summary>Switches the device's status long polling on or off.</summary>
+        private void toolStripMenuItemPortalDeviceAutoupdate_Click(object sender, EventArgs e)
+        {
+            CloudDevice device = SelectedCloudDevice();
+            if (device == null)
+                return;
+            if (device.AutoStatusUpdateIsActive)
+                device.EndLongPolling();
+            else
+                device.BeginLongPolling("_status");
+        }
+
+        /// <summary>
+        /// Registers the device's parking area with EasyPark and forwards every POD's status to
+        /// it from then on (with the device's status long polling).
+        /// </summary>
+        private void toolStripMenuItemPortalDeviceAutoUpdateToEasyPark_Click(object sender, EventArgs e)
+        {
+            CloudDevice device = SelectedCloudDevice();
+            if (device == null || device.PODs == null)
+                return;
+            EasyPark.EasyParkHelper.LoadAuthorization();
+            GPSData center = device.GetCenter();
+            string rc = EasyPark.EasyParkHelper.RegisterParkingArea(device.SerialNumber, new PointD(center.Longitude, center.Latitude));
+            if (rc == null)
+                return;
+            if (rc != "200")
+            {
+                MessageBox.Show(this, rc, Properties.Resources.String639);
+                return;
+            }
+            foreach (IParkingOccupancyDetector pod in device.PODs)
+            {
+                pod.StatusUpdate -= EasyPark.EasyParkHelper.ForwardStatus;
+                pod.StatusUpdate += EasyPark.EasyParkHelper.ForwardStatus;
+            }
+            if (!device.AutoStatusUpdateIsActive)
+                device.BeginLongPolling("_status");
+        }
+
+        /// <summary>Adds a POD by its MAC and name to the base station.</summary>
+        private void toolStripMenuItemPortalDeviceAddDetector_Click(object sender, EventArgs e)
+        {
+            CloudDevice device = SelectedCloudDevice();
+            if (device == null)
+                return;
+            using (var dlg = new frmUsernamePassword("MAC", Properties.Resources.String118, string.Empty, string.Empty, Properties.Resources.String102, Properties.Resources.String101))
+            {
+                if (dlg.ShowDialog(this) == DialogResult.OK && dlg.Username.Length > 0)
+                    device.AddPOD1(dlg.Username, dlg.Password);
+            }
+        }
+
+        private void toolStripMenuItemPortalDeviceSortPODs_Click(object sender, EventArgs e)
+        {
+            TreeNode node = treeView1.SelectedNode;
+            var pods = new List<TreeNode>();
+            foreach (TreeNode tn in node.Nodes)
+                pods.Add(tn);
+            pods.Sort((a, b) => string.Compare(a.Text, b.Text, StringComparison.OrdinalIgnoreCase));
+            node.Nodes.Clear();
+            node.Nodes.AddRange(pods.ToArray());
+        }
+
+        private void toolStripMenuItemPortalDeviceRename_Click(object sender, EventArgs e)
+        {
+            CloudDevice device = SelectedCloudDevice();
+            string name = device != null ? AskText(Properties.Resources.String589, device.name) : null;
+            if (string.IsNullOrEmpty(name))
+                return;
+            device.Rename(name);
+            treeView1.SelectedNode.Text = device.ToString();
+        }
+
+        private void toolStripMenuItemPortalDeviceDelete_Click(object sender, EventArgs e)
+        {
+            CloudDevice device = SelectedCloudDevice();
+            if (device == null || MessageBox.Show(this, device.ToString(), Properties.Resources.String307, MessageBoxButtons.YesNo) != DialogResult.Yes)
+                return;
+            device.Delete();
+            treeView1.SelectedNode.Remove();
+        }
+
+        private void toolStripMenuItemPortalDeviceProperties_Click(object sender, EventArgs e)
+        {
+            CloudDevice device = SelectedCloudDevice();
+            if (device != null)
+                ShowText(device.ToString(), string.Format("SN: {0}{4}Model: {1}{4}RID: {2}{4}Status: {3}", device.SerialNumber, device.model, device.ResourceID, device.activationStatus, Environment.NewLine));
+        }
+
+        private void ShowOnMap(ICollection<GUIPod> pods, GUIPod centre)
+        {
+            toolStripMenuItemViewMapView_Click(this, EventArgs.Empty);
+            var mv = FindForm(typeof(MapView.MapViewFrm)) as MapView.MapViewFrm;
+            if (mv == null)
+                return;
+            if (pods.Count > 0)
+                mv.geoMapAddPODsAndCenter(pods);
+            if (centre != null)
+                mv.geoMapNavigateToPOD(centre);
+        }
+
+        private void toolStripMenuItemPortalDeviceViewOnMap_Click(object sender, EventArgs e)
+        {
+            CloudDevice device = SelectedCloudDevice();
+            if (device == null || device.PODs == null)
+                return;
+            var pods = new List<GUIPod>();
+            foreach (IParkingOccupancyDetector pod in device.PODs)
+                pods.Add(new GUIPod(pod));
+            ShowOnMap(pods, null);
+        }
+
+        private void toolStripMenuItemCloudPODViewOnMap_Click(object sender, EventArgs e)
+        {
+            GUIPod pod = treeView1.SelectedNode.Tag as GUIPod;
+            if (pod != null)
+                ShowOnMap(new List<GUIPod> { pod }, pod);
+        }
+
+        private void toolStripMenuItemCloudPODCopyRIDToClipboard_Click(object sender, EventArgs e)
+        {
+            CloudPOD pod = SelectedCloudPOD();
+            if (pod != null)
+                Clipboard.SetText(pod.ResourceID);
+        }
+
+        private void toolStripMenuItemPortalDevicePOD1Rename_Click(object sender, EventArgs e)
+        {
+            CloudPOD pod = SelectedCloudPOD();
+            string name = pod != null ? AskText(Properties.Resources.String589, pod.name) : null;
+            if (!string.IsNullOrEmpty(name))
+                AddTaskToTaskQueue(new GUITask(null, 0, null, null, GUITaskType.CLOUD_RENAMEPOD1, new object[] { pod, name }));
+        }
+
+        private void toolStripMenuItemPortalDevicePOD1Delete_Click(object sender, EventArgs e)
+        {
+            CloudPOD pod = SelectedCloudPOD();
+            if (pod == null)
+                return;
+            SelectedCloudDevice().DeletePOD1(pod.mac);
+            treeView1.SelectedNode.Remove();
+        }
+
+        /// <summary>The raw JSON of the selected portal, device or POD.</summary>
+        private void toolStripMenuItemCloudObjectRawJson_Click(object sender, EventArgs e)
+        {
+            IRawJson o = (treeView1.SelectedNode.Tag as IRawJson) ?? SelectedCloudPOD();
+            if (o != null)
+                ShowText(o.name, o.RawJson);
+        }
+
+        private void toolStripMenuItemCloudObjectCopyCIKToClipboard_Click(object sender, EventArgs e)
+        {
+            CloudDevice device = SelectedCloudDevice();
+            if (device != null)
+                Clipboard.SetText(device.key);
+        }
+
+        private void toolStripMenuItemCloudObjectExportHistory_Click(object sender, EventArgs e)
+        {
+            CloudDevice device = SelectedCloudDevice();
+            if (device != null)
+                new frmExportCloudHistory(device, this).Show(this);
+        }
+
+        private void toolStripMenuItemCloudObjectViewHistory_Click(object sender, EventArgs e)
+        {
+            CloudDevice device = SelectedCloudDevice();
+            if (device != null)
+                new HistoryView.HVMain(device).Show();
+        }
+
+        private void toolStripMenuItemCloudObjectViewJobList_Click(object sender, EventArgs e)
+        {
+            CloudDevice device = SelectedCloudDevice();
+            if (device != null)
+                ShowText(Properties.Resources.String578, device.GetJobListDetails().ToString());
+        }
+
+        /// <summary>Shows the device's long-poll messages as they arrive.</summary>
+        private void toolStripMenuItemCloudObjectLongPollInfo_Click(object sender, EventArgs e)
+        {
+            CloudDevice device = SelectedCloudDevice();
+            if (device == null)
+                return;
+            var f = new frmRawTextOnly();
+            f.Text = device.ToString();
+            CloudDevice.ReceiveAndDispatchLongPollInfoDelegate show = (s, message) =>
+            {
+                try { f.BeginInvoke((MethodInvoker)(() => f.tbRawJson.AppendText(message + Environment.NewLine))); }
+                catch (InvalidOperationException) { }
+            };
+            device.DeviceDataArrived += show;
+            f.FormClosed += (s, a) => device.DeviceDataArrived -= show;
+            f.Show(this);
         }
 
         #endregion

@@ -11,7 +11,7 @@ namespace MideTec
 {
     public class SiteSetup : Form
     {
-        private DetSoftLib _dsl;
+        private SelbeFenLib _dsl;
         private Color _gridColor;
         private GUITask _currentTask;
         private List<GUITask> _taskQueue;
@@ -27,7 +27,7 @@ namespace MideTec
         private DataGridView _dataGridView1;
         private HelpProvider hp;
 
-        public SiteSetup(DetSoftLib dsl)
+        public SiteSetup(SelbeFenLib dsl)
         {
             InitializeComponent();
             // Must follow InitializeComponent, which creates hp.
@@ -113,7 +113,7 @@ namespace MideTec
 
                 // Parameter rows are added only for detectors whose descriptors are already
                 // loaded. Other columns fill in later through LoadDetectorParameterDescriptors.
-                if (detector.IniFile.IniFileStatus == IniFile.Status.available) {
+                if (detector.IniFile.IniFileStatus == IniFile.Status.IsFull) {
                     AddParameterRow(dgvc, _dataGridView1, detector.IniFile.GetParamByID(169));
                     AddParameterRow(dgvc, _dataGridView1, detector.IniFile.GetParamByID(190));
                 }
@@ -150,15 +150,15 @@ namespace MideTec
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo(_mainThreadCulture);
             }
 
-            // A task stays current until its state becomes succeeded or failed. In any other state
-            // it is run again on the next tick, after its WaitTime. WaitForReadIniFile does
-            // nothing, so it stays "processed" and repeats this way.
+            // A task stays current until its state becomes State_CompleteSuccess or State_CompleteFailed. In any other state
+            // it is run again on the next tick, after its WaitTime. NOT_ASSIGNED does
+            // nothing, so it stays State_Running and repeats this way.
             if (_currentTask != null)
             {
                 switch (_currentTask.State)
                 {
-                    case GUITaskState.succeeded: _currentTask = _currentTask.NextTaskOnSuccess; break;
-                    case GUITaskState.failed: _currentTask = _currentTask.NextTaskOnFail; break;
+                    case GUITaskState.State_CompleteSuccess: _currentTask = _currentTask.NextTaskOnSuccess; break;
+                    case GUITaskState.State_CompleteFailed: _currentTask = _currentTask.NextTaskOnFail; break;
                 }
 
                 if (_currentTask != null)
@@ -199,7 +199,7 @@ namespace MideTec
         /// </summary>
         private void ProcessTask(GUITask _currentTask)
         {
-            _currentTask.State = GUITaskState.processed;
+            _currentTask.State = GUITaskState.State_Running;
 
             GUITaskType taskType = _currentTask.TaskType;
             string RowTag;
@@ -210,7 +210,7 @@ namespace MideTec
 
             switch (taskType)
             {
-                case GUITaskType.LoadDetectorParameterDescriptors:
+                case GUITaskType.POLL_ALL_DESCRIPTOR_BASED_PARAMS:
                     
                     /* for all DataGridView Rows with Tag that contains "Parameter_" add Task to GetParamValue from Detector */
                     foreach (DataGridViewRow dgvr in _dataGridView1.Rows)
@@ -228,15 +228,15 @@ namespace MideTec
                             // The array order (Detector, ushort, int) must match the unboxing in
                             // GetDetectorParamValue. Unboxing needs the exact type, so paramID
                             // must stay a ushort and the 50 an int.
-                            GUITask nextTask = new GUITask(_currentTask, 30, null, null, GUITaskType.GetDetectorParamValue, new object[]{detector,paramID,50});
+                            GUITask nextTask = new GUITask(_currentTask, 30, null, null, GUITaskType.READ_PARAMVALUE_BY_UNIQUEID, new object[]{detector,paramID,50});
                             this.AddTaskToTaskQueue(nextTask);
 
                         }
                     }
-                    _currentTask.State = GUITaskState.succeeded;
+                    _currentTask.State = GUITaskState.State_CompleteSuccess;
                     break;
 
-                case GUITaskType.GetDetectorParamValue:
+                case GUITaskType.READ_PARAMVALUE_BY_UNIQUEID:
 
                     object[] args = _currentTask.TaskArg as object[];
                     Detector det = args[0] as Detector;
@@ -245,16 +245,16 @@ namespace MideTec
                     int timeViolation = (int)args[2];
                     det.GetValueByUniqueID(ParamID,timeViolation);
 
-                    _currentTask.State = GUITaskState.succeeded;
+                    _currentTask.State = GUITaskState.State_CompleteSuccess;
 
                     break;
 
 
 
-                case GUITaskType.WaitForReadIniFile:
+                case GUITaskType.NOT_ASSIGNED:
                     break;
 
-                case GUITaskType.ReadParamDescriptors:
+                case GUITaskType.READ_INIFILE:
                     object[] args2 = _currentTask.TaskArg as object[];
                     
                     Detector aDetector = args2[0] as Detector;
@@ -280,7 +280,7 @@ namespace MideTec
                     
 
 
-                    _currentTask.State = GUITaskState.succeeded;
+                    _currentTask.State = GUITaskState.State_CompleteSuccess;
                     break;
             }
 
@@ -325,9 +325,9 @@ namespace MideTec
                     Detector det = _dataGridView1.Columns[_dataGridView1.CurrentCell.ColumnIndex].Tag as Detector;
                     // Queues the load only while descriptors are missing. The button cell picked
                     // here is later given the progress bar as its Tag.
-                    if (det.IniFile.IniFileStatus != IniFile.Status.available) // only require if not already loaded 
+                    if (det.IniFile.IniFileStatus != IniFile.Status.IsFull) // only require if not already loaded 
                     {
-                        GUITask nextTask = new GUITask(null, 30, null, null, GUITaskType.ReadParamDescriptors, new object[] { det, _dataGridView1.CurrentCell });
+                        GUITask nextTask = new GUITask(null, 30, null, null, GUITaskType.READ_INIFILE, new object[] { det, _dataGridView1.CurrentCell });
                         AddTaskToTaskQueue(nextTask);
                     }
                 }
@@ -393,7 +393,7 @@ namespace MideTec
         {
             Detector det = sender as Detector;
 
-            if (task == TaskType.ReadParamDescriptors)
+            if (task == TaskType.TASK_READINIFILE)
             {
                 // Removing with a new delegate works because delegates compare by target and
                 // method.
@@ -426,7 +426,7 @@ namespace MideTec
 
                     // Passes the Detector itself as TaskArg, which is what the
                     // LoadDetectorParameterDescriptors case casts it back to.
-                    GUITask nextTask = new GUITask(null, 50, null, null, GUITaskType.LoadDetectorParameterDescriptors, det);
+                    GUITask nextTask = new GUITask(null, 50, null, null, GUITaskType.POLL_ALL_DESCRIPTOR_BASED_PARAMS, det);
                     this.AddTaskToTaskQueue(nextTask);
 
                 }
@@ -598,7 +598,7 @@ namespace MideTec
 
             }
 
-            if (det.IniFile.IniFileStatus == IniFile.Status.available)
+            if (det.IniFile.IniFileStatus == IniFile.Status.IsFull)
                 dgv.Rows[rowIndex].Cells[col.Index].Value = "available" ;
             else 
             {
@@ -709,7 +709,7 @@ namespace MideTec
             {
                 foreach (Detector detector in port.detectorList)
                 {
-                    if (detector.OnlineStatus == DetectorOnlineStatus.connected)
+                    if (detector.OnlineStatus == DetectorOnlineStatus.Online)
                     {
 
                         // aislenr is incremented after the header text is built, so "Lane 0" gets
@@ -764,7 +764,7 @@ namespace MideTec
             {
                 Detector det = (col as DataGridViewColumn).Tag as Detector;
                 // The handler references this form. While it stays subscribed, a detector kept by
-                // DetSoftLib keeps the form reachable and keeps writing into its grid.
+                // SelbeFenLib keeps the form reachable and keeps writing into its grid.
                 det.ParamValueUpdate -= new Detector.ParamValueUpdateHandler(det_ParamValueUpdate);
             }
 

@@ -17,7 +17,7 @@ namespace MideTec
         /// Writes sent but not yet answered; the form refuses to close while this is above zero.
         /// </summary>
         private int _numOfResponsesPending;
-        private DetSoftTimer _timer;
+        private SelbeFenTimer _timer;
         /// <summary>
         /// Set on the first OK click; DateTime.MaxValue means no write has been sent yet, so no
         /// timeout can start before then.
@@ -53,7 +53,7 @@ namespace MideTec
             
             // Created here so it exists before OK can leave replies pending, the only case in
             // which OnFormClosing uses it.
-            _timer = new DetSoftTimer(AttemptToCloseForm);
+            _timer = new SelbeFenTimer(AttemptToCloseForm);
         }
 
 
@@ -250,6 +250,8 @@ namespace MideTec
             // The new buffer is zero-filled, so shorter text is padded to the field size; e.g.
             // "ab" in a 4-byte field gives 'a','b',0,0. Longer text makes BlockCopy throw.
             Buffer.BlockCopy(tb_APN_Array, 0, temp_tb_APN, 0, tb_APN_Array.Length);
+            // Sent last-first, the order in which the detector reports it.
+            Array.Reverse(temp_tb_APN);
             _ourBS2.SetRawParamAsync((int)DetParamID.BS2_ParamID.modem_gprs_apn, temp_tb_APN);
             _numOfResponsesPending++;
 
@@ -257,6 +259,7 @@ namespace MideTec
             tb_APN_Array = Encoding.ASCII.GetBytes(tbUser.Text);
             byte[] temp_tb_USER = new byte[tb_USER_Size];
             Buffer.BlockCopy(tb_APN_Array, 0, temp_tb_USER, 0, tb_APN_Array.Length);
+            Array.Reverse(temp_tb_USER);
             _ourBS2.SetRawParamAsync((int)DetParamID.BS2_ParamID.modem_gprs_user, temp_tb_USER);
             _numOfResponsesPending++;
 
@@ -264,6 +267,7 @@ namespace MideTec
             tb_APN_Array = Encoding.ASCII.GetBytes(tbPassword.Text);
             byte[] temp_tb_PASSWD = new byte[tb_PASSWD_Size];
             Buffer.BlockCopy(tb_APN_Array, 0, temp_tb_PASSWD, 0, tb_APN_Array.Length);
+            Array.Reverse(temp_tb_PASSWD);
             _ourBS2.SetRawParamAsync((int)DetParamID.BS2_ParamID.modem_gprs_passwd, temp_tb_PASSWD);
             _numOfResponsesPending++;
 
@@ -271,6 +275,7 @@ namespace MideTec
             tb_APN_Array = Encoding.ASCII.GetBytes(tbOpt.Text);
             byte[] temp_tb_OPT = new byte[tb_OPT_Size];
             Buffer.BlockCopy(tb_APN_Array, 0, temp_tb_OPT, 0, tb_APN_Array.Length);
+            Array.Reverse(temp_tb_OPT);
             _ourBS2.SetRawParamAsync((int)DetParamID.BS2_ParamID.modem_gprs_optional, temp_tb_OPT);
             _numOfResponsesPending++;
 

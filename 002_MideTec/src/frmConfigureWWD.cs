@@ -40,7 +40,7 @@ namespace MideTec
         /// </summary>
         private bool _dirtyFlag;
 
-        private LorbeTec.DetSoftTimer _timer;
+        private LorbeTec.SelbeFenTimer _timer;
         private delegate void EnableControlDelegate(Control c, bool state);
         private delegate void SetControlTextDelegate(Control c, string text);
         private delegate void ShowOutOfRangeErrorDelegate(object sender, DetParamValueOutOfRange e);
@@ -113,12 +113,12 @@ namespace MideTec
             AttachToEvents();
             _uiCulture = new System.Globalization.CultureInfo(Thread.CurrentThread.CurrentUICulture.Name);
             // The timer re-enables the test-alarm button after a successful trigger.
-            _timer = new LorbeTec.DetSoftTimer(new System.Threading.TimerCallback(TimerExpired));
+            _timer = new LorbeTec.SelbeFenTimer(new System.Threading.TimerCallback(TimerExpired));
             // Replies arrive through Detector_ParamValueUpdate, which fills the text boxes and the
             // Initial fields.
-            _det.GetValueByUniqueID((ushort)IxviRen.Protocol.UniqueIDs.WWDTriggerMinQTimeTicks, 10);
-            _det.GetValueByUniqueID((ushort)IxviRen.Protocol.UniqueIDs.WWDTriggerMinAvgSpeedkph, 10);
-            _det.GetValueByUniqueID((ushort)IxviRen.Protocol.UniqueIDs.WWDRiggerMinSpeedkph, 10);
+            _det.GetValueByUniqueID((ushort)IxviRen.Protocol.UniqueIDs.cWWDQuietTimeBeforeReadyForWWD, 10);
+            _det.GetValueByUniqueID((ushort)IxviRen.Protocol.UniqueIDs.cWWDMinimumAvgSpeedNormalTrafficForTrigger, 10);
+            _det.GetValueByUniqueID((ushort)IxviRen.Protocol.UniqueIDs.cWWDMinimumSpeedForTrigger, 10);
         }
 
         /// <summary>
@@ -164,28 +164,28 @@ namespace MideTec
             {
                 // The test alarm was accepted. The button stays disabled for 2000 ms, then
                 // TimerExpired restores it.
-                case IxviRen.Protocol.UniqueIDs.WWDTriggerEnabled:
+                case IxviRen.Protocol.UniqueIDs.cWWDActivateTrigger:
                     SetControlTextThreadSafe(btnActivateWWD, MideTec.Properties.Resources.String647);
                     SetControlEnabledThreadSafe(btnActivateWWD, false);
                     _timer.ExpireIn(2000);
                     break;
 
-                case IxviRen.Protocol.UniqueIDs.WWDTriggerMinQTimeTicks:
+                case IxviRen.Protocol.UniqueIDs.cWWDQuietTimeBeforeReadyForWWD:
                     // Convert.ToInt32 on a float rounds to the nearest integer, with halves going
                     // to even: 2.5 gives 2 and 3.5 gives 4.
-                    _nMinQuietTimeSeconds = Convert.ToInt32(Convert.ToSingle(_det.DetParamValues[(ushort)IxviRen.Protocol.UniqueIDs.WWDTriggerMinQTimeTicks]));
+                    _nMinQuietTimeSeconds = Convert.ToInt32(Convert.ToSingle(_det.DetParamValues[(ushort)IxviRen.Protocol.UniqueIDs.cWWDQuietTimeBeforeReadyForWWD].ToString()));
                     _nOriginalMinQuietTimeSeconds = _nMinQuietTimeSeconds;
                     UpdateTextBoxes();
                     break;
 
-                case IxviRen.Protocol.UniqueIDs.WWDTriggerMinAvgSpeedkph:
-                    _nMinAvgSpeedinKPH = Convert.ToInt32(_det.DetParamValues[(ushort)IxviRen.Protocol.UniqueIDs.WWDTriggerMinAvgSpeedkph]);
+                case IxviRen.Protocol.UniqueIDs.cWWDMinimumAvgSpeedNormalTrafficForTrigger:
+                    _nMinAvgSpeedinKPH = Convert.ToInt32(_det.DetParamValues[(ushort)IxviRen.Protocol.UniqueIDs.cWWDMinimumAvgSpeedNormalTrafficForTrigger].ToString());
                     _nOriginalMinAvgSpeedinKPH = _nMinAvgSpeedinKPH;
                     UpdateTextBoxes();
                     break;
 
-                case IxviRen.Protocol.UniqueIDs.WWDRiggerMinSpeedkph:
-                    _nMinSpeedWWDinKPH = Convert.ToInt32(_det.DetParamValues[(ushort)IxviRen.Protocol.UniqueIDs.WWDRiggerMinSpeedkph]);
+                case IxviRen.Protocol.UniqueIDs.cWWDMinimumSpeedForTrigger:
+                    _nMinSpeedWWDinKPH = Convert.ToInt32(_det.DetParamValues[(ushort)IxviRen.Protocol.UniqueIDs.cWWDMinimumSpeedForTrigger].ToString());
                     _nOriginalMinSpeedWWDinKPH = _nMinSpeedWWDinKPH;
                     UpdateTextBoxes();
                     break;
@@ -202,7 +202,7 @@ namespace MideTec
 
             switch (paramUniqueID)
             {
-                case IxviRen.Protocol.UniqueIDs.WWDTriggerEnabled: 
+                case IxviRen.Protocol.UniqueIDs.cWWDActivateTrigger: 
                     MessageBox.Show(string.Format(MideTec.Properties.Resources.String69,_det.IDOfDetector, _det.IniFile.GetParamByID(paramID), "1", "0") );
                     SetControlTextThreadSafe(btnActivateWWD, MideTec.Properties.Resources.String647);
                     SetControlEnabledThreadSafe(btnActivateWWD, true);
@@ -257,8 +257,8 @@ namespace MideTec
         {
             switch (dpv.detParam.paramID)
             {
-                case (ushort)IxviRen.Protocol.UniqueIDs.WWDTriggerMinAvgSpeedkph:
-                    _nMinAvgSpeedinKPH = Convert.ToInt32(_det.DetParamValues[(ushort)IxviRen.Protocol.UniqueIDs.WWDTriggerMinAvgSpeedkph].ToString());
+                case (ushort)IxviRen.Protocol.UniqueIDs.cWWDMinimumAvgSpeedNormalTrafficForTrigger:
+                    _nMinAvgSpeedinKPH = Convert.ToInt32(_det.DetParamValues[(ushort)IxviRen.Protocol.UniqueIDs.cWWDMinimumAvgSpeedNormalTrafficForTrigger].ToString());
                     _nOriginalMinAvgSpeedinKPH = _nMinAvgSpeedinKPH;
                     // Only the first reported value is recorded as initial. Later updates, such as
                     // those after our own writes, leave it unchanged.
@@ -272,10 +272,10 @@ namespace MideTec
                     UpdateTextBoxes();
                     break;
 
-                case (ushort)IxviRen.Protocol.UniqueIDs.WWDTriggerMinQTimeTicks:
+                case (ushort)IxviRen.Protocol.UniqueIDs.cWWDQuietTimeBeforeReadyForWWD:
                         // The value string is parsed with the calling thread's current culture,
                         // and is then rounded as in _det_WriteParamSucceeded.
-                        _nMinQuietTimeSeconds = Convert.ToInt32((Convert.ToSingle(_det.DetParamValues[(ushort)IxviRen.Protocol.UniqueIDs.WWDTriggerMinQTimeTicks].ToString())));
+                        _nMinQuietTimeSeconds = Convert.ToInt32((Convert.ToSingle(_det.DetParamValues[(ushort)IxviRen.Protocol.UniqueIDs.cWWDQuietTimeBeforeReadyForWWD].ToString())));
                         _nOriginalMinQuietTimeSeconds = _nMinQuietTimeSeconds;
                         if (_nInitialMinQuietTimeSeconds == -1)
                         {
@@ -286,8 +286,8 @@ namespace MideTec
                         UpdateTextBoxes();
                         break;
 
-                case (ushort)IxviRen.Protocol.UniqueIDs.WWDRiggerMinSpeedkph:
-                    _nMinSpeedWWDinKPH = Convert.ToInt32(_det.DetParamValues[(ushort)IxviRen.Protocol.UniqueIDs.WWDRiggerMinSpeedkph].ToString());
+                case (ushort)IxviRen.Protocol.UniqueIDs.cWWDMinimumSpeedForTrigger:
+                    _nMinSpeedWWDinKPH = Convert.ToInt32(_det.DetParamValues[(ushort)IxviRen.Protocol.UniqueIDs.cWWDMinimumSpeedForTrigger].ToString());
                     _nOriginalMinSpeedWWDinKPH = _nMinSpeedWWDinKPH;
                     if (_nInitialMinSpeedWWDinKPH == -1)
                     {
@@ -394,17 +394,17 @@ namespace MideTec
                 // Disabled before the write so repeated clicks send one request. It is re-enabled
                 // by the timer, by a write failure, or by the alarm status turning off.
                 btnActivateWWD.Enabled = false;
-                _det.SetFormattedParamAsync((ushort)Protocol.UniqueIDs.WWDTriggerEnabled, "true");
+                _det.SetFormattedParamAsync((ushort)Protocol.UniqueIDs.cWWDActivateTrigger, "true");
             }
         }
 
         private void ApplyValuesToDetector()
         {
-            _det.SetFormattedParamAsync((ushort)IxviRen.Protocol.UniqueIDs.WWDTriggerMinQTimeTicks, _nMinQuietTimeSeconds.ToString());
+            _det.SetFormattedParamAsync((ushort)IxviRen.Protocol.UniqueIDs.cWWDQuietTimeBeforeReadyForWWD, _nMinQuietTimeSeconds.ToString());
             // In an unchecked context the byte cast keeps only the low 8 bits, so 300 is sent as
             // 44.
-            _det.SetRawParamAsync((ushort)IxviRen.Protocol.UniqueIDs.WWDTriggerMinAvgSpeedkph, (byte)_nMinAvgSpeedinKPH);
-            _det.SetRawParamAsync((ushort)IxviRen.Protocol.UniqueIDs.WWDRiggerMinSpeedkph, (byte)_nMinSpeedWWDinKPH);
+            _det.SetRawParamAsync((ushort)IxviRen.Protocol.UniqueIDs.cWWDMinimumAvgSpeedNormalTrafficForTrigger, (byte)_nMinAvgSpeedinKPH);
+            _det.SetRawParamAsync((ushort)IxviRen.Protocol.UniqueIDs.cWWDMinimumSpeedForTrigger, (byte)_nMinSpeedWWDinKPH);
         }
 
         private void _det_ParamValueOutOfRange(object sender, DetParamValueOutOfRange e)
@@ -422,15 +422,15 @@ namespace MideTec
             TextBox tbox = null;
             switch ((IxviRen.Protocol.UniqueIDs)e.ParamDescriptor.paramID)
             {
-                case IxviRen.Protocol.UniqueIDs.WWDTriggerMinAvgSpeedkph:
+                case IxviRen.Protocol.UniqueIDs.cWWDMinimumAvgSpeedNormalTrafficForTrigger:
                     paramName = MideTec.Properties.Resources.String642;
                     tbox = tbMinSpeed;
                     break;
-                case IxviRen.Protocol.UniqueIDs.WWDTriggerMinQTimeTicks:
+                case IxviRen.Protocol.UniqueIDs.cWWDQuietTimeBeforeReadyForWWD:
                     paramName = MideTec.Properties.Resources.String641;
                     tbox = tbMinQuietTime;
                     break;
-                case IxviRen.Protocol.UniqueIDs.WWDRiggerMinSpeedkph:
+                case IxviRen.Protocol.UniqueIDs.cWWDMinimumSpeedForTrigger:
                     paramName = MideTec.Properties.Resources.String643;
                     tbox = tbMinWWDSpeed;
                     break;

@@ -470,20 +470,21 @@ namespace MideTec
             DateTime[] dates = PeriodsToDays.BreakPeriodIntoDays(start, end);
             foreach (Dataport port in dataports)
             {
-                CloudSYSAZA t = port as CloudSYSAZA;
+                CloudPOD t = port as CloudPOD;
                 if (t != null)
                     for (int i = 0; i < dates.Length; i += 2)
                     {
                         DateTime date = dates[i];
                         DateTime endDate = dates[i + 1];
-                        VehicleRecord[] values = t.GetHistoricValues(date, endDate);
-                        StreamWriter sw = new StreamWriter(CreateUniqueFilename(t.Alias, date, "BS2_T_LOG_" + port.ownerName + "_", Path, "csv"));
+                        // Each stored value of the POD is [unix time, status].
+                        JArray values = t.GetRecords(date, endDate, (int)limit);
+                        StreamWriter sw = new StreamWriter(CreateUniqueFilename(t.Alias, date, "BS2_P_LOG_" + port.ownerName + "_", Path, "csv"));
                         sw.AutoFlush = true;
                         sw.WriteLine(string.Format(Resources.String629, Environment.MachineName, DateTime.Now.ToString()));
                         sw.WriteLine(string.Format("Portal{4}{0}{4}BaseStation{4}{1}{4}DETSoftVersion{4}{2}{4}Date{4}{3}", port.owner.ownerName, port.ownerName, System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString(), System.DateTime.Now.ToShortDateString(), _separator));
-                        sw.WriteLine(this._logfileColumnDescriptor);
-                        for (int j = 0; j < values.Length; j++)
-                            sw.Write(String.Format("{0,3:D2},{1}", t.Alias, values[j].ToLogFileLine()));
+                        sw.WriteLine(string.Format("POD{0}Time{0}Status", _separator));
+                        for (int j = 0; j < values.Count; j++)
+                            sw.WriteLine(string.Format("{0}{3}{1:yyyy-MM-dd HH:mm:ss}{3}{2}", t.Alias, UnixTime.FromUnixTime((long)values[j][0]).ToLocalTime(), values[j][1], _separator));
                         sw.Flush();
                         sw.Close();
                         sw.Dispose();

@@ -15,13 +15,13 @@ namespace MideTec
         Detector _det;
         COMPort _comport;
         bool _retry;
-        DetSoftTimer _timer;
+        SelbeFenTimer _timer;
 
         /// <summary>
         /// Comes from the detector, not from the port passed to the constructor.
         /// </summary>
         public COMPort Port { get { return _det.Port; } }
-        UserLevel _ul = UserLevel.normal;
+        UserLevel _ul = UserLevel.User;
 
         /// <summary>
         /// Private so that every public constructor runs InitializeComponent before any field is
@@ -34,7 +34,7 @@ namespace MideTec
             DragDrop += new DragEventHandler(propertiesDetector_DragDrop);
             textBoxDetPropSiteName.DragDrop +=
                 new DragEventHandler(propertiesDetector_DragDrop);
-            _timer = new DetSoftTimer(new System.Threading.TimerCallback(TimerExpired));
+            _timer = new SelbeFenTimer(new System.Threading.TimerCallback(TimerExpired));
         }
         private void propertiesDetector_DragDrop(object sender, DragEventArgs e)
         {
@@ -150,7 +150,7 @@ namespace MideTec
             // Visibility is applied before the first fill so hidden fields never flash.
             UpdateVisibility(_ul);
             DisplayDetectorInfo(_det);
-            _timer.ExpireIn(DetSoftTimer.Delay.onesecond);
+            _timer.ExpireIn(SelbeFenTimer.Delay.ExpireIn1s);
             // KeyPreview is on, so Escape and F5 reach the form even while a text box has focus.
             KeyDown += new KeyEventHandler(propertiesDetector_KeyDown);
         }
@@ -173,7 +173,7 @@ namespace MideTec
         private void TimerExpired(object arg)
         {
             DisplayDetectorInfo(_det);
-            _timer.ExpireIn(DetSoftTimer.Delay.half);
+            _timer.ExpireIn(SelbeFenTimer.Delay.ExpireIn500ms);
         }
         /// <summary>
         /// Only the noise field differs by level; the firmware revision is shown at every level.
@@ -182,19 +182,19 @@ namespace MideTec
         {
             switch (ul)
             {
-                case UserLevel.advanced:
+                case UserLevel.Technician:
                     label8.Visible = true;
                     textBoxDetPropFWRev.Visible = true;
                     label12.Visible = false;
                     textBoxDetPropNoise.Visible = false;
                     break;
-                case UserLevel.admin:
+                case UserLevel.Engineer:
                     label8.Visible = true;
                     textBoxDetPropFWRev.Visible = true;
                     label12.Visible = true;
                     textBoxDetPropNoise.Visible = true;
                     break;
-                case UserLevel.normal:
+                case UserLevel.User:
                 default:
                     label8.Visible = true;
                     textBoxDetPropFWRev.Visible = true;
@@ -311,7 +311,7 @@ namespace MideTec
                     {
                         // With an unhealthy settings file the change is refused and the detector's
                         // name is left untouched.
-                        if (_det.IniFile.IniFileStatus != IniFile.Status.OK)
+                        if (_det.IniFile.IniFileStatus != IniFile.Status.IsFull)
                         {
                             MessageBox.Show(
                                 String.Format(MideTec.Properties.Resources.String356,  

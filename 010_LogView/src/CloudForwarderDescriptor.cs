@@ -83,7 +83,7 @@ namespace LogView
 			_currentHistoryDictionaryIndex = 0;
 			_dateTimeOfLastCloudUpdate = DateTime.MinValue;
 			if (_httpDataAPI == null)
-				_httpDataAPI = new HttpDataAPI("https://m2.exosite.com/api:v1/stack/alias", 3);
+				_httpDataAPI = new HttpDataAPI(TelmeTro.Properties.TelmeTroSettings.Default.DataApiUrl, 3);
 			String[] tokens = null;
 			mostRecentTransmission = DateTime.MinValue;
 			nextTransmission = DateTime.MinValue;
@@ -109,7 +109,7 @@ namespace LogView
 				Interval = TimeSpan.FromMinutes(0.0); // Real time
 			}
 			_vehiclePositionStringByVehiclePosition.Add(VehiclePosition.Left, "L");
-			_vehiclePositionStringByVehiclePosition.Add(VehiclePosition.Center, "M");
+			_vehiclePositionStringByVehiclePosition.Add(VehiclePosition.Middle, "M");
 			_vehiclePositionStringByVehiclePosition.Add(VehiclePosition.Right, "R");
 			_vehiclePositionStringByVehiclePosition.Add(VehiclePosition.Unknown, "M");
 			// Tags are matched exactly and case-sensitively against every token. "CL" therefore
@@ -298,9 +298,9 @@ namespace LogView
 				foreach (int key in this._volumeByDetID.Keys)
 				{
 					// In interval mode the descriptor is rebuilt on every call, listing the exact
-					// fields sent, such as V3 or CL2 for class 3 or class 2. Here it continues
-					// after "S," and the next field adds its own leading comma.
-					string descriptorForDetectorID = string.Format("{{cmd:setTrafficDataDesc, {0}:[{1},[H,M,S,",
+					// fields sent, such as V3 or CL2 for class 3 or class 2. Each field adds its
+					// own leading comma after "S".
+					string descriptorForDetectorID = string.Format("{{cmd:setTrafficDataDesc, {0}:[{1},[H,M,S",
 						key, Convert.ToInt32(this.Interval.TotalMinutes)); // partial message first
 					StringBuilder msgSegment = new StringBuilder();
 					// Each summary starts with the interval in minutes and the intervalEnd time.

@@ -57,7 +57,7 @@ namespace LogView
         private int _dayOfLastWrite;
         private TLSPoller _poller;
         private LoggerMode _mode;
-        private DetSoftTimer _diagTimer;
+        private SelbeFenTimer _diagTimer;
 
         int _captureTimeInterval;
 
@@ -298,7 +298,7 @@ namespace LogView
                     rtbLoggerOutput.Size = s;
 
                     MinimumSize = new Size(dataGridViewLogger.Width + 34, dataGridViewLogger.Height + 200);
-                    Tag = new FormTypePosNSize(FormTypePosNSize.FormTypeEnum.SNIFFER, Size, Location, _comPort.Path);
+                    Tag = new FormTypePosNSize(FormTypePosNSize.FormTypeEnum.Sniffer, Size, Location, _comPort.Path);
 
                     PlaySniffer();
                     #endregion sniffer stuff
@@ -323,7 +323,7 @@ namespace LogView
                     cbRawSniffer.Visible = false;
 
                     #region visibility of various ctrls
-                    _diagTimer = new DetSoftTimer(new TimerCallback(GetQueueSizeTimer));
+                    _diagTimer = new SelbeFenTimer(new TimerCallback(GetQueueSizeTimer));
                     // The first queue-size read fires after 200; GetQueueSizeTimer then re-arms
                     // itself with 50.
                     _diagTimer.ExpireIn(200);
@@ -409,7 +409,7 @@ namespace LogView
                         // This filter must match the one in PrepareGridAndGetHeight. Every
                         // detector subscribed here needs a grid row in det.Tag, because the data
                         // handlers cast det.Tag to DataGridViewRow and read its Cells[5].
-                        if (det.OnlineStatus == DetectorOnlineStatus.IS_ONLINE && !(det.ToString().Contains("N/A")) && !det.isUnknown)
+                        if (det.OnlineStatus == DetectorOnlineStatus.Online && !(det.ToString().Contains("N/A")) && !det.isUnknown)
                         {
                             if (_vlcVideo != null)
                             {
@@ -427,7 +427,7 @@ namespace LogView
                     #endregion
 
                     MinimumSize = new Size(dataGridViewLogger.Width + 34, dataGridViewLogger.Height + 200);
-                    Tag = new FormTypePosNSize(FormTypePosNSize.FormTypeEnum.LOGGER, Size, Location, _comPort.Path);
+                    Tag = new FormTypePosNSize(FormTypePosNSize.FormTypeEnum.Logger, Size, Location, _comPort.Path);
 
                     PlayLogger();
                     
@@ -496,7 +496,7 @@ namespace LogView
                     #endregion videostream stuff
 
                     MinimumSize = new Size(dataGridViewLogger.Width + 34, dataGridViewLogger.Height + 200);
-                    Tag = new FormTypePosNSize(FormTypePosNSize.FormTypeEnum.PASSIVE_LOGGER, Size, Location, _comPort.Path);
+                    Tag = new FormTypePosNSize(FormTypePosNSize.FormTypeEnum.PassiveLogger, Size, Location, _comPort.Path);
 
                     PlayPassiveLogger();
                     
@@ -537,11 +537,11 @@ namespace LogView
                     // serial.
                     if (_comPort != null)
                     {
-                        Tag = new FormTypePosNSize(FormTypePosNSize.FormTypeEnum.SNIFFER, Size, Location, _comPort.Path);
+                        Tag = new FormTypePosNSize(FormTypePosNSize.FormTypeEnum.Sniffer, Size, Location, _comPort.Path);
                     }
                     else if (_baseStation != null)
                     {
-                        Tag = new FormTypePosNSize(FormTypePosNSize.FormTypeEnum.LOGGER, Size, Location, _baseStation.name +
+                        Tag = new FormTypePosNSize(FormTypePosNSize.FormTypeEnum.Logger, Size, Location, _baseStation.name +
                             "\\" + (_baseStation.SerialNumber != null ? _baseStation.SerialNumber.ToString() : "<no ID>"));
                     }
 
@@ -577,11 +577,11 @@ namespace LogView
                     MinimumSize = new Size(dataGridViewLogger.Width + 34, dataGridViewLogger.Height + 200);
                     if (_comPort != null)
                     {
-                        Tag = new FormTypePosNSize(FormTypePosNSize.FormTypeEnum.SNIFFER, Size, Location, _comPort.Path);
+                        Tag = new FormTypePosNSize(FormTypePosNSize.FormTypeEnum.Sniffer, Size, Location, _comPort.Path);
                     }
                     else if (_baseStation != null)
                     {
-                        Tag = new FormTypePosNSize(FormTypePosNSize.FormTypeEnum.LOGGER, Size, Location, _baseStation.name +
+                        Tag = new FormTypePosNSize(FormTypePosNSize.FormTypeEnum.Logger, Size, Location, _baseStation.name +
                             "\\" + (_baseStation.SerialNumber != null ? _baseStation.SerialNumber.ToString() : "<no ID>"));
                     }
 
@@ -667,7 +667,7 @@ namespace LogView
             foreach (Detector detector in _comPort.detectorList)
             {
                 if (detector.BHFamily == 4 &&
-                    detector.OnlineStatus == DetectorOnlineStatus.IS_ONLINE)
+                    detector.OnlineStatus == DetectorOnlineStatus.Online)
                 {
                     count++;
                     det = detector;
@@ -690,7 +690,7 @@ namespace LogView
                     if (_mode == LoggerMode.LOGGER)
                     {                    
                         _captureTimeInterval = 60 * 1000 * _lvSettings.SaveAllParamsPerDetectorInterval;// unit = minutes
-                        if (_apl != null && (_apl.LogAllStatus == AllParamsLogger.Status.stopRequestedWaitingForPollToFinish || _apl.LogAllStatus == AllParamsLogger.Status.stopped))
+                        if (_apl != null && (_apl.LogAllStatus == AllParamsLogger.Status.Busy || _apl.LogAllStatus == AllParamsLogger.Status.NotRunning))
                         {
                             // Integer division: 90000 ms shows as 1 minute.
                             toolTip1.SetToolTip(cbAutoLogAll, @"interval = " + (_captureTimeInterval/1000/60).ToString() + " minutes");
@@ -706,6 +706,17 @@ namespace LogView
         public void LanguageHasChanged(object sender, System.Globalization.CultureInfo newCulture)
         {
             Localize();
+        }
+
+        /// <summary>
+        /// Keeps the size and position in the FormTypePosNSize of the Tag up to date, so the session
+        /// saved by the main window reopens this window where it was.
+        /// </summary>
+        private void LocationPositionChangedHandler(object sender, EventArgs e)
+        {
+            FormTypePosNSize tag = Tag as FormTypePosNSize;
+            tag.FormSize = this.Size;
+            tag.FormPosition = this.Location;
         }
 
         /// <summary>
@@ -762,7 +773,7 @@ namespace LogView
             // An E5 acknowledge carries no detector ID of its own. It is attributed to the
             // destination of the last request seen from the primary, which
             // _passiveLogger_NewMsgFromPrimary records before the reply can arrive.
-            if (tdd.content != TLSDataDecoded.typeOfMessage.E5_ACK)
+            if (tdd.content != TLSDataDecoded.typeOfMessage.E5)
             {
                 // Data from an ID not yet in _detectorByID is dropped without a trace. Detectors
                 // enter the dictionary only through _passiveLogger_NewDetectorFoundCB.
@@ -938,7 +949,7 @@ namespace LogView
 
             // When the port closes during capture, a Save click is simulated, which turns capture
             // off and closes the files through ToggleSave.
-            if (newStatus == PortStatusChangeEvent.NewStatus.CLOSED && (_basicState & LogSiState.FileCaptureOn) == LogSiState.FileCaptureOn)
+            if (newStatus == PortStatusChangeEvent.NewStatus.Closed && (_basicState & LogSiState.FileCaptureOn) == LogSiState.FileCaptureOn)
             {
                 ButtonClick(loggerToolStripButtonSave);
             }
@@ -1146,7 +1157,7 @@ namespace LogView
         /// </summary>
         private bool PlayLogger()
         {
-            if (_poller.State == TLSPoller.state.TLSPOLLER_RUNNING)
+            if (_poller.State == TLSPoller.state.Running)
                 return false;
 
             _poller.Run();
@@ -1182,7 +1193,7 @@ namespace LogView
         {
             if (_mode == LoggerMode.LOGGER)
             {
-                if (_poller.State == TLSPoller.state.TLSPOLLER_OFF)
+                if (_poller.State == TLSPoller.state.Stopped)
                     return false;
 
                 _poller.Stop();
@@ -2001,7 +2012,7 @@ namespace LogView
                 {
                     //if an unknown device is on the bus, they will appear in the list because they are detected,
                     //but we don't want to display it in the logger
-                    if (det.OnlineStatus == DetectorOnlineStatus.IS_ONLINE && !(det.ToString().Contains("N/A")) && !det.isUnknown)
+                    if (det.OnlineStatus == DetectorOnlineStatus.Online && !(det.ToString().Contains("N/A")) && !det.isUnknown)
                     {
                         try
                         {
@@ -2113,14 +2124,14 @@ namespace LogView
                 {
                     string txt = string.Empty;
                     Color c = Color.Black;
-                    // Only NO_RESPONSE and IS_ONLINE produce text; any other status appends an
+                    // Only Offline and Online produce text; any other status appends an
                     // empty string to box and file.
-                    if (det.OnlineStatus == DetectorOnlineStatus.NO_RESPONSE)
+                    if (det.OnlineStatus == DetectorOnlineStatus.Offline)
                     {
                         txt = String.Format("{0,3:D},{1,11:T},  *** {2}{3}", det.IDOfDetector, DateTime.Now, Properties.Resources.String23, Environment.NewLine);
                         c = Color.Red;
                     }
-                    else if (det.OnlineStatus == DetectorOnlineStatus.IS_ONLINE)
+                    else if (det.OnlineStatus == DetectorOnlineStatus.Online)
                     {
                         txt = String.Format("{0,3:D},{1,11:T},  *** {2}{3}", det.IDOfDetector, DateTime.Now, Properties.Resources.String37, Environment.NewLine);
                         c = Color.Green;
@@ -2226,7 +2237,7 @@ namespace LogView
 
             // Tick lines carry milliseconds on screen and in the file, and appear on screen only
             // if the row's checkbox is set.
-            if (tdd.content == TLSDataDecoded.typeOfMessage.U5_TICK_VALUE)
+            if (tdd.content == TLSDataDecoded.typeOfMessage.tickValue)
             {
                 // log it nevertheless. It is convenient for time synched data analysis
                 txt1 = String.Format("{0,3:D},{1,2:D2}:{2,2:D2}:{3,2:D2}.{4,3:D3}, Tick: {5,5}{6}",

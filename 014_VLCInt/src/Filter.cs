@@ -86,10 +86,10 @@ namespace VLCInt
             // Init return value
             bool passesFilter = false;
             // Are on proper detector ID?
-            bool test = (tdd.ID == this.DetectorID && tdd.origin == TLSDataDecoded.Origin.detector);
+            bool test = (tdd.ID == this.DetectorID && tdd.origin == TLSDataDecoded.Origin.Detector);
             // Is the vehicle class in the list that is allowed to take a picture? We need this first because otherwise any vehicle
             // that is very long will not take a picture, which we wish to do.
-            if (test && (tdd.content == TLSDataDecoded.typeOfMessage.NoneVehicle))
+            if (test && (tdd.content == TLSDataDecoded.typeOfMessage.statusByteOnly))
                 test = false;
             // The class check comes before length, and a missing vehicle makes the exception path
             // keep test true.

@@ -125,7 +125,8 @@ namespace VLCInt
             string _progFilesVLCpath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ProgramFiles) + "\\VideoLAN\\VLC\\plugins";
             string _exePath;
             _exePath = Assembly.GetEntryAssembly().Location;
-            string strippedExePath = _exePath.Substring(0, _exePath.LastIndexOfAny("\\".ToCharArray()));
+            // Folder of the running exe; Linux paths separate with '/'.
+            string strippedExePath = _exePath.Substring(0, _exePath.LastIndexOfAny("\\/".ToCharArray()));
 
 
 
@@ -242,7 +243,8 @@ namespace VLCInt
             // Get the exe path.
             string _exePath;
             _exePath = Assembly.GetEntryAssembly().Location;
-            string strippedExePath = _exePath.Substring(0, _exePath.LastIndexOfAny("\\".ToCharArray()));
+            // Folder of the running exe; Linux paths separate with '/'.
+            string strippedExePath = _exePath.Substring(0, _exePath.LastIndexOfAny("\\/".ToCharArray()));
 
             XmlSerializer serializer = new XmlSerializer(typeof(Filter));
             CreateAndWriteDefaultFile(serializer, strippedExePath);

@@ -45,6 +45,9 @@ namespace VLCInt
         public static extern void libvlc_media_player_set_hwnd(IntPtr player, IntPtr drawable);
         
         [DllImport("libvlc", CallingConvention = CallingConvention.Cdecl)]
+        public static extern void libvlc_media_player_set_xwindow(IntPtr player, uint drawable);
+        
+        [DllImport("libvlc", CallingConvention = CallingConvention.Cdecl)]
         public static extern IntPtr libvlc_media_player_get_media(IntPtr player);
         
         [DllImport("libvlc", CallingConvention = CallingConvention.Cdecl)]

@@ -45,8 +45,12 @@ namespace VLCInt
             set
             {
                 // The window is passed to libvlc first and only then remembered, so the stored
-                // value matches what libvlc was given.
-                LibVLC.libvlc_media_player_set_hwnd(Handle, value);
+                // value matches what libvlc was given. Under X11 the handle is an X window id,
+                // which libvlc takes through set_xwindow; set_hwnd there disables video output.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                    LibVLC.libvlc_media_player_set_xwindow(Handle, (uint)value.ToInt64());
+                else
+                    LibVLC.libvlc_media_player_set_hwnd(Handle, value);
                 drawable = value;
             }
         }
@@ -132,7 +136,8 @@ namespace VLCInt
             // selects the first video output.
             int x = 0, y = 0;
             LibVLC.libvlc_video_get_size(this.Handle, 0, out x, out y);
-            LibVLC.libvlc_video_take_snapshot(this.Handle, 0, path, x, y);
+            // libvlc writes the file itself, so the path gets this system's separators.
+            LibVLC.libvlc_video_take_snapshot(this.Handle, 0, path.Replace('\\', System.IO.Path.DirectorySeparatorChar), x, y);
         }
 
         /// <summary>

@@ -4,6 +4,14 @@ namespace MideTec.Properties {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "9.0.0.0")]
     public class MideTecSettings : global::System.Configuration.ApplicationSettingsBase {
         
+        private static MideTecSettings defaultInstance = ((MideTecSettings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new MideTecSettings())));
+        
+        public static MideTecSettings Default {
+            get {
+                return defaultInstance;
+            }
+        }
+        
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("false")]
@@ -869,14 +877,14 @@ namespace MideTec.Properties {
         [global::System.Configuration.UserScopedSettingAttribute()]
         public global::System.TimeSpan exportPeriod {
             get {
-                if (this["ExportPeriod"] == null)
+                if (this["exportPeriod"] == null)
                 {
                     return global::System.TimeSpan.FromHours(24);
                 }
-                return ((global::System.TimeSpan)(this["ExportPeriod"]));
+                return ((global::System.TimeSpan)(this["exportPeriod"]));
             }
             set {
-                this["ExportPeriod"] = value;
+                this["exportPeriod"] = value;
             }
         }
         
@@ -938,6 +946,18 @@ namespace MideTec.Properties {
                 if (value != null) {
                     this["FirmwareFTPServerPassword"] = value;
                 }
+            }
+        }
+        
+        /// <summary>The update server's version file; empty means IxviRen's Protocol.DETSoftUpdateCheck.</summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        public string UpdateCheckURL {
+            get {
+                string url = (string)this["UpdateCheckURL"];
+                return string.IsNullOrEmpty(url) ? global::IxviRen.Protocol.DETSoftUpdateCheck : url;
+            }
+            set {
+                this["UpdateCheckURL"] = value;
             }
         }
     }

@@ -96,6 +96,7 @@ namespace IxviRen.Properties {
         /// Defaults to 1 when no value is stored.
         /// </summary>
         [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("1")]
         public int Camera_PicDimension {
             get {
                 if ((this["Camera_PicDimension"] == null)) {
@@ -111,6 +112,7 @@ namespace IxviRen.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("0")]
         public int Camera_PacketSize {
             get {
                 if ((this["Camera_PacketSize"] == null)) {
@@ -129,6 +131,7 @@ namespace IxviRen.Properties {
         /// Defaults to -1 when no value is stored.
         /// </summary>
         [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("-1")]
         public int Camera_CaptureInterval {
             get {
                 if ((this["Camera_CaptureInterval"] == null)) {

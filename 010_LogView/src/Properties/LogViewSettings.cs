@@ -81,13 +81,13 @@ namespace LogView.Properties {
         [global::System.Configuration.DefaultSettingValueAttribute("true")]
         public bool LoggerAutoSave {
             get {
-                if ((this["loggerAutoSave"] == null)) {
+                if ((this["LoggerAutoSave"] == null)) {
                     return true;
                 }
-                return ((bool)(this["loggerAutoSave"]));
+                return ((bool)(this["LoggerAutoSave"]));
             }
             set {
-                this["loggerAutoSave"] = value;
+                this["LoggerAutoSave"] = value;
             }
         }
         
@@ -181,13 +181,13 @@ namespace LogView.Properties {
         [global::System.Configuration.DefaultSettingValueAttribute("true")]
         public bool SnifferAutoSave {
             get {
-                if ((this["snifferAutoSave"] == null)) {
+                if ((this["SnifferAutoSave"] == null)) {
                     return true;
                 }
-                return ((bool)(this["snifferAutoSave"]));
+                return ((bool)(this["SnifferAutoSave"]));
             }
             set {
-                this["snifferAutoSave"] = value;
+                this["SnifferAutoSave"] = value;
             }
         }
         
