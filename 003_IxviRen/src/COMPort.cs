@@ -831,12 +831,6 @@ namespace IxviRen
                             thisTask = TaskType.TASK_SENDBROADCASTMSGRAW;
                             break;
 
-                        // Queued by a closing logger, so the port closes after the tasks before it; off
-                        // this thread, since closing waits on the window that handles the port's status.
-                        case TaskType.TASK_CLOSE_PORT:
-                            ThreadPool.QueueUserWorkItem(o => Close());
-                            break;
-
                         case TaskType.TASK_RESOLVEADDRESSCONFLICT:
                             det = ResolveAddressConflict(biw, args);
                             notify_userinterface = true;

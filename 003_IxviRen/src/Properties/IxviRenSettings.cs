@@ -96,7 +96,6 @@ namespace IxviRen.Properties {
         /// Defaults to 1 when no value is stored.
         /// </summary>
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("1")]
         public int Camera_PicDimension {
             get {
                 if ((this["Camera_PicDimension"] == null)) {
@@ -112,7 +111,6 @@ namespace IxviRen.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("0")]
         public int Camera_PacketSize {
             get {
                 if ((this["Camera_PacketSize"] == null)) {
@@ -131,7 +129,6 @@ namespace IxviRen.Properties {
         /// Defaults to -1 when no value is stored.
         /// </summary>
         [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("-1")]
         public int Camera_CaptureInterval {
             get {
                 if ((this["Camera_CaptureInterval"] == null)) {
@@ -149,8 +146,8 @@ namespace IxviRen.Properties {
         [global::System.Configuration.UserScopedSettingAttribute()]
         public string Camera_PathForCapturedImages {
             get {
-                if ((this["Camera_PathForCapturedImages"] == null)) {
-                    // With no stored path, captures default to the user's documents folder.
+                if (string.IsNullOrEmpty((string)this["Camera_PathForCapturedImages"])) {
+                    // With no stored path (Mono reads a missing one as empty), captures default to the user's documents folder.
                     return Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                 }
                 else {
