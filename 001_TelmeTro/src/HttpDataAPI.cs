@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Net;
-using System.Text;
 using LorbeTec;
 
 namespace TelmeTro
@@ -65,16 +63,7 @@ namespace TelmeTro
                     request.Headers["X-Exosite-CIK"] = cik;
                 try
                 {
-                    if (body != null)
-                    {
-                        byte[] bytes = Encoding.UTF8.GetBytes(body);
-                        request.ContentType = "application/x-www-form-urlencoded; charset=utf-8";
-                        using (Stream s = request.GetRequestStream())
-                            s.Write(bytes, 0, bytes.Length);
-                    }
-                    using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
-                    using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                        return reader.ReadToEnd();
+                    return HttpHelper.Exchange(request, body, "application/x-www-form-urlencoded; charset=utf-8");
                 }
                 catch (WebException ex) when (ex.Response != null)
                 {

@@ -27,22 +27,28 @@ namespace TelmeTro
             SignIn(request, method);
             try
             {
-                if (content != null)
-                {
-                    byte[] bytes = Encoding.UTF8.GetBytes(content);
-                    request.ContentType = "application/json; charset=utf-8";
-                    using (Stream s = request.GetRequestStream())
-                        s.Write(bytes, 0, bytes.Length);
-                }
-                using (var response = (HttpWebResponse)request.GetResponse())
-                using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                    return reader.ReadToEnd();
+                return Exchange(request, content, "application/json; charset=utf-8");
             }
             catch (WebException ex)
             {
                 LogSystem.AddToLog(new LogEntry(Severity.FAIL, "HttpHelper", method + " " + request.RequestUri + ": " + ex.Message));
                 throw;
             }
+        }
+
+        /// <summary>Sends the body (if any) as UTF-8 of the given type and returns the answer's text.</summary>
+        internal static string Exchange(HttpWebRequest request, string body, string contentType)
+        {
+            if (body != null)
+            {
+                byte[] bytes = Encoding.UTF8.GetBytes(body);
+                request.ContentType = contentType;
+                using (Stream s = request.GetRequestStream())
+                    s.Write(bytes, 0, bytes.Length);
+            }
+            using (var response = (HttpWebResponse)request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+                return reader.ReadToEnd();
         }
 
         public static string GetResponseFromHttpGet(HttpWebRequest request)
