@@ -405,6 +405,7 @@ namespace MideTec.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("<?xml version=\"1.0\" encoding=\"utf-16\"?>\r\n<ArrayOfString xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\">\r\n  <string>OpenPorts</string>\r\n</ArrayOfString>")]
         public string[] OpenPorts {
             get {
                 if (this["OpenPorts"] == null)
