@@ -65,6 +65,13 @@ namespace MideTecMain
             });
         }
 
+        /// <summary>The control beside a label in a dialog laid out in rows.</summary>
+        private static T Row<T>(Form f, string label) where T : Control
+        {
+            Label l = AllControls(f).OfType<Label>().First(x => x.Text == label);
+            return l.Parent.Controls.OfType<T>().First(c => c.Top == l.Top - 3);
+        }
+
         private static System.Collections.Generic.IEnumerable<Control> AllControls(Control c)
         {
             foreach (Control k in c.Controls)
@@ -135,6 +142,144 @@ namespace MideTecMain
                 SimDetectors.Pump(() => w.Port.IsOpen, "port reopened at the start");
                 Assert.Equal(new Point(97, 88), w.Form.Location);
                 Assert.Equal(new Size(420, 510), w.Form.Size);
+            }
+        }
+
+        [Fact]
+        public void Properties_SavedAndAppliedToTheTreeAndTheOpenPorts()
+        {
+            var lv = new LogView.Properties.LogViewSettings();
+            int pollingRate = lv.TLSPollingRate;
+            using (var w = new MainWindow(TwoDetectors))
+            {
+                try
+                {
+                    w.Click(w.PortNode, "toolStripMenuItemPortOpen_Click");
+                    SimDetectors.Pump(() => w.Port.IsOpen, "open port");
+                    using (MainWindow.Answer("SettingsDialog", f =>
+                    {
+                        Row<ComboBox>(f, "Tree icon size:").SelectedItem = 24;
+                        Row<NumericUpDown>(f, "TLS polling rate (ms):").Value = 750;
+                        ((Button)f.AcceptButton).PerformClick();
+                    }))
+                        w.Click(null, "toolStripMenuItemFileDetSoftSettings_Click");
+                    Assert.Equal(new Size(24, 24), w.Tree.ImageList.ImageSize);
+                    Assert.Equal(750, w.Port.ExtendedSettings.TLSPollingInterval);
+                    Assert.Equal(24, new MideTec.Properties.MideTecSettings().TreeViewIconSize);
+                    Assert.Empty(_boxes);
+                }
+                finally
+                {
+                    w.Settings.TreeViewIconSize = 16;
+                    w.Settings.Save();
+                    lv.TLSPollingRate = pollingRate;
+                    lv.Save();
+                }
+            }
+        }
+
+        [Fact]
+        public void Language_TheChosenCultureIsAppliedAndTheOpenLoggerRelocalizes()
+        {
+            using (var w = new MainWindow(TwoDetectors))
+            {
+                try
+                {
+                    w.Click(w.PortNode, "toolStripMenuItemPortOpen_Click");
+                    SimDetectors.Pump(() => w.Port.IsOpen, "open port");
+                    w.Click(w.PortNode, "toolStripMenuItemPortLogger_Click");
+                    var logger = Application.OpenForms.OfType<LogView.Logger>().Single();
+                    var help = (HelpProvider)typeof(LogView.Logger).GetField("hp", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(logger);
+                    Assert.NotEqual("Help\\DetSoftHP_de-DE.chm", help.HelpNamespace);
+                    using (MainWindow.Answer("SettingsDialog", f =>
+                    {
+                        Row<ComboBox>(f, "Language:").SelectedItem = "de-DE";
+                        ((Button)f.AcceptButton).PerformClick();
+                    }))
+                        w.Click(null, "menuTreeViewLanguageChange_Click");
+                    Assert.Equal("de-DE", System.Threading.Thread.CurrentThread.CurrentUICulture.Name);
+                    Assert.Contains("Deutsch", ((ToolStripMenuItem)w.Field("toolStripMenuItemViewLanguage")).Text);
+                    Assert.Equal("Help\\DetSoftHP_de-DE.chm", help.HelpNamespace);
+                    logger.Close();
+                }
+                finally
+                {
+                    System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
+                }
+            }
+        }
+
+        [Fact]
+        public void ArrangeWindows_PutsTheTreeLeftAndStacksTheLoggerAndSnifferRightOfIt()
+        {
+            using (var w = new MainWindow(TwoDetectors))
+            {
+                w.Click(w.PortNode, "toolStripMenuItemPortOpen_Click");
+                SimDetectors.Pump(() => w.Port.IsOpen, "open port");
+                w.Click(w.PortNode, "toolStripMenuItemPortLogger_Click");
+                w.Click(w.PortNode, "toolStripMenuItemPortSniffer_Click");
+                w.Click(null, "menuTreeViewArrange_Click");
+                Rectangle area = Screen.FromControl(w.Form).WorkingArea;
+                Assert.Equal(area.Location, w.Form.Location);
+                var kids = Application.OpenForms.OfType<LogView.Logger>().OrderBy(f => f.Top).ToArray();
+                Assert.Equal(2, kids.Length);
+                Assert.All(kids, k => Assert.Equal(w.Form.Right, k.Left));
+                Assert.Equal(area.Height / 2, kids[1].Top);
+                foreach (var k in kids)
+                    k.Close();
+            }
+        }
+
+        [Fact]
+        public void MapView_OpensOnce_ASecondClickKeepsTheSameWindow()
+        {
+            using (var w = new MainWindow(TwoDetectors))
+            {
+                w.Click(null, "toolStripMenuItemViewMapView_Click");
+                w.Click(null, "toolStripMenuItemViewMapView_Click");
+                var map = Application.OpenForms.OfType<MapView.MapViewFrm>().Single();
+                Assert.True(map.Visible);
+                map.Close();
+                Assert.Empty((System.Collections.IList)w.Field("_kidforms"));
+            }
+        }
+
+        [Fact]
+        public void LogWindow_ShowsTheLogSystemsEntries()
+        {
+            using (var w = new MainWindow(TwoDetectors))
+            {
+                w.Click(null, "toolStripMenuItemViewLogView_Click");
+                Form log = Application.OpenForms.OfType<frmLogWindow>().Single();
+                var text = AllControls(log).OfType<TextBox>().Single();
+                LorbeTec.LogSystem.AddToLog(new LorbeTec.LogEntry(LorbeTec.Severity.INFO_L1, "ApplicationTests", "entry for the log window"));
+                SimDetectors.Pump(() => text.Text.Contains("entry for the log window"), "the entry in the log window");
+                log.Close();
+            }
+        }
+
+        [Fact]
+        public void About_ShowsTheVersion()
+        {
+            using (var w = new MainWindow(TwoDetectors))
+            {
+                string shown = null;
+                using (MainWindow.Answer("AboutBox", f => { shown = AllControls(f).OfType<Label>().Single().Text; f.DialogResult = DialogResult.OK; }))
+                    w.Click(null, "toolStripMenuItemAbout_Click");
+                Assert.Contains("Version " + typeof(FormTree).Assembly.GetName().Version, shown);
+            }
+        }
+
+        [Fact]
+        public void License_ShowsTheUserLevelAndThatNoKeyIsSet()
+        {
+            using (var w = new MainWindow(TwoDetectors))
+            {
+                w.Click(null, "menuTreeHelpLicense_Click");
+                var f = Application.OpenForms.OfType<frmRawTextOnly>().Single();
+                Assert.Contains("User", f.tbRawJson.Text);
+                Assert.Contains("Technician key: no", f.tbRawJson.Text);
+                f.Close();
             }
         }
     }

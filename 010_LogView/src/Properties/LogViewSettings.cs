@@ -7,8 +7,8 @@ namespace LogView.Properties {
         [global::System.Configuration.UserScopedSettingAttribute()]
         public string LoggerPath {
             get {
-                if ((this["LoggerPath"] == null)) {
-                    // With no saved value, the user's Personal (Documents) folder is used.
+                if (string.IsNullOrEmpty((string)this["LoggerPath"])) {
+                    // With no saved value (Mono saves and reads a missing one as empty), the user's Personal (Documents) folder is used.
                     return global::System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
                 }
                 return ((string)(this["LoggerPath"]));
@@ -144,7 +144,7 @@ namespace LogView.Properties {
         [global::System.Configuration.UserScopedSettingAttribute()]
         public string SnifferPath {
             get {
-                if ((this["SnifferPath"] == null)) {
+                if (string.IsNullOrEmpty((string)this["SnifferPath"])) {
                     return global::System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
                 }
                 return ((string)(this["SnifferPath"]));
