@@ -394,6 +394,9 @@ namespace MideTec
             // reach a form that is closing.
             LanguageHasChanged -= FormTree_LanguageHasChanged;
             _userLevelManager.UserLevelChanged -= _userLevelManager_UserLevelChanged;
+            _detSoftUpdateChecker.UpdateAvailable -= _detSoftUpdateChecker_UpdateAvailable;
+            _detSoftUpdateChecker.UpdateFeedback -= _detSoftUpdateChecker_UpdateFeedback;
+            _detSoftUpdateChecker.NewDETSoftDownloadComplete -= _detSoftUpdateChecker_NewDETSoftDownloadComplete;
             //logging
             if (_eventLog != null && !_eventLog.Empty)
             {
@@ -796,6 +799,7 @@ namespace MideTec
 
                 var lp = new LoggerPath(Environment.GetFolderPath(Environment.SpecialFolder.Personal), true);
                 var vs = new VideoStream.VideoStream();
+                toolStripMenuItemViewCheckVideo.Tag = vs;
                 vs.FormClosing += vs_FormClosing;
                 vs.Visible = true;
                 try

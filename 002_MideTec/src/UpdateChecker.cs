@@ -53,6 +53,8 @@ namespace MideTec
         void _worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             _worker.Dispose();
+            // Mono raises no Disposed for a BackgroundWorker, so the next check could not start.
+            _worker = null;
         }
 
         public void CheckForUpdate(bool Autostart)
@@ -100,9 +102,9 @@ namespace MideTec
             string filename = Path.GetFileName(versionFile);
             string URL_pre = versionFile.Substring(0, versionFile.Length - filename.Length);
 
-            if (downloadFromWeb(URL_pre, filename, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\", false))
+            if (downloadFromWeb(URL_pre, filename, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar, false))
             {
-                StreamReader sr = new StreamReader(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\" + filename);
+                StreamReader sr = new StreamReader(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar + filename);
                 List<String> lines = new List<String>();
                 while (!sr.EndOfStream)
                 {
@@ -131,7 +133,7 @@ namespace MideTec
                                 {
                                     if (UpdateAvailable.Invoke(this, UpdateCheckResult.NEW_VERSION))
                                     {
-                                        string tempFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\";
+                                        string tempFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar;
                                         if (downloadFromWeb(tokens[4], tokens[5], tempFolder, true))
                                         {
                                             if (NewDETSoftDownloadComplete != null)

@@ -82,6 +82,51 @@ namespace MideTecMain
             }
         }
 
+
+        /// <summary>Serves one file's bytes (whatever the path) on 127.0.0.1 and notes the paths asked for.</summary>
+        private sealed class FileServer : IDisposable
+        {
+            public readonly System.Net.HttpListener Listener = new System.Net.HttpListener();
+            public readonly string Url;
+            public volatile byte[] Content = new byte[0];
+            public readonly System.Collections.Concurrent.ConcurrentQueue<string> Asked = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
+            public FileServer()
+            {
+                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                probe.Start();
+                Url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port + "/";
+                probe.Stop();
+                Listener.Prefixes.Add(Url);
+                Listener.Start();
+                new System.Threading.Thread(() =>
+                {
+                    try
+                    {
+                        while (true)
+                        {
+                            var c = Listener.GetContext();
+                            Asked.Enqueue(c.Request.Url.AbsolutePath);
+                            byte[] body = Content;
+                            c.Response.ContentLength64 = body.Length;
+                            try { c.Response.OutputStream.Write(body, 0, body.Length); c.Response.Close(); } catch (System.Net.HttpListenerException) { }
+                        }
+                    }
+                    catch (Exception) { }
+                }) { IsBackground = true }.Start();
+            }
+
+            public void Dispose()
+            {
+                Listener.Close();
+            }
+        }
+
+        private static string BoxText(Form box)
+        {
+            return (string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(box);
+        }
+
         [Fact]
         public void SaveSession_ThenOpenIt_ReopensThePortItsDetectorsAndTheLogger()
         {
@@ -280,6 +325,169 @@ namespace MideTecMain
                 Assert.Contains("User", f.tbRawJson.Text);
                 Assert.Contains("Technician key: no", f.tbRawJson.Text);
                 f.Close();
+            }
+        }
+
+        [Fact]
+        public void CheckForUpdates_ANewerVersionIsOffered_TheSameIsReported_NoServerIsReported()
+        {
+            // The checker's worker reports its end through the window's context, as under Application.Run.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            using (var w = new MainWindow(TwoDetectors))
+            using (var server = new FileServer())
+            {
+                var checker = (UpdateChecker)w.Field("_detSoftUpdateChecker");
+                var url = typeof(UpdateChecker).GetField("_versionFileURL", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                Func<bool> idle = () => typeof(UpdateChecker).GetField("_worker", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(checker) == null;
+                string before = (string)url.GetValue(checker);
+                // The checker is made once per program; its address is the setting at the first start.
+                SimDetectors.Pump(idle, "the check at the start");
+                url.SetValue(checker, server.Url + "Version.txt");
+                try
+                {
+                    Version v = typeof(FormTree).Assembly.GetName().Version;
+                    var said = new System.Collections.Generic.List<string>();
+                    using (MainWindow.Answer("MessageBoxForm", f => { said.Add(BoxText(f)); f.DialogResult = DialogResult.No; }))
+                    {
+                        server.Content = System.Text.Encoding.ASCII.GetBytes("Other|1|9.9.9.9|x|" + server.Url + "|setup.exe\nDET-Soft|1|" + (v.Major + 1) + ".0.0.0|x|" + server.Url + "|setup.exe\n");
+                        w.Click(null, "toolStripMenuItemHelpCheckForUpdates_Click");
+                        SimDetectors.Pump(() => said.Count == 1 && idle(), "the offer of a newer version");
+                        server.Content = System.Text.Encoding.ASCII.GetBytes("DET-Soft|1|" + v + "|x|" + server.Url + "|setup.exe\n");
+                        w.Click(null, "toolStripMenuItemHelpCheckForUpdates_Click");
+                        SimDetectors.Pump(() => said.Count == 2 && idle(), "the same version reported");
+                        server.Listener.Close();
+                        w.Click(null, "toolStripMenuItemHelpCheckForUpdates_Click");
+                        SimDetectors.Pump(() => said.Count == 3 && idle(), "no connection reported");
+                    }
+                    Assert.Equal(new[] { "NEW_VERSION", "NO_NEW_VERSION", "NO_CONNECTIVITY" }, said);
+                    Assert.DoesNotContain("/setup.exe", server.Asked);
+                }
+                finally
+                {
+                    url.SetValue(checker, before);
+                }
+            }
+        }
+
+        [Fact]
+        public void HelpContents_OpensTheHelpFileInTheViewer_AMissingViewerIsReported()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "h14help" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string viewer = Path.Combine(dir, "viewer"), asked = Path.Combine(dir, "asked");
+            File.WriteAllText(viewer, "#!/bin/sh\necho \"$@\" > " + asked + "\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + viewer).WaitForExit();
+            try
+            {
+                using (var w = new MainWindow(TwoDetectors))
+                {
+                    Environment.SetEnvironmentVariable("MONO_HELP_VIEWER", viewer);
+                    w.Click(null, "toolStripMenuItemHelpContents_Click");
+                    SimDetectors.Pump(() => File.Exists(asked) && new FileInfo(asked).Length > 0, "the viewer started");
+                    Assert.Equal("Help/DetSoftHP_en-US.chm::/about_detsoft.htm", File.ReadAllText(asked).Trim());
+
+                    Environment.SetEnvironmentVariable("MONO_HELP_VIEWER", Path.Combine(dir, "none"));
+                    w.Click(null, "toolStripMenuItemHelpContents_Click");
+                    Assert.Contains("help viewer could not load", Assert.Single(_boxes));
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MONO_HELP_VIEWER", null);
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void CheckVideo_PlaysTheConfiguredStreamOnce_ClosingStopsIt()
+        {
+            string config = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "video_config.xml");
+            using (var server = new FileServer())
+            {
+                var clip = new MemoryStream();
+                byte[] head = System.Text.Encoding.ASCII.GetBytes("YUV4MPEG2 W64 H48 F25:1 Ip A1:1 C420jpeg\n");
+                clip.Write(head, 0, head.Length);
+                for (int f = 0; f < 50; f++)
+                {
+                    clip.Write(System.Text.Encoding.ASCII.GetBytes("FRAME\n"), 0, 6);
+                    clip.Write(Enumerable.Range(0, 64 * 48 * 3 / 2).Select(k => (byte)(k < 64 * 48 ? f * 4 + k : 128)).ToArray(), 0, 64 * 48 * 3 / 2);
+                }
+                server.Content = clip.ToArray();
+                using (var fs = File.Create(config))
+                    new System.Xml.Serialization.XmlSerializer(typeof(VLCInt.Filter)).Serialize(fs, new VLCInt.Filter { VideoSource = server.Url + "clip.y4m" });
+                try
+                {
+                    using (var w = new MainWindow(TwoDetectors))
+                    {
+                        w.Click(null, "toolStripMenuItemViewCheckVideo_Click");
+                        w.Click(null, "toolStripMenuItemViewCheckVideo_Click");
+                        var vs = Application.OpenForms.OfType<VideoStream.VideoStream>().Single();
+                        var vlc = (VLCInt.VLCHelper)vs.Tag;
+                        Assert.True(vlc.MediaOpen);
+                        SimDetectors.Pump(() => server.Asked.Contains("/clip.y4m"), "the clip asked for");
+                        vs.Close();
+                        Assert.Null(((ToolStripMenuItem)w.Field("toolStripMenuItemViewCheckVideo")).Tag);
+                        vs.Dispose();
+                        vlc.Close();
+                        Assert.Empty(_boxes);
+                    }
+                }
+                finally
+                {
+                    File.Delete(config);
+                }
+            }
+        }
+
+        [Fact]
+        public void Keys_OpenScanLoggerGraphPropertiesDeleteCancelClose_ServiceKeysDoNothingAtTheUserLevel()
+        {
+            using (var w = new MainWindow(TwoDetectors))
+            {
+                w.Tree.SelectedNode = w.PortNode;
+                SimDetectors.PressKey(w.Tree, Keys.O);
+                SimDetectors.Pump(() => w.Port.IsOpen, "open port");
+                w.Port.ScanFrom = 1;
+                w.Port.ScanTo = 6;
+                SimDetectors.PressKey(w.Tree, Keys.S);
+                w.WaitIdle();
+                Assert.Equal(new[] { "3", "5" }, Found(w));
+
+                int forms = Application.OpenForms.Count;
+                SimDetectors.PressKey(w.Tree, Keys.L);
+                Assert.Single(Application.OpenForms.OfType<LogView.Logger>());
+                // A graph opens for a detector taken off line.
+                w.Click(w.DetectorNodes[0], "toolStripMenuItemDetectorOnline_Click");
+                w.Tree.SelectedNode = w.PortNode;
+                w.Tree.SelectedNode = w.DetectorNodes[0];
+                SimDetectors.PressKey(w.Tree, Keys.G);
+                Assert.Single(Application.OpenForms.OfType<GraphViewForm>());
+                SimDetectors.PressKey(w.Tree, Keys.Return | Keys.Shift);
+                Assert.Single(Application.OpenForms.OfType<propertiesDetector>());
+                Assert.Equal(forms + 3, Application.OpenForms.Count);
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != w.Form && f.Visible).ToArray())
+                    f.Close();
+                w.WaitIdle();
+
+                forms = Application.OpenForms.Count;
+                foreach (Keys k in new[] { Keys.F7, Keys.F8, Keys.F9, Keys.F10, Keys.F11, Keys.F12 })
+                    SimDetectors.PressKey(w.Tree, k);
+                Assert.Equal(forms, Application.OpenForms.Count);
+                Assert.Null(w.Field("_currentTask"));
+
+                SimDetectors.PressKey(w.Tree, Keys.Delete);
+                Assert.Equal(new[] { "5" }, Found(w));
+
+                w.Tree.SelectedNode = w.PortNode;
+                using (MainWindow.Answer("PortScanRangeDialog", f => { var d = (PortScanRangeDialog)f; d.RangeStart = 6; d.RangeEnd = 250; d.DialogResult = DialogResult.OK; }))
+                    w.Click(w.PortNode, "toolStripMenuItemPortRange_Click");
+                SimDetectors.Pump(() => ((ToolStripItem)w.Field("toolStripCancelButton")).Tag != null, "scan started");
+                SimDetectors.PressKey(w.Tree, Keys.Escape);
+                w.WaitIdle(3000);
+
+                SimDetectors.PressKey(w.Tree, Keys.C);
+                Assert.False(w.Port.IsOpen);
+                Assert.Empty(_boxes);
             }
         }
     }
