@@ -1044,9 +1044,28 @@ namespace MideTec
                 return;
             }
             CloudPOD pod = dataport as CloudPOD;
-            if (pod != null)
-                foreach (TreeNode tn in treeView1.Nodes.Find(((CloudDevice)sender).ResourceID, true))
-                    AddPODToTreeNode(tn, new GUIPod(pod));
+            if (pod == null)
+                return;
+            foreach (TreeNode tn in treeView1.Nodes.Find(((CloudDevice)sender).ResourceID, true))
+                AddPODToTreeNode(tn, new GUIPod(pod));
+            pod.StatusUpdate -= pod_StatusUpdate;
+            pod.StatusUpdate += pod_StatusUpdate;
+        }
+
+        /// <summary>A POD's node shows its status as its icon.</summary>
+        private void pod_StatusUpdate(object sender, PODStatusByte status)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new UpdateTreeViewPODIconDelegate(pod_StatusUpdate), sender, status);
+                return;
+            }
+            TreeViewIcons icon = status.Timeout ? TreeViewIcons.PARKING_SD_TIMEOUT : status.Error ? TreeViewIcons.PARKING_SD_ERROR
+                : status.Warning ? TreeViewIcons.PARKING_SD_WARNING : status.IsOccupied ? TreeViewIcons.PARKING_SD_OCCUPIED
+                : status.IsAvailable ? TreeViewIcons.PARKING_SD_AVAILABLE : TreeViewIcons.PARKING_SD;
+            foreach (TreeNode tn in treeView1.Nodes.Find(((IParkingOccupancyDetector)sender).mac, true))
+                if (tn.Tag is GUIPod)
+                    tn.ImageIndex = tn.SelectedImageIndex = (int)icon;
         }
 
         private void toolStripMenuItemCloudRefreshPortalList_Click(object sender, EventArgs e)
@@ -1334,12 +1353,17 @@ namespace MideTec
                 ShowText(Properties.Resources.String578, device.GetJobListDetails().ToString());
         }
 
-        /// <summary>Shows the device's long-poll messages as they arrive.</summary>
+        /// <summary>Switches the long polling of the device's _info dataport on or off; its messages show as they arrive.</summary>
         private void toolStripMenuItemCloudObjectLongPollInfo_Click(object sender, EventArgs e)
         {
             CloudDevice device = SelectedCloudDevice();
             if (device == null)
                 return;
+            if (device.AutoInfoUpdateIsActive)
+            {
+                device.EndLongPolling("_info");
+                return;
+            }
             var f = new frmRawTextOnly();
             f.Text = device.ToString();
             CloudDevice.ReceiveAndDispatchLongPollInfoDelegate show = (s, message) =>
@@ -1347,9 +1371,9 @@ namespace MideTec
                 try { f.BeginInvoke((MethodInvoker)(() => f.tbRawJson.AppendText(message + Environment.NewLine))); }
                 catch (InvalidOperationException) { }
             };
-            device.DeviceDataArrived += show;
-            f.FormClosed += (s, a) => device.DeviceDataArrived -= show;
+            f.FormClosed += (s, a) => device.EndLongPolling("_info");
             f.Show(this);
+            device.BeginLongPolling("_info", show);
         }
 
         #endregion

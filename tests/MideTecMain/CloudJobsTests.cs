@@ -1,0 +1,280 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Windows.Forms;
+using DetectorSim;
+using IxviRenDevice;
+using MideTec;
+using MideTecTests;
+using TelmeTro;
+using TelmeTro.Properties;
+using Xunit;
+
+namespace MideTecMain
+{
+    /// <summary>
+    /// The main window's cloud jobs, from the program's start, against the cloud stand-in
+    /// (stubs/CloudServer) seeded from its cloud.json and started on a free port for each test.
+    /// </summary>
+    public class CloudJobsTests : UITest
+    {
+        private const string User = "user@example.com";
+        private readonly CloudServer.Server _server;
+        private readonly MainWindow _w;
+
+        public CloudJobsTests()
+        {
+            int port = FreePort();
+            string root = "http://127.0.0.1:" + port;
+            TelmeTroSettings.Default.PortalsApiUrl = root + "/api/portals/v1/";
+            TelmeTroSettings.Default.DataApiUrl = root + "/api:v1/stack/alias";
+            TelmeTroSettings.Default.RpcUrl = root + "/onep:v1/rpc/process";
+            _server = new CloudServer.Server(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cloud.json")));
+            _server.Start(port);
+            _w = new MainWindow(SimSite.Input(SimSite.Detector(3, 177)));
+        }
+
+        public override void Dispose()
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != _w.Form).ToArray())
+                f.Close();
+            _w.Dispose();
+            CloudSingleton.GetCloudInterface().SignOut();
+            _server.Stop();
+            base.Dispose();
+        }
+
+        internal static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        /// <summary>Fills frmUsernamePassword's two boxes and presses OK.</summary>
+        private static Action<Form> Enter(string first, string second)
+        {
+            return f =>
+            {
+                Field<TextBox>(f, "tbUsername").Text = first;
+                Field<TextBox>(f, "tbPassword").Text = second;
+                f.DialogResult = DialogResult.OK;
+            };
+        }
+
+        private static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
+        }
+
+        private TreeNode SignIn(string password = "secret")
+        {
+            using (MainWindow.Answer("frmUsernamePassword", Enter(User, password)))
+                _w.Click(null, "toolStripMenuItemViewAddRemoteSiteCloud_Click");
+            return _w.Tree.Nodes.Cast<TreeNode>().SingleOrDefault(n => n.Name == User);
+        }
+
+        /// <summary>Signs in, lists the portal's devices and the named device's dataports; returns the device's node.</summary>
+        private TreeNode Device(string name)
+        {
+            TreeNode portal = SignIn().Nodes[0];
+            _w.Click(portal, "toolstripMenuItemPortalGetDevices_Click");
+            _w.WaitIdle();
+            TreeNode device = portal.Nodes.Cast<TreeNode>().Single(n => n.Text == name);
+            _w.Click(device, "toolStripMenuItemPortalDeviceGetDataports_Click");
+            _w.WaitIdle();
+            return device;
+        }
+
+        private static string[] Texts(TreeNode node)
+        {
+            return node.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
+        }
+
+        [Fact]
+        public void SignIn_AWrongPasswordIsRefused_TheTreeFillsWithPortalDevicesAndPODs_OneNodePerUser()
+        {
+            string refused = null;
+            using (MainWindow.Answer("MessageBoxForm", f => { refused = f.Text; f.DialogResult = DialogResult.OK; }))
+                Assert.Null(SignIn("wrong"));
+            Assert.NotNull(refused);
+
+            TreeNode device = Device("Car park north");
+            Assert.Equal(new[] { "Demo portal" }, Texts(device.Parent.Parent));
+            Assert.Equal(new[] { "Car park north", "Car park south", "Main road" }, Texts(device.Parent).OrderBy(t => t).ToArray());
+            Assert.Equal(new[] { "0x00000000000001a1", "0x00000000000001a2" }, Texts(device));
+
+            SignIn();
+            Assert.Single(_w.Tree.Nodes.Cast<TreeNode>(), n => n.Name == User);
+        }
+
+        private T Opened<T>() where T : Form
+        {
+            T f = null;
+            SimDetectors.Pump(() => (f = Application.OpenForms.OfType<T>().LastOrDefault()) != null, typeof(T).Name);
+            return f;
+        }
+
+        private string ShownText(TreeNode node, string handler)
+        {
+            foreach (frmRawTextOnly old in Application.OpenForms.OfType<frmRawTextOnly>().ToArray())
+                old.Close();
+            _w.Click(node, handler);
+            return Opened<frmRawTextOnly>().tbRawJson.Text;
+        }
+
+        [Fact]
+        public void RefreshAddPortalUserPropertiesDisconnectAndDeleteAccount()
+        {
+            TreeNode cloud = SignIn();
+            _w.Click(cloud, "toolStripMenuItemCloudRefreshPortalList_Click");
+            _w.Click(cloud, "toolStripMenuItemCloudAddPortal_Click");
+            Assert.Equal(new[] { "Demo portal" }, Texts(cloud));
+            Assert.Contains("Demo portal  1000000001", ShownText(cloud, "toolStripMenuItemCloudUserProperties_Click"));
+
+            _w.Click(cloud, "toolStripMenuItemCloudDisconnect_Click");
+            Assert.DoesNotContain(_w.Tree.Nodes.Cast<TreeNode>(), n => n.Name == User);
+            Assert.Empty(CloudSingleton.GetCloudInterface().Portals);
+            Assert.Equal(User, new MideTec.Properties.MideTecSettings().CloudUsername);
+
+            _w.Click(SignIn(), "toolStripMenuItemCloudDeleteAccount_Click");
+            Assert.Equal("", new MideTec.Properties.MideTecSettings().CloudUsername);
+        }
+
+        [Fact]
+        public void AddDevicesRenameAndDeleteThem_RenameAndDeleteThePortal()
+        {
+            TreeNode portal = Device("Car park north").Parent;
+            using (MainWindow.Answer("frmUsernamePassword", Enter("0x0f0e0d0c", "")))
+                _w.Click(portal, "toolstripMenuItemPortalAddDeviceBS2P_Click");
+            _w.WaitIdle();
+            using (MainWindow.Answer("frmUsernamePassword", Enter("2a2b2c2d", "")))
+                _w.Click(portal, "toolstripMenuItemPortalAddDeviceBS2T_Click");
+            _w.WaitIdle();
+            TreeNode added = portal.Nodes.Cast<TreeNode>().Single(n => n.Text == "BS2-P 0x0f0e0d0c");
+            Assert.Equal("BS2-T", ((CloudDevice)portal.Nodes.Cast<TreeNode>().Single(n => n.Text == "BS2-T 2a2b2c2d").Tag).model);
+
+            using (MainWindow.Answer("frmUsernamePassword", Enter("Car park east", "")))
+                _w.Click(added, "toolStripMenuItemPortalDeviceRename_Click");
+            Assert.Equal("Car park east", added.Text);
+            using (MainWindow.Answer("MessageBoxForm", f => f.DialogResult = DialogResult.Yes))
+                _w.Click(added, "toolStripMenuItemPortalDeviceDelete_Click");
+            Assert.DoesNotContain("Car park east", Texts(portal));
+            Portal p = (Portal)portal.Tag;
+            p.getDevices();
+            Assert.DoesNotContain(p.DeviceList, d => d.name == "Car park east");
+
+            using (MainWindow.Answer("frmUsernamePassword", Enter("Demo portal 2", "")))
+                _w.Click(portal, "toolstripMenuItemPortalRename_Click");
+            Assert.Equal("Demo portal 2", portal.Text);
+            _w.Click(portal, "toolstripMenuItemPortalDelete_Click");
+            Assert.Empty(portal.TreeView == null ? new TreeNode[0] : new[] { portal });
+        }
+
+        private static string LatestInput(CloudDevice device)
+        {
+            return device.ListOfDataports.Single(d => d.Alias == "_input").Value;
+        }
+
+        [Fact]
+        public void PODJobs_AddRenameDeleteSortCopyRIDAndCIK()
+        {
+            TreeNode device = Device("Car park north");
+            var cd = (CloudDevice)device.Tag;
+            using (MainWindow.Answer("frmUsernamePassword", Enter("0x00000000000001A3", "Bay 3")))
+                _w.Click(device, "toolStripMenuItemPortalDeviceAddDetector_Click");
+            Assert.Contains("newPOD", LatestInput(cd));
+            Assert.Contains("0x00000000000001a3", LatestInput(cd));
+
+            TreeNode bay2 = device.Nodes[1];
+            using (MainWindow.Answer("frmUsernamePassword", Enter("Bay two", "")))
+                _w.Click(bay2, "toolStripMenuItemPortalDevicePOD1Rename_Click");
+            _w.WaitIdle();
+            Assert.Contains("renPOD", LatestInput(cd));
+            Assert.Contains("Bay two", LatestInput(cd));
+
+            _w.Click(bay2, "toolStripMenuItemCloudPODCopyRIDToClipboard_Click");
+            Assert.Equal("e000000000000000000000000000000000000015", Clipboard.GetText());
+            _w.Click(bay2, "toolStripMenuItemCloudObjectCopyCIKToClipboard_Click");
+            Assert.Equal("1111111111111111111111111111111111111111", Clipboard.GetText());
+
+            device.Nodes.Insert(0, (TreeNode)bay2.Clone());
+            bay2.Remove();
+            _w.Click(device, "toolStripMenuItemPortalDeviceSortPODs_Click");
+            Assert.Equal(new[] { "0x00000000000001a1", "0x00000000000001a2" }, Texts(device));
+
+            _w.Click(device.Nodes[1], "toolStripMenuItemPortalDevicePOD1Delete_Click");
+            Assert.Contains("delPOD", LatestInput(cd));
+            Assert.Equal(new[] { "0x00000000000001a1" }, Texts(device));
+        }
+
+        /// <summary>Stores a value in a dataport as the base station would.</summary>
+        private static void Post(string rid, string value)
+        {
+            using (var c = new WebClient { Credentials = new NetworkCredential(User, "secret") })
+                c.UploadString(TelmeTroSettings.Default.PortalsApiUrl + "data-sources/" + rid + "/json", value);
+        }
+
+        [Fact]
+        public void PropertiesRawJsonJobListAndLongPollInfo()
+        {
+            TreeNode device = Device("Car park north");
+            Assert.Contains("RID: d000000000000000000000000000000000000001", ShownText(device, "toolStripMenuItemPortalDeviceProperties_Click"));
+            Assert.Contains("\"sn\": \"0a0b0c0d\"", ShownText(device, "toolStripMenuItemCloudObjectRawJson_Click"));
+            Assert.Contains("Demo portal", ShownText(device.Parent, "toolStripMenuItemCloudObjectRawJson_Click"));
+            Assert.Contains("e000000000000000000000000000000000000014", ShownText(device.Nodes[0], "toolStripMenuItemCloudObjectRawJson_Click"));
+            string jobs = ShownText(device, "toolStripMenuItemCloudObjectViewJobList_Click");
+            Assert.Contains("Current Job: 01, getInfo", jobs);
+            Assert.Contains("Queue [01]  02:fwUpdate", jobs);
+
+            frmRawTextOnly info = null;
+            Application.OpenForms.OfType<frmRawTextOnly>().Single().Close();
+            var cd = (CloudDevice)device.Tag;
+            _w.Click(device, "toolStripMenuItemCloudObjectLongPollInfo_Click");
+            info = Opened<frmRawTextOnly>();
+            SimDetectors.Pump(() => cd.AutoInfoUpdateIsActive, "long polling of _info");
+            System.Threading.Thread.Sleep(300);
+            Post("e000000000000000000000000000000000000018", "{\"fwVer\":\"5\"}");
+            SimDetectors.Pump(() => info.tbRawJson.Text.Contains("fwVer"), "long-poll message");
+            _w.Click(device, "toolStripMenuItemCloudObjectLongPollInfo_Click");
+            Post("e000000000000000000000000000000000000018", "{}");
+            SimDetectors.Pump(() => !cd.AutoInfoUpdateIsActive, "long polling of _info ended");
+        }
+
+        [Fact]
+        public void UpdateStatusAndAutoUpdateShowThePODsStatus()
+        {
+            TreeNode device = Device("Car park north");
+            var cd = (CloudDevice)device.Tag;
+            _w.Click(device, "toolStripMenuItemPortalDeviceUpdateStatus_Click");
+            SimDetectors.Pump(() => device.Nodes[0].ImageIndex == 24 && device.Nodes[1].ImageIndex == 25, "status shown");
+
+            _w.Click(device, "toolStripMenuItemPortalDeviceAutoupdate_Click");
+            SimDetectors.Pump(() => cd.AutoStatusUpdateIsActive, "long polling");
+            System.Threading.Thread.Sleep(300);
+            Post("e000000000000000000000000000000000000011", "{\"Bay 1\": \"02\", \"Bay 2\": \"01\"}");
+            SimDetectors.Pump(() => device.Nodes[0].ImageIndex == 25 && device.Nodes[1].ImageIndex == 24, "new status shown");
+            _w.Click(device, "toolStripMenuItemPortalDeviceAutoupdate_Click");
+            Post("e000000000000000000000000000000000000011", "{}");
+            SimDetectors.Pump(() => !cd.AutoStatusUpdateIsActive, "long polling ended");
+        }
+
+        [Fact]
+        public void ViewHistoryExportHistoryAndViewOnMap()
+        {
+            TreeNode device = Device("Car park north");
+            _w.Click(device, "toolStripMenuItemCloudObjectViewHistory_Click");
+            Opened<HistoryView.HVMain>();
+            _w.Click(device, "toolStripMenuItemCloudObjectExportHistory_Click");
+            Opened<frmExportCloudHistory>();
+            _w.Click(device, "toolStripMenuItemPortalDeviceViewOnMap_Click");
+            Opened<MapView.MapViewFrm>();
+            _w.Click(device.Nodes[0], "toolStripMenuItemCloudPODViewOnMap_Click");
+        }
+    }
+}
