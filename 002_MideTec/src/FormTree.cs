@@ -1281,16 +1281,22 @@ namespace MideTec
             if (device == null || device.PODs == null)
                 return;
             var pods = new List<GUIPod>();
-            foreach (IParkingOccupancyDetector pod in device.PODs)
+            foreach (CloudPOD pod in device.PODs)
+            {
+                pod.GetGPSData();
                 pods.Add(new GUIPod(pod));
+            }
             ShowOnMap(pods, null);
         }
 
         private void toolStripMenuItemCloudPODViewOnMap_Click(object sender, EventArgs e)
         {
-            GUIPod pod = treeView1.SelectedNode.Tag as GUIPod;
-            if (pod != null)
-                ShowOnMap(new List<GUIPod> { pod }, pod);
+            CloudPOD pod = SelectedCloudPOD();
+            if (pod == null)
+                return;
+            pod.GetGPSData();
+            var guiPod = new GUIPod(pod);
+            ShowOnMap(new List<GUIPod> { guiPod }, guiPod);
         }
 
         private void toolStripMenuItemCloudPODCopyRIDToClipboard_Click(object sender, EventArgs e)

@@ -265,16 +265,50 @@ namespace MideTecMain
         }
 
         [Fact]
-        public void ViewHistoryExportHistoryAndViewOnMap()
+        public void ViewHistoryAndViewOnMap()
         {
             TreeNode device = Device("Car park north");
             _w.Click(device, "toolStripMenuItemCloudObjectViewHistory_Click");
-            Opened<HistoryView.HVMain>();
-            _w.Click(device, "toolStripMenuItemCloudObjectExportHistory_Click");
-            Opened<frmExportCloudHistory>();
+            Assert.Contains("_status", Texts(Field<TreeView>(Opened<HistoryView.HVMain>(), "treeView1").Nodes[0]));
+
             _w.Click(device, "toolStripMenuItemPortalDeviceViewOnMap_Click");
-            Opened<MapView.MapViewFrm>();
+            var map = (GMap.NET.WindowsForms.GMapControl)Opened<MapView.MapViewFrm>().Controls.Find("gMapControl", true).Single();
+            Assert.Equal(2, map.Overlays.Sum(o => o.Markers.Count));
+            map.Position = new GMap.NET.PointLatLng(0, 0);
             _w.Click(device.Nodes[0], "toolStripMenuItemCloudPODViewOnMap_Click");
+            Assert.Equal(48.2082, map.Position.Lat, 6);
+            Assert.Equal(16.3738, map.Position.Lng, 6);
+        }
+
+        [Fact]
+        public void ExportHistoryWritesTheTrafficAndPODFiles()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                TreeNode parking = Device("Car park north");
+                TreeNode road = parking.Parent.Nodes.Cast<TreeNode>().Single(n => n.Text == "Main road");
+                _w.Click(road, "toolStripMenuItemPortalDeviceGetDataports_Click");
+                _w.WaitIdle();
+                foreach (TreeNode device in new[] { parking, road })
+                {
+                    _w.Click(device, "toolStripMenuItemCloudObjectExportHistory_Click");
+                    using (frmExportCloudHistory dlg = Opened<frmExportCloudHistory>())
+                    {
+                        DialogTests.Find<TextBox>(dlg, "tbFullPath").Text = folder;
+                        DialogTests.Find<TextBox>(dlg, "tbBeginDate").Text = new DateTime(2026, 12, 13).ToString();
+                        DialogTests.Find<TextBox>(dlg, "tbEndDate").Text = new DateTime(2026, 12, 14).ToString();
+                        DialogTests.Find<Button>(dlg, "btnExport").PerformClick();
+                    }
+                }
+                Assert.Equal(new[] { "BS2_P_LOG_Car park north_261213_0x00000000000001a1_000.csv", "BS2_P_LOG_Car park north_261213_0x00000000000001a2_000.csv", "BS2_T_LOG_Main road_261213_3_000.csv" },
+                    Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f).ToArray());
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
     }
 }
