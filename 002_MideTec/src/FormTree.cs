@@ -1047,7 +1047,11 @@ namespace MideTec
             if (pod == null)
                 return;
             foreach (TreeNode tn in treeView1.Nodes.Find(((CloudDevice)sender).ResourceID, true))
-                AddPODToTreeNode(tn, new GUIPod(pod));
+            {
+                var guiPod = new GUIPod(pod);
+                AddPODToTreeNode(tn, guiPod);
+                AddTaskToTaskQueue(new GUITask(null, 0, null, null, GUITaskType.CLOUD_GET_GPS_LOCATION_OF_POD, new object[] { sender, guiPod }));
+            }
             pod.StatusUpdate -= pod_StatusUpdate;
             pod.StatusUpdate += pod_StatusUpdate;
         }
@@ -1195,6 +1199,8 @@ namespace MideTec
             if (device == null || device.PODs == null)
                 return;
             EasyPark.EasyParkHelper.LoadAuthorization();
+            foreach (CloudPOD pod in device.PODs)
+                pod.GetGPSData();
             GPSData center = device.GetCenter();
             string rc = EasyPark.EasyParkHelper.RegisterParkingArea(device.SerialNumber, new PointD(center.Longitude, center.Latitude));
             if (rc == null)
@@ -1281,22 +1287,17 @@ namespace MideTec
             if (device == null || device.PODs == null)
                 return;
             var pods = new List<GUIPod>();
-            foreach (CloudPOD pod in device.PODs)
-            {
-                pod.GetGPSData();
-                pods.Add(new GUIPod(pod));
-            }
+            foreach (TreeNode tn in treeView1.Nodes.Find(device.ResourceID, true)[0].Nodes)
+                if (tn.Tag is GUIPod)
+                    pods.Add((GUIPod)tn.Tag);
             ShowOnMap(pods, null);
         }
 
         private void toolStripMenuItemCloudPODViewOnMap_Click(object sender, EventArgs e)
         {
-            CloudPOD pod = SelectedCloudPOD();
-            if (pod == null)
-                return;
-            pod.GetGPSData();
-            var guiPod = new GUIPod(pod);
-            ShowOnMap(new List<GUIPod> { guiPod }, guiPod);
+            GUIPod pod = treeView1.SelectedNode.Tag as GUIPod;
+            if (pod != null)
+                ShowOnMap(new List<GUIPod> { pod }, pod);
         }
 
         private void toolStripMenuItemCloudPODCopyRIDToClipboard_Click(object sender, EventArgs e)

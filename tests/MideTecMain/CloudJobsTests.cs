@@ -310,5 +310,38 @@ namespace MideTecMain
                 Directory.Delete(folder, true);
             }
         }
+
+        [Fact]
+        public void ForwardToEasyParkRegistersTheAreaAndSendsThePODsStatus()
+        {
+            var easyPark = new EasyParkServer.Server("parker", "s3cret");
+            int port = FreePort();
+            easyPark.Start(port);
+            // The job reloads EasyPark's settings from the user's file.
+            string serviceUrl = EasyPark.Properties.Settings.Default.ServiceUrl;
+            EasyPark.Properties.Settings.Default.ServiceUrl = "http://127.0.0.1:" + port + "/sensor/";
+            EasyPark.Properties.Settings.Default.Save();
+            try
+            {
+                TreeNode device = Device("Car park north");
+                using (MainWindow.Answer("Credentials", f => { ((EasyPark.Credentials)f).Username = "parker"; ((EasyPark.Credentials)f).Password = "s3cret"; f.DialogResult = DialogResult.OK; }))
+                using (MainWindow.Answer("MessageBoxForm", f => f.DialogResult = DialogResult.Cancel))
+                using (MainWindow.Answer("Registration", f => { ((EasyPark.Registration)f).Country = "AT"; ((EasyPark.Registration)f).City = "Wien"; f.DialogResult = DialogResult.OK; }))
+                    _w.Click(device, "toolStripMenuItemPortalDeviceAutoUpdateToEasyPark_Click");
+                Assert.Equal(48.2082, (double)easyPark.ParkingAreas["0x0A0B0C0D"]["latitude"], 6);
+                SimDetectors.Pump(() => easyPark.Sensors.Count == 2, "PODs forwarded");
+                Assert.Equal("FREE", (string)easyPark.Sensors["0x00000000000001A1"]["status"]);
+                Assert.Equal("OCCUPIED", (string)easyPark.Sensors["0x00000000000001A2"]["status"]);
+            }
+            finally
+            {
+                EasyPark.Properties.Settings.Default.ServiceUrl = serviceUrl;
+                EasyPark.Properties.Settings.Default.Save();
+                // The status long polling ends with its next answer.
+                CloudSingleton.GetCloudInterface().SignOut();
+                Post("e000000000000000000000000000000000000011", "{}");
+                easyPark.Stop();
+            }
+        }
     }
 }
