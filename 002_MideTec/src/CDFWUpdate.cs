@@ -267,7 +267,7 @@ namespace MideTec
                 return CredentialsStatus.Cancel;
             }
             {
-                _ftpClient = new FTPClient(Protocol.FTPServerRootPath,
+                _ftpClient = new FTPClient(_dsAppSettings.FirmwareFTPServerURL,
                     creds[0], creds[1], false);
 
                 try
@@ -453,8 +453,6 @@ namespace MideTec
 
             _inTimer = true;
 
-            var pod = (dgvPODList.Rows[_nRowIndexOfCurrentFOTAPOD].Tag as CloudPOD);
-
             JToken cmdResult = null;
             JToken fotaObj = null;
             try
@@ -476,6 +474,8 @@ namespace MideTec
 
             try
             {
+                // A tick that races the dialog's closing finds no rows and ends here.
+                var pod = (dgvPODList.Rows[_nRowIndexOfCurrentFOTAPOD].Tag as CloudPOD);
                 switch (_currentState)
                 {
                     // Long polling starts before the upload command, so that log messages from the

@@ -343,5 +343,87 @@ namespace MideTecMain
                 easyPark.Stop();
             }
         }
+
+        [Fact]
+        public void StartLoggerOpensTheParkingLoggerOfTheCloudDevice()
+        {
+            using (var folder = new LogView.Tests.LoggerFolder())
+            {
+                TreeNode device = Device("Car park north");
+                _w.Click(device, "toolStripMenuItemPortalDeviceStartLogger_Click");
+                LogView.Logger lg = Opened<LogView.Logger>();
+                Assert.Contains("Car park north", lg.Text);
+                Assert.Contains("Demo portal", lg.Text);
+                lg.Close();
+            }
+        }
+
+        private string FotaStatus(CDFWUpdate dlg)
+        {
+            return Convert.ToString(Field<DataGridView>(dlg, "dgvPODList").Rows[0].Cells["Status"].Value);
+        }
+
+        /// <summary>The base station's answer on the _log dataport, as the update dialog reads it.</summary>
+        private void Log(CDFWUpdate dlg, string message, string shown)
+        {
+            Post("e000000000000000000000000000000000000016", "{\"time\":\"12:00:00\"," + message + "}");
+            SimDetectors.Pump(() => FotaStatus(dlg).Contains(shown), shown);
+        }
+
+        [Fact]
+        public void FirmwareGoesToACheckedPODThroughTheCloudFromAFileOnTheFTPServer()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "ftp-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(root);
+            File.WriteAllText(Path.Combine(root, "POD_0301_ENC.txt"), "firmware");
+            int port = FreePort();
+            var ftp = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("/usr/bin/python3",
+                string.Format("-m pyftpdlib -i 127.0.0.1 -p {0} -u fwuser -P secret -d \"{1}\"", port, root)) { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
+            try
+            {
+                TreeNode device = Device("Car park north");
+                ((MideTec.Properties.MideTecSettings)_w.Field("_dsAppSettings")).FirmwareFTPServerURL = "ftp://127.0.0.1:" + port;
+                SimDetectors.Pump(() => { try { new TcpClient("127.0.0.1", port).Close(); return true; } catch (SocketException) { return false; } }, "FTP server");
+                string input = null, done = null;
+                var cd = (CloudDevice)device.Tag;
+                using (MainWindow.Answer("frmUsernamePassword", Enter("fwuser", "secret")))
+                using (MainWindow.Answer("MessageBoxForm", f => { done = Field<string>(f, "msgbox_text"); f.DialogResult = DialogResult.OK; }))
+                using (var t = new System.Windows.Forms.Timer { Interval = 50 })
+                {
+                    t.Tick += (s, e) =>
+                    {
+                        // Once the dialog has listed the server's files.
+                        var dlg = Application.OpenForms.OfType<CDFWUpdate>().FirstOrDefault();
+                        ListView files = dlg == null ? null : Field<ListView>(dlg, "listViewFTPServer");
+                        if (files == null || files.Items.Count == 0 || !t.Enabled)
+                            return;
+                        t.Stop();
+                        Assert.Equal(new[] { "POD_0301_ENC.txt" }, files.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
+                        files.Items[0].Selected = true;
+                        Field<DataGridView>(dlg, "dgvPODList").Rows[0].Cells["CheckBox"].Value = true;
+                        Field<Button>(dlg, "btnStart").PerformClick();
+                        SimDetectors.Pump(() => FotaStatus(dlg).StartsWith("Upload Command"), "upload command");
+                        input = LatestInput(cd);
+                        Log(dlg, "\"ftpGet\":{\"result\":\"ok\"}", "ftpGet: ok");
+                        Log(dlg, "\"podFota\":{\"target\":\"0x01a1\",\"state\":\"read FW stream\"}", "read FW stream");
+                        Log(dlg, "\"podFota\":{\"target\":\"0x01a1\",\"state\":\"wait complete and valid\",\"totalNrOfFrames\":\"9\",\"nrOfMissingFrames\":\"0\"}", "0/9");
+                        Log(dlg, "\"podFota\":{\"target\":\"0x01a1\",\"state\":\"successful\"}", "successful");
+                        Post("e000000000000000000000000000000000000016", "{\"time\":\"12:00:05\"}");
+                        SimDetectors.Pump(() => done != null, "all PODs done", 15000);
+                        dlg.DialogResult = DialogResult.OK;
+                    };
+                    t.Start();
+                    _w.Click(device, "toolStripMenuItemPortalDeviceUploadFirmware_Click");
+                }
+                Assert.Equal("{\"cmd\":\"addMsg\",\"msg\":\"fwUpdate,id:417,path:POD_0301_ENC.txt\"}", input);
+                Assert.Equal("No more PODs to update!", done);
+            }
+            finally
+            {
+                ftp.Kill();
+                ftp.WaitForExit();
+                Directory.Delete(root, true);
+            }
+        }
     }
 }

@@ -960,5 +960,17 @@ namespace MideTec.Properties {
                 this["UpdateCheckURL"] = value;
             }
         }
+
+        /// <summary>The firmware FTP server; empty means IxviRen's Protocol.FTPServerRootPath.</summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        public string FirmwareFTPServerURL {
+            get {
+                string url = (string)this["FirmwareFTPServerURL"];
+                return string.IsNullOrEmpty(url) ? global::IxviRen.Protocol.FTPServerRootPath : url;
+            }
+            set {
+                this["FirmwareFTPServerURL"] = value;
+            }
+        }
     }
 }
