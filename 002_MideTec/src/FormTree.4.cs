@@ -428,6 +428,7 @@ namespace MideTec
             }
             else if (treeView1.SelectedNode.Tag != null && treeView1.SelectedNode.Tag.GetType().ToString() == "TelmeTro.CloudSingleton")
             {
+                treeView1.ContextMenuStrip = contextMenuCloud;
                 toolStripSeparator11.Visible = IsAdmin;
                 toolStripMenuItemCloudViewRawJson.Visible = (IsTechOrAdmin || IsAdmin);
                 toolStripMenuItemViewMapView.Enabled = true;
@@ -490,6 +491,7 @@ namespace MideTec
             }
             else if (treeView1.SelectedNode.Tag != null && treeView1.SelectedNode.Tag.GetType().ToString() == "TelmeTro.GUIPod") 
             {
+                treeView1.ContextMenuStrip = contextMenuPOD1;
                 toolStripSeparator10.Visible = true;
                 toolStripMenuItemCloudPODViewRawJson.Visible = (IsTechOrAdmin || IsAdmin);
                 toolStripMenuItemCloudPODCopyRIDToClipboard.Visible = true;

@@ -108,6 +108,12 @@ namespace MideTecMain
             Assert.Equal(new[] { "Demo portal" }, Texts(device.Parent.Parent));
             Assert.Equal(new[] { "Car park north", "Car park south", "Main road" }, Texts(device.Parent).OrderBy(t => t).ToArray());
             Assert.Equal(new[] { "0x00000000000001a1", "0x00000000000001a2" }, Texts(device));
+            // Each cloud node's right-click menu.
+            foreach (var menu in new[] { Tuple.Create(device.Parent.Parent, "contextMenuCloud"), Tuple.Create(device.Parent, "contextMenuPortal"), Tuple.Create(device, "contextMenuBaseStation"), Tuple.Create(device.Nodes[0], "contextMenuPOD1") })
+            {
+                _w.Tree.SelectedNode = menu.Item1;
+                Assert.Same(_w.Field(menu.Item2), _w.Tree.ContextMenuStrip);
+            }
 
             SignIn();
             Assert.Single(_w.Tree.Nodes.Cast<TreeNode>(), n => n.Name == User);
