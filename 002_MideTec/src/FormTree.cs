@@ -962,7 +962,7 @@ namespace MideTec
         /// <summary>Signs in to the cloud (UsernamePasswordDlg) and lists the user's portals.</summary>
         private void toolStripMenuItemViewAddRemoteSiteCloud_Click(object sender, EventArgs e)
         {
-            _getCloudCredentialsDlg = new frmUsernamePassword(Properties.Resources.String150.Split(' ')[0], string.Empty, _dsAppSettings.CloudUsername, string.Empty, Properties.Resources.String102, Properties.Resources.String101);
+            _getCloudCredentialsDlg = new frmUsernamePassword(Properties.Resources.String513, Properties.Resources.String514, _dsAppSettings.CloudUsername, string.Empty, Properties.Resources.String102, Properties.Resources.String101);
             string user = null, password = null;
             if (_getCloudCredentialsDlg.ShowDialog(this) == DialogResult.OK)
             {

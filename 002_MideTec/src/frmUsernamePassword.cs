@@ -41,10 +41,10 @@ namespace MideTec
             this.btnOK = new Button();
             this.btnCancel = new Button();
             this.SuspendLayout();
-            this.lblUsername.Location = new Point(12, 15);
-            this.lblUsername.Size = new Size(90, 13);
-            this.lblPassword.Location = new Point(12, 41);
-            this.lblPassword.Size = new Size(90, 13);
+            this.lblUsername.Location = new Point(12, 12);
+            this.lblUsername.Size = new Size(90, 20);
+            this.lblPassword.Location = new Point(12, 38);
+            this.lblPassword.Size = new Size(90, 20);
             this.tbUsername.Location = new Point(108, 12);
             this.tbUsername.Size = new Size(180, 20);
             this.tbUsername.TabIndex = 0;
