@@ -1019,6 +1019,7 @@ namespace MideTec
                 {
                     portalNode.Nodes.Add(device.ResourceID, device.ToString()).Tag = device;
                     device.ResourceAdded += device_ResourceAdded;
+                    device.ResourceRemoved += device_ResourceRemoved;
                     portalNode.Expand();
                 }
         }
@@ -1031,11 +1032,12 @@ namespace MideTec
                 return;
             }
             device.ResourceAdded -= device_ResourceAdded;
+            device.ResourceRemoved -= device_ResourceRemoved;
             foreach (TreeNode tn in treeView1.Nodes.Find(device.ResourceID, true))
                 tn.Remove();
         }
 
-        /// <summary>A POD found among the device's dataports gets its node under the device.</summary>
+        /// <summary>A POD or a traffic detector found among the device's dataports gets its node under the device.</summary>
         private void device_ResourceAdded(object sender, Dataport dataport)
         {
             if (InvokeRequired)
@@ -1045,7 +1047,12 @@ namespace MideTec
             }
             CloudPOD pod = dataport as CloudPOD;
             if (pod == null)
+            {
+                foreach (TreeNode tn in treeView1.Nodes.Find(((CloudDevice)sender).ResourceID, true))
+                    if (dataport is CloudSYSAZA && !tn.Nodes.ContainsKey(dataport.Alias))
+                        tn.Nodes.Add(dataport.Alias, dataport.name).Tag = dataport;
                 return;
+            }
             foreach (TreeNode tn in treeView1.Nodes.Find(((CloudDevice)sender).ResourceID, true))
             {
                 var guiPod = new GUIPod(pod);
@@ -1054,6 +1061,18 @@ namespace MideTec
             }
             pod.StatusUpdate -= pod_StatusUpdate;
             pod.StatusUpdate += pod_StatusUpdate;
+        }
+
+        /// <summary>A POD or traffic detector that left the device's list loses its node.</summary>
+        private void device_ResourceRemoved(object sender, Dataport dataport)
+        {
+            if (InvokeRequired)
+            {
+                Invoke(new AddDataportToCloudDeviceDelegate(device_ResourceRemoved), sender, dataport);
+                return;
+            }
+            foreach (TreeNode tn in treeView1.Nodes.Find(((CloudDevice)sender).ResourceID, true))
+                tn.Nodes.RemoveByKey(dataport is CloudPOD ? ((CloudPOD)dataport).mac : dataport.Alias);
         }
 
         /// <summary>A POD's node shows its status as its icon.</summary>

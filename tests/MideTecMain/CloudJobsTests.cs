@@ -115,6 +115,17 @@ namespace MideTecMain
                 Assert.Same(_w.Field(menu.Item2), _w.Tree.ContextMenuStrip);
             }
 
+            TreeNode road = device.Parent.Nodes.Cast<TreeNode>().Single(n => n.Text == "Main road");
+            _w.Click(road, "toolStripMenuItemPortalDeviceGetDataports_Click");
+            _w.WaitIdle();
+            Assert.Equal(new[] { "Lane 3" }, Texts(road));
+
+            // The base station drops Bay 2 from its list: getting the dataports again removes its node.
+            Post("e000000000000000000000000000000000000013", "{\"0x00000000000001a1\": \"Bay 1\"}");
+            _w.Click(device, "toolStripMenuItemPortalDeviceGetDataports_Click");
+            _w.WaitIdle();
+            Assert.Equal(new[] { "0x00000000000001a1" }, Texts(device));
+
             SignIn();
             Assert.Single(_w.Tree.Nodes.Cast<TreeNode>(), n => n.Name == User);
         }
