@@ -61,6 +61,15 @@ namespace TelmeTro
             return portals;
         }
 
+        /// <summary>Reads the user's portals again and adds those not yet held.</summary>
+        public List<Portal> RefreshPortals()
+        {
+            foreach (JToken p in GetPortalsOfUser())
+                if (!_portals.Exists(x => x.ResourceID == (string)p["PortalRID"]))
+                    _portals.Add(new Portal((string)p["PortalName"], (string)p["PortalRID"], (string)p["PortalID"], p.ToString()));
+            return _portals;
+        }
+
         /// <summary>Stops the portals' status polling and long polling and forgets them.</summary>
         public void SignOut()
         {

@@ -1097,7 +1097,7 @@ namespace MideTec
             CloudSingleton cloud = node.Tag as CloudSingleton;
             if (cloud == null)
                 return;
-            node.Nodes.Clear();
+            cloud.RefreshPortals();
             AddPortalsToTree(cloud, node);
         }
 

@@ -149,8 +149,11 @@ namespace MideTecMain
         public void RefreshAddPortalUserPropertiesDisconnectAndDeleteAccount()
         {
             TreeNode cloud = SignIn();
-            _w.Click(cloud, "toolStripMenuItemCloudRefreshPortalList_Click");
+            _w.Click(cloud.Nodes[0], "toolstripMenuItemPortalDelete_Click");
+            Assert.Empty(cloud.Nodes);
             _w.Click(cloud, "toolStripMenuItemCloudAddPortal_Click");
+            Assert.Equal(new[] { "Demo portal" }, Texts(cloud));
+            _w.Click(cloud, "toolStripMenuItemCloudRefreshPortalList_Click");
             Assert.Equal(new[] { "Demo portal" }, Texts(cloud));
             Assert.Contains("Demo portal  1000000001", ShownText(cloud, "toolStripMenuItemCloudUserProperties_Click"));
 
@@ -189,8 +192,6 @@ namespace MideTecMain
             using (MainWindow.Answer("frmUsernamePassword", Enter("Demo portal 2", "")))
                 _w.Click(portal, "toolstripMenuItemPortalRename_Click");
             Assert.Equal("Demo portal 2", portal.Text);
-            _w.Click(portal, "toolstripMenuItemPortalDelete_Click");
-            Assert.Empty(portal.TreeView == null ? new TreeNode[0] : new[] { portal });
         }
 
         private static string LatestInput(CloudDevice device)
