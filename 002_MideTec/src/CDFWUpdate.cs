@@ -369,7 +369,7 @@ namespace MideTec
             if (_dsAppSettings.FirmwarePath == string.Empty)
             {
                 Assembly a = Assembly.GetExecutingAssembly();
-                DirectoryInfo di = new DirectoryInfo(a.Location.Remove(a.Location.LastIndexOf("\\")) + "\\Firmware");
+                DirectoryInfo di = new DirectoryInfo(Path.Combine(Path.GetDirectoryName(a.Location), "Firmware"));
                 if (!di.Exists)
                 {
                     var p = Environment.GetFolderPath(Environment.SpecialFolder.Personal);

@@ -376,6 +376,11 @@ namespace MideTecMain
             }
         }
 
+        private static System.Collections.Generic.IEnumerable<Control> AllControls(Control c)
+        {
+            return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(AllControls(x)));
+        }
+
         private string FotaStatus(CDFWUpdate dlg)
         {
             return Convert.ToString(Field<DataGridView>(dlg, "dgvPODList").Rows[0].Cells["Status"].Value);
@@ -394,9 +399,12 @@ namespace MideTecMain
             string root = Path.Combine(Path.GetTempPath(), "ftp-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(root);
             File.WriteAllText(Path.Combine(root, "POD_0301_ENC.txt"), "firmware");
+            string local = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "POD_0302_ENC.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(local));
+            File.WriteAllText(local, "new firmware");
             int port = FreePort();
             var ftp = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("/usr/bin/python3",
-                string.Format("-m pyftpdlib -i 127.0.0.1 -p {0} -u fwuser -P secret -d \"{1}\"", port, root)) { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
+                string.Format("-m pyftpdlib -i 127.0.0.1 -p {0} -u fwuser -P secret -w -d \"{1}\"", port, root)) { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
             try
             {
                 TreeNode device = Device("Car park north");
@@ -416,7 +424,23 @@ namespace MideTecMain
                         if (files == null || files.Items.Count == 0 || !t.Enabled)
                             return;
                         t.Stop();
-                        Assert.Equal(new[] { "POD_0301_ENC.txt" }, files.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
+                        // A firmware file goes from this machine to the FTP server first.
+                        using (var pick = new System.Windows.Forms.Timer { Interval = 50 })
+                        {
+                            pick.Tick += (s2, e2) =>
+                            {
+                                Form fd = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Visible && x.Text.StartsWith("Select Firmware File"));
+                                if (fd == null)
+                                    return;
+                                pick.Stop();
+                                AllControls(fd).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = local;
+                                AllControls(fd).OfType<Button>().First(b => b.Text == "Open").PerformClick();
+                            };
+                            pick.Start();
+                            Field<Button>(dlg, "btnUploadFTP").PerformClick();
+                        }
+                        Assert.Equal(new[] { "POD_0301_ENC.txt", "POD_0302_ENC.txt" }, files.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
+                        Assert.Equal("new firmware", File.ReadAllText(Path.Combine(root, "POD_0302_ENC.txt")));
                         files.Items[0].Selected = true;
                         Field<DataGridView>(dlg, "dgvPODList").Rows[0].Cells["CheckBox"].Value = true;
                         Field<Button>(dlg, "btnStart").PerformClick();
@@ -441,6 +465,7 @@ namespace MideTecMain
                 ftp.Kill();
                 ftp.WaitForExit();
                 Directory.Delete(root, true);
+                Directory.Delete(Path.GetDirectoryName(local), true);
             }
         }
     }
