@@ -1149,7 +1149,7 @@ namespace MideTec
             Portal portal = treeView1.SelectedNode.Tag as Portal;
             if (portal == null)
                 return;
-            using (var dlg = new frmUsernamePassword("SN", Properties.Resources.String542, string.Empty, string.Empty, Properties.Resources.String102, Properties.Resources.String101))
+            using (var dlg = new frmUsernamePassword(Properties.Resources.String682, Properties.Resources.String514, string.Empty, string.Empty, Properties.Resources.String102, Properties.Resources.String101))
             {
                 if (dlg.ShowDialog(this) != DialogResult.OK)
                     return;
@@ -1165,7 +1165,7 @@ namespace MideTec
         private void toolstripMenuItemPortalRename_Click(object sender, EventArgs e)
         {
             Portal portal = treeView1.SelectedNode.Tag as Portal;
-            string name = portal != null ? AskText(Properties.Resources.String549, portal.name) : null;
+            string name = portal != null ? AskText(Properties.Resources.String552, portal.name) : null;
             if (!string.IsNullOrEmpty(name))
                 treeView1.SelectedNode.Text = CloudSingleton.GetCloudInterface().RenamePortal(portal.portalID, name);
         }
@@ -1265,7 +1265,7 @@ namespace MideTec
         private void toolStripMenuItemPortalDeviceRename_Click(object sender, EventArgs e)
         {
             CloudDevice device = SelectedCloudDevice();
-            string name = device != null ? AskText(Properties.Resources.String589, device.name) : null;
+            string name = device != null ? AskText(Properties.Resources.String552, device.name) : null;
             if (string.IsNullOrEmpty(name))
                 return;
             device.Rename(name);
@@ -1329,7 +1329,7 @@ namespace MideTec
         private void toolStripMenuItemPortalDevicePOD1Rename_Click(object sender, EventArgs e)
         {
             CloudPOD pod = SelectedCloudPOD();
-            string name = pod != null ? AskText(Properties.Resources.String589, pod.name) : null;
+            string name = pod != null ? AskText(Properties.Resources.String552, pod.name) : null;
             if (!string.IsNullOrEmpty(name))
                 AddTaskToTaskQueue(new GUITask(null, 0, null, null, GUITaskType.CLOUD_RENAMEPOD1, new object[] { pod, name }));
         }
