@@ -962,7 +962,7 @@ namespace MideTec
         /// <summary>Signs in to the cloud (UsernamePasswordDlg) and lists the user's portals.</summary>
         private void toolStripMenuItemViewAddRemoteSiteCloud_Click(object sender, EventArgs e)
         {
-            _getCloudCredentialsDlg = new frmUsernamePassword(Properties.Resources.String150.Split(' ')[0], string.Empty, _dsAppSettings.CloudUsername, string.Empty, Properties.Resources.String102, Properties.Resources.String101);
+            _getCloudCredentialsDlg = new frmUsernamePassword(Properties.Resources.String513, Properties.Resources.String514, _dsAppSettings.CloudUsername, string.Empty, Properties.Resources.String102, Properties.Resources.String101);
             string user = null, password = null;
             if (_getCloudCredentialsDlg.ShowDialog(this) == DialogResult.OK)
             {
@@ -1019,6 +1019,7 @@ namespace MideTec
                 {
                     portalNode.Nodes.Add(device.ResourceID, device.ToString()).Tag = device;
                     device.ResourceAdded += device_ResourceAdded;
+                    device.ResourceRemoved += device_ResourceRemoved;
                     portalNode.Expand();
                 }
         }
@@ -1031,11 +1032,12 @@ namespace MideTec
                 return;
             }
             device.ResourceAdded -= device_ResourceAdded;
+            device.ResourceRemoved -= device_ResourceRemoved;
             foreach (TreeNode tn in treeView1.Nodes.Find(device.ResourceID, true))
                 tn.Remove();
         }
 
-        /// <summary>A POD found among the device's dataports gets its node under the device.</summary>
+        /// <summary>A POD or a traffic detector found among the device's dataports gets its node under the device.</summary>
         private void device_ResourceAdded(object sender, Dataport dataport)
         {
             if (InvokeRequired)
@@ -1044,9 +1046,49 @@ namespace MideTec
                 return;
             }
             CloudPOD pod = dataport as CloudPOD;
-            if (pod != null)
+            if (pod == null)
+            {
                 foreach (TreeNode tn in treeView1.Nodes.Find(((CloudDevice)sender).ResourceID, true))
-                    AddPODToTreeNode(tn, new GUIPod(pod));
+                    if (dataport is CloudSYSAZA && !tn.Nodes.ContainsKey(dataport.Alias))
+                        tn.Nodes.Add(dataport.Alias, dataport.name).Tag = dataport;
+                return;
+            }
+            foreach (TreeNode tn in treeView1.Nodes.Find(((CloudDevice)sender).ResourceID, true))
+            {
+                var guiPod = new GUIPod(pod);
+                AddPODToTreeNode(tn, guiPod);
+                AddTaskToTaskQueue(new GUITask(null, 0, null, null, GUITaskType.CLOUD_GET_GPS_LOCATION_OF_POD, new object[] { sender, guiPod }));
+            }
+            pod.StatusUpdate -= pod_StatusUpdate;
+            pod.StatusUpdate += pod_StatusUpdate;
+        }
+
+        /// <summary>A POD or traffic detector that left the device's list loses its node.</summary>
+        private void device_ResourceRemoved(object sender, Dataport dataport)
+        {
+            if (InvokeRequired)
+            {
+                Invoke(new AddDataportToCloudDeviceDelegate(device_ResourceRemoved), sender, dataport);
+                return;
+            }
+            foreach (TreeNode tn in treeView1.Nodes.Find(((CloudDevice)sender).ResourceID, true))
+                tn.Nodes.RemoveByKey(dataport is CloudPOD ? ((CloudPOD)dataport).mac : dataport.Alias);
+        }
+
+        /// <summary>A POD's node shows its status as its icon.</summary>
+        private void pod_StatusUpdate(object sender, PODStatusByte status)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new UpdateTreeViewPODIconDelegate(pod_StatusUpdate), sender, status);
+                return;
+            }
+            TreeViewIcons icon = status.Timeout ? TreeViewIcons.PARKING_SD_TIMEOUT : status.Error ? TreeViewIcons.PARKING_SD_ERROR
+                : status.Warning ? TreeViewIcons.PARKING_SD_WARNING : status.IsOccupied ? TreeViewIcons.PARKING_SD_OCCUPIED
+                : status.IsAvailable ? TreeViewIcons.PARKING_SD_AVAILABLE : TreeViewIcons.PARKING_SD;
+            foreach (TreeNode tn in treeView1.Nodes.Find(((IParkingOccupancyDetector)sender).mac, true))
+                if (tn.Tag is GUIPod)
+                    tn.ImageIndex = tn.SelectedImageIndex = (int)icon;
         }
 
         private void toolStripMenuItemCloudRefreshPortalList_Click(object sender, EventArgs e)
@@ -1055,7 +1097,7 @@ namespace MideTec
             CloudSingleton cloud = node.Tag as CloudSingleton;
             if (cloud == null)
                 return;
-            node.Nodes.Clear();
+            cloud.RefreshPortals();
             AddPortalsToTree(cloud, node);
         }
 
@@ -1107,7 +1149,7 @@ namespace MideTec
             Portal portal = treeView1.SelectedNode.Tag as Portal;
             if (portal == null)
                 return;
-            using (var dlg = new frmUsernamePassword("SN", Properties.Resources.String542, string.Empty, string.Empty, Properties.Resources.String102, Properties.Resources.String101))
+            using (var dlg = new frmUsernamePassword(Properties.Resources.String682, Properties.Resources.String514, string.Empty, string.Empty, Properties.Resources.String102, Properties.Resources.String101))
             {
                 if (dlg.ShowDialog(this) != DialogResult.OK)
                     return;
@@ -1123,7 +1165,7 @@ namespace MideTec
         private void toolstripMenuItemPortalRename_Click(object sender, EventArgs e)
         {
             Portal portal = treeView1.SelectedNode.Tag as Portal;
-            string name = portal != null ? AskText(Properties.Resources.String549, portal.name) : null;
+            string name = portal != null ? AskText(Properties.Resources.String552, portal.name) : null;
             if (!string.IsNullOrEmpty(name))
                 treeView1.SelectedNode.Text = CloudSingleton.GetCloudInterface().RenamePortal(portal.portalID, name);
         }
@@ -1176,6 +1218,8 @@ namespace MideTec
             if (device == null || device.PODs == null)
                 return;
             EasyPark.EasyParkHelper.LoadAuthorization();
+            foreach (CloudPOD pod in device.PODs)
+                pod.GetGPSData();
             GPSData center = device.GetCenter();
             string rc = EasyPark.EasyParkHelper.RegisterParkingArea(device.SerialNumber, new PointD(center.Longitude, center.Latitude));
             if (rc == null)
@@ -1221,7 +1265,7 @@ namespace MideTec
         private void toolStripMenuItemPortalDeviceRename_Click(object sender, EventArgs e)
         {
             CloudDevice device = SelectedCloudDevice();
-            string name = device != null ? AskText(Properties.Resources.String589, device.name) : null;
+            string name = device != null ? AskText(Properties.Resources.String552, device.name) : null;
             if (string.IsNullOrEmpty(name))
                 return;
             device.Rename(name);
@@ -1262,8 +1306,9 @@ namespace MideTec
             if (device == null || device.PODs == null)
                 return;
             var pods = new List<GUIPod>();
-            foreach (IParkingOccupancyDetector pod in device.PODs)
-                pods.Add(new GUIPod(pod));
+            foreach (TreeNode tn in treeView1.Nodes.Find(device.ResourceID, true)[0].Nodes)
+                if (tn.Tag is GUIPod)
+                    pods.Add((GUIPod)tn.Tag);
             ShowOnMap(pods, null);
         }
 
@@ -1284,7 +1329,7 @@ namespace MideTec
         private void toolStripMenuItemPortalDevicePOD1Rename_Click(object sender, EventArgs e)
         {
             CloudPOD pod = SelectedCloudPOD();
-            string name = pod != null ? AskText(Properties.Resources.String589, pod.name) : null;
+            string name = pod != null ? AskText(Properties.Resources.String552, pod.name) : null;
             if (!string.IsNullOrEmpty(name))
                 AddTaskToTaskQueue(new GUITask(null, 0, null, null, GUITaskType.CLOUD_RENAMEPOD1, new object[] { pod, name }));
         }
@@ -1334,12 +1379,17 @@ namespace MideTec
                 ShowText(Properties.Resources.String578, device.GetJobListDetails().ToString());
         }
 
-        /// <summary>Shows the device's long-poll messages as they arrive.</summary>
+        /// <summary>Switches the long polling of the device's _info dataport on or off; its messages show as they arrive.</summary>
         private void toolStripMenuItemCloudObjectLongPollInfo_Click(object sender, EventArgs e)
         {
             CloudDevice device = SelectedCloudDevice();
             if (device == null)
                 return;
+            if (device.AutoInfoUpdateIsActive)
+            {
+                device.EndLongPolling("_info");
+                return;
+            }
             var f = new frmRawTextOnly();
             f.Text = device.ToString();
             CloudDevice.ReceiveAndDispatchLongPollInfoDelegate show = (s, message) =>
@@ -1347,9 +1397,9 @@ namespace MideTec
                 try { f.BeginInvoke((MethodInvoker)(() => f.tbRawJson.AppendText(message + Environment.NewLine))); }
                 catch (InvalidOperationException) { }
             };
-            device.DeviceDataArrived += show;
-            f.FormClosed += (s, a) => device.DeviceDataArrived -= show;
+            f.FormClosed += (s, a) => device.EndLongPolling("_info");
             f.Show(this);
+            device.BeginLongPolling("_info", show);
         }
 
         #endregion
