@@ -412,7 +412,7 @@ namespace MideTec
 			if (det.Port != null)
 			{
 				// Allow more backup operations.
-				det.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.BackupDetector);
+				det.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.BackupIniFiles);
 			}
 		}
 		private void det_RestoreComplete(object sender, bool success)
@@ -423,7 +423,7 @@ namespace MideTec
 			if (det.Port != null)
 			{
 				// Allow restore operations.
-				det.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.RestoreDetector);
+				det.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.LoadIniFiles);
 			}
 		}
 
@@ -660,7 +660,7 @@ namespace MideTec
 					// Did they give us the same ID?
 					if (det.IDOfDetector == (byte)newID)
 					{
-						det.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.ChangeDetectorID);
+						det.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.EditDetectorID);
 						return;
 					}
 
@@ -708,7 +708,7 @@ namespace MideTec
 					// The finally block disposes the dialog and releases the ChangeDetectorID
 					// permission on every OK path.
 					dlgID.Dispose();
-					det.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.ChangeDetectorID);
+					det.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.EditDetectorID);
 				}
 
 			}
@@ -717,7 +717,7 @@ namespace MideTec
 				// A cancelled dialog must also release the permission, or the ID change stays
 				// blocked for this port.
 				dlgID.Dispose();
-				det.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.ChangeDetectorID);
+				det.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.EditDetectorID);
 			}
 		}
 		/// <summary>

@@ -11,7 +11,8 @@ namespace MideTec
 {
     /// <summary>
     /// Live graph of a detector's parameters on GraphView: the checked parameters are polled at
-    /// the settings' GraphViewPollingRate and each value received is drawn.
+    /// the settings' GraphViewPollingRate and each value received is drawn; Save writes the graph's
+    /// data (GraphView's GraphData) to a file.
     /// </summary>
     public class GraphViewForm : Form
     {
@@ -26,6 +27,8 @@ namespace MideTec
         private readonly CheckedListBox clbParams;
         private readonly Panel panelGraph;
         private readonly Button btnStartStop;
+        private readonly Button btnSave;
+        private string _saveTo;
         private GraphView.GraphView _graph;
         private SelbeFenTimer _timer;
         private int _pollMs;
@@ -40,10 +43,12 @@ namespace MideTec
             _ulm = ulm;
             clbParams = new CheckedListBox { Name = "clbParams", Dock = DockStyle.Left, Width = 180, CheckOnClick = true };
             btnStartStop = new Button { Name = "btnStartStop", Dock = DockStyle.Bottom, Text = Resources.String42 };
+            btnSave = new Button { Name = "btnSave", Dock = DockStyle.Bottom, Text = Resources.String502 };
             panelGraph = new Panel { Name = "panelGraph", Dock = DockStyle.Fill, BackColor = Color.Black };
             var left = new Panel { Dock = DockStyle.Left, Width = 180 };
             left.Controls.Add(clbParams);
             left.Controls.Add(btnStartStop);
+            left.Controls.Add(btnSave);
             clbParams.Dock = DockStyle.Fill;
             SuspendLayout();
             Controls.Add(panelGraph);
@@ -57,6 +62,7 @@ namespace MideTec
                     if (!dp.isArray)
                         clbParams.Items.Add(dp);
             btnStartStop.Click += (s, e) => { if (_running) StopGraph(); else StartGraph(); };
+            btnSave.Click += (s, e) => SaveGraph();
             Load += (s, e) => Cursor = Cursors.Default;
             FormClosed += (s, e) => StopGraph();
         }
@@ -72,6 +78,7 @@ namespace MideTec
             if (_graph != null)
                 _graph.Close();
             _graph = new GraphView.GraphView(panelGraph, Color.Black);
+            _graph.WriteGraphDataRequest += WriteGraphData;
             Color[] colors = { Color.Yellow, Color.Cyan, Color.Lime, Color.Orange, Color.Magenta, Color.White };
             for (int i = 0; i < _polled.Count; i++)
             {
@@ -101,6 +108,25 @@ namespace MideTec
             clbParams.Enabled = true;
             if (EndRunning != null)
                 EndRunning(this);
+        }
+
+        private void SaveGraph()
+        {
+            if (_graph == null)
+                return;
+            using (var dlg = new SaveFileDialog { Filter = "Graph data (*.graph)|*.graph|*.*|*.*", FileName = "Graph_" + _det.IDOfDetector + ".graph" })
+            {
+                if (dlg.ShowDialog(this) != DialogResult.OK)
+                    return;
+                _saveTo = dlg.FileName;
+            }
+            _graph.SaveData();
+        }
+
+        private void WriteGraphData(object sender, GraphView.GraphData data)
+        {
+            using (var fs = System.IO.File.Create(_saveTo))
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(fs, data);
         }
 
         private void Poll(object state)
