@@ -698,6 +698,7 @@ namespace MideTec
             TreeNode tn = treeView1.GetNodeAt(e.Location);
             if (tn == null)
                 return;
+            treeView1.SelectedNode = tn;
             if (tn.Tag is Detector)
                 toolStripMenuItemDetectorProperties_Click(sender, e);
             else if (tn.Tag is COMPort && !((COMPort)tn.Tag).IsOpen)

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using DetectorSim;
 using IxviRen;
 using IxviRenDevice;
 using MideTec;
@@ -85,8 +86,12 @@ namespace MideTecMain
                 TreeNode n = Node(w, 3);
                 for (int i = 0; i < 2; i++)
                 {
-                    // Closing the dialog frees it for the next time.
-                    w.Click(n, "toolStripMenuItemDetectorProperties_Click");
+                    // A double click on the node opens it too; closing the dialog frees it for the next time.
+                    if (i == 0)
+                        typeof(FormTree).GetMethod("treeView1_MouseDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                            .Invoke(w.Form, new object[] { w.Tree, new MouseEventArgs(MouseButtons.Left, 2, n.Bounds.X + 2, n.Bounds.Y + 2, 0) });
+                    else
+                        w.Click(n, "toolStripMenuItemDetectorProperties_Click");
                     var pd = Application.OpenForms.OfType<propertiesDetector>().Single();
                     SimDetectors.Pump(() => pd.Controls.Find("textBoxDetPropSiteName", true)[0].Text == "North", "site name");
                     pd.Close();
@@ -147,11 +152,16 @@ namespace MideTecMain
             {
                 string newID = "5", refused = null;
                 using (MainWindow.Answer("ChangeDetectorID", f => { f.Controls.Find("tbID", true)[0].Text = newID; ((Button)f.AcceptButton).PerformClick(); }))
-                using (MainWindow.Answer("MessageBoxForm", f => { refused = f.Controls.OfType<Label>().Select(l => l.Text).FirstOrDefault() ?? f.Text; f.DialogResult = DialogResult.OK; }))
+                using (MainWindow.Answer("MessageBoxForm", f => { refused = Get<string>(f, "msgbox_text"); f.DialogResult = DialogResult.OK; }))
                 {
                     w.Click(Node(w, 3), "toolStripMenuItemDetectorChangeID_Click");
                     SimDetectors.Pump(() => refused != null, "refusal");
+                    Assert.Equal("Another detector on this port already has this ID.", refused);
                     Assert.Equal(3, w.Sim.Buses[0].Detectors[0].Address);
+                    // The dialog ran on the port's thread, which frees the job once the message is closed.
+                    var locks = w.Port.GUIDialogPermissionManager;
+                    SimDetectors.Pump(() => locks.checkAndUse(GUIFunctionManager.Functions.EditDetectorID), "change ID free");
+                    locks.Release(GUIFunctionManager.Functions.EditDetectorID);
 
                     newID = "9";
                     w.Click(Node(w, 3), "toolStripMenuItemDetectorChangeID_Click");
@@ -159,6 +169,128 @@ namespace MideTecMain
                     SimDetectors.Pump(() => w.DetectorNodes.Any(n => n.Name == "9"), "node 9");
                     w.WaitIdle();
                 }
+            }
+        }
+
+        private static SimParam SimValue(MainWindow w, int id)
+        {
+            return w.Sim.Buses[0].Detectors[0].Data.pages.SelectMany(p => p.@params).Single(p => p.id == id);
+        }
+
+        [Fact]
+        public void BackupToAFile_RestoreWritesBackWhatTheUserLevelMayWrite()
+        {
+            // The customer id (217) is only readable at the User level, the mounting height (600) writable.
+            string input = SimSite.Input(SimSite.Detector(3, 182));
+            string file = Path.Combine(Path.GetTempPath(), "backup-" + Guid.NewGuid().ToString("N") + ".sysaza");
+            File.Delete(SimSite.DescriptorFile(0, 182));
+            try
+            {
+                using (var w = Scanned(input, 3, 3))
+                {
+                    Detector det = Reloaded(w, 3);
+                    bool done = false;
+                    det.BackupComplete += (s, ok) => done = true;
+                    using (AnswerFile(file))
+                        w.Click(Node(w, 3), "toolStripMenuItemDetectorBackup_Click");
+                    SimDetectors.Pump(() => done, "backup");
+                    Assert.True(File.Exists(file));
+
+                    SimValue(w, 600).value = 900;
+                    SimValue(w, 217).value = 99;
+                    done = false;
+                    det.RestoreComplete += (s, ok) => done = true;
+                    using (AnswerFile(file))
+                        w.Click(Node(w, 3), "toolStripMenuItemDetectorRestore_Click");
+                    SimDetectors.Pump(() => done, "restore", 20000);
+                    Assert.Equal(600, SimValue(w, 600).value);
+                    Assert.Equal(99, SimValue(w, 217).value);
+                    // Both jobs are free again.
+                    Assert.True(w.Port.GUIDialogPermissionManager.checkAndUse(GUIFunctionManager.Functions.BackupIniFiles));
+                    Assert.True(w.Port.GUIDialogPermissionManager.checkAndUse(GUIFunctionManager.Functions.LoadIniFiles));
+                }
+            }
+            finally { File.Delete(file); }
+        }
+
+        [Fact]
+        public void ReadWriteParameterById_ReadsAndWritesTheDetectorsValue()
+        {
+            using (var w = Scanned(TwoDetectors, 3, 3))
+            {
+                Reloaded(w, 3);
+                w.Click(Node(w, 3), "toolStripMenuItemDetectorRWParam_Click");
+                var rw = Application.OpenForms.OfType<ReadWriteParamValueDlg>().Single();
+                var cb = (ComboBox)rw.Controls.Find("cbParam", true)[0];
+                var value = rw.Controls.Find("tbValue", true)[0];
+                var status = rw.Controls.Find("lblStatus", true)[0];
+                cb.SelectedItem = cb.Items.Cast<DetParam>().Single(p => p.paramID == 600);
+                ((Button)rw.Controls.Find("btnRead", true)[0]).PerformClick();
+                SimDetectors.Pump(() => value.Text.StartsWith("600"), "value read");
+                value.Text = "725";
+                ((Button)rw.Controls.Find("btnWrite", true)[0]).PerformClick();
+                SimDetectors.Pump(() => SimValue(w, 600).value == 725 && status.Text != "", "value written");
+                rw.Close();
+            }
+        }
+
+        [Fact]
+        public void VehicleProfile_ListsTheVehiclesThePortLoggerPolls()
+        {
+            string traffic = @", 'counter': 100, 'traffic': [ { 'speed': 88, 'class': 1, 'occupancy': 120, 'gap': 1500, 'length': 45 },
+                                 { 'speed': 52, 'class': 3, 'occupancy': 410, 'gap': 800, 'length': 120 } ]";
+            using (var folder = new LogView.Tests.LoggerFolder())
+            using (var w = Scanned(SimSite.Input(SimSite.Detector(3, 181, traffic)), 3, 3))
+            {
+                w.Click(Node(w, 3), "toolStripMenuItemDetectorVehicleProfile_Click");
+                var vp = Application.OpenForms.OfType<VehicleProfile>().Single();
+                var list = (ListView)vp.Controls.Find("lvVehicles", true)[0];
+                w.Click(w.PortNode, "toolStripMenuItemPortLogger_Click");
+                var lg = Application.OpenForms.OfType<LogView.Logger>().Single();
+                SimDetectors.Pump(() => list.Items.Count >= 2, "vehicles", 20000);
+                Assert.Contains(list.Items.Cast<ListViewItem>(), i => i.SubItems[1].Text == "88");
+                LogView.Tests.LoggerTests.PauseAndClose(lg);
+                vp.Close();
+            }
+        }
+
+        [Fact]
+        public void IrProfile_OfASYSAZA1_ListsItsIRVoltages()
+        {
+            string ir = string.Join(", ", Enumerable.Range(739, 5).Select(id => "{ 'id': " + id + ", 'name': 'IR " + id + "', 'type': 'ushort', 'unit': 0, 'decimals': 3, 'permissions': 63, 'min': 0, 'max': 5000, 'value': " + (id * 2) + " }"));
+            string input = SimSite.Input(SimSite.Detector(3, 183, ", 'x': 0").Replace("SYSAZA3-3-F-B-45", "SYSAZA1-1-F")
+                .Replace("] } ]", "] }, { 'number': 3, 'id': 4, 'name': 'IR', 'params': [ " + ir + " ] } ]").Replace('\'', '"'));
+            File.Delete(SimSite.DescriptorFile(0, 183));
+            using (var w = Scanned(input, 3, 3))
+            {
+                Reloaded(w, 3);
+                w.Click(Node(w, 3), "toolStripMenuItemDetectorVehicleProfile_Click");
+                var ip = Application.OpenForms.OfType<IrProfile>().Single();
+                var list = (ListView)ip.Controls.Find("lvProfile", true)[0];
+                SimDetectors.Pump(() => list.Items.Count > 0 && list.Items[0].SubItems[5].Text.StartsWith("1486"), "IR voltages");
+                ip.Close();
+            }
+        }
+
+        [Fact]
+        public void UserLevel_HidesTheEngineersItems_AWrongKeyIsRefused()
+        {
+            using (var w = Scanned(TwoDetectors, 3, 3))
+            {
+                Assert.Equal(UserLevel.User, UserLevelManager.userLevel);
+                w.Tree.SelectedNode = Node(w, 3);
+                typeof(FormTree).GetMethod("UpdateMenuAvailability", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(w.Form, null);
+                Assert.Equal("User", ((ToolStripMenuItem)w.Field("toolStripMenuItemViewUserLevel")).Text);
+                foreach (string item in new[] { "toolStripMenuItemDetectorRWParam", "toolStripMenuItemDetectorVehicleProfile", "toolStripMenuItemDetectorW1", "toolStripMenuItemPortAddDetector", "toolStripMenuItemPortSetToID1" })
+                    Assert.False(((ToolStripItem)w.Field(item)).Available, item);
+                Assert.True(((ToolStripItem)w.Field("toolStripMenuItemDetectorProperties")).Available);
+
+                string refused = null;
+                using (MainWindow.Answer("frmUsernamePassword", f => { Get<TextBox>(f, "tbUsername").Text = "0123456789ABCDEF"; f.DialogResult = DialogResult.OK; }))
+                using (MainWindow.Answer("MessageBoxForm", f => { refused = Get<string>(f, "msgbox_text"); f.DialogResult = DialogResult.OK; }))
+                    w.Click(null, "toolStripMenuItemViewUserlevelChange_Click");
+                Assert.NotNull(refused);
+                Assert.Equal(UserLevel.User, UserLevelManager.userLevel);
             }
         }
     }
