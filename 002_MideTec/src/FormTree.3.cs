@@ -442,8 +442,9 @@ namespace MideTec
             Logger lg=null;
             // Only V1 and V2022 base stations have a map logger mode; any other family gets the
             // message in the else branch.
+            // A local station (013's BaseStation, family 7) is a BS2-P: PODs and no ElriVan.
             if (b.BHFamily == (int)Protocol.BHFamily.PDBS_RFBridge ) { 
-                 lg = new Logger(b, LoggerMode.PD2TMMap);
+                 lg = new Logger(b, LoggerMode.PD3Map);
 
             }
             if (b.BHFamily == (int)Protocol.BHFamily.BS2_Parking) {

@@ -3,7 +3,7 @@
 // BaseStation.cs, Tn.cs), for the detectors, pages and events of a small input file.
 //
 // Input file, one item a line, '#' starts a comment:
-//   station address=1 vendor=acme serial=0x00A1B2C3 cik=<40 characters>
+//   station address=1 vendor=acme serial=0x00A1B2C3 cik=<40 characters> family=7
 //   detector mac=4F-E4-11 family=8 device=0 pdid=300 customer=1 hwrev=1 status=0x01 lose=2,5
 //   page mac=4F-E4-11 nr=50 data=01 02 03        (a detector's parameter page, hex bytes)
 //   bspage nr=100 data=01 02                     (a page of the station itself)
@@ -38,6 +38,8 @@ namespace BaseStationSim
     public class Station
     {
         public int Address = 1;
+        /// <summary>The boot-header family a detector scan of the port finds the station as.</summary>
+        public int Family = 7;
         public string Vendor = "vendor", Serial = "0x00000001";
         public string Cik = new string('0', 40);
         public List<SimDetector> Detectors = new List<SimDetector>();
@@ -69,6 +71,7 @@ namespace BaseStationSim
                         s.Vendor = Get(a, "vendor", s.Vendor);
                         s.Serial = Get(a, "serial", s.Serial);
                         s.Cik = Get(a, "cik", s.Cik);
+                        s.Family = Num(Get(a, "family", "7"));
                         break;
                     case "detector":
                         SimDetector d = new SimDetector { Mac = Mac(a["mac"]), Status = (byte)Num(Get(a, "status", "0")) };
@@ -165,7 +168,8 @@ namespace BaseStationSim
             {
                 case 0x10: return 5;
                 case 0x68: return buf.Count < 4 ? -1 : buf[1] + 6;
-                case 0x5F: return buf.Count < 4 ? -1 : buf[3] + 5;
+                case 0x5F:
+                case 0xFF: return buf.Count < 4 ? -1 : buf[3] + 5;
                 default: return 0;
             }
         }
@@ -185,6 +189,11 @@ namespace BaseStationSim
                     if (cs == f[f.Length - 2] && (f[4] & 0x0F) == 0x03)
                         return UserData(f.Skip(6).Take(f.Length - 8).ToArray());
                 }
+                // A detector scan of the port (003 Scanner): ping, then the boot-header info.
+                if (f[0] == 0xFF && f[1] == Address && f[2] == 0xAC)
+                    return Ack;
+                if (f[0] == 0x5F && f[1] == Address && f[2] == 0x21)
+                    return BHInfo();
                 if (f[0] == 0x5F && f[1] == Address && f[2] == 0x54)
                 {
                     byte[] data;
@@ -197,6 +206,23 @@ namespace BaseStationSim
                 }
                 return null;
             }
+        }
+
+        /// <summary>
+        /// The station as a detector: boot header (version 2, hwid 1, family, week/index, year,
+        /// type, customer), type name, firmware 100.0, pdid 1, DetSoft version 4, no pages,
+        /// commissioned, site name.
+        /// </summary>
+        private byte[] BHInfo()
+        {
+            List<byte> d = new List<byte> { 2, 0, 0, 1, (byte)Family, 0x04, 0x01, 21, 0, 0, 5 };
+            d.AddRange(Encoding.ASCII.GetBytes("PD-BS"));
+            d.AddRange(new byte[] { 0, 100, 0, 0, 1, 4, 0, 1, 0 });
+            byte[] r = new byte[d.Count + 5];
+            r[0] = 0x5F; r[1] = (byte)Address; r[2] = 0x21; r[3] = (byte)d.Count;
+            d.CopyTo(r, 4);
+            for (int i = 1; i < r.Length - 1; i++) r[r.Length - 1] += r[i];
+            return r;
         }
 
         private byte[] Short(byte control)

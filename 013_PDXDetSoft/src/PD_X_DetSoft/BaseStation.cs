@@ -1064,6 +1064,7 @@ namespace PD_X_DetSoft
             this.smStatus = BsStatus.Reset;
             this.smStatusOld = this.smStatus;
             this.rs485Adr = det.IDOfDetector;
+            _bhFamily = det.BHFamily;
             _cik = null;
             InTimer = false;
             _cloudAccessString = null;

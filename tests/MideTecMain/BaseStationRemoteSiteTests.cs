@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using IxviRen;
+using IxviRenDevice;
+using MideTec;
+using MideTecTests;
+using PD_X_DetSoft;
+using Xunit;
+using BsSim = BaseStationSim.Simulator;
+
+namespace MideTecMain
+{
+    /// <summary>
+    /// The main window's parking base station (beside stubs/BaseStationSim on a pseudo-terminal)
+    /// and remote-site jobs (the relay of stubs/DetectorSim on 127.0.0.1), from the program's start.
+    /// </summary>
+    public class BaseStationRemoteSiteTests : UITest
+    {
+        private static readonly string NoDetectors = SimSite.Input();
+
+        /// <summary>A base station on a link of its own, started before the window so it lists the port.</summary>
+        private sealed class Station : IDisposable
+        {
+            public readonly BsSim Sim;
+            public readonly string Link, Dir;
+
+            public Station(string input)
+            {
+                Dir = Path.Combine(Path.GetTempPath(), "bsmain" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(Dir);
+                File.WriteAllText(Path.Combine(Dir, "bs.txt"), input);
+                settingsCamera.xmlFileName = Path.Combine(Dir, "cameraSettings.xml");
+                Link = Enumerable.Range(600, 100).Select(n => "/dev/ttyUSB" + n).First(p => !File.Exists(p));
+                Sim = new BsSim(BaseStationSim.Station.Load(Path.Combine(Dir, "bs.txt")), Link);
+            }
+
+            public void Dispose()
+            {
+                Sim.Dispose();
+                try { Directory.Delete(Dir, true); } catch (IOException) { }
+            }
+        }
+
+        private static object Field(object o, string name)
+        {
+            return o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
+        }
+
+        private static TreeNode Node(MainWindow w, string link)
+        {
+            return w.Tree.Nodes[0].Nodes.Cast<TreeNode>().First(n => n.Text == link);
+        }
+
+        private static void OpenAndScan(MainWindow w, TreeNode port, int first, int last)
+        {
+            w.Click(port, "toolStripMenuItemPortOpen_Click");
+            SimDetectors.Pump(() => ((COMPort)port.Tag).IsOpen, "open port");
+            using (MainWindow.Answer("PortScanRangeDialog", f => { var d = (PortScanRangeDialog)f; d.RangeStart = first; d.RangeEnd = last; d.DialogResult = DialogResult.OK; }))
+                w.Click(port, "toolStripMenuItemPortRange_Click");
+            w.WaitIdle();
+        }
+
+        [Fact]
+        public void BaseStation_ScanFindsIt_SettingsStartTheContainer_PodsComeAndGo_LoggerShowsThem_CloseStopsIt()
+        {
+            using (var bs = new Station("station address=2 family=7\n" +
+                "detector mac=4F-E4-11 status=0x01\n" +
+                "detector mac=4F-E4-12 status=0x01\n" +
+                "at 3000 mac=4F-E4-11 status=0x11\n" +
+                "at 6000 mac=4F-E4-12 remove\n"))
+            using (var w = new MainWindow(NoDetectors))
+            {
+                TelmeTro.Properties.TelmeTroSettings.Default.DataApiUrl = "http://127.0.0.1:1/api:v1/stack/alias";
+                TreeNode port = Node(w, bs.Link);
+                OpenAndScan(w, port, 1, 3);
+                TreeNode station = port.Nodes.Cast<TreeNode>().Single(n => n.Tag is Detector);
+                var det = (Detector)station.Tag;
+                Assert.Equal(7, det.BHFamily);
+
+                w.Click(station, "toolStripMenuItemBaseStationSettings_Click");
+                var container = Assert.IsType<pdContainer>(det.Tag);
+                Form list = Application.OpenForms.Cast<Form>().Single(f => f.Text == "Parking Detection System Base Station settings");
+                SimDetectors.Pump(() => station.Nodes.Count == 2, "PODs under the station");
+                SimDetectors.Pump(() => station.Nodes["0x4FE411"].ImageIndex == 25, "occupied POD");
+                Assert.Equal(24, station.Nodes["0x4FE412"].ImageIndex);
+                SimDetectors.Pump(() => station.Nodes.Count == 1, "removed POD gone");
+
+                w.Click(station, "toolStripMenuItemPortalDeviceStartLogger_Click");
+                var logger = Application.OpenForms.OfType<LogView.Logger>().Single();
+                SimDetectors.Pump(() => logger.Visible, "base-station logger");
+                Assert.Contains("POD", logger.Controls.Find("lblcolumnLabels", true)[0].Text);
+                logger.Close();
+
+                object poller = Field(container, "_pdPoller");
+                var polling = (System.Threading.Thread)Field(poller, "jobPolling");
+                w.Click(port, "toolStripMenuItemPortClose_Click");
+                Assert.Null(container.GetBaseStation());
+                Assert.True(list.IsDisposed);
+                SimDetectors.Pump(() => !polling.IsAlive, "poller stopped");
+            }
+        }
+    }
+}
