@@ -793,7 +793,9 @@ namespace MideTec
 
         private void toolStripMenuItemPortAssignCIK_Click(object sender, EventArgs e)
         {
-
+            // The detector menu's own item stays hidden: a selected base station gets its key here.
+            if (treeView1.SelectedNode.Tag is Detector)
+                toolStripMenuItemDetectorSetCIK_Click(sender, e);
         }
 
     }

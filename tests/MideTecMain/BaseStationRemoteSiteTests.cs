@@ -62,6 +62,14 @@ namespace MideTecMain
             w.WaitIdle();
         }
 
+        /// <summary>Closes the port and waits for the container's poller to end (it may still hand the tree an event).</summary>
+        private static void ClosePort(MainWindow w, TreeNode port, pdContainer container)
+        {
+            var polling = (System.Threading.Thread)Field(Field(container, "_pdPoller"), "jobPolling");
+            w.Click(port, "toolStripMenuItemPortClose_Click");
+            SimDetectors.Pump(() => !polling.IsAlive, "poller stopped");
+        }
+
         [Fact]
         public void BaseStation_ScanFindsIt_SettingsStartTheContainer_PodsComeAndGo_LoggerShowsThem_CloseStopsIt()
         {
@@ -93,12 +101,67 @@ namespace MideTecMain
                 Assert.Contains("POD", logger.Controls.Find("lblcolumnLabels", true)[0].Text);
                 logger.Close();
 
-                object poller = Field(container, "_pdPoller");
-                var polling = (System.Threading.Thread)Field(poller, "jobPolling");
-                w.Click(port, "toolStripMenuItemPortClose_Click");
+                ClosePort(w, port, container);
                 Assert.Null(container.GetBaseStation());
                 Assert.True(list.IsDisposed);
-                SimDetectors.Pump(() => !polling.IsAlive, "poller stopped");
+            }
+        }
+
+        [Fact]
+        public void BaseStation_CloudKeyPickedFromACloudDeviceNode()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            string root = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var cloud = new CloudServer.Server(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cloud.json")));
+            cloud.Start(int.Parse(root.Substring(17)));
+            TelmeTro.Properties.TelmeTroSettings.Default.PortalsApiUrl = root + "/api/portals/v1/";
+            TelmeTro.Properties.TelmeTroSettings.Default.DataApiUrl = root + "/api:v1/stack/alias";
+            TelmeTro.Properties.TelmeTroSettings.Default.RpcUrl = root + "/onep:v1/rpc/process";
+            // Family 9 keeps the station's cloud cycle off, which would otherwise replace a key it lacks.
+            using (var bs = new Station("station address=1 family=9\ndetector mac=4F-E4-11 status=0x01\n"))
+            using (var w = new MainWindow(NoDetectors))
+            {
+                try
+                {
+                    TreeNode port = Node(w, bs.Link);
+                    OpenAndScan(w, port, 1, 1);
+                    TreeNode station = port.Nodes.Cast<TreeNode>().Single(n => n.Tag is Detector);
+                    w.Click(station, "toolStripMenuItemBaseStationSettings_Click");
+                    var container = (pdContainer)((Detector)station.Tag).Tag;
+
+                    using (MainWindow.Answer("frmUsernamePassword", f =>
+                    {
+                        ((TextBox)Field(f, "tbUsername")).Text = "user@example.com";
+                        ((TextBox)Field(f, "tbPassword")).Text = "secret";
+                        f.DialogResult = DialogResult.OK;
+                    }))
+                        w.Click(null, "toolStripMenuItemViewAddRemoteSiteCloud_Click");
+                    TreeNode portal = w.Tree.Nodes["user@example.com"].Nodes[0];
+                    w.Click(portal, "toolstripMenuItemPortalGetDevices_Click");
+                    w.WaitIdle();
+                    TreeNode device = portal.Nodes.Cast<TreeNode>().Single(n => ((TelmeTro.CloudDevice)n.Tag).name == "Car park north");
+
+                    w.Click(station, "toolStripMenuItemPortAssignCIK_Click");
+                    var dlg = Application.OpenForms.OfType<DlgGetCIKCloudKey>().Single();
+                    ((Button)dlg.Controls.Find("btnPickCloudDeviceFromTree", true)[0]).PerformClick();
+                    Assert.Equal("PickCloudDevice", w.Field("_mainViewState").ToString());
+                    typeof(FormTree).GetMethod("treeView1_NodeMouseClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                        .Invoke(w.Form, new object[] { w.Tree, new TreeNodeMouseClickEventArgs(device, MouseButtons.Left, 1, 0, 0) });
+                    Assert.Equal(FormWindowState.Normal, dlg.WindowState);
+                    // Xvfb has no window manager to minimize and restore the dialog: its restore's SizeChanged.
+                    typeof(Control).GetMethod("OnSizeChanged", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(dlg, new object[] { EventArgs.Empty });
+                    ((Button)dlg.Controls.Find("btnAssign", true)[0]).PerformClick();
+                    SimDetectors.Pump(() => dlg.IsDisposed, "key dialog closed");
+                    Assert.Equal(new string('1', 40), container.GetBaseStation().key);
+                    ClosePort(w, port, container);
+                }
+                finally
+                {
+                    TelmeTro.CloudSingleton.GetCloudInterface().SignOut();
+                    cloud.Stop();
+                }
             }
         }
     }
