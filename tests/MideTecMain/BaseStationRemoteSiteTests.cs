@@ -32,7 +32,7 @@ namespace MideTecMain
                 Directory.CreateDirectory(Dir);
                 File.WriteAllText(Path.Combine(Dir, "bs.txt"), input);
                 settingsCamera.xmlFileName = Path.Combine(Dir, "cameraSettings.xml");
-                Link = Enumerable.Range(600, 100).Select(n => "/dev/ttyUSB" + n).First(p => !File.Exists(p));
+                Link = Enumerable.Range(4300, 100).Select(n => "/dev/ttyUSB" + n).First(p => !File.Exists(p));
                 Sim = new BsSim(BaseStationSim.Station.Load(Path.Combine(Dir, "bs.txt")), Link);
             }
 
