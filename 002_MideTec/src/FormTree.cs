@@ -852,7 +852,27 @@ namespace MideTec
             TreeNode node = treeView1.Nodes.Add(site.ToString(), site.ToString());
             node.Tag = site;
             site.RemotePortNamesReceived += remoteSite_RemotePortNamesReceived;
+            site.LoginResult += remoteSite_LoginResult;
             site.SendQueryChallange();
+        }
+
+        /// <summary>A site that refuses the password is told so and leaves the tree.</summary>
+        private void remoteSite_LoginResult(object sender, bool success)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new IPPort.LoginResultDelegate(remoteSite_LoginResult), sender, success);
+                return;
+            }
+            IPPort site = (IPPort)sender;
+            site.LoginResult -= remoteSite_LoginResult;
+            if (success)
+                return;
+            site.RemotePortNamesReceived -= remoteSite_RemotePortNamesReceived;
+            _ixviRen.RemoveRemoteSite(site);
+            foreach (TreeNode node in FindRemotePort(site))
+                node.Remove();
+            MessageBox.Show(this, Properties.Resources.String463, site.ToString());
         }
 
         /// <summary>Lists the remote site's serial ports under its node once it has logged in.</summary>

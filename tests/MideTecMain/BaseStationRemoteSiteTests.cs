@@ -164,5 +164,40 @@ namespace MideTecMain
                 }
             }
         }
+
+        /// <summary>View > Add remote site > Outstation: the site's address, then its password.</summary>
+        private static TreeNode AddSite(MainWindow w, int port, string password)
+        {
+            using (MainWindow.Answer("IPEntry", f => { ((NumericUpDown)Field(f, "nudPort")).Value = port; f.DialogResult = DialogResult.OK; }))
+            using (MainWindow.Answer("frmUsernamePassword", f => { ((TextBox)Field(f, "tbPassword")).Text = password; f.DialogResult = DialogResult.OK; }))
+                w.Click(null, "toolStripMenuItemViewAddRemoteSite_Click");
+            return w.Tree.Nodes.Cast<TreeNode>().Last();
+        }
+
+        [Fact]
+        public void RemoteSite_LogsInListsItsPorts_ARemotePortOpensAndScans_Disconnect_AWrongPasswordRefused()
+        {
+            using (var relay = new DetectorSim.Simulator(DetectorSim.SimInput.Parse(SimSite.Input(SimSite.Detector(3, 177))), 0, null, null))
+            using (var w = new MainWindow(NoDetectors))
+            {
+                TreeNode site = AddSite(w, relay.Relay.Port, "pw");
+                Assert.IsType<IPPort>(site.Tag);
+                SimDetectors.Pump(() => site.Nodes.Count == 1, "remote port listed");
+                TreeNode remote = site.Nodes[0];
+                Assert.Equal("COM1", remote.Text);
+                OpenAndScan(w, remote, 1, 4);
+                Assert.Equal(new[] { "3" }, remote.Nodes.Cast<TreeNode>().Where(n => n.Tag is Detector).Select(n => n.Name));
+
+                w.Click(site, "toolStripMenuItemIPDisconnect_Click");
+                Assert.Null(site.TreeView);
+                Assert.False(((COMPort)remote.Tag).IsOpen);
+
+                using (MainWindow.Answer("MessageBoxForm", f => f.DialogResult = DialogResult.OK))
+                {
+                    site = AddSite(w, relay.Relay.Port, "wrong");
+                    SimDetectors.Pump(() => site.TreeView == null, "refused site gone");
+                }
+            }
+        }
     }
 }

@@ -701,6 +701,7 @@ namespace MideTec.Properties {
         }
         
         [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("8000")]
         public ushort RemoteSiteDefaultPort {
             get {
                 if (this["RemoteSiteDefaultPort"] == null)
