@@ -433,6 +433,12 @@ namespace MideTec
             SizeChanged += LocationPositionChangedHandler;
             Resize += FormTree_Resize;
             treeView1.KeyDown += treeView1_KeyDown;
+            // The tree fills the window: a file dropped on the window lands on it.
+            treeView1.AllowDrop = true;
+            treeView1.DragEnter += tbDragTarget_DragEnter;
+            treeView1.DragDrop += tbDragTarget_DragDrop;
+            tbDragTarget.DragEnter += tbDragTarget_DragEnter;
+            tbDragTarget.DragDrop += tbDragTarget_DragDrop;
             _userLevelManager.UserLevelChanged += _userLevelManager_UserLevelChanged;
 
             ApplyLanguageFromSettings();
@@ -471,18 +477,43 @@ namespace MideTec
             if (string.IsNullOrEmpty(_commandlinearg))
                 return;
             if (System.IO.Path.GetExtension(_commandlinearg).ToLowerInvariant() == ".csv")
-            {
-                _remotesiteBatchManager = RemoteSiteBatchManager.CreateInstance(_commandlinearg);
-                if (_remotesiteBatchManager == null)
-                    return;
-                _remotesiteBatchManager.FeedbackAvailable += new RemoteSiteBatchManager.FeedbackAvailableDelegate(_remotesiteBatchUploader_FeedbackAvailable);
-                _remotesiteBatchManager.OpenAndParseCSVFile();
-                frmLogWindow.OpenLogWindow();
-                if (_remotesiteBatchManager.NumberOfEntries > 0)
-                    AddTaskToTaskQueue(new GUITask(null, cStandardGUIScanInterval, null, null, GUITaskType.OPEN_REMOTE_SITE, (object[])_remotesiteBatchManager.Site));
-            }
+                StartRemoteSiteBatch(_commandlinearg);
             else
                 RestoreSession(_commandlinearg);
+        }
+
+        /// <summary>
+        /// Runs the remote-site batch of a CSV file over its sites in turn: a firmware upload when
+        /// the first line's fifth column names a firmware file that exists, else a SYSAZA1 voltage
+        /// check.
+        /// </summary>
+        private void StartRemoteSiteBatch(string csv)
+        {
+            _remotesiteBatchManager = RemoteSiteBatchManager.CreateInstance(csv);
+            if (_remotesiteBatchManager == null)
+                return;
+            string[] lines = System.IO.File.ReadAllLines(csv);
+            string[] first = (lines.Length > 0 ? lines[0] : string.Empty).Split(new[] { CultureInfo.CurrentCulture.TextInfo.ListSeparator }, StringSplitOptions.RemoveEmptyEntries);
+            _remotesiteBatchManager.OurJob = first.Length > 4 && System.IO.File.Exists(first[4]) ? RemoteSiteBatchManager.JobType.firmwareUpload : RemoteSiteBatchManager.JobType.sysaza1VoltageCheck;
+            _remotesiteBatchManager.FeedbackAvailable += new RemoteSiteBatchManager.FeedbackAvailableDelegate(_remotesiteBatchUploader_FeedbackAvailable);
+            _remotesiteBatchManager.OpenAndParseCSVFile();
+            frmLogWindow.OpenLogWindow();
+            if (_remotesiteBatchManager.NumberOfEntries > 0)
+                AddTaskToTaskQueue(new GUITask(null, cStandardGUIScanInterval, null, null, GUITaskType.OPEN_REMOTE_SITE, (object[])_remotesiteBatchManager.Site));
+        }
+
+        /// <summary>A CSV file dragged onto the window is taken as a remote-site batch.</summary>
+        private void tbDragTarget_DragEnter(object sender, DragEventArgs e)
+        {
+            string[] files = e.Data.GetData(DataFormats.FileDrop) as string[];
+            e.Effect = files != null && files.Length == 1 && System.IO.Path.GetExtension(files[0]).ToLowerInvariant() == ".csv" ? DragDropEffects.Copy : DragDropEffects.None;
+        }
+
+        private void tbDragTarget_DragDrop(object sender, DragEventArgs e)
+        {
+            string[] files = e.Data.GetData(DataFormats.FileDrop) as string[];
+            if (files != null && files.Length == 1 && System.IO.Path.GetExtension(files[0]).ToLowerInvariant() == ".csv")
+                StartRemoteSiteBatch(files[0]);
         }
 
         private void _remotesiteBatchUploader_FeedbackAvailable(object sender, string message)

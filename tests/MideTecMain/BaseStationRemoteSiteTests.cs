@@ -199,5 +199,29 @@ namespace MideTecMain
                 }
             }
         }
+
+        [Fact]
+        public void RemoteSiteBatch_DroppedCsv_UploadsTheFirmwareOverEachSiteInTurn()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "batch" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string fw = Path.Combine(dir, "fw.txt"), csv = Path.Combine(dir, "sites.csv");
+            File.WriteAllLines(fw, new[] { "<DetTyp><3>", "<Family><0;1>", "<HwId><258>", "<Customer><0>", "<Loader><2>", "<Noise><0>", "@8000", "01 02 03 04", "q" });
+            string input = SimSite.Input(SimSite.Detector(3, 177));
+            using (var a = new DetectorSim.Simulator(DetectorSim.SimInput.Parse(input), 0, null, null))
+            using (var b = new DetectorSim.Simulator(DetectorSim.SimInput.Parse(input), 0, null, null))
+            using (var w = new MainWindow(NoDetectors))
+            {
+                File.WriteAllLines(csv, new[] { "127.0.0.1," + a.Relay.Port + ",pw,COM1," + fw + ",3", "127.0.0.1," + b.Relay.Port + ",pw,COM1," + fw + ",3" });
+                var drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { csv }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.None);
+                typeof(FormTree).GetMethod("tbDragTarget_DragEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(w.Form, new object[] { w.Tree, drop });
+                Assert.Equal(DragDropEffects.Copy, drop.Effect);
+                typeof(FormTree).GetMethod("tbDragTarget_DragDrop", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(w.Form, new object[] { w.Tree, drop });
+                SimDetectors.Pump(() => a.Buses[0].Detectors[0].Data.firmware.Count == 1, "firmware at the first site", 30000);
+                SimDetectors.Pump(() => b.Buses[0].Detectors[0].Data.firmware.Count == 1, "firmware at the second site", 30000);
+                w.WaitIdle(30000);
+            }
+            Directory.Delete(dir, true);
+        }
     }
 }
