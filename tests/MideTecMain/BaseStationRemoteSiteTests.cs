@@ -200,6 +200,18 @@ namespace MideTecMain
             }
         }
 
+        /// <summary>A file dragged onto the window and dropped; the batch's feedback lines are collected.</summary>
+        private static System.Collections.Generic.List<string> Drop(MainWindow w, string file)
+        {
+            var drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { file }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.None);
+            typeof(FormTree).GetMethod("tbDragTarget_DragEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(w.Form, new object[] { w.Tree, drop });
+            Assert.Equal(DragDropEffects.Copy, drop.Effect);
+            typeof(FormTree).GetMethod("tbDragTarget_DragDrop", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(w.Form, new object[] { w.Tree, drop });
+            var feedback = new System.Collections.Generic.List<string>();
+            ((RemoteSiteBatchManager)w.Field("_remotesiteBatchManager")).FeedbackAvailable += (s, m) => { lock (feedback) feedback.Add(m); };
+            return feedback;
+        }
+
         [Fact]
         public void RemoteSiteBatch_DroppedCsv_UploadsTheFirmwareOverEachSiteInTurn()
         {
@@ -213,15 +225,42 @@ namespace MideTecMain
             using (var w = new MainWindow(NoDetectors))
             {
                 File.WriteAllLines(csv, new[] { "127.0.0.1," + a.Relay.Port + ",pw,COM1," + fw + ",3", "127.0.0.1," + b.Relay.Port + ",pw,COM1," + fw + ",3" });
-                var drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { csv }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.None);
-                typeof(FormTree).GetMethod("tbDragTarget_DragEnter", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(w.Form, new object[] { w.Tree, drop });
-                Assert.Equal(DragDropEffects.Copy, drop.Effect);
-                typeof(FormTree).GetMethod("tbDragTarget_DragDrop", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(w.Form, new object[] { w.Tree, drop });
+                Drop(w, csv);
                 SimDetectors.Pump(() => a.Buses[0].Detectors[0].Data.firmware.Count == 1, "firmware at the first site", 30000);
                 SimDetectors.Pump(() => b.Buses[0].Detectors[0].Data.firmware.Count == 1, "firmware at the second site", 30000);
                 w.WaitIdle(30000);
             }
             Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void RemoteSiteBatch_WithoutFirmwareChecksTheSYSAZA1Voltages()
+        {
+            string csv = Path.Combine(Path.GetTempPath(), "volts" + Guid.NewGuid().ToString("N") + ".csv");
+            string volts = string.Join(", ", Enumerable.Range(737, 7).Select(id =>
+                "{ 'id': " + id + ", 'name': 'U" + id + "', 'type': 'ushort', 'permissions': 42, 'min': 0, 'max': 65000, 'value': " + (id * 3) + " }"));
+            string sysaza1 = (@"{ 'address': 4, 'bhVersion': 2, 'hwid': 258, 'family': 4, 'type': 1, 'year': 21, 'week': 20, 'index': 7,
+                'typeName': 'SYSAZA1-PIR', 'fwVersion': 315, 'fwRevision': 2, 'pdid': 178, 'minDetSoftVersion': 4, 'siteName': 'East',
+                'pages': [ { 'number': 0, 'id': 1, 'name': 'Voltages', 'params': [ " + volts + " ] } ] }").Replace('\'', '"');
+            using (var site = new DetectorSim.Simulator(DetectorSim.SimInput.Parse(SimSite.Input(sysaza1)), 0, null, null))
+            using (var w = new MainWindow(NoDetectors))
+            {
+                // The batch checks only detectors whose parameter descriptors were read before (kept on disk).
+                TreeNode node = AddSite(w, site.Relay.Port, "pw");
+                SimDetectors.Pump(() => node.Nodes.Count == 1, "remote port listed");
+                OpenAndScan(w, node.Nodes[0], 4, 4);
+                TreeNode det = node.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Tag is Detector);
+                w.Click(det, "toolStripMenuItemDetectorReloadParameterDescriptor_Click");
+                SimDetectors.Pump(() => { IniFile ini = ((Detector)det.Tag).IniFile; return ini != null && ini.IniFileStatus == IniFile.Status.IsFull; }, "descriptors read", 20000);
+                w.WaitIdle();
+                w.Click(node, "toolStripMenuItemIPDisconnect_Click");
+
+                File.WriteAllLines(csv, new[] { "127.0.0.1," + site.Relay.Port + ",pw,COM1,-,4" });
+                var feedback = Drop(w, csv);
+                SimDetectors.Pump(() => { lock (feedback) return feedback.Any(m => m.Contains("FW 3V15R2;2211;2214;2217;2220;2223;2226;2229")); }, "voltages reported", 30000);
+                w.WaitIdle(30000);
+            }
+            File.Delete(csv);
         }
     }
 }
