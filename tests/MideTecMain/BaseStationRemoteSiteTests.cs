@@ -76,8 +76,9 @@ namespace MideTecMain
             using (var bs = new Station("station address=2 family=7\n" +
                 "detector mac=4F-E4-11 status=0x01\n" +
                 "detector mac=4F-E4-12 status=0x01\n" +
-                "at 3000 mac=4F-E4-11 status=0x11\n" +
-                "at 6000 mac=4F-E4-12 remove\n"))
+                "at 1500 mac=4F-E4-11 status=0x11\n" +
+                "at 3000 mac=4F-E4-12 remove\n" +
+                "at 6000 mac=4F-E4-11 status=0x01\n"))
             using (var w = new MainWindow(NoDetectors))
             {
                 TelmeTro.Properties.TelmeTroSettings.Default.DataApiUrl = "http://127.0.0.1:1/api:v1/stack/alias";
@@ -93,12 +94,13 @@ namespace MideTecMain
                 SimDetectors.Pump(() => station.Nodes.Count == 2, "PODs under the station");
                 SimDetectors.Pump(() => station.Nodes["0x4FE411"].ImageIndex == 25, "occupied POD");
                 Assert.Equal(24, station.Nodes["0x4FE412"].ImageIndex);
-                SimDetectors.Pump(() => station.Nodes.Count == 1, "removed POD gone");
+                SimDetectors.Pump(() => { var pods = container.GetBaseStation().PODs; return station.Nodes.Count == 1 && pods != null && pods.Count == 1; }, "removed POD gone");
 
                 w.Click(station, "toolStripMenuItemPortalDeviceStartLogger_Click");
                 var logger = Application.OpenForms.OfType<LogView.Logger>().Single();
                 SimDetectors.Pump(() => logger.Visible, "base-station logger");
                 Assert.Contains("POD", logger.Controls.Find("lblcolumnLabels", true)[0].Text);
+                SimDetectors.Pump(() => logger.Controls.Find("rtbLoggerOutput", true)[0].Text.Contains("0x4FE411  , Local    , available"), "POD line in the logger");
                 logger.Close();
 
                 ClosePort(w, port, container);
