@@ -23,12 +23,23 @@ namespace TelmeTro
             _retries = retries;
         }
 
-        /// <summary>Returns the key of the activated device, or null when the cloud refuses.</summary>
+        /// <summary>
+        /// Returns the key of the activated device, or null when the cloud refuses or can't be
+        /// reached (the base station's timer tries again later).
+        /// </summary>
         public string activate(string vendor, string model, string sn)
         {
             Uri uri = new Uri(_url);
             string body = "vendor=" + Uri.EscapeDataString(vendor) + "&model=" + Uri.EscapeDataString(model) + "&sn=" + Uri.EscapeDataString(sn);
-            string answer = Send(uri.GetLeftPart(UriPartial.Authority) + "/provision/activate", "POST", null, body);
+            string answer;
+            try
+            {
+                answer = Send(uri.GetLeftPart(UriPartial.Authority) + "/provision/activate", "POST", null, body);
+            }
+            catch (WebException)
+            {
+                return null;
+            }
             return answer == "unauthorized" ? null : answer;
         }
 

@@ -264,5 +264,12 @@ namespace MideTecMain
             }
             File.Delete(csv);
         }
+
+        [Fact]
+        public void BaseStation_ActivationWithTheCloudOutOfReachGivesNoKey()
+        {
+            // The station's timer takes null as a failed attempt and tries again later.
+            Assert.Null(new TelmeTro.HttpDataAPI("http://127.0.0.1:1/api:v1/stack/alias", 1).activate("traffic", "BS2-P", "a0b0c0e"));
+        }
     }
 }
