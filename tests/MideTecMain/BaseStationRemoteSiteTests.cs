@@ -231,6 +231,7 @@ namespace MideTecMain
                 SimDetectors.Pump(() => a.Buses[0].Detectors[0].Data.firmware.Count == 1, "firmware at the first site", 30000);
                 SimDetectors.Pump(() => b.Buses[0].Detectors[0].Data.firmware.Count == 1, "firmware at the second site", 30000);
                 w.WaitIdle(30000);
+                Application.OpenForms.OfType<frmLogWindow>().Single().Close();
             }
             Directory.Delete(dir, true);
         }
@@ -261,6 +262,7 @@ namespace MideTecMain
                 var feedback = Drop(w, csv);
                 SimDetectors.Pump(() => { lock (feedback) return feedback.Any(m => m.Contains("FW 3V15R2;2211;2214;2217;2220;2223;2226;2229")); }, "voltages reported", 30000);
                 w.WaitIdle(30000);
+                Application.OpenForms.OfType<frmLogWindow>().Single().Close();
             }
             File.Delete(csv);
         }
