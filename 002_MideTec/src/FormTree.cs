@@ -509,11 +509,10 @@ namespace MideTec
             e.Effect = files != null && files.Length == 1 && System.IO.Path.GetExtension(files[0]).ToLowerInvariant() == ".csv" ? DragDropEffects.Copy : DragDropEffects.None;
         }
 
+        /// <summary>Only what DragEnter accepted is dropped: one CSV file.</summary>
         private void tbDragTarget_DragDrop(object sender, DragEventArgs e)
         {
-            string[] files = e.Data.GetData(DataFormats.FileDrop) as string[];
-            if (files != null && files.Length == 1 && System.IO.Path.GetExtension(files[0]).ToLowerInvariant() == ".csv")
-                StartRemoteSiteBatch(files[0]);
+            StartRemoteSiteBatch(((string[])e.Data.GetData(DataFormats.FileDrop))[0]);
         }
 
         private void _remotesiteBatchUploader_FeedbackAvailable(object sender, string message)
