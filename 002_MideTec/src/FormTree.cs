@@ -899,10 +899,13 @@ namespace MideTec
             if (success)
                 return;
             site.RemotePortNamesReceived -= remoteSite_RemotePortNamesReceived;
+            // Found by its Tag: once the site is disconnected its name (the node's key) changes.
+            string name = site.ToString();
+            for (int i = treeView1.Nodes.Count - 1; i >= 0; i--)
+                if (treeView1.Nodes[i].Tag == site)
+                    treeView1.Nodes.RemoveAt(i);
             _ixviRen.RemoveRemoteSite(site);
-            foreach (TreeNode node in FindRemotePort(site))
-                node.Remove();
-            MessageBox.Show(this, Properties.Resources.String463, site.ToString());
+            MessageBox.Show(this, Properties.Resources.String463, name);
         }
 
         /// <summary>Lists the remote site's serial ports under its node once it has logged in.</summary>
