@@ -433,6 +433,12 @@ namespace MideTec
             SizeChanged += LocationPositionChangedHandler;
             Resize += FormTree_Resize;
             treeView1.KeyDown += treeView1_KeyDown;
+            // The tree fills the window: a file dropped on the window lands on it.
+            treeView1.AllowDrop = true;
+            treeView1.DragEnter += tbDragTarget_DragEnter;
+            treeView1.DragDrop += tbDragTarget_DragDrop;
+            tbDragTarget.DragEnter += tbDragTarget_DragEnter;
+            tbDragTarget.DragDrop += tbDragTarget_DragDrop;
             _userLevelManager.UserLevelChanged += _userLevelManager_UserLevelChanged;
 
             ApplyLanguageFromSettings();
@@ -471,18 +477,42 @@ namespace MideTec
             if (string.IsNullOrEmpty(_commandlinearg))
                 return;
             if (System.IO.Path.GetExtension(_commandlinearg).ToLowerInvariant() == ".csv")
-            {
-                _remotesiteBatchManager = RemoteSiteBatchManager.CreateInstance(_commandlinearg);
-                if (_remotesiteBatchManager == null)
-                    return;
-                _remotesiteBatchManager.FeedbackAvailable += new RemoteSiteBatchManager.FeedbackAvailableDelegate(_remotesiteBatchUploader_FeedbackAvailable);
-                _remotesiteBatchManager.OpenAndParseCSVFile();
-                frmLogWindow.OpenLogWindow();
-                if (_remotesiteBatchManager.NumberOfEntries > 0)
-                    AddTaskToTaskQueue(new GUITask(null, cStandardGUIScanInterval, null, null, GUITaskType.OPEN_REMOTE_SITE, (object[])_remotesiteBatchManager.Site));
-            }
+                StartRemoteSiteBatch(_commandlinearg);
             else
                 RestoreSession(_commandlinearg);
+        }
+
+        /// <summary>
+        /// Runs the remote-site batch of a CSV file over its sites in turn: a firmware upload when
+        /// the first line's fifth column names a firmware file that exists, else a SYSAZA1 voltage
+        /// check.
+        /// </summary>
+        private void StartRemoteSiteBatch(string csv)
+        {
+            _remotesiteBatchManager = RemoteSiteBatchManager.CreateInstance(csv);
+            if (_remotesiteBatchManager == null)
+                return;
+            string[] lines = System.IO.File.ReadAllLines(csv);
+            string[] first = (lines.Length > 0 ? lines[0] : string.Empty).Split(new[] { CultureInfo.CurrentCulture.TextInfo.ListSeparator }, StringSplitOptions.RemoveEmptyEntries);
+            _remotesiteBatchManager.OurJob = first.Length > 4 && System.IO.File.Exists(first[4]) ? RemoteSiteBatchManager.JobType.firmwareUpload : RemoteSiteBatchManager.JobType.sysaza1VoltageCheck;
+            _remotesiteBatchManager.FeedbackAvailable += new RemoteSiteBatchManager.FeedbackAvailableDelegate(_remotesiteBatchUploader_FeedbackAvailable);
+            _remotesiteBatchManager.OpenAndParseCSVFile();
+            frmLogWindow.OpenLogWindow();
+            if (_remotesiteBatchManager.NumberOfEntries > 0)
+                AddTaskToTaskQueue(new GUITask(null, cStandardGUIScanInterval, null, null, GUITaskType.OPEN_REMOTE_SITE, (object[])_remotesiteBatchManager.Site));
+        }
+
+        /// <summary>A CSV file dragged onto the window is taken as a remote-site batch.</summary>
+        private void tbDragTarget_DragEnter(object sender, DragEventArgs e)
+        {
+            string[] files = e.Data.GetData(DataFormats.FileDrop) as string[];
+            e.Effect = files != null && files.Length == 1 && System.IO.Path.GetExtension(files[0]).ToLowerInvariant() == ".csv" ? DragDropEffects.Copy : DragDropEffects.None;
+        }
+
+        /// <summary>Only what DragEnter accepted is dropped: one CSV file.</summary>
+        private void tbDragTarget_DragDrop(object sender, DragEventArgs e)
+        {
+            StartRemoteSiteBatch(((string[])e.Data.GetData(DataFormats.FileDrop))[0]);
         }
 
         private void _remotesiteBatchUploader_FeedbackAvailable(object sender, string message)
@@ -853,7 +883,30 @@ namespace MideTec
             TreeNode node = treeView1.Nodes.Add(site.ToString(), site.ToString());
             node.Tag = site;
             site.RemotePortNamesReceived += remoteSite_RemotePortNamesReceived;
+            site.LoginResult += remoteSite_LoginResult;
             site.SendQueryChallange();
+        }
+
+        /// <summary>A site that refuses the password is told so and leaves the tree.</summary>
+        private void remoteSite_LoginResult(object sender, bool success)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new IPPort.LoginResultDelegate(remoteSite_LoginResult), sender, success);
+                return;
+            }
+            IPPort site = (IPPort)sender;
+            site.LoginResult -= remoteSite_LoginResult;
+            if (success)
+                return;
+            site.RemotePortNamesReceived -= remoteSite_RemotePortNamesReceived;
+            // Found by its Tag: once the site is disconnected its name (the node's key) changes.
+            string name = site.ToString();
+            for (int i = treeView1.Nodes.Count - 1; i >= 0; i--)
+                if (treeView1.Nodes[i].Tag == site)
+                    treeView1.Nodes.RemoveAt(i);
+            _ixviRen.RemoveRemoteSite(site);
+            MessageBox.Show(this, Properties.Resources.String463, name);
         }
 
         /// <summary>Lists the remote site's serial ports under its node once it has logged in.</summary>
