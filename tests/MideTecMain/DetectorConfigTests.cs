@@ -69,11 +69,11 @@ namespace MideTecMain
         [Fact]
         public void Autoconfig_OpensTheFamilysDialog_SYSAZA1WritesTheSiteValues()
         {
-            string sideMount = string.Concat(new[] { 198, 169, 190, 173, 267, 44, 194, 192, 203 }.Select(id => P(id, "us " + id, 100)));
+            string sideMount = P(32, "application", 0x92, 0, 255, "uchar") + string.Concat(new[] { 198, 169, 190, 173, 267, 44, 194, 192, 203 }.Select(id => P(id, "us " + id, 100)));
             string sysaza2 = string.Concat(new[] { 154, 156, 150, 151, 139, 149, 117, 115, 182, 183 }.Select(id => P(id, "us " + id, 10)));
             string input = SimSite.Input(
                 Det(1, 4, 241, P(600, "mounting height", 550, 100, 1500, scale: true) + P(601, "mounting offset", 100, 0, 1000, scale: true) + P(603, "speed limit", 80, 10, 250)),
-                Det(2, 0, 242, sideMount), Det(3, 11, 243, sysaza2), Det(4, 2, 244, P(32, "application", 0x90, 0, 255, "uchar")));
+                Det(2, 0, 242, sideMount), Det(3, 11, 243, sysaza2), Det(4, 2, 244, P(32, "application", 0x92, 0, 255, "uchar")));
             using (var w = new MainWindow(input))
             {
                 OpenAndScan(w, 1, 4);
@@ -99,7 +99,20 @@ namespace MideTecMain
                 Open<SYSAZA2Config>().Close();
                 Descriptors(w, 4);
                 w.Click(Node(w, 4), "toolStripMenuItemDetectorAutoconfig_Click");
-                Open<AutoConfig>().Close();
+                var ac = Open<AutoConfig>();
+                // The family 0 and 2 detectors are configured together; the application byte read
+                // from the first sets the dialog's options (bit 1: mph).
+                SimDetectors.Pump(() => ((RadioButton)ac.Controls.Find("radioButtonMph", true)[0]).Checked, "application byte read");
+                ac.Close();
+
+                // The service keys for the configuration dialogs act only at the Engineer level.
+                Assert.Equal(UserLevel.User, UserLevelManager.userLevel);
+                int open = Application.OpenForms.Count;
+                foreach (Keys key in new[] { Keys.F7, Keys.F9, Keys.F11, Keys.F12 })
+                    typeof(FormTree).GetMethod("treeView1_KeyDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                        .Invoke(w.Form, new object[] { w.Tree, new KeyEventArgs(key) });
+                Application.DoEvents();
+                Assert.Equal(open, Application.OpenForms.Count);
             }
         }
     }
