@@ -425,8 +425,7 @@ namespace MideTec
             if (s == string.Empty)
             {
                 Assembly a = Assembly.GetExecutingAssembly();
-                s = a.Location.Remove(a.Location.LastIndexOf("\\"));
-                s += "\\Firmware";
+                s = Path.Combine(Path.GetDirectoryName(a.Location), "Firmware");
                 if (!(new DirectoryInfo(s)).Exists)
                     s = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             }

@@ -115,5 +115,73 @@ namespace MideTecMain
                 Assert.Equal(open, Application.OpenForms.Count);
             }
         }
+
+        private static string MessageText(Form box)
+        {
+            return (string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(box);
+        }
+
+        /// <summary>Answers the next file dialog (Mono's CommonDialog form) with the given file.</summary>
+        private static System.Windows.Forms.Timer AnswerFile(string path)
+        {
+            return MainWindow.Answer("DialogForm", f =>
+            {
+                var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+                object dialog = f.GetType().GetField("owner", flags).GetValue(f);
+                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", flags).GetValue(dialog)).Text = path;
+                typeof(FileDialog).GetMethod("OnClickOpenSaveButton", flags).Invoke(dialog, new object[] { null, EventArgs.Empty });
+            });
+        }
+
+        /// <summary>A firmware file in TI-TXT form with the header tags the upload checks.</summary>
+        private static string FirmwareFile(string folder, string detType)
+        {
+            string file = Path.Combine(folder, "SYSAZA3_" + detType + "_ENC.txt");
+            File.WriteAllLines(file, new[] {
+                "<DetTyp><" + detType + ">", "<Family><0;1>", "<HwId><258>", "<Customer><0>", "<Loader><2>", "<Noise><0>",
+                "@8000", "01 02 03 04 05 06 07 08", "09 0A", "@FFE0", "AA BB", "q" });
+            return file;
+        }
+
+        [Fact]
+        public void UploadFirmware_WritesTheFileThroughTheBootHandlerAndFindsTheDetectorAgain_AFileForAnotherTypeIsRefused()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "h12fw" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                using (var w = new MainWindow(SimSite.Input(SimSite.Detector(3, 251))))
+                {
+                    w.Port.ScanFrom = 1;
+                    w.Port.ScanTo = 4;
+                    OpenAndScan(w, 3, 3);
+                    SimulatedDetector sim = w.Sim.Buses[0].Detectors[0];
+                    object det = Node(w, 3).Tag;
+                    string box = null;
+                    using (MainWindow.Answer("MessageBoxForm", f => { box = MessageText(f); f.DialogResult = DialogResult.OK; }))
+                    {
+                        using (AnswerFile(FirmwareFile(folder, "4")))
+                            w.Click(Node(w, 3), "toolStripMenuItemDetectorUploadFirmware_Click");
+                        SimDetectors.Pump(() => box != null, "refusal", 20000);
+                        Assert.Equal("The firmware upload failed.", box);
+                        Assert.Empty(sim.Data.firmware);
+                        Assert.False(sim.BootMode);
+
+                        box = null;
+                        using (AnswerFile(FirmwareFile(folder, "3")))
+                            w.Click(Node(w, 3), "toolStripMenuItemDetectorUploadFirmware_Click");
+                        SimDetectors.Pump(() => box != null, "end of upload", 30000);
+                        Assert.Equal("The firmware was uploaded successfully.", box);
+                        Assert.Equal("0102030405060708090A", sim.Data.firmware["8000"]);
+                        // The detector is looked for again on its port after the upload.
+                        SimDetectors.Pump(() => w.DetectorNodes.Length == 1 && w.DetectorNodes[0].Tag != det, "detector found again", 30000);
+                    }
+                }
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }
