@@ -198,9 +198,16 @@ namespace IxviRen
         /// <param name="task">Current finalized task</param>
         private void _det_ProcessDone(object sender, TaskType task)
         {
+            // Only the end of the page read that ReadVoltages started completes the check.
+            if (task != TaskType.TASK_GETPAGE)
+                return;
             _det.OnlineStatusChanged -= new Detector.OnlineStatusChangedEventHandler(_det_OnlineStatusChanged);
             _det.ParamValueUpdateAll -= new Detector.ParamValueUpdateHandler(_det_ParamValueUpdate);
             _det.ProcessDone -= new Detector.ProcessDoneEventHandler(_det_ProcessDone);
+            ReadLimitsFromXMLFile();
+            detectorVoltageStatus = CheckVoltages();
+            if (SYSAZA1VoltageStatusUpdate != null)
+                SYSAZA1VoltageStatusUpdate(this, detectorVoltageStatus);
         }
 
         /// <summary>
@@ -367,10 +374,7 @@ namespace IxviRen
         {
             if (_staticVoltageLimits != null)
                 return;
-            string s = Assembly.GetEntryAssembly().Location;
-            // The directory is cut at the last backslash, so this assumes a Windows-style path to
-            // the entry assembly.
-            string path = s.Substring(0, s.LastIndexOfAny(new char[] { '\\' }));
+            string path = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             XmlSerializer serializer = new XmlSerializer(typeof(SYSAZA1VoltageLimits));
             // Unknown nodes or attributes throw from inside Deserialize. The catch below then
             // turns that into a rewrite of the defaults.
@@ -379,7 +383,7 @@ namespace IxviRen
             try
             {
                 // If parsing throws, the stream is not disposed here.
-                FileStream f = new FileStream(path + "\\SYSAZA1voltagelimits.xml", FileMode.Open);
+                FileStream f = new FileStream(Path.Combine(path, "SYSAZA1voltagelimits.xml"), FileMode.Open);
                 _staticVoltageLimits = (SYSAZA1VoltageLimits)serializer.Deserialize(f);
                 f.Dispose();
             }
@@ -405,7 +409,7 @@ namespace IxviRen
             // Defaults are assigned before writing, so the in-memory limits are usable even if the
             // write fails.
             _staticVoltageLimits = new SYSAZA1VoltageLimits();
-            string s = exePath + "\\SYSAZA1voltagelimits.xml";
+            string s = Path.Combine(exePath, "SYSAZA1voltagelimits.xml");
             try
             {
                 TextWriter writer = new StreamWriter(s);

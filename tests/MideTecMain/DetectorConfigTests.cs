@@ -19,14 +19,15 @@ namespace MideTecMain
     public class DetectorConfigTests : UITest
     {
         /// <summary>A detector of the given family with the given parameters on one page.</summary>
-        private static string Det(int address, int family, int pdid, string paramsJson, string extra = "")
+        private static string Det(int address, int family, int pdid, string paramsJson, string extra = "", string bits = null)
         {
             return (@"{ 'address': ADDR, 'family': FAM, 'type': 1, 'year': 22, 'week': 3, 'index': 12, 'typeName': 'DET-FAM',
                 'fwVersion': 150, 'fwRevision': 0, 'pdid': PDID, 'minDetSoftVersion': 4,
                 'pages': [ { 'number': 0, 'id': 1, 'name': 'General', 'params': [
-                  { 'id': 19, 'name': 'address', 'type': 'uchar', 'permissions': 42, 'min': 1, 'max': 250, 'default': 1, 'value': ADDR } PARAMS ] } ] EXTRA }")
+                  { 'id': 19, 'name': 'address', 'type': 'uchar', 'permissions': 42, 'min': 1, 'max': 250, 'default': 1, 'value': ADDR } PARAMS ] } BITS ] EXTRA }")
                 .Replace("ADDR", address.ToString()).Replace("FAM", family.ToString()).Replace("PDID", pdid.ToString())
-                .Replace("PARAMS", paramsJson).Replace("EXTRA", extra).Replace('\'', '"');
+                .Replace("PARAMS", paramsJson).Replace("EXTRA", extra)
+                .Replace("BITS", bits == null ? "" : ", { 'number': 1, 'id': 2, 'name': 'Flags', 'params': [ " + bits + " ] }").Replace('\'', '"');
         }
 
         private static string P(int id, string name, long value, long min = 0, long max = 65535, string type = "ushort", bool scale = false)
@@ -39,9 +40,13 @@ namespace MideTecMain
         {
             w.Click(w.PortNode, "toolStripMenuItemPortOpen_Click");
             SimDetectors.Pump(() => w.Port.IsOpen, "open port");
-            using (MainWindow.Answer("PortScanRangeDialog", f => { var d = (PortScanRangeDialog)f; d.RangeStart = first; d.RangeEnd = last; d.DialogResult = DialogResult.OK; }))
-                w.Click(w.PortNode, "toolStripMenuItemPortRange_Click");
-            w.WaitIdle();
+            // The first request after the port opens can go unanswered on the pseudo-terminal: the scan is repeated then.
+            for (int i = 0; i < 3 && w.DetectorNodes.Length < w.Sim.Buses[0].Detectors.Count; i++)
+            {
+                using (MainWindow.Answer("PortScanRangeDialog", f => { var d = (PortScanRangeDialog)f; d.RangeStart = first; d.RangeEnd = last; d.DialogResult = DialogResult.OK; }))
+                    w.Click(w.PortNode, "toolStripMenuItemPortRange_Click");
+                w.WaitIdle();
+            }
         }
 
         /// <summary>Loads the detector's parameter descriptors, as the configuration jobs need.</summary>
@@ -181,6 +186,142 @@ namespace MideTecMain
             finally
             {
                 Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>
+        /// Runs the menu handler, which shows T modally; steps act on the dialog and close it. A
+        /// failing step hides the dialog so the handler returns, then fails the test.
+        /// </summary>
+        private static void Modal<T>(MainWindow w, TreeNode node, string handler, Action<T> steps) where T : Form
+        {
+            Exception failure = null;
+            bool shown = false;
+            using (MainWindow.Answer(typeof(T).Name, f =>
+            {
+                shown = true;
+                try { steps((T)f); }
+                catch (Exception e) { failure = e; f.Hide(); }
+            }))
+                w.Click(node, handler);
+            if (failure != null)
+                throw new Exception(typeof(T).Name + ": " + failure.Message, failure);
+            Assert.True(shown, typeof(T).Name + " shown");
+        }
+
+        private static Control Find(Form f, string name)
+        {
+            return f.Controls.Find(name, true)[0];
+        }
+
+        private static SimParam SimValue(MainWindow w, int detector, int id)
+        {
+            return w.Sim.Buses[0].Detectors[detector].Data.pages.SelectMany(p => p.@params).Single(p => p.id == id);
+        }
+
+        private static bool MenuShown(MainWindow w, TreeNode node, string item)
+        {
+            w.Tree.SelectedNode = node;
+            typeof(FormTree).GetMethod("UpdateMenuAvailability", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(w.Form, null);
+            var mi = (ToolStripMenuItem)w.Field(item);
+            return mi.Available && mi.Enabled;
+        }
+
+        [Fact]
+        public void ConfigureWWD_ReadsAndWritesTheWrongWaySettings_AndTriggersATestAlarm()
+        {
+            // Bit parameters stand on a page of their own.
+            string trigger = "{ 'id': 87, 'name': 'wwd trigger', 'type': 'bit', 'permissions': 63, 'bitSource': 86, 'bitPosition': 0 }";
+            string wwd = P(86, "wwd flags", 0, 0, 255, "uchar") + P(88, "wwd min speed", 20, 5, 120, "uchar") + P(89, "avg speed", 40, 5, 200, "uchar") + P(419, "quiet time", 60, 0, 600);
+            using (var w = new MainWindow(SimSite.Input(Det(5, 0, 252, wwd, ", 'customer': 32", trigger))))
+            {
+                OpenAndScan(w, 5, 5);
+                Descriptors(w, 5);
+                // Shown at the User level for the customer that has it.
+                Assert.True(MenuShown(w, Node(w, 5), "toolStripMenuItemDetectorConfigureWWD"));
+                Modal<frmConfigureWWD>(w, Node(w, 5), "toolStripMenuItemDetectorConfigureWWD_Click", f =>
+                {
+                    SimDetectors.Pump(() => Find(f, "tbMinWWDSpeed").Text == "20" && Find(f, "tbMinSpeed").Text == "40" && Find(f, "tbMinQuietTime").Text == "60", "WWD settings read");
+                    Find(f, "tbMinWWDSpeed").Text = "30";
+                    ((Button)Find(f, "btnOK")).PerformClick();
+                    SimDetectors.Pump(() => SimValue(w, 0, 88).value == 30 && !(bool)typeof(frmConfigureWWD).GetField("_dirtyFlag", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(f), "minimum WWD speed written");
+                    ((Button)Find(f, "btnActivateWWD")).PerformClick();
+                    SimDetectors.Pump(() => SimValue(w, 0, 86).value == 1, "test alarm triggered");
+                    ((Button)Find(f, "btnOK")).PerformClick();
+                });
+            }
+        }
+
+        [Fact]
+        public void ChangeType_AtTheUserLevelOffersW0AndTheFamilysType_WritesItAndReadsTheDescriptorsAgain()
+        {
+            using (var w = new MainWindow(SimSite.Input(Det(6, 0, 253, P(32, "application", 0x90, 0, 255, "uchar")))))
+            {
+                OpenAndScan(w, 6, 6);
+                TreeNode node = Node(w, 6);
+                Assert.True(MenuShown(w, node, "toolStripMenuItemDetectorW0"));
+                Assert.True(MenuShown(w, node, "toolStripMenuItemDetectorS1"));
+                Assert.False(MenuShown(w, node, "toolStripMenuItemDetectorW1"));
+                Assert.False(MenuShown(w, node, "toolStripMenuItemDetectorS2"));
+                w.Click(node, "toolStripMenuItemDetectorS1_Click");
+                w.WaitIdle();
+                Assert.Equal(6, SimValue(w, 0, 32).value);
+                Assert.Equal(IniFile.Status.IsFull, ((Detector)Node(w, 6).Tag).IniFile.IniFileStatus);
+            }
+        }
+
+        [Fact]
+        public void ChangeSIM_ShowsTheBaseStationsModemSettingsAndWritesThem()
+        {
+            string modem = ", { 'id': 100, 'name': 'apn', 'type': 'uchar[]', 'permissions': 63, 'length': 8, 'bytes': '0000000074656E72' }"
+                + ", { 'id': 101, 'name': 'user', 'type': 'uchar[]', 'permissions': 63, 'length': 4, 'bytes': '00000000' }"
+                + ", { 'id': 102, 'name': 'passwd', 'type': 'uchar[]', 'permissions': 63, 'length': 4, 'bytes': '00000000' }"
+                + ", { 'id': 103, 'name': 'at option', 'type': 'uchar[]', 'permissions': 63, 'length': 4, 'bytes': '00000000' }"
+                + P(104, "sim pin", 0, 0, 9999) + P(105, "pin used", 0, 0, 1, "uchar");
+            using (var w = new MainWindow(SimSite.Input(Det(9, 10, 254, modem))))
+            {
+                OpenAndScan(w, 9, 9);
+                Descriptors(w, 9);
+                Assert.True(MenuShown(w, Node(w, 9), "toolStripMenuItemDetectorChangeSIM"));
+                Modal<frmConfigureBS2Modem>(w, Node(w, 9), "toolStripMenuItemDetectorChangeSIM_Click", f =>
+                {
+                    SimDetectors.Pump(() => Find(f, "tbAPN").Text.StartsWith("rnet"), "modem settings read");
+                    Find(f, "tbAPN").Text = "web";
+                    ((CheckBox)Find(f, "cbUsePin")).Checked = true;
+                    Find(f, "tbSIMPIN").Text = "1234";
+                    ((Button)Find(f, "btnOK")).PerformClick();
+                    f.Close();
+                });
+                // The writes were queued on the port; the dialog closes once it has heard back.
+                SimDetectors.Pump(() => SimValue(w, 0, 104).value == 1234 && SimValue(w, 0, 105).value == 1, "SIM PIN written");
+                Assert.Equal("0000000000626577", SimValue(w, 0, 100).bytes);
+            }
+        }
+
+        [Fact]
+        public void CheckSYSAZA1Voltages_HiddenAtTheUserLevel_TheCheckRatesTheVoltagesAgainstTheLimitsFile()
+        {
+            string voltages = P(737, "supply", 24000, 0, 65535) + P(738, "sys", 4600, 0, 65535) + P(739, "ir", 4000, 0, 65535)
+                + P(740, "ir1", 1800, 0, 65535) + P(741, "ir2", 1800, 0, 65535) + P(742, "ir3", 1800, 0, 65535) + P(743, "ir4", 1700, 0, 65535);
+            string typeName = ", 'typeName': 'SYSAZA1-PIR'";
+            // The limits file beside the program: here the IR4 offset of 1700 mV is below its degraded limit.
+            string limits = Path.Combine(Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "SYSAZA1voltagelimits.xml");
+            var l = new SYSAZA1VoltageLimits { nVoltageIRnBottom_degraded = 1750 };
+            using (var sw = new StreamWriter(limits))
+                new System.Xml.Serialization.XmlSerializer(typeof(SYSAZA1VoltageLimits)).Serialize(sw, l);
+            using (var w = new MainWindow(SimSite.Input(Det(4, 4, 255, voltages, typeName).Replace("\"typeName\": \"DET-4\",", ""))))
+            {
+                OpenAndScan(w, 4, 4);
+                Descriptors(w, 4);
+                Assert.False(MenuShown(w, Node(w, 4), "toolStripMenuItemDetectorCheckSYSAZA1Voltages"));
+                string box = null;
+                using (MainWindow.Answer("MessageBoxForm", f => { box = MessageText(f); f.DialogResult = DialogResult.OK; }))
+                {
+                    w.Click(Node(w, 4), "toolStripMenuItemDetectorCheckSYSAZA1Voltages_Click");
+                    SimDetectors.Pump(() => box != null, "voltage status");
+                }
+                Assert.StartsWith("degraded", box);
+                Assert.Contains("Supply 24000 mV", box);
             }
         }
     }
