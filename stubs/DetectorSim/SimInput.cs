@@ -76,6 +76,8 @@ namespace DetectorSim
         public List<SimVehicle> traffic = new List<SimVehicle>();
         /// <summary>Firmware written by the boot handler: address (hex) → data (hex).</summary>
         public Dictionary<string, string> firmware = new Dictionary<string, string>();
+        /// <summary>The camera's picture (an image file, base64) that the picture request (0x55) sends in packets.</summary>
+        public string picture = "";
     }
 
     public class SimPage

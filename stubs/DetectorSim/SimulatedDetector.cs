@@ -60,6 +60,7 @@ namespace DetectorSim
                 case 0x54: return PageValues(data[0]);
                 case 0x65: return SetParam(f, data);
                 case 0x76: return RunInstruction(f, data, random, addressInUse);
+                case 0x55: return PicturePacket(data);
                 default: return null;
             }
         }
@@ -212,6 +213,19 @@ namespace DetectorSim
             if (p.id == 19 || p.name.Contains("address") || p.name.Contains("adress"))
                 Data.address = (int)p.value;
             return echo;
+        }
+
+        /// <summary>Packet data[0..1] (little endian) of data[2] bytes of the camera's picture, after its
+        /// total length (little endian).</summary>
+        private byte[] PicturePacket(byte[] data)
+        {
+            byte[] picture = Convert.FromBase64String(Data.picture ?? "");
+            if (data.Length < 3 || picture.Length == 0)
+                return null;
+            int offset = (data[0] | (data[1] << 8)) * data[2];
+            var d = new List<byte> { (byte)picture.Length, (byte)(picture.Length >> 8) };
+            d.AddRange(picture.Skip(offset).Take(data[2]));
+            return Frames.Renvinex(Data.address, 0x55, d.ToArray());
         }
 
         private byte[] RunInstruction(byte[] f, byte[] data, Random random, Func<int, bool> addressInUse)

@@ -324,5 +324,49 @@ namespace MideTecMain
                 Assert.Contains("Supply 24000 mV", box);
             }
         }
+
+        [Fact]
+        public void CameraDialog_ShowsAndWritesTheCameraSettings_TakesAndLoadsAPicture()
+        {
+            string picture;
+            using (var bmp = new System.Drawing.Bitmap(40, 30))
+            using (var ms = new MemoryStream())
+            {
+                using (var g = System.Drawing.Graphics.FromImage(bmp))
+                    g.Clear(System.Drawing.Color.SteelBlue);
+                bmp.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
+                picture = Convert.ToBase64String(ms.ToArray());
+            }
+            // Picture dimension 640x480, an image ready in the camera's memory.
+            string camera = P(423, "pic dimension", 2, 0, 2, "uchar") + P(425, "transfer size", 0, 0, 1, "uchar") + P(426, "cam status", 0, 0, 255, "uchar")
+                + P(427, "cam trigger", 0, 0, 1, "uchar") + P(428, "flag wwd", 0, 0, 1, "uchar") + P(429, "flag queue", 0, 0, 1, "uchar")
+                + P(430, "image rdy", 1, 0, 1, "uchar") + P(431, "cam busy", 0, 0, 1, "uchar") + P(432, "cam offline", 0, 0, 1, "uchar");
+            string input = SimSite.Input(Det(8, 2, 256, camera, ", 'picture': '" + picture + "'")).Replace("DET-2", "SYSAZA4-3-F-B-45");
+            using (var w = new MainWindow(input))
+            {
+                OpenAndScan(w, 8, 8);
+                Descriptors(w, 8);
+                Assert.True(MenuShown(w, Node(w, 8), "toolStripMenuItemDetectorVideo"));
+                w.Click(Node(w, 8), "toolStripMenuItemDetectorVideo_click");
+                var dlg = Open<CameraDialog>();
+                try
+                {
+                    SimDetectors.Pump(() => ((RadioButton)Find(dlg, "rb640x480")).Checked, "camera settings read");
+                    ((RadioButton)Find(dlg, "rb160x120")).Checked = true;
+                    Find(dlg, "txtPath").Text = Path.GetTempPath();
+                    ((Button)Find(dlg, "btnOK")).PerformClick();
+                    SimDetectors.Pump(() => SimValue(w, 0, 423).value == 0, "picture dimension written");
+
+                    ((Button)Find(dlg, "btnTakePicAndLoadIt")).PerformClick();
+                    SimDetectors.Pump(() => ((Detector)Node(w, 8).Tag).Camera.MostRecentPicture != null, "picture loaded", 20000);
+                    Assert.Equal(1, SimValue(w, 0, 427).value);
+                    Assert.Equal(new System.Drawing.Size(40, 30), ((Detector)Node(w, 8).Tag).Camera.MostRecentPicture.Size);
+                }
+                finally
+                {
+                    dlg.Close();
+                }
+            }
+        }
     }
 }
