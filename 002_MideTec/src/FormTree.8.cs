@@ -149,7 +149,7 @@ namespace MideTec
 
         /// <summary>
         /// Same layout as the firmware list, with the voltage check as the second task of each
-        /// pair.
+        /// pair; the scan reaches it through a descriptor load.
         /// </summary>
         private List<GUITask> BuildCheckVoltageTaskList(COMPort port)
         {
@@ -158,7 +158,10 @@ namespace MideTec
             foreach (int id in _remotesiteBatchManager.CurrentSetOfDetectorIDs)
             {
                 GUITask t2a2 = new GUITask(null, 1000, null, null, GUITaskType.CHECK_SYSAZA1_VOLTAGE_BATCH, new object[] { port, id });
-                GUITask t2a1 = new GUITask(null, 1000, null, t2a2, GUITaskType.SCAN_PORT_CUSTOMRANGE, new object[] { port, id, id, true });
+                // The check reads the voltages by their descriptors, so these are loaded once the
+                // detector is found; without them the check reports it and the batch goes on.
+                GUITask load = new GUITask(null, 1000, t2a2, t2a2, GUITaskType.READ_INIFILE_BY_PORT_AND_DETECTORID, new object[] { id, port });
+                GUITask t2a1 = new GUITask(null, 1000, null, load, GUITaskType.SCAN_PORT_CUSTOMRANGE, new object[] { port, id, id, true });
                 tasks.Add(t2a1);
                 tasks.Add(t2a2);
             }

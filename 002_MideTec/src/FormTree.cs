@@ -476,6 +476,13 @@ namespace MideTec
                 if (_remotesiteBatchManager == null)
                     return;
                 _remotesiteBatchManager.FeedbackAvailable += new RemoteSiteBatchManager.FeedbackAvailableDelegate(_remotesiteBatchUploader_FeedbackAvailable);
+                // The job is set before the lines are read: a batch whose first line names an existing
+                // firmware file (fifth column) uploads it, any other checks the SYSAZA1 voltages.
+                string[] lines = System.IO.File.ReadAllLines(_commandlinearg);
+                string[] first = (lines.Length > 0 ? lines[0] : string.Empty)
+                    .Split(new[] { System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator }, StringSplitOptions.RemoveEmptyEntries);
+                _remotesiteBatchManager.OurJob = first.Length > 4 && System.IO.File.Exists(first[4])
+                    ? RemoteSiteBatchManager.JobType.firmwareUpload : RemoteSiteBatchManager.JobType.sysaza1VoltageCheck;
                 _remotesiteBatchManager.OpenAndParseCSVFile();
                 frmLogWindow.OpenLogWindow();
                 if (_remotesiteBatchManager.NumberOfEntries > 0)

@@ -644,6 +644,10 @@ namespace IxviRen
                 }
             }
 
+            // The pending queue, once sent, is dropped, so the next batch (e.g. the next firmware
+            // upload) does not send its messages again.
+            if (listOfMessages == _outgoingMsgList)
+                _outgoingMsgList = null;
             // Carries the first message's ID, but the data and state come from the last reply
             // read.
             return new IncomingMsg(_name, listOfMessages[0].TransactionID, _incomingSerialPortMsg, _respState);

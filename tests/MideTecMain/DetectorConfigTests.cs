@@ -368,5 +368,43 @@ namespace MideTecMain
                 }
             }
         }
+
+        [Fact]
+        public void RemoteSiteBatch_UploadsTheFirmwareToEachListedDetector_ThenDisconnects()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "h12batch" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string voltages = P(737, "supply", 24000) + P(738, "sys", 4600) + P(739, "ir", 4000) + P(740, "ir1", 1800) + P(741, "ir2", 1800) + P(742, "ir3", 1800) + P(743, "ir4", 1700);
+            var site = new Simulator(SimInput.Parse(SimSite.Input(SimSite.Detector(3, 257), SimSite.Detector(4, 258), Det(5, 4, 260, voltages))), 0, null, null);
+            try
+            {
+                string csv = Path.Combine(folder, "batch.csv");
+                File.WriteAllLines(csv, new[] { string.Join(",", "127.0.0.1", site.Relay.Port.ToString(), "pw", "COM1", FirmwareFile(folder, "3"), "3", "4") });
+                using (var w = new MainWindow(SimSite.Input(SimSite.Detector(9, 259)), null, csv))
+                {
+                    SimDetectors.Pump(() => site.Buses[0].Detectors.Take(2).All(d => d.Data.firmware.ContainsKey("8000")), "firmware uploaded to both", 30000);
+                    var log = Application.OpenForms.OfType<frmLogWindow>().Single();
+                    SimDetectors.Pump(() => Find(log, "tbLog").Text.Contains("finished"), "end of the batch", 30000);
+                    Assert.Equal("0102030405060708090A", site.Buses[0].Detectors[1].Data.firmware["8000"]);
+                    Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(Find(log, "tbLog").Text, "SUCCESS").Count);
+                    Assert.Contains("Disconnected from 127.0.0.1", Find(log, "tbLog").Text);
+                    log.Close();
+                }
+                // A batch without a firmware file reads the SYSAZA1 voltages of the listed detectors.
+                File.WriteAllLines(csv, new[] { string.Join(",", "127.0.0.1", site.Relay.Port.ToString(), "pw", "COM1", "-", "5") });
+                using (var w = new MainWindow(SimSite.Input(SimSite.Detector(9, 259)), null, csv))
+                {
+                    var log = Open<frmLogWindow>();
+                    SimDetectors.Pump(() => Find(log, "tbLog").Text.Contains("finished"), "end of the voltage batch", 30000);
+                    Assert.Contains(";5;FW 1V50R0;24000;4600;4000;1800;1800;1800;1700", Find(log, "tbLog").Text);
+                    log.Close();
+                }
+            }
+            finally
+            {
+                site.Dispose();
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }

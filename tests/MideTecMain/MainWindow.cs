@@ -24,7 +24,7 @@ namespace MideTecMain
         public readonly FormTree Form;
         public readonly MideTec.Properties.MideTecSettings Settings = new MideTec.Properties.MideTecSettings();
 
-        public MainWindow(string simInput, Action<MideTec.Properties.MideTecSettings> settings = null)
+        public MainWindow(string simInput, Action<MideTec.Properties.MideTecSettings> settings = null, string commandLine = null)
         {
             Link = Enumerable.Range(700, 200).Select(n => "/dev/ttyUSB" + n).First(p => !File.Exists(p));
             Sim = new Simulator(SimInput.Parse(simInput), -1, Link, null);
@@ -38,7 +38,7 @@ namespace MideTecMain
             Settings.Save();
             // Mono has no WMI: the port-name lookup at the start reports that in a message box.
             using (Answer("MessageBoxForm", f => f.DialogResult = DialogResult.OK))
-                Form = new FormTree(SelbeFenLib.GetSelbeFenLib(), Settings, new LogView.Properties.LogViewSettings(), null);
+                Form = new FormTree(SelbeFenLib.GetSelbeFenLib(), Settings, new LogView.Properties.LogViewSettings(), commandLine);
             Form.Show();
             SimDetectors.Pump(() => Form.Visible, "main window");
         }
