@@ -161,6 +161,9 @@ namespace IxviRen
         public void LoadParameterDescriptors()
         {
             DirectoryInfo di = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
+            // A user who never ran a program here may have no such folder yet (Mono): it is made,
+            // so the port still opens and the descriptors read later are kept there.
+            di.Create();
 
             FileInfo[] files = di.GetFiles();
 
@@ -212,6 +215,9 @@ namespace IxviRen
 
             Assembly assem = Assembly.GetEntryAssembly();
             DirectoryInfo di = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
+            // A user who never ran a program here may have no such folder yet (Mono): it is made,
+            // so the port still opens and the descriptors read later are kept there.
+            di.Create();
 
             FileInfo[] files = di.GetFiles();
 
