@@ -207,22 +207,6 @@ namespace MideTec
 		}
 
 		/// <summary>
-		/// A POD's node shows its status: images 23 (none yet) to 28 (see LoadTreeImageList).
-		/// </summary>
-		private void pod_StatusUpdate(object sender, PODStatusByte status)
-		{
-			if (treeView1.InvokeRequired)
-			{
-				treeView1.BeginInvoke(new UpdateTreeViewPODIconDelegate(pod_StatusUpdate), new object[] { sender, status });
-				return;
-			}
-			int image = status.Timeout ? 26 : status.Error ? 27 : status.Warning ? 28 : status.IsOccupied ? 25 : status.IsAvailable ? 24 : 23;
-			foreach (System.Windows.Forms.TreeNode podNode in treeView1.Nodes.Find(((IParkingOccupancyDetector)sender).mac, true))
-				if (podNode.Tag is GUIPod)
-					podNode.ImageIndex = podNode.SelectedImageIndex = image;
-		}
-
-		/// <summary>
 		/// The base station has lost the communication with a POD.
 		/// 
 		/// Remove this POD from the library.
