@@ -741,7 +741,8 @@ namespace MideTec
 
         /// <summary>
         /// Change type W0 … W5, S1, S2: writes the type's number into the detector's application
-        /// byte through the GUI task queue, then reads the detector's descriptors again.
+        /// byte through the GUI task queue (its descriptors are read first when they are not yet
+        /// there, since the write needs them), then reads the detector's descriptors again.
         /// </summary>
         private void ChangeDetectorType(int type)
         {
@@ -749,8 +750,9 @@ namespace MideTec
             if (det == null || det.Port == null || !det.Port.IsOpen)
                 return;
             GUITask read = new GUITask(null, 500, null, null, GUITaskType.READ_INIFILE_BY_PORT_AND_DETECTORID, new object[] { det.IDOfDetector, det.Port });
-            AddTaskToTaskQueue(new GUITask(null, 0, null, read, GUITaskType.SET_PARAMVALUE_BY_PORT_AND_DETECTORID,
-                new object[] { det.IDOfDetector, det.Port, (int)Protocol.UniqueIDs.cIDApplicationByte, type }));
+            GUITask write = new GUITask(null, 0, null, read, GUITaskType.SET_PARAMVALUE_BY_PORT_AND_DETECTORID,
+                new object[] { det.IDOfDetector, det.Port, (int)Protocol.UniqueIDs.cIDApplicationByte, type });
+            AddTaskToTaskQueue(new GUITask(null, 0, null, write, GUITaskType.READ_INIFILE_BY_PORT_AND_DETECTORID, new object[] { det.IDOfDetector, det.Port }));
         }
 
         private void toolStripMenuItemDetectorW0_Click(object sender, EventArgs e) { ChangeDetectorType(0); }
