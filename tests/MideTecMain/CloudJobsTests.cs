@@ -399,8 +399,8 @@ namespace MideTecMain
             string root = Path.Combine(Path.GetTempPath(), "ftp-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(root);
             File.WriteAllText(Path.Combine(root, "POD_0301_ENC.txt"), "firmware");
-            string local = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "POD_0302_ENC.txt");
-            Directory.CreateDirectory(Path.GetDirectoryName(local));
+            // Picked from the temporary folder itself: Mono's file dialog remembers the folder for the next one.
+            string local = Path.Combine(Path.GetTempPath(), "POD_" + Guid.NewGuid().ToString("N") + "_ENC.txt");
             File.WriteAllText(local, "new firmware");
             int port = FreePort();
             var ftp = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("/usr/bin/python3",
@@ -439,8 +439,8 @@ namespace MideTecMain
                             pick.Start();
                             Field<Button>(dlg, "btnUploadFTP").PerformClick();
                         }
-                        Assert.Equal(new[] { "POD_0301_ENC.txt", "POD_0302_ENC.txt" }, files.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
-                        Assert.Equal("new firmware", File.ReadAllText(Path.Combine(root, "POD_0302_ENC.txt")));
+                        Assert.Equal(new[] { "POD_0301_ENC.txt", Path.GetFileName(local) }, files.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
+                        Assert.Equal("new firmware", File.ReadAllText(Path.Combine(root, Path.GetFileName(local))));
                         files.Items[0].Selected = true;
                         Field<DataGridView>(dlg, "dgvPODList").Rows[0].Cells["CheckBox"].Value = true;
                         Field<Button>(dlg, "btnStart").PerformClick();
@@ -465,7 +465,7 @@ namespace MideTecMain
                 ftp.Kill();
                 ftp.WaitForExit();
                 Directory.Delete(root, true);
-                Directory.Delete(Path.GetDirectoryName(local), true);
+                File.Delete(local);
             }
         }
     }
