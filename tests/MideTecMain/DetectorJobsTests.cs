@@ -154,14 +154,20 @@ namespace MideTecMain
                 using (MainWindow.Answer("ChangeDetectorID", f => { f.Controls.Find("tbID", true)[0].Text = newID; ((Button)f.AcceptButton).PerformClick(); }))
                 using (MainWindow.Answer("MessageBoxForm", f => { refused = Get<string>(f, "msgbox_text"); f.DialogResult = DialogResult.OK; }))
                 {
-                    w.Click(Node(w, 3), "toolStripMenuItemDetectorChangeID_Click");
-                    SimDetectors.Pump(() => refused != null, "refusal");
-                    Assert.Equal("Another detector on this port already has this ID.", refused);
-                    Assert.Equal(3, w.Sim.Buses[0].Detectors[0].Address);
-                    // The dialog ran on the port's thread, which frees the job once the message is closed.
+                    // An ID in use, then one that is no number, are refused; the job is free again after each.
                     var locks = w.Port.GUIDialogPermissionManager;
-                    SimDetectors.Pump(() => locks.checkAndUse(GUIFunctionManager.Functions.EditDetectorID), "change ID free");
-                    locks.Release(GUIFunctionManager.Functions.EditDetectorID);
+                    foreach (var refusal in new[] { Tuple.Create("5", "Another detector on this port already has this ID."), Tuple.Create("300", "The ID must be a number from 1 to 250.") })
+                    {
+                        newID = refusal.Item1;
+                        refused = null;
+                        w.Click(Node(w, 3), "toolStripMenuItemDetectorChangeID_Click");
+                        SimDetectors.Pump(() => refused != null, "refusal");
+                        Assert.Equal(refusal.Item2, refused);
+                        // The first dialog runs on the port's thread, which frees the job once the message is closed.
+                        SimDetectors.Pump(() => locks.checkAndUse(GUIFunctionManager.Functions.EditDetectorID), "change ID free");
+                        locks.Release(GUIFunctionManager.Functions.EditDetectorID);
+                    }
+                    Assert.Equal(3, w.Sim.Buses[0].Detectors[0].Address);
 
                     newID = "9";
                     w.Click(Node(w, 3), "toolStripMenuItemDetectorChangeID_Click");
@@ -258,7 +264,7 @@ namespace MideTecMain
         public void IrProfile_OfASYSAZA1_ListsItsIRVoltages()
         {
             string ir = string.Join(", ", Enumerable.Range(739, 5).Select(id => "{ 'id': " + id + ", 'name': 'IR " + id + "', 'type': 'ushort', 'unit': 0, 'decimals': 3, 'permissions': 63, 'min': 0, 'max': 5000, 'value': " + (id * 2) + " }"));
-            string input = SimSite.Input(SimSite.Detector(3, 183, ", 'x': 0").Replace("SYSAZA3-3-F-B-45", "SYSAZA1-1-F")
+            string input = SimSite.Input(SimSite.Detector(3, 183).Replace("SYSAZA3-3-F-B-45", "SYSAZA1-1-F")
                 .Replace("] } ]", "] }, { 'number': 3, 'id': 4, 'name': 'IR', 'params': [ " + ir + " ] } ]").Replace('\'', '"'));
             File.Delete(SimSite.DescriptorFile(0, 183));
             using (var w = Scanned(input, 3, 3))
