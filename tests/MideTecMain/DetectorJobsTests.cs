@@ -290,6 +290,10 @@ namespace MideTecMain
                 foreach (string item in new[] { "toolStripMenuItemDetectorRWParam", "toolStripMenuItemDetectorVehicleProfile", "toolStripMenuItemDetectorW1", "toolStripMenuItemPortAddDetector", "toolStripMenuItemPortSetToID1" })
                     Assert.False(((ToolStripItem)w.Field(item)).Available, item);
                 Assert.True(((ToolStripItem)w.Field("toolStripMenuItemDetectorProperties")).Available);
+                // The engineer's keys for the SYSAZA1 and side-mount configuration open nothing.
+                foreach (Keys key in new[] { Keys.F12, Keys.F11 })
+                    typeof(FormTree).GetMethod("treeView1_KeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(w.Form, new object[] { w.Tree, new KeyEventArgs(key) });
+                Assert.Empty(Application.OpenForms.Cast<Form>().Where(f => f is SYSAZA1Config || f is SideMountConfig));
 
                 string refused = null;
                 using (MainWindow.Answer("frmUsernamePassword", f => { Get<TextBox>(f, "tbUsername").Text = "0123456789ABCDEF"; f.DialogResult = DialogResult.OK; }))
