@@ -424,6 +424,11 @@ namespace MideTec
                     // longer be triggered from this cell.
                     this._dataGridView1.Rows[rowIndex].Cells[columnIndex] = cell;
 
+                    // The column gets the parameter rows that Load gives to columns whose
+                    // descriptors were already loaded.
+                    DataGridViewColumn col = _dataGridView1.Columns[columnIndex];
+                    this.Invoke((MethodInvoker)delegate { AddParameterRow(col, _dataGridView1, det.IniFile.GetParamByID(169)); AddParameterRow(col, _dataGridView1, det.IniFile.GetParamByID(190)); });
+
                     // Passes the Detector itself as TaskArg, which is what the
                     // LoadDetectorParameterDescriptors case casts it back to.
                     GUITask nextTask = new GUITask(null, 50, null, null, GUITaskType.POLL_ALL_DESCRIPTOR_BASED_PARAMS, det);
@@ -478,6 +483,7 @@ namespace MideTec
                     dgvc.Value = det.LaneWidth.ToString();
                     return;
                 }
+                det.LaneWidth = doubleValue;
 
                 double minMountingHeight = 0;
 
