@@ -43,6 +43,8 @@ namespace MideTecMain
                 using (MainWindow.Answer("PortScanRangeDialog", f => { var d = (PortScanRangeDialog)f; d.RangeStart = 1; d.RangeEnd = 6; d.DialogResult = DialogResult.OK; }))
                     w.Click(w.PortNode, "toolStripMenuItemPortRange_Click");
                 w.WaitIdle();
+                // Site setup is the engineer's: at the User level the View menu hides it. Its handler is run here.
+                Assert.False(((ToolStripMenuItem)w.Field("toolStripMenuItemViewSiteSetup")).Available);
 
                 w.Click(null, "menuTreeViewSiteSetup_Click");
                 Form site = Application.OpenForms.OfType<SiteSetup>().Single();
