@@ -181,7 +181,7 @@ namespace MideTecMain
                 Assert.Contains(link, w.Settings.OpenPorts);
             }
             // The next start reads what the exit saved.
-            using (var w = new MainWindow(TwoDetectors, s => s.Reload()))
+            using (var w = new MainWindow(TwoDetectors, s => s.Reload(), link: link))
             {
                 Assert.Equal(link, w.Link);
                 SimDetectors.Pump(() => w.Port.IsOpen, "port reopened at the start");
@@ -333,6 +333,9 @@ namespace MideTecMain
         {
             // The checker's worker reports its end through the window's context, as under Application.Run.
             System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            // The checker is made once per program: this start makes its own, as a new program would.
+            var instance = typeof(UpdateChecker).GetField("_updateCheckerInstance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            instance.SetValue(null, null);
             using (var w = new MainWindow(TwoDetectors))
             using (var server = new FileServer())
             {
@@ -365,6 +368,7 @@ namespace MideTecMain
                 finally
                 {
                     url.SetValue(checker, before);
+                    instance.SetValue(null, null);
                 }
             }
         }

@@ -24,9 +24,9 @@ namespace MideTecMain
         public readonly FormTree Form;
         public readonly MideTec.Properties.MideTecSettings Settings = new MideTec.Properties.MideTecSettings();
 
-        public MainWindow(string simInput, Action<MideTec.Properties.MideTecSettings> settings = null, string commandLine = null)
+        public MainWindow(string simInput, Action<MideTec.Properties.MideTecSettings> settings = null, string commandLine = null, string link = null)
         {
-            Link = Enumerable.Range(700, 200).Select(n => "/dev/ttyUSB" + n).First(p => !File.Exists(p));
+            Link = link ?? Enumerable.Range(700, 200).Select(n => "/dev/ttyUSB" + n).First(p => !File.Exists(p));
             Sim = new Simulator(SimInput.Parse(simInput), -1, Link, null);
             Settings.UpdateCheckURL = "http://127.0.0.1:1/Version.txt";
             Settings.OpenPorts = new[] { "none" };
