@@ -37,18 +37,30 @@ namespace MideTecMain
 
         private static T Get<T>(object o, string field)
         {
-            return (T)(o is FileDialog ? typeof(FileDialog) : o.GetType()).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
+            return (T)o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
         }
 
-        /// <summary>Answers a file dialog (Mono's DialogForm) with a path, through its own OK button.</summary>
-        private static System.Windows.Forms.Timer AnswerFile(string path)
+        /// <summary>
+        /// Answers a file dialog (Mono's DialogForm) with a path, through its own OK button; a
+        /// question the dialog asks then (such as a replace prompt) is answered yes.
+        /// </summary>
+        private static IDisposable AnswerFile(string path)
         {
-            return MainWindow.Answer("DialogForm", f =>
+            var question = MainWindow.Answer("MessageBoxForm", f => { Console.Error.WriteLine("file dialog asks: " + Get<string>(f, "msgbox_text")); f.DialogResult = DialogResult.Yes; });
+            var file = MainWindow.Answer("DialogForm", f =>
             {
                 var dlg = f.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f);
-                Get<ComboBox>(dlg, "fileNameComboBox").Text = path;
-                Get<Button>(dlg, "openSaveButton").PerformClick();
+                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dlg)).Text = path;
+                ((Button)typeof(FileDialog).GetField("openSaveButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dlg)).PerformClick();
             });
+            return new CompositeTimers(question, file);
+        }
+
+        private sealed class CompositeTimers : IDisposable
+        {
+            private readonly IDisposable[] _timers;
+            public CompositeTimers(params IDisposable[] timers) { _timers = timers; }
+            public void Dispose() { foreach (IDisposable t in _timers) t.Dispose(); }
         }
 
         /// <summary>Reloads the detector's parameter descriptors through the detector menu and waits for them.</summary>
