@@ -705,7 +705,7 @@ namespace MideTec
 						det.ParamValueUpdate -= new Detector.ParamValueUpdateHandler(det_ParamValueUpdate);
 						det.WriteParamFailed -= new Detector.WriteParamFailedEventHandler(det_WriteParamFailed);
 					}
-					// The finally block disposes the dialog and releases the ChangeDetectorID
+					// The finally block disposes the dialog and releases the EditDetectorID
 					// permission on every OK path.
 					dlgID.Dispose();
 					det.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.EditDetectorID);
