@@ -126,16 +126,25 @@ namespace MideTecMain
             return (string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(box);
         }
 
-        /// <summary>Answers the next file dialog (Mono's CommonDialog form) with the given file.</summary>
+        /// <summary>
+        /// Answers the file dialogs (Mono's CommonDialog form) that open while the returned timer
+        /// lives with the given file; a dialog still open on the next tick is answered again.
+        /// </summary>
         private static System.Windows.Forms.Timer AnswerFile(string path)
         {
-            return MainWindow.Answer("DialogForm", f =>
+            var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            var t = new System.Windows.Forms.Timer { Interval = 200 };
+            t.Tick += (s, e) =>
             {
-                var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-                object dialog = f.GetType().GetField("owner", flags).GetValue(f);
-                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", flags).GetValue(dialog)).Text = path;
-                typeof(FileDialog).GetMethod("OnClickOpenSaveButton", flags).Invoke(dialog, new object[] { null, EventArgs.Empty });
-            });
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "DialogForm" && f.Visible).ToArray())
+                {
+                    object dialog = f.GetType().GetField("owner", flags).GetValue(f);
+                    ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", flags).GetValue(dialog)).Text = path;
+                    typeof(FileDialog).GetMethod("OnClickOpenSaveButton", flags).Invoke(dialog, new object[] { null, EventArgs.Empty });
+                }
+            };
+            t.Start();
+            return t;
         }
 
         /// <summary>A firmware file in TI-TXT form with the header tags the upload checks.</summary>
