@@ -333,19 +333,16 @@ namespace MideTecMain
         {
             // The checker's worker reports its end through the window's context, as under Application.Run.
             System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            // The checker is made once per program: this start makes its own, as a new program would.
+            // The checker is made once per program: this start makes its own, as a new program would,
+            // on the local version file.
             var instance = typeof(UpdateChecker).GetField("_updateCheckerInstance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
             instance.SetValue(null, null);
-            using (var w = new MainWindow(TwoDetectors))
             using (var server = new FileServer())
+            using (var w = new MainWindow(TwoDetectors, s => UpdateChecker.CreateUpdateChecker(server.Url + "Version.txt")))
             {
                 var checker = (UpdateChecker)w.Field("_detSoftUpdateChecker");
-                var url = typeof(UpdateChecker).GetField("_versionFileURL", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
                 Func<bool> idle = () => typeof(UpdateChecker).GetField("_worker", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(checker) == null;
-                string before = (string)url.GetValue(checker);
-                // The checker is made once per program; its address is the setting at the first start.
                 SimDetectors.Pump(idle, "the check at the start");
-                url.SetValue(checker, server.Url + "Version.txt");
                 try
                 {
                     Version v = typeof(FormTree).Assembly.GetName().Version;
@@ -367,7 +364,6 @@ namespace MideTecMain
                 }
                 finally
                 {
-                    url.SetValue(checker, before);
                     instance.SetValue(null, null);
                 }
             }

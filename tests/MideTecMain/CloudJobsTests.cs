@@ -85,6 +85,7 @@ namespace MideTecMain
             TreeNode portal = SignIn().Nodes[0];
             _w.Click(portal, "toolstripMenuItemPortalGetDevices_Click");
             _w.WaitIdle();
+            SimDetectors.Pump(() => portal.Nodes.Cast<TreeNode>().Any(n => n.Text == name), "device " + name);
             TreeNode device = portal.Nodes.Cast<TreeNode>().Single(n => n.Text == name);
             _w.Click(device, "toolStripMenuItemPortalDeviceGetDataports_Click");
             _w.WaitIdle();
