@@ -66,10 +66,12 @@ namespace MideTecMain
                 // 4.5 is kept; 2·tan(22°)·20 > 4.5, so the detector is reported as mounted too high.
                 string box = null;
                 using (MainWindow.Answer("MessageBoxForm", f => { box = (string)f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(f); f.DialogResult = DialogResult.OK; }))
+                {
                     Edit(grid, lane.Cells[0], "4.5");
-                Assert.Equal(4.5, dets[0].LaneWidth);
-                Assert.StartsWith("The detector is mounted too high", box);
-                Edit(grid, lane.Cells[0], "9");
+                    Assert.Equal(4.5, dets[0].LaneWidth);
+                    Assert.StartsWith("The detector is mounted too high", box);
+                    Edit(grid, lane.Cells[0], "9");
+                }
                 Assert.Equal(4.5, dets[0].LaneWidth);
                 Assert.Equal("4.5", lane.Cells[0].Value);
                 site.Close();
