@@ -44,7 +44,8 @@ namespace MideTecMain
                     w.Click(w.PortNode, "toolStripMenuItemPortRange_Click");
                 w.WaitIdle();
                 // Site setup is the engineer's: at the User level the View menu hides it. Its handler is run here.
-                Assert.False(((ToolStripMenuItem)w.Field("toolStripMenuItemViewSiteSetup")).Available);
+                w.Tree.SelectedNode = w.PortNode;
+                SimDetectors.Pump(() => !((ToolStripMenuItem)w.Field("toolStripMenuItemViewSiteSetup")).Available, "Site setup hidden at the User level");
 
                 w.Click(null, "menuTreeViewSiteSetup_Click");
                 Form site = Application.OpenForms.OfType<SiteSetup>().Single();
