@@ -128,17 +128,26 @@ namespace MideTecMain
 
         /// <summary>
         /// Answers the file dialogs (Mono's CommonDialog form) that open while the returned timer
-        /// lives with the given file; a dialog still open on the next tick is answered again.
+        /// lives with the given file, as a user typing it does; a dialog that still will not take
+        /// it after 5 s is cancelled, so the test fails instead of waiting forever.
         /// </summary>
         private static System.Windows.Forms.Timer AnswerFile(string path)
         {
             var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
             var t = new System.Windows.Forms.Timer { Interval = 200 };
+            int ticks = 0;
             t.Tick += (s, e) =>
             {
                 foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "DialogForm" && f.Visible).ToArray())
                 {
+                    if (++ticks > 25)
+                    {
+                        f.DialogResult = DialogResult.Cancel;
+                        continue;
+                    }
                     object dialog = f.GetType().GetField("owner", flags).GetValue(f);
+                    // A folder selected in the dialog's list would be opened instead of the file.
+                    ((ListView)typeof(FileDialog).GetField("mwfFileView", flags).GetValue(dialog)).SelectedItems.Clear();
                     ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", flags).GetValue(dialog)).Text = path;
                     typeof(FileDialog).GetMethod("OnClickOpenSaveButton", flags).Invoke(dialog, new object[] { null, EventArgs.Empty });
                 }
@@ -164,7 +173,8 @@ namespace MideTecMain
             Directory.CreateDirectory(folder);
             try
             {
-                using (var w = new MainWindow(SimSite.Input(SimSite.Detector(3, 251))))
+                // The file dialog opens in the firmware folder of the settings.
+                using (var w = new MainWindow(SimSite.Input(SimSite.Detector(3, 251)), s => s.FirmwarePath = folder))
                 {
                     w.Port.ScanFrom = 1;
                     w.Port.ScanTo = 4;
