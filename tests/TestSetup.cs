@@ -16,7 +16,7 @@ static class TestSetup
     [System.Runtime.CompilerServices.ModuleInitializer]
     internal static void Init()
     {
-        ThreadPool.SetMinThreads(64, 64);
+        ThreadPool.SetMinThreads(256, 256);
         LorbeTec.LogSystem.CreateLogSystem();
     }
 }
