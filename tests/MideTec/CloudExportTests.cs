@@ -25,16 +25,7 @@ namespace MideTecTests
         public CloudExportTests()
         {
             LogSystem.CreateLogSystem();
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            string root = "http://127.0.0.1:" + port;
-            TelmeTroSettings.Default.PortalsApiUrl = root + "/api/portals/v1/";
-            TelmeTroSettings.Default.DataApiUrl = root + "/api:v1/stack/alias";
-            TelmeTroSettings.Default.RpcUrl = root + "/onep:v1/rpc/process";
-            _server = new CloudServer.Server(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cloud.json")));
-            _server.Start(port);
+            _server = CloudStandIn.Start();
             _cloud = CloudSingleton.GetCloudInterface();
             Directory.CreateDirectory(_folder);
         }

@@ -112,15 +112,7 @@ namespace MideTecMain
         [Fact]
         public void BaseStation_CloudKeyPickedFromACloudDeviceNode()
         {
-            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            string root = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var cloud = new CloudServer.Server(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cloud.json")));
-            cloud.Start(int.Parse(root.Substring(17)));
-            TelmeTro.Properties.TelmeTroSettings.Default.PortalsApiUrl = root + "/api/portals/v1/";
-            TelmeTro.Properties.TelmeTroSettings.Default.DataApiUrl = root + "/api:v1/stack/alias";
-            TelmeTro.Properties.TelmeTroSettings.Default.RpcUrl = root + "/onep:v1/rpc/process";
+            var cloud = CloudStandIn.Start();
             // Family 9 keeps the station's cloud cycle off, which would otherwise replace a key it lacks.
             using (var bs = new Station("station address=1 family=9\ndetector mac=4F-E4-11 status=0x01\n"))
             using (var w = new MainWindow(NoDetectors))

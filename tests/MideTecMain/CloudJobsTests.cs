@@ -27,13 +27,7 @@ namespace MideTecMain
 
         public CloudJobsTests()
         {
-            int port = FreePort();
-            string root = "http://127.0.0.1:" + port;
-            TelmeTroSettings.Default.PortalsApiUrl = root + "/api/portals/v1/";
-            TelmeTroSettings.Default.DataApiUrl = root + "/api:v1/stack/alias";
-            TelmeTroSettings.Default.RpcUrl = root + "/onep:v1/rpc/process";
-            _server = new CloudServer.Server(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cloud.json")));
-            _server.Start(port);
+            _server = CloudStandIn.Start();
             _w = new MainWindow(SimSite.Input(SimSite.Detector(3, 177)));
         }
 
