@@ -575,7 +575,7 @@ namespace MideTec
                         bool isNA = D.ToString().Contains("N/A");
                         // A BHDetType of 0xff marks a detector with no type (isNone).
                         bool isNone = D.BHDetType == 0xff;
-                        bool offline = D.OnlineStatus == DetectorOnlineStatus.Offline;
+                        bool offline = D.OnlineStatus == DetectorOnlineStatus.ForcedOffline;
                         bool commissioned = (D.Commissioned & 1) == 1;
                         // NCD means known, not N/A, offline, not commissioned and with a type.
                         bool NCD = !isUnknown && !isNA && offline && !commissioned && !isNone;

@@ -386,10 +386,10 @@ namespace MideTec
 
             if (det != null)
             {
-                // Acts as a toggle. An offline detector is only flagged BringOnline. Any other
-                // state is forced to Offline, its timeout stats are reset, and a SetDetectorOnline
-                // task is queued on the open port.
-                if (det.OnlineStatus == DetectorOnlineStatus.Offline)
+                // Acts as a toggle. A detector the user took offline (ForcedOffline, which answers
+                // and timeouts leave alone) is brought Online. Any other state is forced offline,
+                // its timeout stats are reset, and the port pings it (its boot-handler info).
+                if (det.OnlineStatus == DetectorOnlineStatus.ForcedOffline)
                 {
                     det.OnlineStatus = DetectorOnlineStatus.Online;
                 }
@@ -399,10 +399,10 @@ namespace MideTec
 
                     if (port.GUIDialogPermissionManager.checkAndUse(GUIFunctionManager.Functions.SetDetectorOnline, out lockStatus))
                     {
-                        det.OnlineStatus = DetectorOnlineStatus.Offline;
+                        det.OnlineStatus = DetectorOnlineStatus.ForcedOffline;
                         det.ResetTimoutStats();
 
-                        port.QueueTask(TaskType.TASK_QUERYTLS, det, dsAppSettings.UseTLSScanRequest.ToString());
+                        port.QueueTask(TaskType.TASK_GETBHINFO, det, dsAppSettings.UseTLSScanRequest.ToString());
                         // The lock is released as soon as the task is queued, not when it
                         // completes.
                         port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.SetDetectorOnline);

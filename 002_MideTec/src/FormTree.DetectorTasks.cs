@@ -580,11 +580,21 @@ namespace MideTec
 		{
 			Detector det = sender as Detector;
 			COMPort port = det.Port;
+			// Raised on the port's thread: the question and the tree belong to the UI thread.
+			if (InvokeRequired)
+			{
+				BeginInvoke(new Detector.OnlineStatusChangedEventHandler(det_OnlineStatusChanged), sender, newStatus);
+				return;
+			}
+			// A backup holds its lock until it completes.
+			bool backup = !port.GUIDialogPermissionManager.checkAndUse(GUIFunctionManager.Functions.BackupIniFiles);
+			if (!backup)
+				port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.BackupIniFiles);
 
-			// As written this holds only during BackupConfiguration while the detector answers.
+			// This holds only during a backup while the detector answers.
 			// The UploadFirmware test adds nothing.
 			if (port.CurrentTask != TaskType.TASK_UPLOADFIRMWARE
-				&& port.CurrentTask == TaskType.TASK_GETPAGE
+				&& backup
 				&& newStatus != DetectorOnlineStatus.Offline)
 			{
 				if (MessageBox.Show(

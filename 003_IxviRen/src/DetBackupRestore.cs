@@ -131,6 +131,7 @@ namespace IxviRen
             if (bu == null)
             {
                 _busy = false;
+                if (BackupRestoreComplete != null) BackupRestoreComplete(this, false);
                 return;
             }
             if (bu.BackupRestoreFileVersion > 2)
@@ -138,7 +139,8 @@ namespace IxviRen
                 _busy = false;
                 throw new ELRIVANException("352#This SelbeFen cannot properly read this Backup File");
             }
-            if (_det.OnlineStatus == DetectorOnlineStatus.Online)
+            // Written to a detector that answers, also one the user took offline (ForcedOffline).
+            if (_det.OnlineStatus != DetectorOnlineStatus.Offline)
             {
                 _det.WriteParamFailed += new Detector.WriteParamFailedEventHandler(_det_WriteParamFailed);
                 _det.WriteParamSucceeded += new Detector.WriteParamSucceededEventHandler(_det_WriteParamSucceeded);
@@ -176,7 +178,16 @@ namespace IxviRen
                         }
                 }                
                 _totalNumOfParameters += count;
-            }                            
+            }
+            // Nothing to write: the restore ends here, as it does once all writes are confirmed.
+            if (count == 0)
+            {
+                _det.WriteParamFailed -= new Detector.WriteParamFailedEventHandler(_det_WriteParamFailed);
+                _det.WriteParamSucceeded -= new Detector.WriteParamSucceededEventHandler(_det_WriteParamSucceeded);
+                _det.ParamValueOutOfRange -= new Detector.ParamOutOfRangeEventHandler(_det_ParamValueOutOfRange);
+                _busy = false;
+                if (BackupRestoreComplete != null) BackupRestoreComplete(this, false);
+            }
         }
 
         private bool DependentHasWriteAccess(DetParam dp, UserLevel userLevel)

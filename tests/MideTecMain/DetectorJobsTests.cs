@@ -81,9 +81,15 @@ namespace MideTecMain
                 TreeNode n = Node(w, 3);
                 var det = (Detector)n.Tag;
                 Assert.Equal(DetectorOnlineStatus.Online, det.OnlineStatus);
+                bool pinged = false;
+                w.Port.DetectorFound += (s, d) => pinged |= d == det;
                 w.Click(n, "toolStripMenuItemDetectorOnline_Click");
-                Assert.Equal(DetectorOnlineStatus.Offline, det.OnlineStatus);
-                Assert.Equal(8, n.ImageIndex);
+                Assert.Equal(DetectorOnlineStatus.ForcedOffline, det.OnlineStatus);
+                Assert.Equal(10, n.ImageIndex);
+                // The port's worker pings it; its answer leaves it offline, as the user chose.
+                SimDetectors.Pump(() => pinged, "ping answered");
+                w.WaitIdle();
+                Assert.Equal(DetectorOnlineStatus.ForcedOffline, det.OnlineStatus);
                 w.Click(n, "toolStripMenuItemDetectorOnline_Click");
                 Assert.Equal(DetectorOnlineStatus.Online, det.OnlineStatus);
                 Assert.Equal(9, n.ImageIndex);
@@ -124,20 +130,25 @@ namespace MideTecMain
             int first;
             string saved = Path.Combine(Path.GetTempPath(), "graph-" + Guid.NewGuid().ToString("N") + ".graph");
             // The graph draws a parameter with graph information (scale 100 over its range).
-            using (var w = Scanned(TwoDetectors.Replace("\"name\": \"mounting height\",", "\"name\": \"mounting height\", \"graph\": [1, 0, 100],"), 3, 3))
+            using (var w = Scanned(TwoDetectors.Replace("\"name\": \"mounting height\",", "\"name\": \"mounting height\", \"graph\": [1, 0, 100],")
+                .Replace("\"name\": \"lane offset\",", "\"name\": \"lane offset\", \"graph\": [1, 0, 100],"), 3, 3))
             {
-                Reloaded(w, 3);
+                Detector det = Reloaded(w, 3);
                 Assert.True(File.Exists(SimSite.DescriptorFile(0, 181)));
+                // Graph view is offered for a detector taken offline, which stays so while it answers.
+                w.Click(Node(w, 3), "toolStripMenuItemDetectorOnline_Click");
                 w.Click(Node(w, 3), "toolStripMenuItemDetectorGraph_Click");
                 var g = Application.OpenForms.OfType<GraphViewForm>().Single();
                 var list = (CheckedListBox)g.Controls.Find("clbParams", true)[0];
-                list.SetItemChecked(list.Items.Cast<DetParam>().ToList().FindIndex(p => p.paramID == 600), true);
+                foreach (int id in new[] { 600, 601 })
+                    list.SetItemChecked(list.Items.Cast<DetParam>().ToList().FindIndex(p => p.paramID == id), true);
                 ((Button)g.Controls.Find("btnStartStop", true)[0]).PerformClick();
                 var graph = Get<GraphView.GraphView>(g, "_graph");
                 SimDetectors.Pump(() => graph.AllData.DataSet[600].points.Count >= 2, "graph points");
                 first = graph.AllData.DataSet[600].points[0].Y;
                 w.Sim.Buses[0].Detectors[0].Data.pages[1].@params[0].value = 700;
-                SimDetectors.Pump(() => graph.AllData.DataSet[600].points.Any(pt => pt.Y > first), "new value drawn");
+                SimDetectors.Pump(() => graph.AllData.DataSet[600].points.Any(pt => pt.Y > first) && graph.AllData.DataSet[601].points.Count >= 2, "new value drawn");
+                Assert.Equal(DetectorOnlineStatus.ForcedOffline, det.OnlineStatus);
                 using (AnswerFile(saved))
                     ((Button)g.Controls.Find("btnSave", true)[0]).PerformClick();
                 g.Close();
@@ -163,6 +174,8 @@ namespace MideTecMain
             using (var w = Scanned(TwoDetectors, 3, 5))
             {
                 string newID = "5", refused = null;
+                var det = (Detector)Node(w, 3).Tag;
+                w.Click(Node(w, 3), "toolStripMenuItemDetectorOnline_Click");
                 using (MainWindow.Answer("ChangeDetectorID", f => { f.Controls.Find("tbID", true)[0].Text = newID; ((Button)f.AcceptButton).PerformClick(); }))
                 using (MainWindow.Answer("MessageBoxForm", f => { refused = Get<string>(f, "msgbox_text"); f.DialogResult = DialogResult.OK; }))
                 {
@@ -178,6 +191,7 @@ namespace MideTecMain
                         // The first dialog runs on the port's thread, which frees the job once the message is closed.
                         SimDetectors.Pump(() => locks.checkAndUse(GUIFunctionManager.Functions.EditDetectorID), "change ID free");
                         locks.Release(GUIFunctionManager.Functions.EditDetectorID);
+                        Assert.Equal(DetectorOnlineStatus.ForcedOffline, det.OnlineStatus);
                     }
                     Assert.Equal(3, w.Sim.Buses[0].Detectors[0].Address);
 
@@ -190,23 +204,27 @@ namespace MideTecMain
             }
         }
 
-        private static SimParam SimValue(MainWindow w, int id)
+        private static SimParam SimValue(MainWindow w, int id, int detector = 0)
         {
-            return w.Sim.Buses[0].Detectors[0].Data.pages.SelectMany(p => p.@params).Single(p => p.id == id);
+            return w.Sim.Buses[0].Detectors[detector].Data.pages.SelectMany(p => p.@params).Single(p => p.id == id);
         }
 
         [Fact]
-        public void BackupToAFile_RestoreWritesBackWhatTheUserLevelMayWrite()
+        public void BackupOfOneDetector_RestoredOntoAnother_WritesWhatTheUserLevelMayWrite()
         {
             // The customer id (217) is only readable at the User level, the mounting height (600) writable.
-            string input = SimSite.Input(SimSite.Detector(3, 182));
-            string file = Path.Combine(Path.GetTempPath(), "backup-" + Guid.NewGuid().ToString("N") + ".sysaza");
+            string input = SimSite.Input(SimSite.Detector(3, 182), SimSite.Detector(5, 182));
+            // A folder of its own: Mono's file dialog makes thumbnails of the pictures in a folder it shows.
+            string file = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName, "backup.sysaza");
             File.Delete(SimSite.DescriptorFile(0, 182));
             try
             {
-                using (var w = Scanned(input, 3, 3))
+                using (var w = Scanned(input, 3, 5))
                 {
-                    Detector det = Reloaded(w, 3);
+                    Detector det = Reloaded(w, 3), other = Reloaded(w, 5);
+                    // Both jobs are offered for detectors taken offline.
+                    w.Click(Node(w, 3), "toolStripMenuItemDetectorOnline_Click");
+                    w.Click(Node(w, 5), "toolStripMenuItemDetectorOnline_Click");
                     bool done = false;
                     det.BackupComplete += (s, ok) => done = true;
                     using (AnswerFile(file))
@@ -214,21 +232,67 @@ namespace MideTecMain
                     SimDetectors.Pump(() => done, "backup");
                     Assert.True(File.Exists(file));
 
-                    SimValue(w, 600).value = 900;
-                    SimValue(w, 217).value = 99;
+                    SimValue(w, 600, 1).value = 900;
+                    SimValue(w, 217, 1).value = 99;
                     done = false;
-                    det.RestoreComplete += (s, ok) => done = true;
+                    other.RestoreComplete += (s, ok) => done = true;
                     using (AnswerFile(file))
-                        w.Click(Node(w, 3), "toolStripMenuItemDetectorRestore_Click");
+                        w.Click(Node(w, 5), "toolStripMenuItemDetectorRestore_Click");
                     SimDetectors.Pump(() => done, "restore", 20000);
-                    Assert.Equal(600, SimValue(w, 600).value);
-                    Assert.Equal(99, SimValue(w, 217).value);
+                    Assert.Equal(600, SimValue(w, 600, 1).value);
+                    Assert.Equal(99, SimValue(w, 217, 1).value);
+                    Assert.Equal(DetectorOnlineStatus.ForcedOffline, other.OnlineStatus);
+                    // A file that holds no backup writes nothing, and the restore ends as well.
+                    File.WriteAllText(file, "no backup");
+                    using (AnswerFile(file))
+                        w.Click(Node(w, 5), "toolStripMenuItemDetectorRestore_Click");
+                    SimDetectors.Pump(() => !((ToolStripItem)w.Field("toolStripStatusLabel1")).Visible, "status bar cleared");
                     // Both jobs are free again.
                     Assert.True(w.Port.GUIDialogPermissionManager.checkAndUse(GUIFunctionManager.Functions.BackupIniFiles));
                     Assert.True(w.Port.GUIDialogPermissionManager.checkAndUse(GUIFunctionManager.Functions.LoadIniFiles));
                 }
             }
-            finally { File.Delete(file); }
+            finally { Directory.Delete(Path.GetDirectoryName(file), true); }
+        }
+
+        [Fact]
+        public void BackupOfADetectorThatAnswersAgain_AsksOnTheUIThread_WhileTheBackupGoesOn()
+        {
+            string input = SimSite.Input(SimSite.Detector(3, 184));
+            // A folder of its own: Mono's file dialog makes thumbnails of the pictures in a folder it shows.
+            string file = Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName, "backup.sysaza");
+            File.Delete(SimSite.DescriptorFile(0, 184));
+            try
+            {
+                using (var w = Scanned(input, 3, 3))
+                {
+                    Detector det = Reloaded(w, 3);
+                    // The detector is silent for a ping, which takes it offline (no answer); then it answers again.
+                    w.Sim.Buses[0].Detectors[0].Data.address = 200;
+                    w.Port.PingDetector(det);
+                    SimDetectors.Pump(() => det.OnlineStatus == DetectorOnlineStatus.Offline, "no answer");
+                    w.Sim.Buses[0].Detectors[0].Data.address = 3;
+                    var grace = System.Diagnostics.Stopwatch.StartNew();
+                    SimDetectors.Pump(() => grace.ElapsedMilliseconds > Protocol.GracePeriod + 200, "grace period", Protocol.GracePeriod + 1000);
+
+                    bool done = false;
+                    Form box = null;
+                    det.BackupComplete += (s, ok) => done = true;
+                    using (AnswerFile(file))
+                        w.Click(Node(w, 3), "toolStripMenuItemDetectorBackup_Click");
+                    // The question is left open until the port's worker has finished the backup.
+                    using (MainWindow.Answer("MessageBoxForm", f => box = f))
+                    using (var closer = new Timer { Interval = 50 })
+                    {
+                        closer.Tick += (s, e) => { if (box != null && done) box.DialogResult = DialogResult.No; };
+                        closer.Start();
+                        SimDetectors.Pump(() => done && box != null && !box.Visible, "backup and question");
+                    }
+                    Assert.StartsWith("Detector " + det, Get<string>(box, "msgbox_text"));
+                    Assert.Equal(DetectorOnlineStatus.Online, det.OnlineStatus);
+                }
+            }
+            finally { Directory.Delete(Path.GetDirectoryName(file), true); }
         }
 
         [Fact]
