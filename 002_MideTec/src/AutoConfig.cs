@@ -659,7 +659,7 @@ namespace MideTec
         }
 
         /// <summary>
-        /// Lists online, known detectors of family 0 or 2. Their cameras are paused until
+        /// Lists answering (also user-offline), known detectors of family 0 or 2. Their cameras are paused until
         /// OnClosing, and their events are subscribed until UnsubscribeFromEventHandlers. The
         /// lowest IDOfDetector becomes the initial master and selection; masterID starts at 0xff,
         /// so a detector with ID 0xff is never chosen here.
@@ -669,7 +669,7 @@ namespace MideTec
             byte masterID = 0xff;
             foreach (Detector det in _port.detectorList)
             {
-                if ( det.OnlineStatus == DetectorOnlineStatus.Online && !det.isUnknown)
+                if ( det.OnlineStatus != DetectorOnlineStatus.Offline && !det.isUnknown)
                 {
                     if (det.BHFamily == 0 || det.BHFamily == 2)
                     {
@@ -2773,7 +2773,7 @@ namespace MideTec
                         _suppressSyncTimerRadioButtonHandler = true;
                         _suppressRadioButtonUpdate = true;
                         det = (Detector)checkedListBoxAutoConfigDetectors.Items[_currentDetIndex++];
-                        if (det.OnlineStatus == DetectorOnlineStatus.Online)
+                        if (det.OnlineStatus != DetectorOnlineStatus.Offline)
                         {
                             SendInquiryforParamValueByID(det, _uniqueIDApplikationByte, 100);
                             if (DetectorSupportsIRMasking(det))

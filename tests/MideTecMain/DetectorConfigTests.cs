@@ -102,9 +102,12 @@ namespace MideTecMain
                 Descriptors(w, 3);
                 w.Click(Node(w, 3), "toolStripMenuItemDetectorAutoconfig_Click");
                 Open<SYSAZA2Config>().Close();
-                Descriptors(w, 4);
+                // Offered for a detector taken offline, the dialog lists that detector.
+                Detector family2 = Descriptors(w, 4);
+                w.Click(Node(w, 4), "toolStripMenuItemDetectorOnline_Click");
                 w.Click(Node(w, 4), "toolStripMenuItemDetectorAutoconfig_Click");
                 var ac = Open<AutoConfig>();
+                Assert.Contains(family2, ((CheckedListBox)ac.Controls.Find("checkedListBoxAutoConfigDetectors", true)[0]).Items.Cast<Detector>());
                 // The family 0 and 2 detectors are configured together; the application byte read
                 // from the first sets the dialog's options (bit 1: mph).
                 SimDetectors.Pump(() => ((RadioButton)ac.Controls.Find("radioButtonMph", true)[0]).Checked, "application byte read");
