@@ -20,7 +20,7 @@ namespace MideTec
             var ok = new Button { DialogResult = DialogResult.OK, Location = new Point(12, 44), Size = new Size(75, 23), Text = Resources.String102 };
             var cancel = new Button { DialogResult = DialogResult.Cancel, Location = new Point(93, 44), Size = new Size(75, 23), Text = Resources.String101 };
             SuspendLayout();
-            Controls.AddRange(new Control[] { new Label { Location = new Point(12, 15), Size = new Size(90, 13), Text = "Detector ID:" }, nudID, ok, cancel });
+            Controls.AddRange(new Control[] { new Label { Location = new Point(12, 15), AutoSize = true, Text = "Detector ID:" }, nudID, ok, cancel });
             AcceptButton = ok;
             CancelButton = cancel;
             ClientSize = new Size(184, 80);

@@ -35,7 +35,7 @@ namespace MideTec
             this.btnCancel = new Button();
             this.SuspendLayout();
             this.lblID.Location = new Point(12, 15);
-            this.lblID.Size = new Size(90, 13);
+            this.lblID.AutoSize = true;
             this.lblID.Text = "ID (1-250):";
             this.tbID.Location = new Point(108, 12);
             this.tbID.Name = "tbID";

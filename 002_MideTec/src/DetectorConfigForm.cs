@@ -35,7 +35,7 @@ namespace MideTec
             _det = det;
             _port = port;
             btnStart = new Button { Name = "btnStart", Size = new Size(90, 23), Text = Resources.String42 };
-            lblStatus = new Label { Name = "lblStatus", Size = new Size(340, 13) };
+            lblStatus = new Label { Name = "lblStatus", AutoSize = true };
             FormBorderStyle = FormBorderStyle.FixedToolWindow;
             Icon = Resources.tbicon;
             Text = title + ": " + det.ToString() + " (" + port + ")";
@@ -71,7 +71,7 @@ namespace MideTec
 
         private void AddRow(string label, Control c)
         {
-            Controls.Add(new Label { Text = label, Location = new Point(12, _y + 3), Size = new Size(200, 13) });
+            Controls.Add(new Label { Text = label, Location = new Point(12, _y + 3), AutoSize = true });
             c.Location = new Point(220, _y);
             c.Size = new Size(130, 20);
             Controls.Add(c);

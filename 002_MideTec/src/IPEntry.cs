@@ -22,8 +22,8 @@ namespace MideTec
             var cancel = new Button { DialogResult = DialogResult.Cancel, Location = new Point(153, 70), Size = new Size(75, 23), Text = Resources.String101 };
             SuspendLayout();
             Controls.AddRange(new Control[] {
-                new Label { Location = new Point(12, 15), Size = new Size(90, 13), Text = "IP address:" },
-                new Label { Location = new Point(12, 41), Size = new Size(90, 13), Text = "Port:" },
+                new Label { Location = new Point(12, 15), AutoSize = true, Text = "IP address:" },
+                new Label { Location = new Point(12, 41), AutoSize = true, Text = "Port:" },
                 tbAddress, nudPort, ok, cancel });
             AcceptButton = ok;
             CancelButton = cancel;

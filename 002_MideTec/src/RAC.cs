@@ -52,9 +52,9 @@ namespace MideTec
 
         private void InitializeComponent()
         {
-            this.lblConflict = new Label { Location = new Point(12, 15), Size = new Size(120, 13), Text = "Conflicting ID:" };
-            this.lblTarget = new Label { Location = new Point(12, 41), Size = new Size(120, 13), Text = "First new ID:" };
-            this.lblRange = new Label { Location = new Point(12, 67), Size = new Size(120, 13), Text = "Number of IDs:" };
+            this.lblConflict = new Label { Location = new Point(12, 15), AutoSize = true, Text = "Conflicting ID:" };
+            this.lblTarget = new Label { Location = new Point(12, 41), AutoSize = true, Text = "First new ID:" };
+            this.lblRange = new Label { Location = new Point(12, 67), AutoSize = true, Text = "Number of IDs:" };
             this.nudConflict = new NumericUpDown { Name = "nudConflict", Location = new Point(138, 12), Size = new Size(60, 20), Minimum = 1, Maximum = 250, Value = 1, TabIndex = 0 };
             this.nudTarget = new NumericUpDown { Name = "nudTarget", Location = new Point(138, 38), Size = new Size(60, 20), Minimum = 1, Maximum = 250, Value = 100, TabIndex = 1 };
             this.cbRange = new ComboBox { Name = "cbRange", Location = new Point(138, 64), Size = new Size(60, 21), DropDownStyle = ComboBoxStyle.DropDownList, TabIndex = 2 };

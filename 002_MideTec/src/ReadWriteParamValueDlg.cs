@@ -26,7 +26,7 @@ namespace MideTec
             tbValue = new TextBox { Name = "tbValue", Location = new Point(12, 41), Size = new Size(260, 20) };
             btnRead = new Button { Name = "btnRead", Location = new Point(116, 70), Size = new Size(75, 23), Text = "Read" };
             btnWrite = new Button { Name = "btnWrite", Location = new Point(197, 70), Size = new Size(75, 23), Text = "Write" };
-            lblStatus = new Label { Name = "lblStatus", Location = new Point(12, 100), Size = new Size(260, 13) };
+            lblStatus = new Label { Name = "lblStatus", Location = new Point(12, 100), AutoSize = true };
             SuspendLayout();
             Controls.AddRange(new Control[] { cbParam, tbValue, btnRead, btnWrite, lblStatus });
             ClientSize = new Size(284, 122);

@@ -107,7 +107,7 @@ namespace MideTec
         private T Row<T>(TabPage page, string label, T c) where T : Control
         {
             int y = (int)page.Tag;
-            page.Controls.Add(new Label { Text = label, Location = new Point(12, y + 3), Size = new Size(170, 13) });
+            page.Controls.Add(new Label { Text = label, Location = new Point(12, y + 3), AutoSize = true, MaximumSize = new Size(170, 0) });
             c.Location = new Point(190, y);
             if (c.Width > 260 || c is TextBox) c.Width = 260;
             page.Controls.Add(c);

@@ -42,9 +42,9 @@ namespace MideTec
             this.btnCancel = new Button();
             this.SuspendLayout();
             this.lblUsername.Location = new Point(12, 12);
-            this.lblUsername.Size = new Size(90, 20);
+            this.lblUsername.AutoSize = true;
             this.lblPassword.Location = new Point(12, 38);
-            this.lblPassword.Size = new Size(90, 20);
+            this.lblPassword.AutoSize = true;
             this.tbUsername.Location = new Point(108, 12);
             this.tbUsername.Size = new Size(180, 20);
             this.tbUsername.TabIndex = 0;

@@ -27,7 +27,7 @@ namespace EasyPark
             // labelUsername
             // 
             this.labelUsername.Location = new System.Drawing.Point(12, 15);
-            this.labelUsername.Size = new System.Drawing.Size(80, 20);
+            this.labelUsername.AutoSize = true;
             this.labelUsername.Text = "Username";
             // 
             // textBoxUsername
@@ -40,7 +40,7 @@ namespace EasyPark
             // labelPassword
             // 
             this.labelPassword.Location = new System.Drawing.Point(12, 41);
-            this.labelPassword.Size = new System.Drawing.Size(80, 20);
+            this.labelPassword.AutoSize = true;
             this.labelPassword.Text = "Password";
             // 
             // textBoxPassword

@@ -32,7 +32,7 @@ namespace EasyPark
             // labelZoneID
             // 
             this.labelZoneID.Location = new System.Drawing.Point(12, 15);
-            this.labelZoneID.Size = new System.Drawing.Size(80, 20);
+            this.labelZoneID.AutoSize = true;
             this.labelZoneID.Text = "Zone ID";
             // 
             // textBoxZoneID
@@ -45,7 +45,7 @@ namespace EasyPark
             // labelLat
             // 
             this.labelLat.Location = new System.Drawing.Point(12, 41);
-            this.labelLat.Size = new System.Drawing.Size(80, 20);
+            this.labelLat.AutoSize = true;
             this.labelLat.Text = "Latitude";
             // 
             // textBoxLat
@@ -57,7 +57,7 @@ namespace EasyPark
             // labelLong
             // 
             this.labelLong.Location = new System.Drawing.Point(12, 67);
-            this.labelLong.Size = new System.Drawing.Size(80, 20);
+            this.labelLong.AutoSize = true;
             this.labelLong.Text = "Longitude";
             // 
             // textBoxLong
@@ -69,7 +69,7 @@ namespace EasyPark
             // labelCountry
             // 
             this.labelCountry.Location = new System.Drawing.Point(12, 93);
-            this.labelCountry.Size = new System.Drawing.Size(80, 20);
+            this.labelCountry.AutoSize = true;
             this.labelCountry.Text = "Country";
             // 
             // textBoxCountry
@@ -81,7 +81,7 @@ namespace EasyPark
             // labelCity
             // 
             this.labelCity.Location = new System.Drawing.Point(12, 119);
-            this.labelCity.Size = new System.Drawing.Size(80, 20);
+            this.labelCity.AutoSize = true;
             this.labelCity.Text = "City";
             // 
             // textBoxCity
