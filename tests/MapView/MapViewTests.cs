@@ -115,6 +115,44 @@ public class MapViewTests : IDisposable
         Assert.Equal(GMapControl.GeoCodes["Musterstrasse 1, Musterdorf, Switzerland"].Lat, _map.Position.Lat);
         Assert.Equal(19, _map.Zoom);
     }
+
+    [Fact]
+    public void VideoTabPlaysTheClipOfVideoConfig()
+    {
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        string url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port + "/";
+        probe.Stop();
+        string config = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "video_config.xml");
+        using (var fs = File.Create(config))
+            new System.Xml.Serialization.XmlSerializer(typeof(VLCInt.Filter)).Serialize(fs, new VLCInt.Filter { VideoSource = url + "clip.y4m" });
+        var server = new System.Net.HttpListener();
+        server.Prefixes.Add(url);
+        server.Start();
+        // A message box (the clip could not be opened) is closed and noted, so that the test fails instead of waiting.
+        var boxes = new List<string>();
+        var timer = new Timer { Interval = 3000 };
+        timer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList().ForEach(f => { boxes.Add(f.Text); f.Close(); });
+        timer.Start();
+        try
+        {
+            var asked = server.GetContextAsync();
+            ((TabControl)_form.Controls.Find("tabControl", true).Single()).SelectedIndex = 2;
+            for (DateTime end = DateTime.Now.AddSeconds(10); !asked.IsCompleted && DateTime.Now < end; System.Threading.Thread.Sleep(20))
+                Application.DoEvents();
+            Assert.Empty(boxes);
+            Assert.Equal("/clip.y4m", asked.IsCompleted ? asked.Result.Request.Url.AbsolutePath : null);
+            var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            object videoTab = typeof(MapViewFrm).GetField("_videoTab", flags).GetValue(_form);
+            Assert.True(((VLCInt.VLCHelper)videoTab.GetType().GetField("_vlch", flags).GetValue(videoTab)).MediaOpen);
+        }
+        finally
+        {
+            timer.Dispose();
+            server.Close();
+            File.Delete(config);
+        }
+    }
 }
 
 public class GroundPlanTests : IDisposable
