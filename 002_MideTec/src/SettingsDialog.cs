@@ -107,8 +107,9 @@ namespace MideTec
         private T Row<T>(TabPage page, string label, T c) where T : Control
         {
             int y = (int)page.Tag;
-            page.Controls.Add(new Label { Text = label, Location = new Point(12, y + 3), AutoSize = true, MaximumSize = new Size(170, 0) });
-            c.Location = new Point(190, y);
+            var caption = new Label { Text = label, Location = new Point(12, y + 3), AutoSize = true };
+            page.Controls.Add(caption);
+            c.Location = new Point(Math.Max(190, caption.Right + 8), y);
             if (c.Width > 260 || c is TextBox) c.Width = 260;
             page.Controls.Add(c);
             page.Tag = y + 28;
