@@ -1333,8 +1333,8 @@ namespace MideTec
             CloudDevice device = SelectedCloudDevice();
             if (device == null || MessageBox.Show(this, device.ToString(), Properties.Resources.String307, MessageBoxButtons.YesNo) != DialogResult.Yes)
                 return;
+            // Its DeviceRemovedFromPortal handler removes the node.
             device.Delete();
-            treeView1.SelectedNode.Remove();
         }
 
         private void toolStripMenuItemPortalDeviceProperties_Click(object sender, EventArgs e)
@@ -1399,12 +1399,14 @@ namespace MideTec
             treeView1.SelectedNode.Remove();
         }
 
-        /// <summary>The raw JSON of the selected portal, device or POD.</summary>
+        /// <summary>The raw JSON of the selected portal, device or POD, or the cloud's portals.</summary>
         private void toolStripMenuItemCloudObjectRawJson_Click(object sender, EventArgs e)
         {
             IRawJson o = (treeView1.SelectedNode.Tag as IRawJson) ?? SelectedCloudPOD();
             if (o != null)
                 ShowText(o.name, o.RawJson);
+            else if (treeView1.SelectedNode.Tag is CloudSingleton)
+                ShowText(treeView1.SelectedNode.Text, new JArray(((CloudSingleton)treeView1.SelectedNode.Tag).Portals.ConvertAll(p => JToken.Parse(p.RawJson))).ToString());
         }
 
         private void toolStripMenuItemCloudObjectCopyCIKToClipboard_Click(object sender, EventArgs e)

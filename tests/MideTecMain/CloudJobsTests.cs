@@ -177,12 +177,14 @@ namespace MideTecMain
             using (MainWindow.Answer("frmUsernamePassword", Enter("Car park east", "")))
                 _w.Click(added, "toolStripMenuItemPortalDeviceRename_Click");
             Assert.Equal("Car park east", added.Text);
+            // Each deleted device's node goes once, its neighbours stay.
             using (MainWindow.Answer("MessageBoxForm", f => f.DialogResult = DialogResult.Yes))
-                _w.Click(added, "toolStripMenuItemPortalDeviceDelete_Click");
-            Assert.DoesNotContain("Car park east", Texts(portal));
+                foreach (string name in new[] { "Car park east", "BS2-T 2a2b2c2d" })
+                    _w.Click(portal.Nodes.Cast<TreeNode>().Single(n => n.Text == name), "toolStripMenuItemPortalDeviceDelete_Click");
+            Assert.Equal(new[] { "Car park north", "Car park south", "Main road" }, Texts(portal).OrderBy(t => t).ToArray());
             Portal p = (Portal)portal.Tag;
             p.getDevices();
-            Assert.DoesNotContain(p.DeviceList, d => d.name == "Car park east");
+            Assert.Equal(3, p.DeviceList.Count);
 
             using (MainWindow.Answer("frmUsernamePassword", Enter("Demo portal 2", "")))
                 _w.Click(portal, "toolstripMenuItemPortalRename_Click");
@@ -240,6 +242,7 @@ namespace MideTecMain
             Assert.Contains("RID: d000000000000000000000000000000000000001", ShownText(device, "toolStripMenuItemPortalDeviceProperties_Click"));
             Assert.Contains("\"sn\": \"0a0b0c0d\"", ShownText(device, "toolStripMenuItemCloudObjectRawJson_Click"));
             Assert.Contains("Demo portal", ShownText(device.Parent, "toolStripMenuItemCloudObjectRawJson_Click"));
+            Assert.Contains("\"PortalRID\": \"a000000000000000000000000000000000000001\"", ShownText(device.Parent.Parent, "toolStripMenuItemCloudObjectRawJson_Click"));
             Assert.Contains("e000000000000000000000000000000000000014", ShownText(device.Nodes[0], "toolStripMenuItemCloudObjectRawJson_Click"));
             string jobs = ShownText(device, "toolStripMenuItemCloudObjectViewJobList_Click");
             Assert.Contains("Current Job: 01, getInfo", jobs);
