@@ -84,7 +84,7 @@ namespace MideTecMain
 
 
         /// <summary>Serves one file's bytes (whatever the path) on 127.0.0.1 and notes the paths asked for.</summary>
-        private sealed class FileServer : IDisposable
+        internal sealed class FileServer : IDisposable
         {
             public readonly System.Net.HttpListener Listener = new System.Net.HttpListener();
             public readonly string Url;

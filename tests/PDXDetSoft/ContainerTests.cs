@@ -66,6 +66,26 @@ namespace PDXDetSoftTests
         }
 
         [Fact]
+        public void CamerasPictureIsSavedInTheDaysPicFolder()
+        {
+            using (var camera = new MideTecMain.ApplicationTests.FileServer())
+            using (var jpeg = new MemoryStream())
+            {
+                using (var bitmap = new System.Drawing.Bitmap(640, 480))
+                    bitmap.Save(jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
+                camera.Content = jpeg.ToArray();
+                Test("detector mac=10-00-04\n", run =>
+                {
+                    pdContainer._settings._cam.camIp = camera.Url.Substring(7).TrimEnd('/');
+                    Invoke(Field(run.Bs, "tnListForm"), "menuPicture_Click", null, EventArgs.Empty);
+                    string pics = Path.Combine(TodaysLogs, "PIC");
+                    Assert.True(WaitFor(() => Directory.Exists(pics) && Directory.GetFiles(pics, "PIC-*-MANUAL.jpg").Any(f => new FileInfo(f).Length > 0)));
+                    Assert.Contains("/snapshot.jpg", camera.Asked);
+                });
+            }
+        }
+
+        [Fact]
         public void RfQueueDumpIsReadShownAndSaved()
         {
             Test("detector mac=10-00-03\n", run =>

@@ -72,7 +72,7 @@ namespace PD_X_DetSoft
         /// </summary>
         private String buildFileName(DateTime time, String PostName)
         {
-            String rv = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\LOGS_" + DateTime.Now.ToString("yyMMdd") + @"\PIC";
+            String rv = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "LOGS_" + DateTime.Now.ToString("yyMMdd"), "PIC");
 
             DirectoryInfo dI = new DirectoryInfo(rv);
             if (!dI.Exists)
@@ -87,7 +87,7 @@ namespace PD_X_DetSoft
             fileName += "-" + PostName; 
             fileName += ".jpg";
 
-            return rv + @"\" + fileName;
+            return Path.Combine(rv, fileName);
         }
 
         /// <summary>

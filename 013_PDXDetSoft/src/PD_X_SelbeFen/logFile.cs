@@ -173,7 +173,7 @@ namespace PD_X_DetSoft
             // A copy is opened instead of the live file so the viewer does not clash with the
             // writer holding it open; a copy left open blocks the next overwrite and shows the
             // second message.
-            string tempFile = _dayFolder + "\\" + System.IO.Path.GetFileNameWithoutExtension(_fileName) + ".temp.csv";
+            string tempFile = System.IO.Path.Combine(_dayFolder, System.IO.Path.GetFileNameWithoutExtension(_fileName) + ".temp.csv");
             try
             {
                 if (System.IO.File.Exists(_fileName))
