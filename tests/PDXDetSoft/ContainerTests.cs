@@ -86,6 +86,19 @@ namespace PDXDetSoftTests
         }
 
         [Fact]
+        public void DetectorsLogFileHistoryOpensFromACopyInTheDaysFolder()
+        {
+            Test("detector mac=4F-E4-13\n", run =>
+            {
+                Assert.True(WaitFor(() => run.Lines().Count == 1));
+                // Mono here starts no viewer for a document: its "can't open" box is answered.
+                using (MideTecMain.MainWindow.Answer("MessageBoxForm", f => f.DialogResult = DialogResult.OK))
+                    run.FormEvent("onShowHistory").DynamicInvoke(0);
+                Assert.Single(Directory.GetFiles(TodaysLogs, "PD-X_*_4F-E4-13_*.temp.csv"));
+            });
+        }
+
+        [Fact]
         public void RfQueueDumpIsReadShownAndSaved()
         {
             Test("detector mac=10-00-03\n", run =>

@@ -164,7 +164,8 @@ namespace PD_X_DetSoft
             }
             _fileCreateTime = DateTime.Now;
             _fileName = CreateUniqueFilename(_filePre, _dayFolder, "csv",_macAddress);
-            _w = new StreamWriter(new FileStream(_fileName, FileMode.Create, FileAccess.Write));
+            // Shared for reading, as .NET's default is (Mono's is none): showActualNnLogFile copies it.
+            _w = new StreamWriter(new FileStream(_fileName, FileMode.Create, FileAccess.Write, FileShare.Read));
             _w.Write(_fileHead);
             _w.Flush();
         }
