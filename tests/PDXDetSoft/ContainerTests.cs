@@ -66,6 +66,39 @@ namespace PDXDetSoftTests
         }
 
         [Fact]
+        public void CamerasPictureIsSavedInTheDaysPicFolder()
+        {
+            using (var camera = new MideTecMain.ApplicationTests.FileServer())
+            using (var jpeg = new MemoryStream())
+            {
+                using (var bitmap = new System.Drawing.Bitmap(640, 480))
+                    bitmap.Save(jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
+                camera.Content = jpeg.ToArray();
+                Test("detector mac=10-00-04\n", run =>
+                {
+                    pdContainer._settings._cam.camIp = camera.Url.Substring(7).TrimEnd('/');
+                    Invoke(Field(run.Bs, "tnListForm"), "menuPicture_Click", null, EventArgs.Empty);
+                    string pics = Path.Combine(TodaysLogs, "PIC");
+                    Assert.True(WaitFor(() => Directory.Exists(pics) && Directory.GetFiles(pics, "PIC-*-MANUAL.jpg").Any(f => new FileInfo(f).Length > 0)));
+                    Assert.Contains("/snapshot.jpg", camera.Asked);
+                });
+            }
+        }
+
+        [Fact]
+        public void DetectorsLogFileHistoryOpensFromACopyInTheDaysFolder()
+        {
+            Test("detector mac=4F-E4-13\n", run =>
+            {
+                Assert.True(WaitFor(() => run.Lines().Count == 1));
+                // Mono here starts no viewer for a document: its "can't open" box is answered.
+                using (MideTecMain.MainWindow.Answer("MessageBoxForm", f => f.DialogResult = DialogResult.OK))
+                    run.FormEvent("onShowHistory").DynamicInvoke(0);
+                Assert.Single(Directory.GetFiles(TodaysLogs, "PD-X_*_4F-E4-13_*.temp.csv"));
+            });
+        }
+
+        [Fact]
         public void RfQueueDumpIsReadShownAndSaved()
         {
             Test("detector mac=10-00-03\n", run =>

@@ -164,7 +164,8 @@ namespace PD_X_DetSoft
             }
             _fileCreateTime = DateTime.Now;
             _fileName = CreateUniqueFilename(_filePre, _dayFolder, "csv",_macAddress);
-            _w = new StreamWriter(new FileStream(_fileName, FileMode.Create, FileAccess.Write));
+            // Shared for reading, as .NET's default is (Mono's is none): showActualNnLogFile copies it.
+            _w = new StreamWriter(new FileStream(_fileName, FileMode.Create, FileAccess.Write, FileShare.Read));
             _w.Write(_fileHead);
             _w.Flush();
         }
@@ -173,7 +174,7 @@ namespace PD_X_DetSoft
             // A copy is opened instead of the live file so the viewer does not clash with the
             // writer holding it open; a copy left open blocks the next overwrite and shows the
             // second message.
-            string tempFile = _dayFolder + "\\" + System.IO.Path.GetFileNameWithoutExtension(_fileName) + ".temp.csv";
+            string tempFile = System.IO.Path.Combine(_dayFolder, System.IO.Path.GetFileNameWithoutExtension(_fileName) + ".temp.csv");
             try
             {
                 if (System.IO.File.Exists(_fileName))
