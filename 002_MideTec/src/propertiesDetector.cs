@@ -248,7 +248,9 @@ namespace MideTec
             textBoxDetPropFWRev.Text = det.FWRevision.ToString();
             textBoxDetPropPDID.Text = det.FWPDID.ToString();
             textBoxDetPropParamPages.Text = det.FWNumOfPages.ToString();
-            textBoxDetPropSiteName.Text = det.FWSiteName;
+            // The name the user is typing is left alone.
+            if (!textBoxDetPropSiteName.Focused)
+                textBoxDetPropSiteName.Text = det.FWSiteName;
             textBoxDetPropNoise.Text = det.BHNoise.ToString();
 
             // Nothing in this form resets the group caption, so once a zero version has been seen
@@ -302,7 +304,9 @@ namespace MideTec
         {
             if (e.KeyCode == Keys.Enter || e.KeyCode == Keys.Return)
             {
-                if (textBoxDetPropSiteName.Text != _det.FWSiteName)
+                // The refresh rewrites the box while the question is open, so the typed name is kept first.
+                string name = textBoxDetPropSiteName.Text;
+                if (name != _det.FWSiteName)
                 {
                     DialogResult dr = MessageBox.Show(
                         String.Format(MideTec.Properties.Resources.String355, MideTec.Properties.Resources.String690),      
@@ -320,7 +324,7 @@ namespace MideTec
                         }
                         // The property is set before CommittSiteName is called, so the commit sees
                         // the new name.
-                        _det.FWSiteName = textBoxDetPropSiteName.Text;
+                        _det.FWSiteName = name;
                         _det.CommittSiteName();
                     }
                 }

@@ -81,7 +81,10 @@ namespace MideTecTests
 
                     var name = DialogTests.Find<TextBox>(dlg, "textBoxDetPropSiteName");
                     name.Text = "South";
-                    SimDetectors.AnswerNextMessageBox(DialogResult.Yes);
+                    // The question is answered after the window's refresh (every 500 ms) has run.
+                    var answer = new Timer { Interval = 1500 };
+                    answer.Tick += (s, e) => { answer.Dispose(); SimDetectors.AnswerNextMessageBox(DialogResult.Yes); };
+                    answer.Start();
                     SimDetectors.PressKey(name, Keys.Enter);
                     SimDetectors.Pump(() => Value(site, 227) == 5, "site name written");
                     Assert.Equal("South", new string(Enumerable.Range(228, 5).Select(id => (char)Value(site, id)).ToArray()));
