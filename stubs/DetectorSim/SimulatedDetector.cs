@@ -25,6 +25,12 @@ namespace DetectorSim
         public SimulatedDetector(SimDetector data)
         {
             Data = data;
+            // The program reads a bit parameter from its source's value, described and read before
+            // (DetParamValuePage): bits that stand among other parameters go to a last page of their own.
+            List<SimParam> bits = data.pages.SelectMany(pg => pg.@params.Where(p => p.type == "bit" && pg.@params.Any(q => q.type != "bit"))).ToList();
+            data.pages.ForEach(pg => pg.@params.RemoveAll(bits.Contains));
+            if (bits.Count > 0)
+                data.pages.Add(new SimPage { number = data.pages.Max(pg => pg.number) + 1, id = data.pages.Max(pg => pg.id) + 1, name = "Bits", @params = bits });
         }
 
         public int Address { get { return Data.address; } }
