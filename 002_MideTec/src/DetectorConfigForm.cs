@@ -43,11 +43,13 @@ namespace MideTec
             _det.ParamValueUpdate += Det_ParamValueUpdate;
             _det.WriteParamSucceeded += Det_WriteParamSucceeded;
             _det.WriteParamFailed += Det_WriteParamFailed;
+            _det.ParamValueOutOfRange += Det_ParamValueOutOfRange;
             FormClosed += (s, e) =>
             {
                 _det.ParamValueUpdate -= Det_ParamValueUpdate;
                 _det.WriteParamSucceeded -= Det_WriteParamSucceeded;
                 _det.WriteParamFailed -= Det_WriteParamFailed;
+                _det.ParamValueOutOfRange -= Det_ParamValueOutOfRange;
             };
         }
 
@@ -136,6 +138,27 @@ namespace MideTec
             }
             if (mine)
                 OnUI(() => Complete(false, string.Format(Resources.String69, _det.ToString(), _det.IniFile.GetParamByID(paramID), _fields[paramID].Text, "-")));
+        }
+
+        /// <summary>A value outside the parameter's limits is not sent: the run ends with the limits.</summary>
+        private void Det_ParamValueOutOfRange(object sender, DetParamValueOutOfRange e)
+        {
+            bool mine;
+            lock (_pending)
+            {
+                mine = _pending.Contains(e.ParamDescriptor.paramID);
+                _pending.Clear();
+            }
+            if (mine)
+                OnUI(() => Complete(false, OutOfRangeText(e)));
+        }
+
+        /// <summary>The parameter and its limits in the parameter's units, or the detector's own comment.</summary>
+        internal static string OutOfRangeText(DetParamValueOutOfRange e)
+        {
+            DetParam dp = e.ParamDescriptor;
+            Func<long, string> units = raw => dp.paramHasScale ? ((raw + dp.scaleOffset) * (double)dp.scaleMultiplier / dp.scaleDivisor).ToString(dp.floatFactorFormat) : raw.ToString();
+            return dp + ": " + (e.customMessage ?? string.Format(Resources.String174, units(dp.minValue), units(dp.maxValue), Resources.String100));
         }
 
         private void Complete(bool success, string reason)

@@ -21,6 +21,8 @@ namespace MideTec
             COMPort p = FindOwningPort(this.treeView1.SelectedNode);
             Detector selected_det = this.treeView1.SelectedNode.Tag as Detector;
             GUIFunctionManager.Functions dummyf;
+            if (p != null && ReadDescriptorsFirst(selected_det, toolStripMenuItemDetectorAutoconfig_Click))
+                return;
             // we need to synchronize with GUI settings to get the right default vals 'cause cloning works incorrectly - 
             // for some reason call to this.MideTecGUISettings.Synchronized returns sometimes this.MideTecGUISettings, 
             //                          but more often a clone where both Mounting height and BL width are stripped to gris
@@ -220,6 +222,19 @@ namespace MideTec
         }
 
         /// <summary>
+        /// The dialogs that read parameters find the detector's descriptors there: when they are not
+        /// loaded yet, they are read first through the task queue (as Change type does), and the
+        /// item's handler runs again on the detector once they are (ManageParamDescriptorLoadProcessCompletion).
+        /// </summary>
+        private bool ReadDescriptorsFirst(Detector det, EventHandler item)
+        {
+            if (det.Port.IniFileManager.IniFileStatus(det.FWPDID, det.BHFamily) == IniFile.Status.IsFull)
+                return false;
+            AddTaskToTaskQueue(new GUITask(null, 0, null, null, GUITaskType.READ_INIFILE_BY_PORT_AND_DETECTORID, new object[] { det.IDOfDetector, det.Port, item }));
+            return true;
+        }
+
+        /// <summary>
         /// Opens a live graph window for the selected detector. Only one graph window per port is
         /// allowed through the permission manager.
         /// </summary>
@@ -230,6 +245,8 @@ namespace MideTec
             GUIFunctionManager.Functions dummyf;
             Properties.MideTecSettings dsAppSettings_sync = (Properties.MideTecSettings) 
                                                                 Properties.MideTecSettings.Synchronized(this._dsAppSettings);
+            if (p != null && ReadDescriptorsFirst(selected_detector, toolStripMenuItemDetectorGraph_Click))
+                return;
             if (p != null)
             {
                 if (p.GUIDialogPermissionManager.checkAndUse(GUIFunctionManager.Functions.GraphForm, out dummyf))

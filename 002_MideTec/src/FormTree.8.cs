@@ -301,6 +301,10 @@ namespace MideTec
             if (_currentTask != null &&
                 _currentTask.TaskType == GUITaskType.READ_INIFILE_BY_PORT_AND_DETECTORID)
             {
+                // A dialog that waited for the descriptors (ReadDescriptorsFirst) opens now.
+                object[] arg = (object[])_currentTask.TaskArg;
+                if (success && arg.Length > 2)
+                    BeginInvoke((MethodInvoker)delegate { SelectNode(FindDetector(det.Port, det.IDOfDetector)); ((EventHandler)arg[2])(this, EventArgs.Empty); });
                 _currentTask.State = success ? GUITaskState.State_CompleteSuccess : GUITaskState.State_CompleteFailed;
             }
         }
@@ -366,6 +370,8 @@ namespace MideTec
         {
             Detector det = treeView1.SelectedNode.Tag as Detector;
             COMPort port = FindOwningPort(treeView1.SelectedNode);
+            if (ReadDescriptorsFirst(det, toolStripMenuItemDetectorConfigureWWD_Click))
+                return;
 
             frmConfigureWWD ffeCreator = new frmConfigureWWD();
             ffeCreator.detector = det;

@@ -43,11 +43,13 @@ namespace MideTec
             _det.ParamValueUpdate += Det_ParamValueUpdate;
             _det.WriteParamSucceeded += Det_WriteParamSucceeded;
             _det.WriteParamFailed += Det_WriteParamFailed;
+            _det.ParamValueOutOfRange += Det_ParamValueOutOfRange;
             FormClosed += (s, e) =>
             {
                 _det.ParamValueUpdate -= Det_ParamValueUpdate;
                 _det.WriteParamSucceeded -= Det_WriteParamSucceeded;
                 _det.WriteParamFailed -= Det_WriteParamFailed;
+                _det.ParamValueOutOfRange -= Det_ParamValueOutOfRange;
             };
         }
 
@@ -72,6 +74,11 @@ namespace MideTec
         private void Det_WriteParamFailed(object sender, ushort paramID, byte[] rawMessage)
         {
             Show(paramID, () => lblStatus.Text = "Not written.");
+        }
+
+        private void Det_ParamValueOutOfRange(object sender, DetParamValueOutOfRange e)
+        {
+            Show(e.ParamDescriptor.paramID, () => lblStatus.Text = DetectorConfigForm.OutOfRangeText(e));
         }
     }
 }

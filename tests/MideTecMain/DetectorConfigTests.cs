@@ -78,14 +78,20 @@ namespace MideTecMain
             string sysaza2 = string.Concat(new[] { 154, 156, 150, 151, 139, 149, 117, 115, 182, 183 }.Select(id => P(id, "us " + id, 10)));
             string input = SimSite.Input(
                 Det(1, 4, 241, P(600, "mounting height", 550, 100, 1500, scale: true) + P(601, "mounting offset", 100, 0, 1000, scale: true) + P(603, "speed limit", 80, 10, 250)),
-                Det(2, 0, 242, sideMount), Det(3, 11, 243, sysaza2), Det(4, 2, 244, P(32, "application", 0x92, 0, 255, "uchar")));
+                Det(2, 0, 242, sideMount), Det(3, 11, 243, sysaza2), Det(4, 2, 244, P(32, "application", 0x92, 0, 255, "uchar") + P(28, "flags", 4, 0, 255, "uchar")
+                    + ", { 'id': 90, 'name': 'IR mask', 'type': 'bit', 'permissions': 63, 'bitSource': 28, 'bitPosition': 2 }").Replace("\"type\": 1,", "\"type\": 3,").Replace("\"fwRevision\": 0", "\"fwRevision\": 8"));
             using (var w = new MainWindow(input))
             {
                 OpenAndScan(w, 1, 4);
-                Descriptors(w, 1);
+                // The descriptors are read first.
                 w.Click(Node(w, 1), "toolStripMenuItemDetectorAutoconfig_Click");
                 var dlg = Open<SYSAZA1Config>();
                 SimDetectors.Pump(() => dlg.Controls["tb600"].Text == "5.50", "mounting height read");
+                // A value out of the parameter's range is reported, and the user goes on.
+                dlg.Controls["tb600"].Text = "25";
+                ((Button)dlg.Controls["btnStart"]).PerformClick();
+                SimDetectors.Pump(() => dlg.Controls["lblStatus"].Text == "mounting height: The value must lie between 1.00 and 15.00. (DET-Soft)", "out of range reported");
+                Assert.True(dlg.Controls["btnStart"].Enabled);
                 dlg.Controls["tb600"].Text = "7.25";
                 ((Button)dlg.Controls["btnStart"]).PerformClick();
                 SimDetectors.Pump(() => dlg.Controls["lblStatus"].Text != "", "values written");
@@ -108,6 +114,9 @@ namespace MideTecMain
                 // The family 0 and 2 detectors are configured together; the application byte read
                 // from the first sets the dialog's options (bit 1: mph).
                 SimDetectors.Pump(() => ((RadioButton)ac.Controls.Find("radioButtonMph", true)[0]).Checked, "application byte read");
+                // The IR mask (bit 90 of 28, on its page) is read from the SYSAZA4.
+                var irMask = (System.Collections.Generic.Dictionary<Detector, byte>)typeof(AutoConfig).GetField("_irChannelMask", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(ac);
+                SimDetectors.Pump(() => irMask.ContainsKey((Detector)Node(w, 4).Tag), "IR mask read");
                 ac.Close();
 
                 // The service keys for the configuration dialogs act only at the Engineer level.
@@ -222,10 +231,13 @@ namespace MideTecMain
                 try { steps((T)f); }
                 catch (Exception e) { failure = e; f.Hide(); }
             }))
+            {
                 w.Click(node, handler);
+                // A dialog whose descriptors are read first opens once they are there.
+                SimDetectors.Pump(() => shown, typeof(T).Name, 30000);
+            }
             if (failure != null)
                 throw new Exception(typeof(T).Name + ": " + failure.Message, failure);
-            Assert.True(shown, typeof(T).Name + " shown");
         }
 
         private static Control Find(Form f, string name)
@@ -255,8 +267,7 @@ namespace MideTecMain
             using (var w = new MainWindow(SimSite.Input(Det(5, 0, 252, wwd, ", 'customer': 32", trigger))))
             {
                 OpenAndScan(w, 5, 5);
-                Descriptors(w, 5);
-                // Shown at the User level for the customer that has it.
+                // Shown at the User level for the customer that has it; its descriptors are read first.
                 Assert.True(MenuShown(w, Node(w, 5), "toolStripMenuItemDetectorConfigureWWD"));
                 Modal<frmConfigureWWD>(w, Node(w, 5), "toolStripMenuItemDetectorConfigureWWD_Click", f =>
                 {

@@ -232,9 +232,12 @@ namespace MideTecMain
         }
 
         [Fact]
-        public void ReadWriteParameterById_ReadsAndWritesTheDetectorsValue()
+        public void ReadWriteParameterById_ReadsAPageWithABitAndWritesAFormattedValue_AnOutOfRangeOneIsReported()
         {
-            using (var w = Scanned(TwoDetectors, 3, 3))
+            // Page 0 holds a bit of 28, and the mounting height is in metres (2 decimals).
+            string input = SimSite.Input(SimSite.Detector(3, 185)).Replace("\"permissions\": 42", "\"permissions\": 63").Replace("\"decimals\": 2, \"permissions\": 63, \"min\": 100", "\"decimals\": 2, \"scale\": [1, 100, 0], \"permissions\": 63, \"min\": 100")
+                .Replace("{ \"id\": 217,", "{ \"id\": 91, \"name\": \"flag X\", \"type\": \"bit\", \"permissions\": 63, \"bitSource\": 28, \"bitPosition\": 2 }, { \"id\": 217,");
+            using (var w = Scanned(input, 3, 3))
             {
                 Reloaded(w, 3);
                 w.Click(Node(w, 3), "toolStripMenuItemDetectorRWParam_Click");
@@ -242,13 +245,33 @@ namespace MideTecMain
                 var cb = (ComboBox)rw.Controls.Find("cbParam", true)[0];
                 var value = rw.Controls.Find("tbValue", true)[0];
                 var status = rw.Controls.Find("lblStatus", true)[0];
-                cb.SelectedItem = cb.Items.Cast<DetParam>().Single(p => p.paramID == 600);
+                cb.SelectedItem = cb.Items.Cast<DetParam>().Single(p => p.paramID == 217);
                 ((Button)rw.Controls.Find("btnRead", true)[0]).PerformClick();
-                SimDetectors.Pump(() => value.Text.StartsWith("600"), "value read");
-                value.Text = "725";
+                SimDetectors.Pump(() => value.Text == "7", "page 0 value read");
+                cb.SelectedItem = cb.Items.Cast<DetParam>().Single(p => p.paramID == 600);
+                value.Text = "6.25";
                 ((Button)rw.Controls.Find("btnWrite", true)[0]).PerformClick();
-                SimDetectors.Pump(() => SimValue(w, 600).value == 725 && status.Text != "", "value written");
+                SimDetectors.Pump(() => SimValue(w, 600).value == 625 && status.Text == "Written.", "value written");
+                value.Text = "99";
+                ((Button)rw.Controls.Find("btnWrite", true)[0]).PerformClick();
+                SimDetectors.Pump(() => status.Text.Contains("between 1.00 and 15.00"), "out of range reported");
+                Assert.Equal(625, SimValue(w, 600).value);
                 rw.Close();
+            }
+        }
+
+        [Fact]
+        public void Graph_OnADetectorWhoseDescriptorsAreNotLoaded_ReadsThemFirstAndListsItsParameters()
+        {
+            File.Delete(SimSite.DescriptorFile(0, 186));
+            using (var w = Scanned(SimSite.Input(SimSite.Detector(3, 186)), 3, 3))
+            {
+                w.Click(Node(w, 3), "toolStripMenuItemDetectorGraph_Click");
+                GraphViewForm g = null;
+                SimDetectors.Pump(() => (g = Application.OpenForms.OfType<GraphViewForm>().FirstOrDefault()) != null, "graph window", 30000);
+                Assert.Contains(((CheckedListBox)g.Controls.Find("clbParams", true)[0]).Items.Cast<DetParam>(), p => p.paramID == 600);
+                g.Close();
+                g.Dispose();
             }
         }
 
