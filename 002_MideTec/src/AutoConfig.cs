@@ -3128,7 +3128,8 @@ namespace MideTec
             if (e.NewValue == CheckState.Checked)
             {
                 _master = (Detector)checkedListBoxAutoConfigDetectors.Items[e.Index];
-                foreach (int i in checkedListBoxAutoConfigDetectors.CheckedIndices)
+                // A copy: unchecking the others changes CheckedIndices while it is walked.
+                foreach (int i in new System.Collections.ArrayList(checkedListBoxAutoConfigDetectors.CheckedIndices))
                 {
                     if (e.Index != i)
                     {

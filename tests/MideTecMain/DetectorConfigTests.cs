@@ -117,6 +117,10 @@ namespace MideTecMain
                 // The IR mask (bit 90 of 28, on its page) is read from the SYSAZA4.
                 var irMask = (System.Collections.Generic.Dictionary<Detector, byte>)typeof(AutoConfig).GetField("_irChannelMask", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(ac);
                 SimDetectors.Pump(() => irMask.ContainsKey((Detector)Node(w, 4).Tag), "IR mask read");
+                // The user makes the SYSAZA4 the master: the other detector's tick goes.
+                var list = (CheckedListBox)ac.Controls.Find("checkedListBoxAutoConfigDetectors", true)[0];
+                list.SetItemChecked(list.Items.IndexOf(Node(w, 4).Tag), true);
+                Assert.Equal(new object[] { Node(w, 4).Tag }, list.CheckedItems.Cast<object>());
                 ac.Close();
 
                 // The service keys for the configuration dialogs act only at the Engineer level.
