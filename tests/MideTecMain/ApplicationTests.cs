@@ -461,7 +461,8 @@ namespace MideTecMain
                 w.Tree.SelectedNode = w.PortNode;
                 w.Tree.SelectedNode = w.DetectorNodes[0];
                 SimDetectors.PressKey(w.Tree, Keys.G);
-                Assert.Single(Application.OpenForms.OfType<GraphViewForm>());
+                // It opens once the detector's descriptors are read.
+                SimDetectors.Pump(() => Application.OpenForms.OfType<GraphViewForm>().Any(), "graph", 30000);
                 SimDetectors.PressKey(w.Tree, Keys.Return | Keys.Shift);
                 Assert.Single(Application.OpenForms.OfType<propertiesDetector>());
                 Assert.Equal(forms + 3, Application.OpenForms.Count);
