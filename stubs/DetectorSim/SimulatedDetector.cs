@@ -235,8 +235,8 @@ namespace DetectorSim
                 case 1: // boot handler
                     BootMode = true;
                     return Frames.E5;
-                case 4: // random address between data[1] and data[2], no answer
-                    int lo = Math.Min(data[1], data[2]), hi = Math.Max(data[1], data[2]);
+                case 4: // random address from data[1] within 2^data[2] addresses, no answer
+                    int lo = data[1], hi = Math.Min(250, lo + (1 << Math.Min((int)data[2], 8)) - 1);
                     var free = Enumerable.Range(lo, hi - lo + 1).Where(a => !addressInUse(a)).ToList();
                     Data.address = free.Count > 0 ? free[random.Next(free.Count)] : random.Next(lo, hi + 1);
                     return null;

@@ -99,30 +99,34 @@ namespace MideTecMain
                 using (MainWindow.Answer("PortScanRangeDialog", f => { var d = (PortScanRangeDialog)f; d.RangeStart = 6; d.RangeEnd = 250; d.DialogResult = DialogResult.OK; }))
                     w.Click(w.PortNode, "toolStripMenuItemPortRange_Click");
                 SimDetectors.Pump(() => ((ToolStripItem)w.Field("toolStripCancelButton")).Tag != null, "scan started");
+                var passed = System.Diagnostics.Stopwatch.StartNew();
+                SimDetectors.Pump(() => passed.ElapsedMilliseconds > 2000, "empty addresses passed");
                 w.Click(null, "toolStripCancelButton_Click");
                 w.WaitIdle(3000);
+                Assert.Equal(new[] { "3", "5" }, Found(w));
             }
         }
 
         [Fact]
-        public void ResolveAddressConflict_MovesTwoDetectorsOnOneAddressApart()
+        public void ResolveAddressConflict_MovesTwoDetectorsOnOneAddressIntoTheChosenRange()
         {
             using (var w = new MainWindow(SimSite.Input(SimSite.Detector(3, 177), SimSite.Detector(3, 177))))
             {
                 OpenPort(w);
                 ScanRange(w, 3, 3);
                 Assert.Equal(new[] { "3" }, Found(w));
+                // From 100, 8 addresses (the dialog's default range): the program's rescan covers 100 … 108.
                 using (MainWindow.Answer("RAC", f =>
                 {
                     ((NumericUpDown)f.Controls.Find("nudConflict", true)[0]).Value = 3;
-                    ((NumericUpDown)f.Controls.Find("nudTarget", true)[0]).Value = 1;
+                    ((NumericUpDown)f.Controls.Find("nudTarget", true)[0]).Value = 100;
                     f.DialogResult = DialogResult.OK;
                 }))
                     w.Click(w.DetectorNodes[0], "toolStripMenuItemPortRAC_Click");
                 w.WaitIdle();
-                string[] found = Found(w);
+                int[] found = Found(w).Select(int.Parse).ToArray();
                 Assert.Equal(2, found.Length);
-                Assert.DoesNotContain("3", found);
+                Assert.All(found, id => Assert.InRange(id, 100, 107));
             }
         }
 
