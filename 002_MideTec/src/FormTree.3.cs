@@ -547,6 +547,7 @@ namespace MideTec
                 case LoggerMode.PortSniffer:
                     {
                         lg.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.FormPortSniffer);
+                        lg.Port.ProcessInput = false;
                         _snifferByPort.Remove(lg.Port);
                         settings.SnifferWindowLocation = lg.Location;
                         settings.SnifferWindowSize = lg.Size;
@@ -602,6 +603,8 @@ namespace MideTec
                     lg.Disposed += lg_Disposed;
                     lg.PropertiesDialogRequestEvent += lg_PropertiesDialogRequestEvent;
                     lg.Show();
+                    // The sniffer hears the bus: frames are assembled also outside the program's own requests.
+                    p.ProcessInput = true;
 
                     _kidforms.Add(lg);
 

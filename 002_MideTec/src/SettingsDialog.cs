@@ -50,18 +50,24 @@ namespace MideTec
             return new CultureInfo(settings.Culture);
         }
 
-        /// <summary>Shows the port's own settings on the serial tab.</summary>
+        /// <summary>Shows the port's saved settings on the serial tab (those it opens with), else the values of a
+        /// port opened before, else the dialog's defaults.</summary>
         public void PresetComport(COMPort port)
         {
             if (!cbPort.Items.Contains(port.ToString()))
                 cbPort.Items.Add(port.ToString());
             cbPort.SelectedItem = port.ToString();
-            cbBaud.SelectedItem = port.BaudRate;
-            cbParity.SelectedItem = port.parity;
-            nudScanFrom.Value = Math.Max(1, (int)port.ScanFrom);
-            nudScanTo.Value = Math.Max(1, (int)port.ScanTo);
-            nudTimeout.Value = Math.Min(nudTimeout.Maximum, Math.Max(nudTimeout.Minimum, port.DTO));
-            nudRetries.Value = Math.Min(nudRetries.Maximum, Math.Max(nudRetries.Minimum, port.DRT));
+            COMPortSettings ps = (SelbeFenLib.GetSelbeFenLib().GetSynchronizedSettings().AllCOMPortSettings ?? new COMPortSettings[0]).FirstOrDefault(p => p.COMPortName == port.ToString());
+            if (ps == null && port.BaudRate == 0)
+                return;
+            ps = ps ?? new COMPortSettings { baud = port.BaudRate, parity = port.parity, ScanFrom = port.ScanFrom, ScanTo = port.ScanTo, DefaultTimeout = port.DTO, DefaultRetries = port.DRT };
+            if (cbBaud.Items.Contains(ps.baud))
+                cbBaud.SelectedItem = ps.baud;
+            cbParity.SelectedItem = ps.parity;
+            nudScanFrom.Value = Math.Min(250, Math.Max(1, ps.ScanFrom));
+            nudScanTo.Value = Math.Min(250, Math.Max(1, ps.ScanTo));
+            nudTimeout.Value = Math.Min(nudTimeout.Maximum, Math.Max(nudTimeout.Minimum, ps.DefaultTimeout));
+            nudRetries.Value = Math.Min(nudRetries.Maximum, Math.Max(nudRetries.Minimum, ps.DefaultRetries));
         }
 
         private void SaveAll()
@@ -185,7 +191,7 @@ namespace MideTec
             TextRow(managers, "Firmware folder:", () => s.FirmwarePath, v => s.FirmwarePath = v);
             TextRow(managers, "Backup folder:", () => s.BackupPath, v => s.BackupPath = v);
             TextRow(managers, "Graph folder:", () => s.GraphLogPath, v => s.GraphLogPath = v);
-            NumberRow(managers, "Graph buffer size:", 100, 10000000, () => (int)s.GraphBufferSize, v => s.GraphBufferSize = (uint)v);
+            NumberRow(managers, "Graph buffer size:", 1000, 65535, () => (int)s.GraphBufferSize, v => s.GraphBufferSize = (uint)v);
             NumberRow(managers, "Graph polling rate (ms):", 50, 60000, () => s.GraphViewPollingRate, v => s.GraphViewPollingRate = v);
             FlagRow(managers, "Load missing parameter descriptors", () => s.AutoLoadMissingParameterDescriptors, v => s.AutoLoadMissingParameterDescriptors = v);
 

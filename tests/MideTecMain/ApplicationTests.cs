@@ -191,6 +191,23 @@ namespace MideTecMain
         }
 
         [Fact]
+        public void Settings_AGraphBufferOutsideTheSettingsBoundsIsRefused()
+        {
+            using (var w = new MainWindow(TwoDetectors))
+            {
+                decimal[] shown = null;
+                using (MainWindow.Answer("SettingsDialog", f =>
+                {
+                    NumericUpDown n = Row<NumericUpDown>(f, "Graph buffer size:");
+                    shown = new[] { "507", "100000" }.Select(typed => { n.Text = typed; return n.Value; }).ToArray();
+                    f.DialogResult = DialogResult.Cancel;
+                }))
+                    w.Click(null, "toolStripMenuItemFileDetSoftSettings_Click");
+                Assert.Equal(new[] { 1000m, 65535m }, shown);
+            }
+        }
+
+        [Fact]
         public void Properties_SavedAndAppliedToTheTreeAndTheOpenPorts()
         {
             var lv = new LogView.Properties.LogViewSettings();

@@ -153,6 +153,57 @@ namespace MideTecMain
         }
 
         [Fact]
+        public void Sniffer_HearsTheBusWithoutRawMode_ItsFileHoldsTheFramesOnceClosed()
+        {
+            using (var folder = new LogView.Tests.LoggerFolder())
+            using (var w = new MainWindow(TwoDetectors))
+            {
+                OpenPort(w);
+                w.Click(w.PortNode, "toolStripMenuItemPortSniffer_Click");
+                var sniffer = Application.OpenForms.OfType<LogView.Logger>().Single();
+                w.Sim.Input.ports[0].primaryPollMs = 300;       // a primary polls the line
+                var heard = System.Diagnostics.Stopwatch.StartNew();
+                SimDetectors.Pump(() => heard.ElapsedMilliseconds > 3000, "the poller's frames");
+                w.Sim.Input.ports[0].primaryPollMs = 0;
+                sniffer.Close();
+                Assert.Matches(@"(?m)^\d\d:\d\d:\d\d:\d\d\d <- ([0-9A-F]{2} )+\r?$", folder.Text("CAPTURE*"));
+            }
+        }
+
+        [Fact]
+        public void Properties_OnAnUnopenedPort_SavesWithOK_AndShowsTheSavedValuesWhenReopened()
+        {
+            using (var w = new MainWindow(TwoDetectors))
+            {
+                try
+                {
+                    using (MainWindow.Answer("SettingsDialog", f =>
+                    {
+                        ((NumericUpDown)f.Controls.Find("nudScanTo", true)[0]).Value = 30;
+                        ((ComboBox)f.Controls.Find("cbParity", true)[0]).SelectedItem = System.IO.Ports.Parity.Odd;
+                        ((Button)f.AcceptButton).PerformClick();
+                    }))
+                        w.Click(w.PortNode, "toolStripMenuItemPortProperties_Click");
+                    object[] shown = null;
+                    using (MainWindow.Answer("SettingsDialog", f =>
+                    {
+                        shown = new[] { "cbBaud", "cbParity", "nudScanTo" }.Select(n => f.Controls.Find(n, true)[0])
+                            .Select(c => c is ComboBox ? ((ComboBox)c).SelectedItem : ((NumericUpDown)c).Value).ToArray();
+                        f.DialogResult = DialogResult.Cancel;
+                    }))
+                        w.Click(w.PortNode, "toolStripMenuItemPortProperties_Click");
+                    Assert.Equal(new object[] { 9600, System.IO.Ports.Parity.Odd, 30m }, shown);
+                }
+                finally
+                {
+                    var saved = IxviRen.SelbeFenLib.GetSelbeFenLib().GetSynchronizedSettings();
+                    saved.AllCOMPortSettings = null;
+                    saved.Save();
+                }
+            }
+        }
+
+        [Fact]
         public void PortMenu_BaudRate_SyncTimerReset_Properties_LoggerAndSniffer_Delete()
         {
             using (var w = new MainWindow(TwoDetectors))
