@@ -412,26 +412,29 @@ namespace MideTec
                 }
 
                 UpdateHeight(this, 0);
-                int columnIndex = FindColumnIndex(det);
                 int rowIndex = FindRowIndex("Bootloader_ParamDescriptorInfo");
 
-                if (columnIndex != -1 && rowIndex != -1)
+                // Every column whose detector shares the loaded descriptors (same port, family and
+                // PDID) gets them, not only the one clicked.
+                foreach (DataGridViewColumn col in _dataGridView1.Columns)
                 {
+                    Detector d = (Detector)col.Tag;
+                    if (rowIndex == -1 || d.IniFile != det.IniFile)
+                        continue;
                     DataGridViewTextBoxCell cell = new DataGridViewTextBoxCell();
                     cell.Value = "available";
                   
                     // Replaces the "load" button cell with a plain text cell, so the load can no
                     // longer be triggered from this cell.
-                    this._dataGridView1.Rows[rowIndex].Cells[columnIndex] = cell;
+                    this._dataGridView1.Rows[rowIndex].Cells[col.Index] = cell;
 
                     // The column gets the parameter rows that Load gives to columns whose
                     // descriptors were already loaded.
-                    DataGridViewColumn col = _dataGridView1.Columns[columnIndex];
-                    this.Invoke((MethodInvoker)delegate { AddParameterRow(col, _dataGridView1, det.IniFile.GetParamByID(169)); AddParameterRow(col, _dataGridView1, det.IniFile.GetParamByID(190)); });
+                    this.Invoke((MethodInvoker)delegate { AddParameterRow(col, _dataGridView1, d.IniFile.GetParamByID(169)); AddParameterRow(col, _dataGridView1, d.IniFile.GetParamByID(190)); });
 
                     // Passes the Detector itself as TaskArg, which is what the
                     // LoadDetectorParameterDescriptors case casts it back to.
-                    GUITask nextTask = new GUITask(null, 50, null, null, GUITaskType.POLL_ALL_DESCRIPTOR_BASED_PARAMS, det);
+                    GUITask nextTask = new GUITask(null, 50, null, null, GUITaskType.POLL_ALL_DESCRIPTOR_BASED_PARAMS, d);
                     this.AddTaskToTaskQueue(nextTask);
 
                 }

@@ -61,6 +61,8 @@ namespace MideTecMain
                 SimDetectors.Pump(() => "available".Equals(grid[0, row("Bootloader_ParamDescriptorInfo").Index].Value), "descriptors loaded", 20000);
                 SimDetectors.Pump(() => row("Parameter_169") != null && "20".Equals(grid[0, row("Parameter_169").Index].Value), "the background distance");
                 Assert.Equal(IniFile.Status.IsFull, dets[1].IniFile.IniFileStatus);
+                // The other detector shares the descriptors: its column gets them and its values too.
+                SimDetectors.Pump(() => "available".Equals(grid[1, row("Bootloader_ParamDescriptorInfo").Index].Value) && "20".Equals(grid[1, row("Parameter_169").Index].Value), "the second column's values");
 
                 DataGridViewRow lane = row("Firmware_LaneWidth");
                 Assert.Equal("3.5", lane.Cells[0].Value);
@@ -72,6 +74,8 @@ namespace MideTecMain
                     Assert.Equal(4.5, dets[0].LaneWidth);
                     Assert.StartsWith("The detector is mounted too high", box);
                     Edit(grid, lane.Cells[0], "9");
+                    Edit(grid, lane.Cells[1], "5");
+                    Assert.Equal(5, dets[1].LaneWidth);
                 }
                 Assert.Equal(4.5, dets[0].LaneWidth);
                 Assert.Equal("4.5", lane.Cells[0].Value);
