@@ -357,24 +357,12 @@ namespace MideTec
                     pl.Add(port.ToString());
                 }
             }
-            // The rules are as follows. If some ports are open and OpenPorts already holds a list
-            // whose first entry is not "none", the list is replaced with the names of the open
-            // ports. If OpenPorts is null, it becomes { "none" }. If no port is open, OpenPorts
-            // becomes { "none" } unless its first entry is "OpenPorts". An existing { "none" } is
-            // never overwritten by this method.
+            // The rules are as follows. If some ports are open, OpenPorts is replaced with the
+            // names of the open ports, whatever an earlier exit saved. If no port is open,
+            // OpenPorts becomes { "none" } unless its first entry is "OpenPorts".
             if (pl.Count > 0)
             {
-                if (appsettings.OpenPorts != null)
-                {
-                    // This indexes entry 0 without a length check, so an empty OpenPorts array
-                    // throws here.
-                    if (appsettings.OpenPorts[0] != "none")
-                        appsettings.OpenPorts = pl.ToArray();
-                }
-                else
-                {
-                    appsettings.OpenPorts = new[] { "none" };
-                }
+                appsettings.OpenPorts = pl.ToArray();
             }
             else
             {

@@ -168,8 +168,8 @@ namespace MideTecMain
         public void Exit_SavesTheOpenPortsAndPlace_TheNextStartReopensThem()
         {
             string link;
-            // A first start: OpenPorts holds its default value.
-            using (var w = new MainWindow(TwoDetectors, s => s.OpenPorts = new[] { "OpenPorts" }))
+            // An earlier exit had no port open: OpenPorts holds { "none" }.
+            using (var w = new MainWindow(TwoDetectors, s => s.OpenPorts = new[] { "none" }))
             {
                 link = w.Link;
                 w.Click(w.PortNode, "toolStripMenuItemPortOpen_Click");
