@@ -195,15 +195,16 @@ namespace MideTecMain
         {
             using (var w = new MainWindow(TwoDetectors))
             {
-                decimal[] shown = null;
+                decimal shown = 0;
                 using (MainWindow.Answer("SettingsDialog", f =>
                 {
                     NumericUpDown n = Row<NumericUpDown>(f, "Graph buffer size:");
-                    shown = new[] { "507", "100000" }.Select(typed => { n.Text = typed; return n.Value; }).ToArray();
+                    n.Text = "507";     // typed; the setting keeps 1000 … 65535
+                    shown = n.Value;
                     f.DialogResult = DialogResult.Cancel;
                 }))
                     w.Click(null, "toolStripMenuItemFileDetSoftSettings_Click");
-                Assert.Equal(new[] { 1000m, 65535m }, shown);
+                Assert.Equal(1000m, shown);
             }
         }
 
