@@ -830,8 +830,9 @@ namespace IxviRen
                     _localPortIncomingMsgBufferOffset = 0;
 
                     /*Only use a information from this response in the WriteToPort routine
-                     * if we're not in UnsolicitedMessages mode and the timer object exists*/
-                    if (!_processUnsolicitedMessages)
+                     * if it waits for one (the completed frame stopped its timer) or we're not in
+                     * UnsolicitedMessages mode, and the timer object exists*/
+                    if (_processInput || !_processUnsolicitedMessages)
                     {
 
                         try

@@ -165,6 +165,9 @@ namespace MideTecMain
                 var heard = System.Diagnostics.Stopwatch.StartNew();
                 SimDetectors.Pump(() => heard.ElapsedMilliseconds > 3000, "the poller's frames");
                 w.Sim.Input.ports[0].primaryPollMs = 0;
+                // The program's own requests still get their answers while the sniffer listens.
+                ScanRange(w, 3, 3);
+                Assert.Equal(new[] { "3" }, Found(w));
                 sniffer.Close();
                 Assert.Matches(@"(?m)^\d\d:\d\d:\d\d:\d\d\d <- ([0-9A-F]{2} )+\r?$", folder.Text("CAPTURE*"));
             }
