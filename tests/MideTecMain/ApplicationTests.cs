@@ -168,8 +168,8 @@ namespace MideTecMain
         public void Exit_SavesTheOpenPortsAndPlace_TheNextStartReopensThem()
         {
             string link;
-            // A first start: OpenPorts holds its default value.
-            using (var w = new MainWindow(TwoDetectors, s => s.OpenPorts = new[] { "OpenPorts" }))
+            // An earlier exit had no port open: OpenPorts holds { "none" }.
+            using (var w = new MainWindow(TwoDetectors, s => s.OpenPorts = new[] { "none" }))
             {
                 link = w.Link;
                 w.Click(w.PortNode, "toolStripMenuItemPortOpen_Click");
@@ -187,6 +187,24 @@ namespace MideTecMain
                 SimDetectors.Pump(() => w.Port.IsOpen, "port reopened at the start");
                 Assert.Equal(new Point(97, 88), w.Form.Location);
                 Assert.Equal(new Size(420, 510), w.Form.Size);
+            }
+        }
+
+        [Fact]
+        public void Settings_AGraphBufferOutsideTheSettingsBoundsIsRefused()
+        {
+            using (var w = new MainWindow(TwoDetectors))
+            {
+                decimal shown = 0;
+                using (MainWindow.Answer("SettingsDialog", f =>
+                {
+                    NumericUpDown n = Row<NumericUpDown>(f, "Graph buffer size:");
+                    n.Text = "507";     // typed; the setting keeps 1000 … 65535
+                    shown = n.Value;
+                    f.DialogResult = DialogResult.Cancel;
+                }))
+                    w.Click(null, "toolStripMenuItemFileDetSoftSettings_Click");
+                Assert.Equal(1000m, shown);
             }
         }
 

@@ -99,30 +99,34 @@ namespace MideTecMain
                 using (MainWindow.Answer("PortScanRangeDialog", f => { var d = (PortScanRangeDialog)f; d.RangeStart = 6; d.RangeEnd = 250; d.DialogResult = DialogResult.OK; }))
                     w.Click(w.PortNode, "toolStripMenuItemPortRange_Click");
                 SimDetectors.Pump(() => ((ToolStripItem)w.Field("toolStripCancelButton")).Tag != null, "scan started");
+                var passed = System.Diagnostics.Stopwatch.StartNew();
+                SimDetectors.Pump(() => passed.ElapsedMilliseconds > 2000, "empty addresses passed");
                 w.Click(null, "toolStripCancelButton_Click");
                 w.WaitIdle(3000);
+                Assert.Equal(new[] { "3", "5" }, Found(w));
             }
         }
 
         [Fact]
-        public void ResolveAddressConflict_MovesTwoDetectorsOnOneAddressApart()
+        public void ResolveAddressConflict_MovesTwoDetectorsOnOneAddressIntoTheChosenRange()
         {
             using (var w = new MainWindow(SimSite.Input(SimSite.Detector(3, 177), SimSite.Detector(3, 177))))
             {
                 OpenPort(w);
                 ScanRange(w, 3, 3);
                 Assert.Equal(new[] { "3" }, Found(w));
+                // From 100, 8 addresses (the dialog's default range): the program's rescan covers 100 … 108.
                 using (MainWindow.Answer("RAC", f =>
                 {
                     ((NumericUpDown)f.Controls.Find("nudConflict", true)[0]).Value = 3;
-                    ((NumericUpDown)f.Controls.Find("nudTarget", true)[0]).Value = 1;
+                    ((NumericUpDown)f.Controls.Find("nudTarget", true)[0]).Value = 100;
                     f.DialogResult = DialogResult.OK;
                 }))
                     w.Click(w.DetectorNodes[0], "toolStripMenuItemPortRAC_Click");
                 w.WaitIdle();
-                string[] found = Found(w);
+                int[] found = Found(w).Select(int.Parse).ToArray();
                 Assert.Equal(2, found.Length);
-                Assert.DoesNotContain("3", found);
+                Assert.All(found, id => Assert.InRange(id, 100, 107));
             }
         }
 
@@ -145,6 +149,60 @@ namespace MideTecMain
                 w.Click(w.PortNode, "toolStripMenuItemPortSetToID1_Click");
                 SimDetectors.Pump(() => w.Sim.Buses[0].Detectors[0].Address == 1 && Found(w).SequenceEqual(new[] { "1" }), "detector at address 1");
                 w.WaitIdle();
+            }
+        }
+
+        [Fact]
+        public void Sniffer_HearsTheBusWithoutRawMode_ItsFileHoldsTheFramesOnceClosed()
+        {
+            using (var folder = new LogView.Tests.LoggerFolder())
+            using (var w = new MainWindow(TwoDetectors))
+            {
+                OpenPort(w);
+                w.Click(w.PortNode, "toolStripMenuItemPortSniffer_Click");
+                var sniffer = Application.OpenForms.OfType<LogView.Logger>().Single();
+                w.Sim.Input.ports[0].primaryPollMs = 300;       // a primary polls the line
+                var heard = System.Diagnostics.Stopwatch.StartNew();
+                SimDetectors.Pump(() => heard.ElapsedMilliseconds > 3000, "the poller's frames");
+                w.Sim.Input.ports[0].primaryPollMs = 0;
+                // The program's own requests still get their answers while the sniffer listens.
+                ScanRange(w, 3, 3);
+                Assert.Equal(new[] { "3" }, Found(w));
+                sniffer.Close();
+                Assert.Matches(@"(?m)^\d\d:\d\d:\d\d:\d\d\d <- ([0-9A-F]{2} )+\r?$", folder.Text("CAPTURE*"));
+            }
+        }
+
+        [Fact]
+        public void Properties_OnAnUnopenedPort_SavesWithOK_AndShowsTheSavedValuesWhenReopened()
+        {
+            using (var w = new MainWindow(TwoDetectors))
+            {
+                try
+                {
+                    using (MainWindow.Answer("SettingsDialog", f =>
+                    {
+                        ((NumericUpDown)f.Controls.Find("nudScanTo", true)[0]).Value = 30;
+                        ((ComboBox)f.Controls.Find("cbParity", true)[0]).SelectedItem = System.IO.Ports.Parity.Odd;
+                        ((Button)f.AcceptButton).PerformClick();
+                    }))
+                        w.Click(w.PortNode, "toolStripMenuItemPortProperties_Click");
+                    object[] shown = null;
+                    using (MainWindow.Answer("SettingsDialog", f =>
+                    {
+                        shown = new[] { "cbBaud", "cbParity", "nudScanTo" }.Select(n => f.Controls.Find(n, true)[0])
+                            .Select(c => c is ComboBox ? ((ComboBox)c).SelectedItem : ((NumericUpDown)c).Value).ToArray();
+                        f.DialogResult = DialogResult.Cancel;
+                    }))
+                        w.Click(w.PortNode, "toolStripMenuItemPortProperties_Click");
+                    Assert.Equal(new object[] { 9600, System.IO.Ports.Parity.Odd, 30m }, shown);
+                }
+                finally
+                {
+                    var saved = IxviRen.SelbeFenLib.GetSelbeFenLib().GetSynchronizedSettings();
+                    saved.AllCOMPortSettings = null;
+                    saved.Save();
+                }
             }
         }
 
