@@ -3032,8 +3032,10 @@ namespace MideTec
                 // had already set _TXstate to TX_None, so the timer is not re-armed.
                 this.Invoke(AutoConfigCallback, new object[] { _TXstate });
             }
-            catch (ELRIVANException x)
+            // Mono's Invoke hands the step's exception on inside a TargetInvocationException.
+            catch (Exception e) when (e.GetBaseException() is ELRIVANException)
             {
+                Exception x = e.GetBaseException();
                 MessageBox.Show(x.Message, "Error");
                 UpdateButtonsDelegate d = new UpdateButtonsDelegate(CloseLogAndUpdateButtons);
                 this.Invoke(d, new object[] { false, x.Message });

@@ -76,9 +76,12 @@ namespace MideTecMain
         {
             string sideMount = P(32, "application", 0x92, 0, 255, "uchar") + string.Concat(new[] { 198, 169, 190, 173, 267, 44, 194, 192, 203 }.Select(id => P(id, "us " + id, 100)));
             string sysaza2 = string.Concat(new[] { 154, 156, 150, 151, 139, 149, 117, 115, 182, 183 }.Select(id => P(id, "us " + id, 10)));
+            // What the auto-configuration reads: sync flag, state manager (3: background measured), launch, periods, background.
+            string us = P(248, "sync", 0) + P(204, "us state", 3, 0, 255, "uchar") + P(260, "us launch", 0) + P(172, "us target", 20000) + P(174, "us actual", 20000) + P(167, "us bkg", 5230);
             string input = SimSite.Input(
                 Det(1, 4, 241, P(600, "mounting height", 550, 100, 1500, scale: true) + P(601, "mounting offset", 100, 0, 1000, scale: true) + P(603, "speed limit", 80, 10, 250)),
-                Det(2, 0, 242, sideMount), Det(3, 11, 243, sysaza2), Det(4, 2, 244, P(32, "application", 0x92, 0, 255, "uchar") + P(28, "flags", 4, 0, 255, "uchar")
+                Det(2, 0, 242, sideMount + us).Replace("\"fwRevision\": 0", "\"fwRevision\": 8"), Det(3, 11, 243, sysaza2), Det(4, 2, 244, P(32, "application", 0x92, 0, 255, "uchar") + P(28, "flags", 4, 0, 255, "uchar")
+                    + string.Concat(new[] { 198, 169, 190, 173 }.Select(id => P(id, "us " + id, 100))) + us
                     + ", { 'id': 90, 'name': 'IR mask', 'type': 'bit', 'permissions': 63, 'bitSource': 28, 'bitPosition': 2 }").Replace("\"type\": 1,", "\"type\": 3,").Replace("\"fwRevision\": 0", "\"fwRevision\": 8"));
             using (var w = new MainWindow(input))
             {
@@ -124,6 +127,11 @@ namespace MideTecMain
                 var list = (CheckedListBox)ac.Controls.Find("checkedListBoxAutoConfigDetectors", true)[0];
                 list.SetItemChecked(list.Items.IndexOf(Node(w, 4).Tag), true);
                 Assert.Equal(new object[] { Node(w, 4).Tag }, list.CheckedItems.Cast<object>());
+                // Start runs the configuration of both detectors to its end.
+                var start = (Button)ac.Controls.Find("buttonAutoConfigStart", true)[0];
+                start.PerformClick();
+                SimDetectors.Pump(() => start.Enabled, "auto-configuration ended", 240000);
+                Assert.Equal("Restart", start.Text);
                 ac.Close();
 
                 // The service keys for the configuration dialogs act only at the Engineer level.
