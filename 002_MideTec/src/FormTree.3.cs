@@ -770,6 +770,8 @@ namespace MideTec
             if (n.Tag != null && n.Tag.GetType().ToString() == "IxviRen.Detector")
             {
                 var det = n.Tag as Detector;
+                if (ReadDescriptorsFirst(det, toolStripMenuItemDetectorRWParam_Click))
+                    return;
 
                 var rw = new ReadWriteParamValueDlg(det)
                 {

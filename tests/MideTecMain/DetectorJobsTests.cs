@@ -301,11 +301,13 @@ namespace MideTecMain
             // Page 0 holds a bit of 28, and the mounting height is in metres (2 decimals).
             string input = SimSite.Input(SimSite.Detector(3, 185)).Replace("\"permissions\": 42", "\"permissions\": 63").Replace("\"decimals\": 2, \"permissions\": 63, \"min\": 100", "\"decimals\": 2, \"scale\": [1, 100, 0], \"permissions\": 63, \"min\": 100")
                 .Replace("{ \"id\": 217,", "{ \"id\": 91, \"name\": \"flag X\", \"type\": \"bit\", \"permissions\": 63, \"bitSource\": 28, \"bitPosition\": 2 }, { \"id\": 217,");
+            // A freshly scanned detector: its descriptors are read first.
+            File.Delete(SimSite.DescriptorFile(0, 185));
             using (var w = Scanned(input, 3, 3))
             {
-                Reloaded(w, 3);
                 w.Click(Node(w, 3), "toolStripMenuItemDetectorRWParam_Click");
-                var rw = Application.OpenForms.OfType<ReadWriteParamValueDlg>().Single();
+                ReadWriteParamValueDlg rw = null;
+                SimDetectors.Pump(() => (rw = Application.OpenForms.OfType<ReadWriteParamValueDlg>().FirstOrDefault()) != null, "read/write window", 30000);
                 var cb = (ComboBox)rw.Controls.Find("cbParam", true)[0];
                 var value = rw.Controls.Find("tbValue", true)[0];
                 var status = rw.Controls.Find("lblStatus", true)[0];
