@@ -35,7 +35,7 @@ namespace MideTec
             _det = det;
             _port = port;
             btnStart = new Button { Name = "btnStart", Size = new Size(90, 23), Text = Resources.String42 };
-            lblStatus = new Label { Name = "lblStatus", AutoSize = true };
+            lblStatus = new Label { Name = "lblStatus", Size = new Size(340, 30) };
             FormBorderStyle = FormBorderStyle.FixedToolWindow;
             Icon = Resources.tbicon;
             Text = title + ": " + det.ToString() + " (" + port + ")";
@@ -87,7 +87,7 @@ namespace MideTec
             lblStatus.Location = new Point(12, _y + 36);
             Controls.Add(btnStart);
             Controls.Add(lblStatus);
-            ClientSize = new Size(364, _y + 58);
+            ClientSize = new Size(364, _y + 72);
         }
 
         /// <summary>Called before the values are written, e.g. to compute some from others.</summary>
