@@ -102,8 +102,6 @@ namespace LorbeTec
 
             // Active before the dispatcher starts, which returns at once when it finds it inactive.
             LoggingSystemIsActive = true;
-
-            this._dispatcher.RunWorkerAsync();
         }
 
         /// <summary>Create a new logging system instance on first call. Subsequent calls return the singleton</summary>
@@ -112,7 +110,10 @@ namespace LorbeTec
         {
             if (_instance == null)
             {
-                return _instance = new LogSystem();
+                _instance = new LogSystem();
+                // The dispatcher reaches the system through _instance, so it starts once that is set.
+                _instance._dispatcher.RunWorkerAsync();
+                return _instance;
             }
             else
             {
