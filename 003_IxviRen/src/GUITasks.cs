@@ -67,7 +67,7 @@ namespace IxviRen
         private GUITask _nextTaskOnFail;
         private int _waitTime;
         private DateTime _startTime;
-        public DateTime StartTime;
+        public DateTime StartTime { get { return _startTime; } }
         private volatile GUITaskState _state;
         private GUITaskType _type;
         private object _argument;
