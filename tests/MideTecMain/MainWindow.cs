@@ -71,7 +71,10 @@ namespace MideTecMain
         /// <summary>Waits until no GUI task is queued or running.</summary>
         public void WaitIdle(int ms = 15000)
         {
-            SimDetectors.Pump(() => Field("_currentTask") == null && ((System.Collections.ICollection)Field("_taskQueue")).Count == 0, "idle task queue", ms);
+            // The task timer takes a task off the queue just before it makes it current, so one
+            // look can fall between the two: idle is what two looks in a row agree on.
+            int idle = 0;
+            SimDetectors.Pump(() => (idle = Field("_currentTask") == null && ((System.Collections.ICollection)Field("_taskQueue")).Count == 0 ? idle + 1 : 0) >= 2, "idle task queue", ms);
         }
 
         /// <summary>
