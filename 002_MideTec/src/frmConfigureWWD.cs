@@ -161,7 +161,7 @@ namespace MideTec
         private void _det_WriteParamSucceeded(object sender, ushort paramID)
         {
             // The fields are the UI thread's too (OK parses the boxes into them): they change there.
-            if (InvokeRequired) { Invoke((MethodInvoker)(() => _det_WriteParamSucceeded(sender, paramID))); return; }
+            if (InvokeRequired) { BeginInvoke((MethodInvoker)(() => _det_WriteParamSucceeded(sender, paramID))); return; }
             switch ((IxviRen.Protocol.UniqueIDs)paramID)
             {
                 // The test alarm was accepted. The button stays disabled for 2000 ms, then
@@ -257,7 +257,7 @@ namespace MideTec
 
         private void Detector_ParamValueUpdate(object sender, DetParamValue dpv)
         {
-            if (InvokeRequired) { Invoke((MethodInvoker)(() => Detector_ParamValueUpdate(sender, dpv))); return; }
+            if (InvokeRequired) { BeginInvoke((MethodInvoker)(() => Detector_ParamValueUpdate(sender, dpv))); return; }
             switch (dpv.detParam.paramID)
             {
                 case (ushort)IxviRen.Protocol.UniqueIDs.cWWDMinimumAvgSpeedNormalTrafficForTrigger:
