@@ -12,7 +12,8 @@ namespace MideTec
 {
     /// <summary>
     /// Dialog for the detector's wrong-way-driver alarm settings. Values arrive from detector
-    /// events and are marshalled to the UI thread through Invoke. While the form is dirty, OK
+    /// events and are marshalled to the UI thread (BeginInvoke for values and confirmations, so the
+    /// port thread never waits on the dialog). While the form is dirty, OK
     /// writes the values and stays open; once the detector confirms them, OK changes its text and
     /// closes the form on the next click.
     /// </summary>
