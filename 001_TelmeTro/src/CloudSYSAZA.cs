@@ -94,14 +94,14 @@ namespace TelmeTro
 
    
         /// <summary>
-        /// The event receives the stored _headerRow, not the headerRow argument. Nothing is raised
+        /// The event receives the headerRow argument. Nothing is raised
         /// when no handler is attached, and firstUpdate then stays true.
         /// </summary>
         public void ProcessNewTrafficData(string headerRow, string[] data)
         {
             if (SYSAZAUpdate != null)
             {
-                SYSAZAUpdate(this, new CloudTrafficData(_headerRow, data), null);
+                SYSAZAUpdate(this, new CloudTrafficData(headerRow, data), null);
                 firstUpdate = false;
             }
         }
@@ -155,11 +155,6 @@ namespace TelmeTro
             }
             for (int n = 0; n < vrs.Count; n++)
             {
-                // Only the first record is checked against startTime, and only by day of month.
-                if (n == 0 && vrs[n].timestamp.Day<startTime.Day)
-                {
-                    removeIndexes.Add(n);
-                }
                 // The -1 check only fills a missing occupancy if VehicleRecord defaults occupancy
                 // to -1, since ExtractVehicleRecords sets it only when an "O" column is present.
                 // Occupancy is length/speed. For example, 5 m at 20 gives 0.25, which is then used
@@ -181,14 +176,14 @@ namespace TelmeTro
                 {
                     vrs[n].timestamp = vrs[n].timestamp.AddDays(1);
                 }
-                if (vrs[n].timestamp > endTime)
+                // Checked after the day roll-over, by the full date and time.
+                if (vrs[n].timestamp < startTime || vrs[n].timestamp > endTime)
                 {
                     removeIndexes.Add(n);
                 }
             }
             // Removes from the highest index down so earlier removals do not shift later indexes.
-            // Index 0 can appear twice, from the start check and the end check. Both removals then
-            // run and a second record is dropped.
+            // Each index is added at most once, so no extra record is dropped.
             for (int n = removeIndexes.Count-1; n >= 0; n--)
             {
                 vrs.RemoveAt(removeIndexes[n]);
