@@ -365,6 +365,10 @@ namespace MideTec
             {
                 MessageBox.Show(Resources.String147, Resources.String100, MessageBoxButtons.OK);
             }
+            catch (ArgumentOutOfRangeException)
+            {
+                MessageBox.Show(Resources.String147, Resources.String100, MessageBoxButtons.OK);
+            }
             #endregion
             _logFilename = CreateLogFilename(Environment.GetFolderPath(Environment.SpecialFolder.Personal));
             this.textBoxCommissionLogPath.Text = _logFilename;
@@ -1984,7 +1988,7 @@ namespace MideTec
          }
 
         /// <summary>
-        /// Step function for every firmware other than 100 revision 41. Order: operation mode 0 on
+        /// Step function for every firmware other than 100 up to revision 41. Order: operation mode 0 on
         /// every detector, a 25 s wait, slave sync flags, background measurement launch, wait for
         /// ready, target frequencies and the lowest of them, actual frequencies, common target
         /// write, background distances, blanking, master/slave roles, IR masks, application bytes,
@@ -2790,6 +2794,7 @@ namespace MideTec
                         {
                              MessageBox.Show(string.Format(Resources.String253, det.ToString()), Resources.String100);
                             _ACState = AutoConfigState.AC_Completed_Failed;
+                            _success = false;
                             CloseLogAndUpdateButtons(false, Resources.String180);
                             _TXstate = AutoConfigTXState.TX_Complete;
                         }
@@ -3180,6 +3185,11 @@ namespace MideTec
                 }
             }
             UnsubscribeFromEventHandlers();
+            if (_port.IniFileManager != null)
+            {
+                _port.IniFileManager.ProgressUpdate -= new IniFileManager.ProgressUpdateDelegate(IniFileManager_ProgressUpdate);
+                _port.IniFileManager.ProcessComplete -= new IniFileManager.ProcessCompleteDelegate(IniFileManager_ProcessComplete);
+            }
             timer.Dispose();
             base.OnClosing(e);
         }
@@ -3338,8 +3348,8 @@ namespace MideTec
        
         /// <summary>
         /// The firmware of the first listed detector alone selects the parameter IDs and the step
-        /// function used for all detectors. Firmware 100 revision 41 gets AutoConfigCBRev41; every
-        /// other version goes through the else branch. _uniqueIDSyncFlag and _uniqudIDIRChannelMask
+        /// function used for all detectors. Firmware 100 below revision 41 gets AutoConfigCB,
+        /// revision 41 AutoConfigCBRev41; every other version goes through the else branch. _uniqueIDSyncFlag and _uniqudIDIRChannelMask
         /// are only assigned there.
         /// </summary>
         private void AssignUniqueParamIDs(Detector det)
@@ -3355,7 +3365,7 @@ namespace MideTec
                 _uniqueIDUSFrequencyTarget = 2;
                 AutoConfigCallback = new sampleAutoConfigDelegate(AutoConfigCB);
             }
-            if (det.FWVersion == 100 && det.FWRevision == 41)
+            else if (det.FWVersion == 100 && det.FWRevision == 41)
             {
                 _uniqueIDUSOperationMode = 1;
                 _uniqueIDUSOperationFlag = 3;
