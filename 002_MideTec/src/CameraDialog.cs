@@ -940,6 +940,10 @@ namespace MideTec
 				}
 			}
 			if (!_dirty) {
+				_dirty = chkBoxCaptureLocally.Checked && cbIntervals.SelectedIndex >= 0 &&
+					TimeSpan.FromMinutes(cIntervalsByIndex[cbIntervals.SelectedIndex]) != _camera.AutoCaptureInterval;
+			}
+			if (!_dirty) {
 				_dirty |= (chkBoxUseWatermark.Checked != ((_camera.Watermark != Camera.Watermarks.None) ? true : false));
 				_dirty |= (chkBoxWatermarkDetectorID.Checked != (((_camera.Watermark & Camera.Watermarks.DeviceID) == Camera.Watermarks.DeviceID))) ? true : false;
 				_dirty |= (chkBoxWatermarkTimeStamp.Checked != (((_camera.Watermark & Camera.Watermarks.TimeStamp) == Camera.Watermarks.TimeStamp))) ? true : false;
@@ -1030,6 +1034,7 @@ namespace MideTec
 
 		private void cbIntervals_SelectedIndexChanged(object sender, EventArgs e)
 		{
+			GUIChanged(sender, e);
 		}
 
 		private void SetEnableWhilePicLoad(bool enable)
