@@ -38,9 +38,10 @@ namespace MideTec
         public byte[] GetAt(DateTime td)
         {
             //first guess depends in start and end and the number we have in the list
-            int firstGuess = Convert.ToInt32((
+            double span = (ListOfSeries[ListOfSeries.Count - 1].TimeStamp - ListOfSeries[0].TimeStamp).TotalSeconds;
+            int firstGuess = span == 0 ? 0 : Convert.ToInt32((
                 (td - this.ListOfSeries[0].TimeStamp).TotalSeconds /
-                (ListOfSeries[ListOfSeries.Count - 1].TimeStamp - ListOfSeries[0].TimeStamp).TotalSeconds) *
+                span) *
                 ListOfSeries.Count);
             if (firstGuess > ListOfSeries.Count - 1 || firstGuess < 0)
             {
@@ -49,14 +50,16 @@ namespace MideTec
             int guess = firstGuess;
             if (ListOfSeries[guess].TimeStamp > td)
             {
-                while (ListOfSeries[guess--].TimeStamp > td)
+                while (guess > 0 && ListOfSeries[guess].TimeStamp > td)
                 {
+                    guess--;
                 }
             }
             else
             {
-                while (ListOfSeries[guess++].TimeStamp < td)
+                while (guess < ListOfSeries.Count - 1 && ListOfSeries[guess].TimeStamp < td)
                 {
+                    guess++;
                 }
             }
             return ListOfSeries[guess].Values;
