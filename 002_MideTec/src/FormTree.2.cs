@@ -429,7 +429,9 @@ namespace MideTec
         private void toolStripMenuItemPortScan_Click(object sender, EventArgs e)
         {
             COMPort p = FindOwningPort(treeView1.SelectedNode);
-            // FindOwningPort can return null; here p is used without a check.
+            // FindOwningPort can return null; then there is no port to scan.
+            if (p == null)
+                return;
             if (p.GUIDialogPermissionManager.checkAndUse(GUIFunctionManager.Functions.Refresh_button))
 
             {
