@@ -555,7 +555,7 @@ namespace MideTec
                 toolStripMenuItemBaudRate38400.Enabled = !P.IsOpen;
                 // over-ride the detector selected behavior below
                 toolStripMenuItemDetectorVehicleProfile.Visible = IsAdmin;
-                toolStripMenuItemPortAssignCIK.Enabled = (P.PortIsAttached && P.IsLocal && IsTechOrAdmin);
+                toolStripMenuItemPortAssignCIK.Enabled = (P.PortIsAttached && P.IsLocal && (IsTechOrAdmin || IsAdmin));
                 toolStripMenuItemPortSetToID1.Visible = IsAdmin;
                 toolStripMenuItemPortProperties.Enabled = P.IsLocal;
 
