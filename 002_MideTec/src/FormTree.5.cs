@@ -291,6 +291,17 @@ namespace MideTec
         {
             var appsettings = (Properties_MideTecSettings)Properties_MideTecSettings.Synchronized(_dsAppSettings);
 
+            // bevare closing GUI tasks are running!
+            if (AnyTasksRunning())
+            {
+                if (DialogResult.Retry == MessageBox.Show(Resources.String18, Resources.String19, MessageBoxButtons.RetryCancel))
+                {
+                    // Cancelling leaves the form open with its ports, settings and timers untouched.
+                    e.Cancel = true;
+                    return;
+                }
+            }
+
             // shut down all running tasks on comports (this means the command thread, in case it was left alone)
             StopTaskOnComports((TaskType)0);
             // The one-second pause gives the comport command threads time to exit after
@@ -305,17 +316,6 @@ namespace MideTec
             {
                 // close all ports
                 CheckAndClosePort(port);
-            }
-            
-            // bevare closing GUI tasks are running!
-            if (AnyTasksRunning())
-            {
-                if (DialogResult.Retry == MessageBox.Show(Resources.String18, Resources.String19, MessageBoxButtons.RetryCancel))
-                {
-                    // Cancelling leaves the form open, but the ports above are already closed and
-                    // the settings, installer prompt and timer disposal below still run.
-                    e.Cancel = true;
-                }
             }
 
             
@@ -335,7 +335,7 @@ namespace MideTec
 
             }
 
-            // The timers are disposed on every close attempt, including a cancelled one.
+            // The timers are disposed once the close goes ahead.
             _timer.Stop();
             _timer.Dispose();
 
@@ -485,8 +485,8 @@ namespace MideTec
                 case MouseButtons.Left:
                     if (_mainViewState == DETSoftFunction.PickCloudDevice)
                     {
-                        // This throws if a clicked node has a null Tag.
-                        if (e.Node.Tag.GetType() == typeof (CloudDevice))
+                        // A clicked node with a null Tag is ignored.
+                        if (e.Node.Tag != null && e.Node.Tag.GetType() == typeof (CloudDevice))
                         {
                             var cd = e.Node.Tag as CloudDevice;
                             var dlg = (DlgGetCIKCloudKey) FindOwnedForm(typeof (DlgGetCIKCloudKey));
