@@ -267,7 +267,7 @@ namespace MideTec
 
                     // Without the bottom anchor the grid keeps its height while the form grows by
                     // the progress bar's height, leaving room for the docked status bar.
-                    _dataGridView1.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top;
+                    this.Invoke((MethodInvoker)delegate { _dataGridView1.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top; });
                     UpdateHeight(this, pb.Height);
                     
                     
@@ -426,7 +426,7 @@ namespace MideTec
                   
                     // Replaces the "load" button cell with a plain text cell, so the load can no
                     // longer be triggered from this cell.
-                    this._dataGridView1.Rows[rowIndex].Cells[col.Index] = cell;
+                    this.Invoke((MethodInvoker)delegate { this._dataGridView1.Rows[rowIndex].Cells[col.Index] = cell; });
 
                     // The column gets the parameter rows that Load gives to columns whose
                     // descriptors were already loaded.
@@ -477,11 +477,12 @@ namespace MideTec
             {
                 // Parsed with the current culture, so the decimal separator follows the UI
                 // language.
-                double doubleValue = Convert.ToDouble(_dataGridView1.CurrentCell.Value.ToString());
+                double doubleValue;
+                bool parsed = double.TryParse(Convert.ToString(_dataGridView1.CurrentCell.Value), out doubleValue);
 
                 // Only 3 to 6 inclusive is kept. Anything else reverts the cell to the detector's
                 // current LaneWidth.
-                if ((doubleValue < 3) || (doubleValue > 6))
+                if (!parsed || (doubleValue < 3) || (doubleValue > 6))
                 {
                     dgvc.Value = det.LaneWidth.ToString();
                     return;
@@ -516,6 +517,8 @@ namespace MideTec
         private void _dataGridView1_CellMouseDoubleClick(object sender, DataGridViewCellMouseEventArgs e)
         {
             DataGridViewColumn dataGridViewColumn = null;
+            if (e.ColumnIndex < 0)
+                return;
             Detector det = _dataGridView1.Columns[e.ColumnIndex].Tag as Detector;
 
             foreach (DataGridViewColumn dgvc in _dataGridView1.Columns)
@@ -702,7 +705,7 @@ namespace MideTec
             // Updates for parameters without a row, or from detectors without a column, are
             // dropped.
             if(rowIndex >=0 && colIndex >=0)
-            this._dataGridView1.Rows[rowIndex].Cells[colIndex].Value = dpv.ToString() ;
+            this._dataGridView1.Invoke((MethodInvoker)delegate { this._dataGridView1.Rows[rowIndex].Cells[colIndex].Value = dpv.ToString(); });
 
         }
 
@@ -775,6 +778,11 @@ namespace MideTec
                 // The handler references this form. While it stays subscribed, a detector kept by
                 // SelbeFenLib keeps the form reachable and keeps writing into its grid.
                 det.ParamValueUpdate -= new Detector.ParamValueUpdateHandler(det_ParamValueUpdate);
+                if (det.Port != null && det.Port.IniFileManager != null)
+                {
+                    det.Port.IniFileManager.ProcessComplete -= new IniFileManager.ProcessCompleteDelegate(IniFileManager_ProcessComplete);
+                    det.Port.IniFileManager.ProgressUpdate -= new IniFileManager.ProgressUpdateDelegate(IniFileManager_ProgressUpdate);
+                }
             }
 
             _dataGridView1.CellPainting -= new DataGridViewCellPaintingEventHandler(_dataGridView1_CellPainting);
