@@ -122,12 +122,12 @@ namespace MideTec
                         if (CustomerID == CustomerNumber)
                         {
                             if (Assembly.GetExecutingAssembly().GetName().Version.Major < Convert.ToInt32(nums[0]) ||
-                                (Assembly.GetExecutingAssembly().GetName().Version.Major == Convert.ToInt32(nums[0]) &&
+                                (Assembly.GetExecutingAssembly().GetName().Version.Major == Convert.ToInt32(nums[0]) && (
                                 Assembly.GetExecutingAssembly().GetName().Version.Minor < Convert.ToInt32(nums[1]) ||
-                                (Assembly.GetExecutingAssembly().GetName().Version.Minor == Convert.ToInt32(nums[1]) &&
+                                (Assembly.GetExecutingAssembly().GetName().Version.Minor == Convert.ToInt32(nums[1]) && (
                                 Assembly.GetExecutingAssembly().GetName().Version.Build < Convert.ToInt32(nums[2]) ||
                                 (Assembly.GetExecutingAssembly().GetName().Version.Build == Convert.ToInt32(nums[2]) &&
-                                Assembly.GetExecutingAssembly().GetName().Version.Revision < Convert.ToInt32(nums[3])))))
+                                Assembly.GetExecutingAssembly().GetName().Version.Revision < Convert.ToInt32(nums[3])))))))
                             {
                                 if (UpdateAvailable != null)
                                 {
@@ -140,8 +140,8 @@ namespace MideTec
                                             {
                                                 NewDETSoftDownloadComplete.Invoke(this, tempFolder + tokens[5]);
                                             }
+                                            _newDETSoftDownloaded = true;
                                         }
-                                        _newDETSoftDownloaded = true;
                                     }
                                 }
                                 return;
