@@ -19,7 +19,7 @@ namespace MideTec
             }
             // For a 1920x1040 working area and a margin of 100, locations up to 1819,939 are
             // accepted; anything else becomes 1820,940.
-            Rectangle wa = new Rectangle(0, 0,
+            Rectangle wa = new Rectangle(scr.WorkingArea.X, scr.WorkingArea.Y,
                         scr.WorkingArea.Width - MinPixelToRightOrBottom,
                         scr.WorkingArea.Height - MinPixelToRightOrBottom);
             if (wa.Contains(loc))
