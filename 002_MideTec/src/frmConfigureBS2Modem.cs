@@ -213,8 +213,8 @@ namespace MideTec
                     simPin = Convert.ToInt32(_ourBS2.DetParamValues[(int)DetParamID.BS2_ParamID.modem_pin_code].RawValue);
                     cbUsePin.Checked = true;
                     tbSIMPIN.PasswordChar = '*';
-                    // Going through int drops leading zeros: a PIN of 0042 shows as 42.
-                    tbSIMPIN.Text = simPin.ToString();
+                    // Going through int drops leading zeros; padding to four digits restores them, e.g. 42 shows as 0042.
+                    tbSIMPIN.Text = simPin.ToString("D4");
                 }
                 
             }
@@ -282,12 +282,17 @@ namespace MideTec
             // SIM PIN
             if (cbUsePin.Checked)
             {
-                // If either call throws on the PIN format, neither reply is counted.
+                // The PIN code is sent first: a PIN that can't be written (out of range) sends
+                // neither write, and no reply is counted.
                 try
                 {
-                    _ourBS2.SetFormattedParamAsync((int) DetParamID.BS2_ParamID.modem_pin_use, "1");
-                    _ourBS2.SetFormattedParamAsync((int) DetParamID.BS2_ParamID.modem_pin_code, tbSIMPIN.Text);
-                    _numOfResponsesPending += 2;
+                    if (_ourBS2.SetFormattedParamAsync((int) DetParamID.BS2_ParamID.modem_pin_code, tbSIMPIN.Text))
+                    {
+                        _ourBS2.SetFormattedParamAsync((int) DetParamID.BS2_ParamID.modem_pin_use, "1");
+                        _numOfResponsesPending += 2;
+                    }
+                    else
+                        MessageBox.Show("PIN Format must be 4 digit number 0000 to 9999", "SIM PIN Format Error");
                 }
                 catch (Exception)
                 {
@@ -340,6 +345,7 @@ namespace MideTec
             else
             {
                 // Handlers are dropped only here, once no replies are outstanding.
+                _ourBS2.ParamValueUpdate -= new Detector.ParamValueUpdateHandler(_ourBS2_ParamValueUpdate);
                 _ourBS2.WriteParamSucceeded -= new Detector.WriteParamSucceededEventHandler(_ourBS2_WriteParamSucceeded);
                 _ourBS2.WriteParamFailed -= new Detector.WriteParamFailedEventHandler(_ourBS2_WriteParamFailed);
 
