@@ -516,9 +516,10 @@ namespace MideTec
                     btnOK.PerformClick();
                 }
             }
-            else if (_nMinQuietTimeSeconds != _nInitialMinQuietTimeSeconds ||
+            else if (_nInitialMinQuietTimeSeconds != -1 && _nInitialMinAvgSpeedinKPH != -1 && _nInitialMinSpeedWWDinKPH != -1 &&
+                     (_nMinQuietTimeSeconds != _nInitialMinQuietTimeSeconds ||
                      _nMinAvgSpeedinKPH != _nInitialMinAvgSpeedinKPH ||
-                     _nMinSpeedWWDinKPH != _nInitialMinSpeedWWDinKPH)
+                     _nMinSpeedWWDinKPH != _nInitialMinSpeedWWDinKPH))
             {
                 if (MessageBox.Show(string.Format(MideTec.Properties.Resources.String648,Environment.NewLine),MideTec.Properties.Resources.String297, MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
