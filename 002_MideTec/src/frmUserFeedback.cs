@@ -96,7 +96,7 @@ namespace MideTec
                 // Cuts only the characters after the last line break and keeps the break itself.
                 // Expects at least one line, since an empty box gives no last line to index.
                 rtbOutput.Text = rtbOutput.Text.Remove(rtbOutput.Text.Length - rtbOutput.Lines[lastLineIndex].Length);
-                rtbOutput.Select(rtbOutput.Text.Length - 1, 0);
+                rtbOutput.Select(Math.Max(0, rtbOutput.Text.Length - 1), 0);
                 rtbOutput.ScrollToCaret();
             }
         }
