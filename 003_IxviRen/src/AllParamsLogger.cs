@@ -87,9 +87,10 @@ namespace IxviRen
             get { return _captureTimeInterval / 60000; }
             set {
                 _captureTimeInterval = value * 60000;
-                // Setting the interval also re-arms the timer as a one-shot, so the next poll
-                // happens one full interval from now.
-                _pollAllTimer.Change(_captureTimeInterval, -1);
+                // While detectors are in the poll list, setting the interval also re-arms the timer
+                // as a one-shot, so the next poll happens one full interval from now.
+                if (_pollDetectorList.Count > 0)
+                    _pollAllTimer.Change(_captureTimeInterval, -1);
             }
         }
 
@@ -138,6 +139,7 @@ namespace IxviRen
             _logAllStatus = Status.Running;
 
             List<Detector> defectorList = new List<Detector>();
+            _pollDetectorList.Clear();
             foreach (Detector item in _detectorListGiven)
             {
                 if (item.OnlineStatus == DetectorOnlineStatus.Online)
@@ -181,7 +183,7 @@ namespace IxviRen
                 // so timeToPoll re-arms the timer itself.
                 _pollAllTimer.Change(15000, -1);
                 if (PollingStartsEvent != null)
-                    PollingStartsEvent(this, ArrayOfIDsFromDetectorList(_pollDetectorList), new TimeSpan(0, 0, 0, _captureTimeInterval)); 
+                    PollingStartsEvent(this, ArrayOfIDsFromDetectorList(_pollDetectorList), new TimeSpan(0, 0, 0, 0, _captureTimeInterval)); 
             }
             return true;
         }
@@ -536,15 +538,21 @@ namespace IxviRen
         private void det_ProcessDone(Object sender, TaskType task)
         {
             Detector det = sender as Detector;
-            if (!_lastPageReceived.ContainsKey(det))
+            if (!_lastPageReceived.ContainsKey(det) && (det.OnlineStatus != DetectorOnlineStatus.Offline))
                 return;
 
-            if (((task == TaskType.TASK_GETPAGE) && _lastPageReceived[det]) ||
+            if (((task == TaskType.TASK_GETPAGE) && _lastPageReceived.ContainsKey(det) && _lastPageReceived[det]) ||
                 (det.OnlineStatus == DetectorOnlineStatus.Offline))
             {
                 det.ParamValueUpdateAll -= new Detector.ParamValueUpdateHandler(det_ParamValueUpdate);
                 det.ParamValuePageUpdate -= new Detector.ParamValuePageUpdateEventHandler(det_ParamValuePageUpdate);
                 det.ProcessDone -= new  Detector.ProcessDoneEventHandler(det_ProcessDone);
+                if (!_streamReader.ContainsKey(det))
+                    _streamReader.Add(det, null);
+                // A run that ends without its last page keeps the CSV: with the reader closed, the
+                // branch below discards the .tmp file.
+                if (!(_lastPageReceived.ContainsKey(det) && _lastPageReceived[det]) && (_streamReader[det] != null))
+                    CloseInputStream(det);
 
                 if ((_streamReader.ContainsKey(det) || _streamWriter.ContainsKey(det))
                     && ((_streamReader[det] != null) || _streamWriter.ContainsKey(det))
