@@ -131,9 +131,10 @@ namespace IxviRen
 		{
 			get {return _rawMessage;}
 			// Copies into the existing buffer up to the shorter of the two lengths and never
-			// resizes it. For example, a 10-byte value over a 6-byte message copies 6 bytes, and a
+			// resizes it; when no message is held, a buffer of the value's length is created first.
+			// For example, a 10-byte value over a 6-byte message copies 6 bytes, and a
 			// 4-byte value overwrites only the first 4.
-			set { System.Buffer.BlockCopy(value, 0, _rawMessage, 0, value.Length < _rawMessage.Length ? value.Length : _rawMessage.Length);}
+			set { if (_rawMessage == null) _rawMessage = new byte[value.Length]; System.Buffer.BlockCopy(value, 0, _rawMessage, 0, value.Length < _rawMessage.Length ? value.Length : _rawMessage.Length);}
 		}
 
 		/// <summary>
