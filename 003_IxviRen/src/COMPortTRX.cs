@@ -637,7 +637,8 @@ namespace IxviRen
                         }
 
                         // Clear all the messages from the queue - Built for Range test stuff
-                        _outgoingMsgList.Clear();
+                        if (_outgoingMsgList != null)
+                            _outgoingMsgList.Clear();
             
                         throw new System.TimeoutException("WriteToPort: timeout occured");
                     }
@@ -677,6 +678,7 @@ namespace IxviRen
             }
             catch (SemaphoreFullException) { }// This may indicate that the timeout was at the exact same time, no problem..
             catch (NullReferenceException) { }// This may indicate that the timeout was at the exact same time, no problem..
+            catch (ObjectDisposedException) { }// The semaphore was replaced by a new send, no problem..
         }
 
         private void _ipPort_DataArrived(object sender, IncomingMsg incomingMsg)
@@ -974,10 +976,11 @@ namespace IxviRen
                     }
 
 
-                    // The assembler and offset are reset before writing, so reply bytes that
-                    // arrive immediately start a fresh packet.
+                    // The assembler, offset and response state are reset before writing, so reply
+                    // bytes that arrive immediately start a fresh packet.
                     _packetAssembler.ResetAssembler();
                     _localPortIncomingMsgBufferOffset = 0;
+                    _respState = IncomingMsg.Response.nothing;
                     _timeLastPacketSent = DateTime.Now;
 
                     _serialPort.Write(msg.AsByteArray, 0, msg.MessageLength);
@@ -985,9 +988,6 @@ namespace IxviRen
                     if (PacketSent != null)
                         PacketSent(this, _openTransactionID);
 
-                    // Set after the write, so a reply that completes before this line is
-                    // overwritten and ends in a timeout.
-                    _respState = IncomingMsg.Response.nothing;
 
             }
             catch (System.IO.IOException ioe)
