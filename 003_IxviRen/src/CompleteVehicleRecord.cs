@@ -80,8 +80,8 @@ namespace IxviRen
         public string LogFileLineItem
         {
             // Index 0 is a string, so the D format is ignored and it pads to three places; index
-            // 11 is always empty. The status is written as "0x" plus its decimal digits, e.g. 26
-            // gives "0x26", not hex.
+            // 11 is always empty. The status is written as "0x" plus its hex digits, e.g. 26
+            // gives "0x1A".
             get { return String.Format("{0,3:D}{15}{1,2:D2}:{12,2:D2}:{13,2:D2}.{14,3:D3}{15}  {2,3:D} {15}{3,4:N1}{15} {4,4}  {15} {9,1} {15}  {5,6:N2}   {15}  {6,7:N2} {15} {7,4} {15}{8,9:G} {15} {10,6:F3}{11}",
                         "0",
                         timeStamp.Hour,
@@ -90,7 +90,7 @@ namespace IxviRen
                         classID,
                         (float)occupancy / 1000,
                         (float)timegap / 1000,
-                        "0x" + status,
+                        "0x" + status.ToString("X"),
                         lifetimeCounter,
                         VehiclePositionString,
                         syncTimer,
@@ -121,7 +121,7 @@ namespace IxviRen
                     classID,
                     (float)occupancy / 1000,
                     (float)timegap / 1000,
-                    "0x" + status,
+                    "0x" + status.ToString("X"),
                     lifetimeCounter,
                     VehiclePositionString,
                     syncTimer,
@@ -151,7 +151,7 @@ namespace IxviRen
                             classID,
                             (float)occupancy / 1000,
                             (float)timegap / 1000,
-                            "0x" + status,
+                            "0x" + status.ToString("X"),
                             lifetimeCounter,
                             VehiclePositionString,
                             syncTimer,
@@ -282,14 +282,13 @@ namespace IxviRen
             obj.status = 0;
             if (Status != null)
             {
-                // Skips three characters here, unlike the two in the status-only overload, so the
-                // character after "0x" is dropped. Text without "0x" leaves status at 0 without an
-                // error.
+                // Skips the two characters of "0x", as in the status-only overload. Text without
+                // "0x" leaves status at 0 without an error.
                 if (Status.Contains("0x"))
                 {
                     try
                     {
-                        obj.status = int.Parse(Status.Substring(3), System.Globalization.NumberStyles.HexNumber);
+                        obj.status = int.Parse(Status.Substring(2), System.Globalization.NumberStyles.HexNumber);
                     }
                     catch (Exception e)
                     {
