@@ -590,7 +590,7 @@ namespace IxviRen
                     val = (byte)msg[offset++];
                     break;
                 case 1://int8
-                    val = (char)msg[offset++];
+                    val = (sbyte)msg[offset++];
                     break;
                 case 2://uint16
                     val = (UInt16)((msg[offset++] << 8) + msg[offset++]);
@@ -607,8 +607,8 @@ namespace IxviRen
                     break;
                 case 6://bit
                     long b = (long)det.DetParamValues[_bitSourceID].RawValue;
-                    // The bit position is used directly as a mask, not as a shift count.
-                    val = ((byte)(b & _bitPosition) > 0) ? 1 : 0;
+                    // The bit position is used as a shift count into the source value.
+                    val = (((b >> _bitPosition) & 1) != 0) ? 1 : 0;
                     break;
                 case 7://array
                     if (offset < 0 || _arrayLength > msg.Length - offset)
