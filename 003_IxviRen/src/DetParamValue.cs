@@ -180,7 +180,9 @@ namespace IxviRen
                 // Normalizes to the parameter's range; equal min and max gives a division by zero
                 // in floating point, not an exception.
                 y /= (float)(_detParam.maxValue - _detParam.minValue);
-                return Convert.ToInt32(y);
+                if (double.IsNaN(y))
+                    return 0;
+                return Convert.ToInt32(Math.Max(int.MinValue, Math.Min(int.MaxValue, y)));
             }
         }
 
@@ -212,15 +214,16 @@ namespace IxviRen
 
             if (_detParam.paramHasScale)
             {
-                _helperDouble -= (double)_detParam.scaleOffset;
                 _helperDouble *= (double)detParam.scaleDivisor;
                 _helperDouble /= (double)detParam.scaleMultiplier;
+                _helperDouble -= (double)_detParam.scaleOffset;
             }
 
             if (_detParam.isInverted)
             {
                 // Inversion comes after unscaling here because ApplyScale inverts before scaling.
-                _helperDouble = 1000 / _helperDouble;
+                if (_helperDouble != 0)
+                    _helperDouble = 1000 / _helperDouble;
             }
 
             result = Convert.ToInt64(_helperDouble);
@@ -310,8 +313,8 @@ namespace IxviRen
                                 bla = 1000 / bla;
                             }
 
-                            // Truncates toward negative infinity, whereas DoubleToRaw rounds.
-                            bla = Math.Floor(bla);
+                            // Rounds to the nearest raw value, as DoubleToRaw does.
+                            bla = Math.Round(bla);
 
                             result = Convert.ToInt64(bla);
 
