@@ -153,7 +153,7 @@ namespace IxviRen
                         value = (byte)_paramValueArray[offset++];
                         break;
                     case 1: // Char
-                        value = (char)_paramValueArray[offset++];
+                        value = (sbyte)_paramValueArray[offset++];
                         break;
                     case 2: // UInt16
                         value = (UInt16)((_paramValueArray[offset++] << 8) + (_paramValueArray[offset++]));
@@ -177,9 +177,9 @@ namespace IxviRen
                         UInt16 bitsrcid = this._inifile.GetParamByID(uniqueid).bitSourceID;
                         byte bitposition = this._inifile.GetParamByID(uniqueid).bitPosition;
                         Int64 bitsrcvalue = Convert.ToInt64(_det.GetValueByUniqueID(bitsrcid).RawValue);
-                        // bitPosition is used here directly as a mask, while Update uses
-                        // 2^bitPosition. With bitPosition 3 this tests mask 3, not 8.
-                        value = (byte)(bitsrcvalue & bitposition) > 0 ? 1 : 0;
+                        // bitPosition selects bit 2^bitPosition, as in Update. With bitPosition
+                        // 3 this tests mask 8.
+                        value = (bitsrcvalue & (1L << bitposition)) > 0 ? 1 : 0;
                         break;
                     case 7: // ByteArray
                         // The size comes from the IniFile, and an array that is too short surfaces
