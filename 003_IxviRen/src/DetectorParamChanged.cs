@@ -16,6 +16,7 @@ namespace IxviRen
             get { return _rawMessage; }
             set
             {
+                if (_rawMessage == null) _rawMessage = new byte[value.Length];
                 Buffer.BlockCopy(value, 0, _rawMessage, 0, (value.Length < _rawMessage.Length) ? value.Length : _rawMessage.Length);
             }
         }
