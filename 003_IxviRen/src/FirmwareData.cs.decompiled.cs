@@ -175,12 +175,13 @@ namespace IxviRen
 							throw new ELRIVANException(string.Format("924#This file may be a valid firmware but its header caused an exception when converting: {0}", ex.Message));
 						}
 						tagsFound++;
+						tagFlags[tagIndex] = true;
 					}
 				}
 				lineIndex++;
 			}
-			// tagFlags is never set, so this returns true whenever exactly five tags were found
-			// and the detector reports family 0.
+			// This returns true when only the family tag is missing and the detector reports
+			// family 0.
 			if (tagsFound == tags.Length - 1 && !tagFlags[1] && _det.BHFamily == 0)
 			{
 				return true;
@@ -214,6 +215,10 @@ namespace IxviRen
 								throw new ELRIVANException($"921#This Firmware cannot be applied to this detector: Detector {tags[j] + detectorValues[j].ToString() + ">"} != File {tags[j] + fileTexts[tags[j]] + ">"}");
 							}
 						}
+						else if (j == 0)
+						{
+							throw new ELRIVANException($"921#This Firmware cannot be applied to this detector: Detector {tags[j] + detectorValues[j].ToString() + ">"} != File {tags[j] + fileTexts[tags[j]] + ">"}");
+						}
 					}
 					else
 					{
@@ -241,7 +246,7 @@ namespace IxviRen
 			// First pass sizes the array with one slot per '@' line.
 			foreach (string line in firmwareDataAscii)
 			{
-				if (line != null && line[0] == '@')
+				if (!string.IsNullOrEmpty(line) && line[0] == '@')
 				{
 					blockIndex++;
 				}
