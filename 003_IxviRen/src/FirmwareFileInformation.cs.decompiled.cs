@@ -141,45 +141,24 @@ namespace IxviRen
 							customerIndex = rest.IndexOf('C');
 							revisionText = rest.Substring(0, customerIndex);
 							int value = 0;
-							bool versionFound = false;
+							int version = 0;
 							// Removes the first 'V' before parsing, so "V3" gives 3.
-							if (int.TryParse(versionText.Remove(versionText.IndexOf('V', 0), 1), out value))
-							{
-								if (_FWVersionByDetectorName.ContainsKey(detName))
-								{
-									// Version and revision maxima are tracked independently, so
-									// they may come from different files; the stored path is that
-									// of the last file processed with both numbers valid.
-									if (_FWVersionByDetectorName[detName] < value)
-									{
-										_FWVersionByDetectorName[detName] = value;
-									}
-								}
-								else
-								{
-									_FWVersionByDetectorName.Add(detName, value);
-								}
-								versionFound = true;
-							}
+							bool versionFound = int.TryParse(versionText.Remove(versionText.IndexOf('V', 0), 1), out version);
 							if (!int.TryParse(revisionText, out value))
 							{
 								continue;
 							}
-							if (_FWRevisionByDetectorName.ContainsKey(detName))
-							{
-								if (_FWRevisionByDetectorName[detName] < value)
-								{
-									_FWRevisionByDetectorName[detName] = value;
-								}
-							}
-							else
-							{
-								_FWRevisionByDetectorName.Add(detName, value);
-							}
 							if (versionFound)
 							{
+								// Version and revision are kept as the pair of one file, the
+								// newest so far, together with that file's path.
+								if (!_FWVersionByDetectorName.ContainsKey(detName) || !_FWRevisionByDetectorName.ContainsKey(detName) || _FWVersionByDetectorName[detName] < version || (_FWVersionByDetectorName[detName] == version && _FWRevisionByDetectorName[detName] < value))
+								{
+									_FWVersionByDetectorName[detName] = version;
+									_FWRevisionByDetectorName[detName] = value;
+									_FWFilePathByDetectorTypeStr[detName] = file.FullName;
+								}
 								found = true;
-								_FWFilePathByDetectorTypeStr[detName] = file.FullName;
 							}
 						}
 						catch (Exception)
@@ -328,10 +307,9 @@ namespace IxviRen
 					revisionIndex = rest.LastIndexOf('R');
 					versionText = rest.Substring(0, revisionIndex);
 					rest = rest.Substring(revisionIndex + 1, rest.Length - revisionIndex - 1);
-					// Unlike the version parser, the revision here ends at "_ENC" instead of at
-					// 'C'.
+					// The revision here ends at 'C' or at "_ENC", whichever comes first.
 					suffixIndex = rest.IndexOf("_ENC");
-					revisionText = rest.Substring(0, suffixIndex);
+					revisionText = rest.Substring(0, suffixIndex).Split('C')[0];
 					if (int.TryParse(revisionText, out var value))
 					{
 						revision = value;
