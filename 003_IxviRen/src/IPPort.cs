@@ -433,6 +433,10 @@ namespace IxviRen
                    {
                        break;
                    }
+                   if (returnCount < 4)
+                   {
+                       Buffer.BlockCopy(ReadMessageBody(_networkStream, 4 - returnCount), 0, command, returnCount, 4 - returnCount);
+                   }
                     // Command codes not listed below are read and ignored, without consuming any
                     // payload that follows.
                     Protocol.IPCommands receivedCommand = (Protocol.IPCommands)BitConverter.ToInt32(command, 0);
@@ -441,9 +445,8 @@ namespace IxviRen
                         #region ChallangeNumber
                         case Protocol.IPCommands.ChallangeNumber:
                             int sizeOfChallange = 0;
-                            returnCount = _networkStream.Read(command, 0, 4);
-                            // A short read of the size field skips the challenge entirely, and no
-                            // answer is sent.
+                            command = ReadMessageBody(_networkStream, 4);
+                            returnCount = command.Length;
                             if (returnCount == 4)
                             {
                                 sizeOfChallange = BitConverter.ToInt32(command, 0);
@@ -457,7 +460,8 @@ namespace IxviRen
                         #region ChallangeResult
                         case Protocol.IPCommands.ChallangeResult:
                             int result = 0;
-                            if (_networkStream.Read(command, 0, 4) == 4)
+                            command = ReadMessageBody(_networkStream, 4);
+                            if (command.Length == 4)
                             {
                                 result = BitConverter.ToInt32(command, 0);
                                 // Only a result of exactly 1 authorizes; any other value leaves
@@ -540,6 +544,15 @@ namespace IxviRen
                 {
                     msg = e1.Message;
                 }
+                catch (Exception e1)
+                {
+                    if (!(e1 is OverflowException) && !(e1 is ELRIVANException))
+                    {
+                        throw;
+                    }
+                    msg = e1.Message;
+                    break;
+                }
             }
             //arrived here almost certainly because socket was closed and/or connection lost
             Disconnect(msg);
@@ -590,8 +603,7 @@ namespace IxviRen
             {
                 throw new ELRIVANException("challange number requests > 255 bytes, maximum allowed size is 255 bytes");
             }
-            byte[] challangeBuffer = new byte[sizeOfChallange];
-            _networkStream.Read(challangeBuffer, 0, sizeOfChallange);
+            byte[] challangeBuffer = ReadMessageBody(_networkStream, sizeOfChallange);
             return challangeBuffer;
         }
         /// <summary>
@@ -606,7 +618,7 @@ namespace IxviRen
 
             // The count is a 4-byte little-endian integer, followed by that many
             // newline-terminated names; a count of 0 or less gives an empty array.
-            int amount = s.Read(buff, 0, 4);
+            buff = ReadMessageBody(s, 4);
             int num = BitConverter.ToInt32(buff, 0);
 
             for (int i = 0; i < num; i++)
@@ -631,9 +643,9 @@ namespace IxviRen
             byte[] message;
 
             portName = ReadPortName(s);
-            amount = s.Read(buff, 0, 4);
+            buff = ReadMessageBody(s, 4);
             txID = BitConverter.ToInt32(buff, 0);
-            amount = s.Read(buff, 0, 4);
+            buff = ReadMessageBody(s, 4);
             length = BitConverter.ToInt32(buff, 0);
             // A negative length is rejected before any buffer is sized from it.
             if (length < 0)
@@ -681,11 +693,10 @@ namespace IxviRen
         {
             byte[] buff = new byte[4];
             string portName = string.Empty;
-            int amount;
             int txID;
 
             portName = ReadPortName(s);
-            amount = s.Read(buff, 0, 4);
+            buff = ReadMessageBody(s, 4);
             txID = BitConverter.ToInt32(buff, 0);
             return new IncomingMsg(portName, txID, null, IncomingMsg.Response.nothing);
         }
