@@ -121,6 +121,9 @@ namespace IxviRen
                 if (System.Threading.Thread.CurrentThread.CurrentUICulture.Name.CompareTo(Protocol.supportedCultures[x]) == 0)
                     _currentParamLocale = _detParamLocale[x];
             }
+
+            if (_currentParamLocale == null && _detParamLocale.Length > 0)
+                _currentParamLocale = _detParamLocale[0];
         }
 
         internal void PrepareFileFromDetector()
@@ -452,7 +455,7 @@ namespace IxviRen
 
             if (i == -1)
                 return null;
-            return _listOfPages[_priorityPageList[0]];
+            return _listOfPages[GetPageIndexFromPageNumber(_priorityPageList[i])];
         }
 
         public PageInfo GetNextPriorityPage(int pageNr, int minimumPriorityLevel)
@@ -641,7 +644,7 @@ namespace IxviRen
 
         public override string ToString()
         {
-            return string.Format("Family: {0:X2}, PDID: {1:D4}, Entries: {2:D4}, Status: {3}", Family, PDID, _currentList.Count, IniFileStatus.ToString());
+            return string.Format("Family: {0:X2}, PDID: {1:D4}, Entries: {2:D4}, Status: {3}", Family, PDID, _currentList != null ? _currentList.Count : 0, IniFileStatus.ToString());
         }
 
     }
