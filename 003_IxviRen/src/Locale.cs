@@ -47,7 +47,7 @@ namespace IxviRen
                 if (resourceManager != null)
                 {
                     resVal = resourceManager.GetString(component);
-                    if (resVal.Contains("#"))
+                    if (resVal != null && resVal.Contains("#"))
                     {
                         // Each '#' segment starts with a number; the rest of the segment after it
                         // is returned when the number equals value. For "#1On#0Off" and value 0,
@@ -111,7 +111,7 @@ namespace IxviRen
                     resVal = resourceManager.GetString(value);
                     // Everything after the first '#' is split into choices. Example:
                     // "Mode#1On#0Off" gives {"1On", "0Off"}.
-                    if (resVal.Contains("#"))
+                    if (resVal != null && resVal.Contains("#"))
                     {
                         int j = resVal.IndexOf('#') + 1;
                         string substr = resVal.Remove(0, j);
