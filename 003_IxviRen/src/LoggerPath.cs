@@ -97,8 +97,11 @@ namespace IxviRen
         }
         ~LoggerPath()
         {
-            _timer.Stop();
-            _timer.Dispose();
+            if (_timer != null)
+            {
+                _timer.Stop();
+                _timer.Dispose();
+            }
         }
 
     }
