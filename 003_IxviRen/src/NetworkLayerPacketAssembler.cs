@@ -372,6 +372,7 @@ namespace IxviRen
                                 _checksumIsOK = (nextbyte == (_checksum % 256));
                                 if (!_checksumIsOK)
                                 {
+                                    _packetComplete = true;
                                     proceed = false;
                                     if (ChecksumError != null)
                                         ChecksumError(this);
@@ -429,6 +430,7 @@ namespace IxviRen
 
                                 if (!_checksumIsOK)
                                 {
+                                    _packetComplete = true;
                                     proceed = false;
                                     if (ChecksumError != null)
                                         ChecksumError(this);
