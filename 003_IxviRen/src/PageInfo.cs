@@ -54,6 +54,9 @@ namespace IxviRen
         [NonSerialized()]
         private UserLevelManager _ulm;
 
+        [NonSerialized()]
+        private UserLevelManager.UserLevelChangedDelegate _levelHandler;
+
         internal bool Poll;
 
         public bool HasVisibleParameters
@@ -187,7 +190,8 @@ namespace IxviRen
             // Get access to UserLevelManager to register for userlevel change events
             _ulm = SelbeFenLib.GetSelbeFenLib().GetUserLevelManager();
             // Register event
-            _ulm.UserLevelChanged += new UserLevelManager.UserLevelChangedDelegate(userLevelManager_UserLevelChanged);
+            _levelHandler = new UserLevelManager.UserLevelChangedDelegate(new WeakLevelHandler(this).Handle);
+            _ulm.UserLevelChanged += _levelHandler;
 
             Poll = false;
         }
@@ -200,7 +204,8 @@ namespace IxviRen
             // Get access to UserLevelManager to register for userlevel change events
             _ulm = SelbeFenLib.GetSelbeFenLib().GetUserLevelManager();
             // Register event
-            _ulm.UserLevelChanged += new UserLevelManager.UserLevelChangedDelegate(userLevelManager_UserLevelChanged);
+            _levelHandler = new UserLevelManager.UserLevelChangedDelegate(new WeakLevelHandler(this).Handle);
+            _ulm.UserLevelChanged += _levelHandler;
 
             ChoseParamList(UserLevelManager.userLevel);
         }
@@ -213,6 +218,25 @@ namespace IxviRen
         void userLevelManager_UserLevelChanged(object o, UserLevel newLevel)
         {
             ChoseParamList(newLevel);
+        }
+
+        private sealed class WeakLevelHandler
+        {
+            private readonly WeakReference _page;
+
+            public WeakLevelHandler(PageInfo page)
+            {
+                _page = new WeakReference(page);
+            }
+
+            public void Handle(object o, UserLevel newLevel)
+            {
+                PageInfo page = _page.Target as PageInfo;
+                if (page != null)
+                {
+                    page.userLevelManager_UserLevelChanged(o, newLevel);
+                }
+            }
         }
 
         /// <summary>
@@ -315,7 +339,7 @@ namespace IxviRen
                 _ulm = SelbeFenLib.GetSelbeFenLib().GetUserLevelManager();
             }
             // DeRegister event
-            _ulm.UserLevelChanged -= new UserLevelManager.UserLevelChangedDelegate(userLevelManager_UserLevelChanged);
+            _ulm.UserLevelChanged -= _levelHandler;
         }
     }
 }
