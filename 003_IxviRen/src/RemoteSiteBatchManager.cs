@@ -168,10 +168,9 @@ namespace IxviRen
                     // Line by line from csv file separated by the list separator of the current culture
                     try
                     {
-                        // RemoveEmptyEntries shifts later columns left when a cell is empty, so
-                        // the empty-column checks below do not catch a blank cell, and a blank
-                        // firmware cell shifts an ID into its place.
-                        string[] values = line.Split(new string[] { System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator }, StringSplitOptions.RemoveEmptyEntries);
+                        // Empty cells are kept so every column stays in its place, and the
+                        // empty-column checks below catch a blank cell.
+                        string[] values = line.Split(new string[] { System.Globalization.CultureInfo.CurrentCulture.TextInfo.ListSeparator }, StringSplitOptions.None);
 
                         // At least 6 columns are required even when the job is not a firmware
                         // upload, because column 4 is always occupied and IDs start at column 5.
@@ -275,8 +274,15 @@ namespace IxviRen
                             // Parse the file / firmware location  if we are in firmware upload mode
                             if (values[4] != null && values[4] != string.Empty)
                             {
-                                FileInfo fi = new FileInfo(values[4]);
-                                if (!fi.Exists)
+                                FileInfo fi = null;
+                                try
+                                {
+                                    fi = new FileInfo(values[4]);
+                                }
+                                catch (Exception)
+                                {
+                                }
+                                if (fi == null || !fi.Exists)
                                 {
                                     // Error: firmware file not found. Exit
                                     if (this.ParsingErrorOccured != null)
