@@ -117,11 +117,12 @@ namespace IxviRen
             int speedIndex = -1;
             for (int i = _speedTimeList.Count - 1; i >= 0; i--)
             {
-                // A queued stamp later than the arrival cannot belong to it. The walk stops here
-                // because later entries are taken to be in timestamp order.
+                // A queued stamp later than the arrival cannot belong to it. It is kept as a
+                // placeholder that is never selected, and the walk goes on to older entries.
                 if (sysaza2SpeedAndTime.SyncTimeStamp < _speedTimeList[i].SyncTimeStamp)
-                {// list is ordered by timestamp, if the timestamp is already bigger than the requested one, no match can be found
-                    break;
+                {// placeholder keeps candidate i aligned with list index Count-1-i
+                    speeds.Add(float.PositiveInfinity);
+                    continue;
                 }
                 float fDiff = sysaza2SpeedAndTime.SyncTimeStamp- _speedTimeList[i].SyncTimeStamp;
 
