@@ -270,15 +270,14 @@ namespace IxviRen
                     {
                         try
                         {
-                            // Fixed line settings are used for this port kind; the return value of
-                            // Open is ignored, so success means only that no exception was thrown.
+                            // Fixed line settings are used for this port kind; success is the
+                            // value returned by Open.
                             port.portIsTDA1 = true;
                             port.BaudRate = 115200;
                             port.parity = Parity.None;
                             port.Databits = 8;
                             port.Stopbits = StopBits.One;
-                            port.Open(_el, this);
-                            result = true;
+                            result = port.Open(_el, this);
                         }
 
                         catch(Exception ex)
