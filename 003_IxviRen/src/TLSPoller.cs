@@ -466,6 +466,14 @@ namespace IxviRen
             }
             catch (ArgumentOutOfRangeException)
             {
+                //no detectors; keep checking so detectors added later get polled
+                try
+                {
+                    _timer.ExpireIn(_port.ExtendedSettings.TLSPollingInterval);
+                }
+                catch (ObjectDisposedException)
+                {
+                }
                 return;//no detectors
             }
 
