@@ -64,15 +64,18 @@ namespace ElraLia
             }
             catch (Exception e)
             {
-                // Errors are classified by message text; any unrecognized failure still returns OK
-                // after being printed.
+                // Errors are classified by message text; any unrecognized failure is printed and
+                // returns UNABLE_TO_CONNECT.
                 if (e.Message.Contains("Unknown database"))
                     result = DBConnectionError.DATABASE_DOES_NOT_EXIST;
                 else
                 if (e.Message.Contains("Access denied"))
                     result = DBConnectionError.ACCESS_DENIED;
-                else                
+                else
+                {
                     Console.WriteLine(e.Message);
+                    result = DBConnectionError.UNABLE_TO_CONNECT;
+                }
             }
             // Runs even when construction failed, using the link from a previous Connect if one
             // exists.
@@ -138,10 +141,10 @@ namespace ElraLia
                 }
                 catch (Exception excp)
                 {
-                    // A missing table surfaces as a ElraLiaException on the timer thread; any other
-                    // insert error is swallowed and the uninserted rows stay buffered.
+                    // A missing table is printed; any other insert error is swallowed and the
+                    // uninserted rows stay buffered.
                     if (excp.Message.Contains("ERROR [42S02]"))
-                        throw new ElraLiaException("Table does not exist!", excp);
+                        Console.WriteLine("Table does not exist! " + excp.Message);
                 }
 
                 _semaphore.WaitOne();
