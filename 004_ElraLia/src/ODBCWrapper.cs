@@ -28,7 +28,7 @@ namespace ElraLia
             if (result != -1) // SQL_ERROR
             {
                 const int SQL_SUCCEEDED = 0;
-                const int SQL_FETCH_FIRST_USER = 32;
+                const int SQL_FETCH_FIRST_USER = 31;
                 const int SQL_FETCH_NEXT = 1;
 
                 // 1024-character buffers are passed with their capacity so the driver manager
