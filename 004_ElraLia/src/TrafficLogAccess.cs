@@ -98,8 +98,8 @@ namespace ElraLia
             _cmdAddTrafficData.Parameters.Add("LanePosition",OdbcType.Text);
             _cmdAddTrafficData.Parameters.Add("Occupancy",OdbcType.Real);
             _cmdAddTrafficData.Parameters.Add("TimeGap",OdbcType.Real);
-            // UInt16 and UInt32 values go into signed SmallInt/Int columns, so values above 32767
-            // or 2147483647 are out of their range.
+            // Flags and VehicleCounter are passed as their bit patterns in the signed SmallInt and
+            // Int columns.
             _cmdAddTrafficData.Parameters.Add("Flags",OdbcType.SmallInt);
             _cmdAddTrafficData.Parameters.Add("VehicleCounter",OdbcType.Int);
             _cmdAddTrafficData.Parameters.Add("SyncTimer",OdbcType.Real);
@@ -184,8 +184,8 @@ namespace ElraLia
             _cmdAddTrafficData.Parameters["LanePosition"].Value = LanePosition;
             _cmdAddTrafficData.Parameters["Occupancy"].Value = Occupancy;
             _cmdAddTrafficData.Parameters["TimeGap"].Value = TimeGap;
-            _cmdAddTrafficData.Parameters["Flags"].Value = Flags;
-            _cmdAddTrafficData.Parameters["VehicleCounter"].Value = VehicleCounter;
+            _cmdAddTrafficData.Parameters["Flags"].Value = unchecked((Int16)Flags);
+            _cmdAddTrafficData.Parameters["VehicleCounter"].Value = unchecked((Int32)VehicleCounter);
             _cmdAddTrafficData.Parameters["SyncTimer"].Value = SyncTimer;
 
             _cmdAddTrafficData.Connection = _connection;
@@ -204,8 +204,8 @@ namespace ElraLia
             _cmdAddTrafficData.Parameters["LanePosition"].Value = rowEntry.LanePosition ;
             _cmdAddTrafficData.Parameters["Occupancy"].Value = rowEntry.Occupancy;
             _cmdAddTrafficData.Parameters["TimeGap"].Value = rowEntry.TimeGap;
-            _cmdAddTrafficData.Parameters["Flags"].Value = rowEntry.Flags;
-            _cmdAddTrafficData.Parameters["VehicleCounter"].Value =rowEntry.VehicleCounter;
+            _cmdAddTrafficData.Parameters["Flags"].Value = unchecked((Int16)rowEntry.Flags);
+            _cmdAddTrafficData.Parameters["VehicleCounter"].Value = unchecked((Int32)rowEntry.VehicleCounter);
             _cmdAddTrafficData.Parameters["SyncTimer"].Value = rowEntry.SyncTimer;
             
             _cmdAddTrafficData.Connection = _connection;
