@@ -33,7 +33,7 @@ namespace LorbeTec
     {
       _tickList.Add(DateTime.Now.Ticks);
       _valueList.Add(value);
-      _sum += Convert.ToUInt64(value);
+      _sum = unchecked(_sum + (ulong)Convert.ToInt64(value));
     }
 
     public object GetAverage()
@@ -41,7 +41,7 @@ namespace LorbeTec
       if (_maxAge != TimeSpan.Zero)
         return (GetAverage(_maxAge));
 
-      return ((double)_sum/((double)_valueList.Count));
+      return ((double)unchecked((long)_sum)/((double)_valueList.Count));
     }
 
     public object GetAverage(TimeSpan ts)
