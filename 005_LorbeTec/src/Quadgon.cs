@@ -51,24 +51,26 @@ namespace LorbeTec
 
                 PointF eF = new PointF(A.X + (AuotentF * tF), A.Y + BuotentF * tF);
                 // The Y differences are negated for screen coordinates, where Y grows downward.
-                // Atan covers only ±90°, so B is taken to lie right of e and A left of it.
-                float w1F = (float) Math.Atan((eF.Y - B.Y)/(B.X - eF.X));
-                float w2F = (float) Math.Atan((eF.Y - A.Y)/(eF.X - A.X));
-                // Every output corner lies at this distance |eB| from e, with D opposite B and C
-                // opposite A. The result is therefore a rectangle, whatever the input lengths of
-                // eA, eC and eD.
+                // Atan2 keeps the full quadrant, so B and A may lie on either side of e.
+                float w1F = (float) Math.Atan2(eF.Y - B.Y, B.X - eF.X);
+                float w2F = (float) Math.Atan2(eF.Y - A.Y, eF.X - A.X);
+                // Every output corner keeps its input distance from e, with D opposite B and C
+                // opposite A.
                 float zvetF = Convert.ToSingle( Math.Sqrt(Math.Pow((eF.Y - B.Y), 2) + Math.Pow((B.X - eF.X), 2)));
+                float zvetAF = Convert.ToSingle( Math.Sqrt(Math.Pow((eF.Y - A.Y), 2) + Math.Pow((A.X - eF.X), 2)));
+                float zvetCF = Convert.ToSingle( Math.Sqrt(Math.Pow((eF.Y - C.Y), 2) + Math.Pow((C.X - eF.X), 2)));
+                float zvetDF = Convert.ToSingle( Math.Sqrt(Math.Pow((eF.Y - D.Y), 2) + Math.Pow((D.X - eF.X), 2)));
                 float uhelF = Convert.ToSingle(angleDeg*Math.PI/180);
                 float w11F = w1F + uhelF;
                 float w22F = w2F - uhelF;
                 B.X = eF.X + Convert.ToSingle((zvetF*Math.Cos(w11F)));
                 B.Y = eF.Y - Convert.ToSingle((zvetF*Math.Sin(w11F)));
-                A.X = eF.X - Convert.ToSingle((zvetF*Math.Cos(w22F)));
-                A.Y = eF.Y - Convert.ToSingle((zvetF*Math.Sin(w22F)));
-                D.X = eF.X - Convert.ToSingle((zvetF*Math.Cos(w11F)));
-                D.Y = eF.Y + Convert.ToSingle((zvetF*Math.Sin(w11F)));
-                C.X = eF.X + Convert.ToSingle((zvetF*Math.Cos(w22F)));
-                C.Y = eF.Y + Convert.ToSingle((zvetF*Math.Sin(w22F)));
+                A.X = eF.X - Convert.ToSingle((zvetAF*Math.Cos(w22F)));
+                A.Y = eF.Y - Convert.ToSingle((zvetAF*Math.Sin(w22F)));
+                D.X = eF.X - Convert.ToSingle((zvetDF*Math.Cos(w11F)));
+                D.Y = eF.Y + Convert.ToSingle((zvetDF*Math.Sin(w11F)));
+                C.X = eF.X + Convert.ToSingle((zvetCF*Math.Cos(w22F)));
+                C.Y = eF.Y + Convert.ToSingle((zvetCF*Math.Sin(w22F)));
 
 
                 return new PointF[] {A, B, C, D};
@@ -118,10 +120,13 @@ namespace LorbeTec
 
             PointD eF = new PointD(A.X + (AuotentF * tF), A.Y + BuotentF * tF);
 
-            double w1F = Math.Atan((eF.Y - B.Y) / (B.X - eF.X));
-            double w2F = (float)Math.Atan((eF.Y - A.Y) / (eF.X - A.X));
+            double w1F = Math.Atan2(eF.Y - B.Y, B.X - eF.X);
+            double w2F = (float)Math.Atan2(eF.Y - A.Y, eF.X - A.X);
 
             double zvetF = Math.Sqrt(Math.Pow((eF.Y - B.Y), 2) + Math.Pow((B.X - eF.X), 2));
+            double zvetAF = Math.Sqrt(Math.Pow((eF.Y - A.Y), 2) + Math.Pow((A.X - eF.X), 2));
+            double zvetCF = Math.Sqrt(Math.Pow((eF.Y - C.Y), 2) + Math.Pow((C.X - eF.X), 2));
+            double zvetDF = Math.Sqrt(Math.Pow((eF.Y - D.Y), 2) + Math.Pow((D.X - eF.X), 2));
 
             double uhelF = angleDeg * Math.PI / 180;
 
@@ -129,12 +134,12 @@ namespace LorbeTec
             double w22F = w2F - uhelF;
             B.X = eF.X + (zvetF * Math.Cos(x));
             B.Y = eF.Y - (zvetF * Math.Sin(x));
-            A.X = eF.X - (zvetF * Math.Cos(w22F));
-            A.Y = eF.Y - (zvetF * Math.Sin(w22F));
-            D.X = eF.X - (zvetF * Math.Cos(x));
-            D.Y = eF.Y + (zvetF * Math.Sin(x));
-            C.X = eF.X + (zvetF * Math.Cos(w22F));
-            C.Y = eF.Y + (zvetF * Math.Sin(w22F));
+            A.X = eF.X - (zvetAF * Math.Cos(w22F));
+            A.Y = eF.Y - (zvetAF * Math.Sin(w22F));
+            D.X = eF.X - (zvetDF * Math.Cos(x));
+            D.Y = eF.Y + (zvetDF * Math.Sin(x));
+            C.X = eF.X + (zvetCF * Math.Cos(w22F));
+            C.Y = eF.Y + (zvetCF * Math.Sin(w22F));
 
 
             return new PointD[] { A, B, C, D };
