@@ -109,10 +109,10 @@ namespace LorbeTec
 
           // Spans that are negative or too large become -1, so out-of-range input turns into
           // "never" instead of an exception.
-          if (dueTimeSpan.TotalMilliseconds < Int64.MaxValue && dueTimeSpan.TotalMilliseconds >= 0)
+          if (dueTimeSpan.TotalMilliseconds <= uint.MaxValue - 1 && dueTimeSpan.TotalMilliseconds >= 0)
             mmsec = Convert.ToInt64(dueTimeSpan.TotalMilliseconds);
 
-          if (duePeriodSpan.TotalMilliseconds < Int64.MaxValue && duePeriodSpan.TotalMilliseconds >= 0)
+          if (duePeriodSpan.TotalMilliseconds <= uint.MaxValue - 1 && duePeriodSpan.TotalMilliseconds >= 0)
             pmsec = Convert.ToInt64(duePeriodSpan.TotalMilliseconds);
 
           // A period too large for int is stored as -1, so ExpireIn and TimerStart then treat the
