@@ -302,6 +302,9 @@ namespace GraphView
 
                 _msPerPixelChanged = true;
 
+                if (_panel.Width <= 0 || _panel.Height - _hScrollBar.Height <= 0)
+                    return;
+
                 try
                 {
                     _bmpBuffer = new Bitmap(_panel.Width * 2, _panel.Height - _hScrollBar.Height);
@@ -1097,7 +1100,8 @@ namespace GraphView
                     _markerDrawn.Add(MarkerToDraw, true);
 
                     // draw the line
-                    g.DrawLine(new Pen(Color.Gray), MarkerToDraw, 0, MarkerToDraw, 1000);
+                    using (Pen markerPen = new Pen(Color.Gray))
+                        g.DrawLine(markerPen, MarkerToDraw, 0, MarkerToDraw, 1000);
 
                     Font drawFontMarker = new Font("Microsoft Sans Serif", 8.25f);
 
@@ -1122,7 +1126,9 @@ namespace GraphView
 
                     g.ResetTransform();
 
-                    g.DrawString(timeMarkerText, drawFontMarker, new SolidBrush(Color.Black), markerPoint[0], _drawFormat);
+                    using (SolidBrush markerBrush = new SolidBrush(Color.Black))
+                        g.DrawString(timeMarkerText, drawFontMarker, markerBrush, markerPoint[0], _drawFormat);
+                    drawFontMarker.Dispose();
 
                     g.Transform = matrix;
 
@@ -1218,7 +1224,7 @@ namespace GraphView
                       // Names and positions are matched by index. If there are more names than
                       // cached positions, drawing stops at the first missing position.
                       foreach (String name in _graphdata.GfxLabels.ListName) 
-                          g.DrawString(name, _labelFont, new SolidBrush(Color.Black), _labelCoordArray[i++]);
+                          g.DrawString(name, _labelFont, Brushes.Black, _labelCoordArray[i++]);
                   }
                   catch (IndexOutOfRangeException) { }
         }
