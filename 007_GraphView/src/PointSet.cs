@@ -103,7 +103,7 @@ namespace GraphView
                 //iterate back
                 while (indexRight > 0 && tts < _ROPoints[indexRight].X) indexRight--;
                 //adjust to make the line stick out
-                indexRight++;
+                indexRight = Math.Min(indexRight + 1, _ROPoints.Count - 1);
             }
         }
 
