@@ -306,7 +306,7 @@ namespace HistogramView
 
                     // The log of the special bar is taken on the sum of both counts plus one, so
                     // it stacks on the same log axis as the bar below it.
-                    pt3 = new PointF(value, (float)Convert.ToSingle(Math.Log((_specialOccurances[value] + 1.0 + pt2.Y), Math.E)));
+                    pt3 = new PointF(value, (float)Convert.ToSingle(Math.Log((_specialOccurances[value] + _occurrences[value] + 1.0), Math.E)));
                 }
                 else
                 {
@@ -317,14 +317,13 @@ namespace HistogramView
 
                 PointF[] ptList = new PointF[3] { pt1, pt2, pt3 };
 
-                _matrix.TransformPoints(ptList);
-
                 // The panel or bitmap can be disposed while values are still arriving, for example
                 // after Close; such draws are dropped.
                 try
                 {
                     if (_drawingBitmap != null )                    
                     {
+                        _matrix.TransformPoints(ptList);
                         Graphics g = Graphics.FromImage(_drawingBitmap);
 
                         // Values equal to the threshold count as left of the threshold.
@@ -336,9 +335,11 @@ namespace HistogramView
 
                         pen = new Pen(colorA, (float)3.0);
                         g.DrawLine(pen, ptList[0], ptList[1]);
+                        pen.Dispose();
 
                         pen = new Pen(colorB, (float)3.0);
                         g.DrawLine(pen, ptList[1], ptList[2]);
+                        pen.Dispose();
 
                         g.Dispose();   
                         // Drawing goes straight to the panel and is not kept by the control, so a
@@ -439,6 +440,7 @@ namespace HistogramView
             if (_drawingBitmap != null)
             {
                 _drawingBitmap.Dispose();
+                _drawingBitmap = null;
             }
 
             if (_gridBitmap != null)
