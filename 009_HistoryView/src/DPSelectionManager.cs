@@ -172,7 +172,12 @@ namespace HistoryView
                     //  vacate the color and remove it from the color dictionary
                     VacateColor(_colorByNode[nodeToRemove]);
                     _colorByNode.Remove(nodeToRemove);
-                    // Stops at the match; any nodes not yet visited keep their place at the front.
+                    // Stops at the match after moving the nodes not yet visited behind the requeued
+                    // ones, so the queue keeps its original order.
+                    for (int j = _queueNodeQueue.Count - i; j > 0; j--)
+                    {
+                        _queueNodeQueue.Enqueue(_queueNodeQueue.Dequeue());
+                    }
                     break;
                 }
             }
