@@ -203,9 +203,9 @@ namespace HistoryView
                 case 0:
                     break;
                 case 1:
-                    // The charts are built only while the page's Tag is null. The begin/end Tags
-                    // must hold DateTimes here as well.
-                    if (tabControl1.TabPages[1].Tag == null)
+                    // The charts are built only while the page's Tag is null and the begin/end
+                    // Tags hold DateTimes.
+                    if (tabControl1.TabPages[1].Tag == null && tbBegin.Tag != null && tbEnd.Tag != null)
                         new GraphViewManager(chartTop, chartBottom, tbChartTop, tbChartBottom, _DictionarySYSAZADetectorByRS485ID, (DateTime)tbBegin.Tag, (DateTime)tbEnd.Tag);
                     break;
                 default:
@@ -271,7 +271,9 @@ namespace HistoryView
         private void btnPickStartDate_Click(object sender, EventArgs e)
         {
             // tbBegin.Tag and tbEnd.Tag must hold DateTimes, meaning a range was loaded or typed
-            // first, or the casts throw.
+            // first; otherwise the picker does nothing.
+            if (tbBegin.Tag == null || tbEnd.Tag == null)
+                return;
             tbBegin.Tag = GetNewDateTime((DateTime)tbBegin.Tag, _currentMinDateTime, _currentMaxDateTime, tbBegin.Location, (DateTime)tbEnd.Tag);
             tbBegin.Text = ((DateTime)tbBegin.Tag).ToString();
             foreach (var node in _selectedNodes)
@@ -289,6 +291,8 @@ namespace HistoryView
 
         private void btnPickEndDate_Click(object sender, EventArgs e)
         {
+            if (tbBegin.Tag == null || tbEnd.Tag == null)
+                return;
             tbEnd.Tag = GetNewDateTime((DateTime)tbEnd.Tag, _currentMinDateTime, _currentMaxDateTime, tbEnd.Location, (DateTime)tbBegin.Tag);
             tbEnd.Text = ((DateTime)tbEnd.Tag).ToString();
             foreach (var node in _selectedNodes)
@@ -421,7 +425,7 @@ namespace HistoryView
             {
                 MessageBox.Show("no rows can be displayed, change your filter", "Error");
             }
-            if (dataGridView1.Rows.Count > 0)
+            if (dataGridView1.Rows.Count > 0 && dataGridView1.Rows[dataGridView1.Rows.Count - 1].Visible)
                 dataGridView1.CurrentCell = dataGridView1.Rows[dataGridView1.Rows.Count - 1].Cells[0];
             dataGridView1.Columns["Timestamp"].Width = 140;
             // Timestamp is fixed at 140 px and Value takes the rest minus 20. A grid 886 wide
