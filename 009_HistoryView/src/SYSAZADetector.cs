@@ -102,22 +102,26 @@ namespace HistoryView
             {
                 if (_descriptorHistory.Count > 0)
                 {
-                    // MinValue marks that no key has been passed yet, so the first key in
-                    // enumeration order can never be returned.
+                    // MinValue marks that no key has been passed yet; keys are walked in time order.
                     DateTime prevDT = DateTime.MinValue;
-                    foreach (DateTime dtPoint in _descriptorHistory.Keys)
+                    bool found = false;
+                    foreach (DateTime dtPoint in _descriptorHistory.Keys.OrderBy(k => k))
                     {
                         // find the dtPoint in the history where our date falls
-                        if (dt < dtPoint && prevDT > DateTime.MinValue)
+                        if (dt < dtPoint)
                         {
-                            // Returns the descriptor of the first later key, provided at least one
-                            // key has already been passed.
-                            return _descriptorHistory[dtPoint];
+                            // The latest key not after dt has already been passed.
+                            break;
                         }
                         else
                         {
                             prevDT = dtPoint;
+                            found = true;
                         }
+                    }
+                    if (found)
+                    {
+                        return _descriptorHistory[prevDT];
                     }
                 }
             }
@@ -157,14 +161,23 @@ namespace HistoryView
 
             // Wrapping the value in brackets lets one object, or several comma-separated objects,
             // parse as a single array.
-            JArray j_sets = JArray.Parse("[" + dataPortValue + "]");
+            JArray j_sets;
+            try
+            {
+                j_sets = JArray.Parse("[" + dataPortValue + "]");
+            }
+            catch (Exception e)
+            {
+                LogSystem.AddToLog(new LogEntry(Severity.ERROR, "HistoryView.SYSAZADetector.AddHistory()", "exception parsing dataport value: " + e.Message));
+                return;
+            }
             foreach (JToken x in j_sets)
             {
                 if (x["trafficData"] != null)
                 {
+                    try {
                     // Only the first six fields are read; any trailing fields are ignored.
                     string[] strDataArray = JsonConvert.DeserializeObject<string[]>(x["trafficData"].ToString());
-                    try {
                         //Convert values to numeric.
                         isValid = int.TryParse(strDataArray[0], out hr);
                         if (isValid) { isValid = int.TryParse(strDataArray[1], out min); }
