@@ -603,7 +603,7 @@ namespace LogView
             {
                 while (true)
                 {
-                    if (_cloudWorkerThread.CancellationPending)
+                    if (((BackgroundWorker)sender).CancellationPending)
                         return;
 
                     // Cancellation is checked only before this five-minute sleep, so CancelAsync
@@ -1177,6 +1177,8 @@ namespace LogView
         /// </summary>
         private bool PlayPassiveLogger()
         {
+            _passiveLogger.NewTLSData -= new PassiveLogger.NewTLSDataEventHandler(_passiveLogger_NewTLSData);
+            _passiveLogger.NewMsgFromPrimary -= new PassiveLogger.NewMsgFromPrimaryDelegate(_passiveLogger_NewMsgFromPrimary);
             _passiveLogger.NewTLSData += new PassiveLogger.NewTLSDataEventHandler(_passiveLogger_NewTLSData);
             _passiveLogger.NewMsgFromPrimary += new PassiveLogger.NewMsgFromPrimaryDelegate(_passiveLogger_NewMsgFromPrimary);
 
@@ -1427,12 +1429,11 @@ namespace LogView
                         }
                         else // try to connect
                         {
-                            // _dbConnection is assigned before Connect, so this branch runs only
-                            // once per window. Later blocks take the first branch whatever Connect
-                            // did. An out-of-range PreferredServerIndex throws into the outer
-                            // catch.
-                            _dbConnection = new DBAccess();
+                            // _dbConnection is assigned only once the server entry is found, so an
+                            // out-of-range PreferredServerIndex throws into the outer catch and the
+                            // next block tries again. A failed Connect is retried by DBAccess itself.
                             ServerEntry se = settings.ServerEntries[settings.PreferredServerIndex];
+                            _dbConnection = new DBAccess();
                             try
                             {
                                 _dbConnection.Connect(se);
@@ -2019,6 +2020,7 @@ namespace LogView
                             dataGridViewLogger.Rows.Add();
                             DataGridViewRowHeaderCell h = dataGridViewLogger.Rows[i].HeaderCell;
                             det.Tag = dataGridViewLogger.Rows[i]; // store row ref to have a quick connection to the most common gui controls
+                            h.Tag = det;
                             AddStatistics(det); // take over current statistics numbers
                             h.Value = det.ToString();
                             dataGridViewLogger.RowHeadersWidthSizeMode = DataGridViewRowHeadersWidthSizeMode.AutoSizeToAllHeaders;
@@ -2935,7 +2937,7 @@ namespace LogView
                 // Grid rows count only the filtered online detectors, while GetDetectorWithIndex
                 // counts the whole list. Clicks where the two indices disagree are dropped instead
                 // of resetting the wrong detector.
-                if (row.Index != e.RowIndex)
+                if (row == null || row.Index != e.RowIndex)
                     return;
 
                 // The Average entry exists once CellPainting has drawn this row's header or a
@@ -3160,6 +3162,8 @@ namespace LogView
                             {
 
                             }
+                            _comPort.Stream = null;
+                            _dayOfLastWrite = 0;
                         }
                     }
                     break;
@@ -3363,7 +3367,7 @@ namespace LogView
                     {
                         if (e.RowIndex < _comPort.detectorList.Count)
                         {
-                            det = _comPort.detectorList.GetDetectorWithIndex(e.RowIndex);
+                            det = dataGridViewLogger.Rows[e.RowIndex].HeaderCell.Tag as Detector;
                             if (det != null)
                             {
                                 e.Graphics.DrawString(det.ToString(), e.CellStyle.Font, b, e.CellBounds, stringFormat);
@@ -3947,8 +3951,17 @@ namespace LogView
                 if (cloudConfig.ForwardingToCloudIsActive)
                 {
                     // RunWorkerAsync throws InvalidOperationException while the worker is still
-                    // busy.
-                    _cloudWorkerThread.RunWorkerAsync();
+                    // busy, so it is only started when a worker exists and is idle. A cancelled
+                    // worker still in its sleep can't be started again: a new one takes over, and
+                    // the old one ends at its next look at its own cancellation.
+                    if (_cloudWorkerThread != null && _cloudWorkerThread.IsBusy && _cloudWorkerThread.CancellationPending)
+                    {
+                        _cloudWorkerThread = new BackgroundWorker();
+                        _cloudWorkerThread.DoWork += new DoWorkEventHandler(ProcessTrafficDataForCloud);
+                        _cloudWorkerThread.WorkerSupportsCancellation = true;
+                    }
+                    if (_cloudWorkerThread != null && !_cloudWorkerThread.IsBusy)
+                        _cloudWorkerThread.RunWorkerAsync();
                     _processDataForCloud = true;
                 }
                 else
