@@ -97,8 +97,9 @@ namespace MapView
 
           //load image to memory
           MemoryStream ms = new MemoryStream();
-          using (FileStream f = File.Open(dlg.FileName, FileMode.Open))
+          using (FileStream f = File.Open(dlg.FileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             f.CopyTo(ms);
+          ms.Position = 0;
 
           // The image is decoded from a copy in memory, so the file is closed once it has been
           // read.
@@ -109,6 +110,9 @@ namespace MapView
           this._backgroundImage.Save(bmpStream, System.Drawing.Imaging.ImageFormat.Bmp);
 
           //load values
+          this._translate = this._translateSave = new Point();
+          this._rotate = this._rotateSave = 0;
+          this._scale = 1;
           List<TransRotScale> trsList = mapViewSettings.ListOfHashTransRotScale;
           if (trsList != null && trsList.Count > 0)
             this.LoadTRSValues(trsList, bmpStream);
@@ -156,8 +160,8 @@ namespace MapView
       {
         // Builds a new frame each time and paints it onto the panel, so nothing stays on screen
         // after the panel repaints.
-        Bitmap bmp = this.CreateBitmap(this._gndMapPanel);
-        this.DrawBitmap(bmp, this._gndMapPanel);
+        using (Bitmap bmp = this.CreateBitmap(this._gndMapPanel))
+          this.DrawBitmap(bmp, this._gndMapPanel);
       }
     }
 
