@@ -123,8 +123,9 @@ namespace ParamGridView
 
         void _dgv_KeyPress(object sender, KeyPressEventArgs e)
         {
-            // This assumes a current cell exists; pressing a key with no cell selected would
-            // throw.
+            // A key pressed with no cell selected is ignored.
+            if (_dgv.CurrentCell == null)
+                return;
             RowDescriptor rd = _dgv.Rows[_dgv.CurrentCell.RowIndex].Tag as RowDescriptor;
             // capture key-pressed +- events
             if (e.KeyChar == '-' || e.KeyChar == '+')
@@ -920,9 +921,9 @@ namespace ParamGridView
             {
                 // The type check by name tells enum cells, which return their integer value, from
                 // text cells, which return their text.
-                if (_dgv.CurrentCell.GetType().Name == "DataGridViewComboBoxCell") // its an enum type
+                if (row.Cells[2].GetType().Name == "DataGridViewComboBoxCell") // its an enum type
                 {
-                    DataGridViewComboBoxCell cell = _dgv.CurrentCell as DataGridViewComboBoxCell;
+                    DataGridViewComboBoxCell cell = row.Cells[2] as DataGridViewComboBoxCell;
                     int[] vals = cell.Tag as int[];
                     string ret;
                     try
