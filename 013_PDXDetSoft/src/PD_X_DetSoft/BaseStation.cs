@@ -1197,14 +1197,16 @@ namespace PD_X_DetSoft
             }
 
             // The queue is shared with the polling side (AddToQueueForStatusUpdateToCloud), so
-            // every access holds this mutex. One entry is taken per tick whatever the cloud state,
-            // and only the CIKValid branch uses it.
+            // every access holds this mutex. One entry is taken per tick, and only in the CIKValid
+            // state, since only the CIKValid branch uses it.
             _mutexForPODStatusChangeToCloudQueue.WaitOne();
-            if (_queueWithPODsForCloudUpdate.Count > 0)
+            if (_cloudStatus == CloudStatus.CIKValid && _queueWithPODsForCloudUpdate.Count > 0)
             {
                 queuedTn = _queueWithPODsForCloudUpdate.Dequeue();
             }
             _mutexForPODStatusChangeToCloudQueue.ReleaseMutex();
+            bool takenFromQueue = queuedTn != null;
+            bool sentToCloud = false;
 
             // Cloud states: NotSet reads the access data, SNVendorRetrieved reads the key from the
             // station, CIKInvalid activates a new key, and CIKValid pushes status. DontUseCloud
@@ -1294,6 +1296,7 @@ namespace PD_X_DetSoft
                                 // detector's initial update as done, so the fallback scan moves on
                                 // to the next one.
                                 queuedTn.InitialUpdateCompleted();
+                                sentToCloud = true;
                                 // The cloud asks for a detector list check. The current message is
                                 // deleted only after the sync succeeded, so a failed sync leaves
                                 // the request pending.
@@ -1310,6 +1313,8 @@ namespace PD_X_DetSoft
                         {
                             LogSystem.AddToLog(new LogEntry(Severity.Error, "bs.TimerExpired", "CloudStatus.CIKValid, Exception occured: " + ex.Message));
                         }
+                        if (takenFromQueue && !sentToCloud)
+                            AddToQueueForStatusUpdateToCloud(queuedTn);
                     }
                     else if (_timeForSync < DateTime.Now)
                     {
@@ -1344,13 +1349,18 @@ namespace PD_X_DetSoft
         /// </summary>
         private tn GetNextPODThatNeedsInitialStatusSentToCloud()
         {
-            for (int i = 0; i < this.tnList.Count; i++)
+            try
             {
-                if (!this.tnList[i].InitialStatusUpdateCompleted)
+                for (int i = 0; i < this.tnList.Count; i++)
                 {
-                    return this.tnList[i];
+                    if (!this.tnList[i].InitialStatusUpdateCompleted)
+                    {
+                        return this.tnList[i];
+                    }
                 }
             }
+            catch (ArgumentOutOfRangeException) { }
+            catch (NullReferenceException) { }
             return null;
         }
 
