@@ -453,6 +453,7 @@ namespace PD_X_DetSoft
                 case TeTnStatus.fwUploadSuccess:
                 case TeTnStatus.fwInvalid:
                 case TeTnStatus.fwTransmissionError:
+                case TeTnStatus.fwSwapEmpty:
                     return doOwnJob();
                 default:
                     break;
@@ -552,7 +553,9 @@ namespace PD_X_DetSoft
                             }
                             else if (frame._data[0] == 10)
                             {
+                                _fw.uploadEnd();
                                 _smStatus = TeTnStatus.fwSwapEmpty;
+                                _fw.transmissionEnd();
                             }
                             }break;
 
