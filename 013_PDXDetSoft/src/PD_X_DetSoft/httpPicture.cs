@@ -119,10 +119,15 @@ namespace PD_X_DetSoft
                 request.Timeout = 4000;
                 request.ReadWriteTimeout = 4000;
                 request.Credentials = new NetworkCredential(login, pw);
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                Stream stream = response.GetResponseStream();
+                MemoryStream memory = new MemoryStream();
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                using (Stream stream = response.GetResponseStream())
+                {
+                    stream.CopyTo(memory);
+                }
+                memory.Position = 0;
 
-                bM = new Bitmap(stream);
+                bM = new Bitmap(memory);
             }
             catch (ArgumentException)
             { 
