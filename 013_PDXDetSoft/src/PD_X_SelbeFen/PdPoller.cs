@@ -286,6 +286,7 @@ namespace PD_X_DetSoft
             {
             if (this._logHelper != null)
                 {
+                onComData -= new Event_OnComData(this._logHelper.print);
                 this._logHelper = null;
                 }
             }
