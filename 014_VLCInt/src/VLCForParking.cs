@@ -376,8 +376,9 @@ namespace VLCInt
         {
             // km/h to m/s, for example 72 km/h gives 20 m/s.
             float speedInMS = speed / 3.6f;
-            // At speed 0 the division gives infinity and Convert.ToInt32 throws OverflowException,
-            // which the callers do not catch.
+            // At speed 0 no distance delay is added, since the division would give infinity.
+            if (speed == 0)
+                return 0;
             return (System.Convert.ToInt32((distance / speedInMS) * 1000));
         }
         #endregion
