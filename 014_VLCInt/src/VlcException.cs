@@ -17,7 +17,7 @@ namespace VLCInt
             IntPtr ptr = LibVLC.libvlc_errmsg();
             // libvlc_errmsg returns a null pointer when no error is pending, so a fixed fallback
             // text is used then.
-            _err = ptr != IntPtr.Zero ? Marshal.PtrToStringAuto(ptr) : "VLC Exception";
+            _err = ptr != IntPtr.Zero ? Marshal.PtrToStringAnsi(ptr) : "VLC Exception";
         }
 
         public override string Message
