@@ -153,7 +153,7 @@ namespace VLCInt
                 return;
             }
             // The enum name is the libvlc filter name, for example DeinterlaceMode.x gives "x".
-            byte[] deint = Encoding.UTF8.GetBytes(mode.ToString());
+            byte[] deint = Encoding.UTF8.GetBytes(mode.ToString() + "\0");
             LibVLC.libvlc_video_set_deinterlace(this.Handle,deint);
         }
     }
