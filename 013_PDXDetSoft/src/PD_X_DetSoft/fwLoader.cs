@@ -206,7 +206,7 @@ namespace PD_X_DetSoft
         public int streamLenSoll= -1;
 
         /// <summary>
-        /// Expects a line like "&lt;Tag&gt;value&lt;/Tag&gt;". Splitting on '&lt;' and '&gt;' puts
+        /// Expects a line like "&lt;Tag&gt;&lt;value&gt;". Splitting on '&lt;' and '&gt;' puts
         /// the tag at index 1 and the value at index 3. A non-numeric value for a numeric tag
         /// throws.
         /// </summary>
