@@ -30,6 +30,8 @@ namespace CloudServer
         readonly HttpListener _listener = new HttpListener();
         readonly Random _random = new Random();
         volatile bool _stopped;
+        /// <summary>RPC waits in progress: a long poll listens for new values only once its wait is here.</summary>
+        public volatile int Waiting;
 
         public Server(string seedJson)
         {
@@ -413,8 +415,10 @@ namespace CloudServer
                 {
                     int count = port.values.Count;
                     DateTime until = DateTime.UtcNow.AddMilliseconds(options["timeout"] != null ? (int)options["timeout"] : 0);
+                    Waiting++;
                     for (TimeSpan left = until - DateTime.UtcNow; port.values.Count == count && !_stopped && left > TimeSpan.Zero; left = until - DateTime.UtcNow)
                         Monitor.Wait(_store, left);
+                    Waiting--;
                     if (port.values.Count > count)
                     {
                         result["status"] = "ok";

@@ -271,8 +271,7 @@ namespace MideTecMain
             SimDetectors.Pump(() => device.Nodes[0].ImageIndex == 24 && device.Nodes[1].ImageIndex == 25, "status shown");
 
             _w.Click(device, "toolStripMenuItemPortalDeviceAutoupdate_Click");
-            SimDetectors.Pump(() => cd.AutoStatusUpdateIsActive, "long polling");
-            System.Threading.Thread.Sleep(300);
+            SimDetectors.Pump(() => cd.AutoStatusUpdateIsActive && _server.Waiting > 0, "long polling");
             Post("e000000000000000000000000000000000000011", "{\"Bay 1\": \"02\", \"Bay 2\": \"01\"}");
             SimDetectors.Pump(() => device.Nodes[0].ImageIndex == 25 && device.Nodes[1].ImageIndex == 24, "new status shown");
             _w.Click(device, "toolStripMenuItemPortalDeviceAutoupdate_Click");
