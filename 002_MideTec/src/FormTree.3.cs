@@ -300,7 +300,7 @@ namespace MideTec
             COMPort p = FindOwningPort(treeView1.SelectedNode);
 
             //can't change open port baud rates
-            if (p.IsOpen)
+            if (p == null || p.IsOpen)
             {
                 return;
             }
@@ -339,7 +339,7 @@ namespace MideTec
 
             // At most one port logger is open per port; a second request only focuses the logger
             // already open.
-            if (_loggerByPort.ContainsKey(p) && _loggerByPort[p] != null)
+            if (p != null && _loggerByPort.ContainsKey(p) && _loggerByPort[p] != null)
             {
                 var control = _loggerByPort[p];
                 control.Focus();
@@ -582,7 +582,7 @@ namespace MideTec
 
             // One sniffer per port, like the port logger; a second request focuses the one already
             // open.
-            if (_snifferByPort.ContainsKey(p) && _snifferByPort[p] != null)
+            if (p != null && _snifferByPort.ContainsKey(p) && _snifferByPort[p] != null)
             {
                 var control = _snifferByPort[p];
                 control.Focus();
