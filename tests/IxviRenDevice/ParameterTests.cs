@@ -56,6 +56,12 @@ namespace IxviRenDevice
                 Assert.Equal((short)-20, det.DetParamValues[601].RawValue);
                 Assert.Equal((byte)5, det.DetParamValues[28].RawValue);
                 Assert.Equal(1, det.DetParamValues[90].RawValue);
+
+                // The bit-only page reads bit 2 of parameter 28 (5), not 5 & 2.
+                page = null;
+                det.GetParameterValuePage(2);
+                SimSite.Wait(() => page != null, "page 2");
+                Assert.Equal(1, det.DetParamValues[90].RawValue);
             }
         }
 

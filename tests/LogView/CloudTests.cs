@@ -69,6 +69,10 @@ namespace LogView.Tests
             Assert.Equal("{}", forwarder.ComposeMessage(new Mutex(), history, DateTime.Now));
             forwarder.SendDescriptorToCloud(MainRoadKey);
             Assert.Equal("_input=" + message, LatestInput());
+
+            // the status goes on as the hex it was logged with
+            var flagged = new TrafficDataItem(5, CompleteVehicleRecord.Create(DateTime.Today, "08:15:32", "5", "4.5", "1", "---", "0.12", "1.5", "0x1A", "503", "0"));
+            Assert.Contains(",0x1A]", new CloudForwarderDescriptor("0,STAT").ComposeMessage(new Mutex(), new Dictionary<int, TrafficDataItem> { { 0, flagged } }, DateTime.Now));
         }
 
         [Fact]

@@ -271,6 +271,9 @@ public class GroundPlanTests : IDisposable
         Mouse(panel, "OnMouseMove", 40, 30);
         Mouse(panel, "OnMouseUp", 40, 30);
         MenuItem(form, "toolStripMenuItemSaveChanges").PerformClick();
+        // Another image in the same window starts unmoved.
+        LoadBackground(form, blue);
+        Assert.Equal(Color.Blue.ToArgb(), PixelShown(form, 5, 5).ToArgb());
 
         MapViewFrm again = OpenGroundPlanTab();
         LoadBackground(again, blue);

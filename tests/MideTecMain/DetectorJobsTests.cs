@@ -315,6 +315,9 @@ namespace MideTecMain
                 ((Button)rw.Controls.Find("btnRead", true)[0]).PerformClick();
                 SimDetectors.Pump(() => value.Text == "7", "page 0 value read");
                 cb.SelectedItem = cb.Items.Cast<DetParam>().Single(p => p.paramID == 600);
+                value.Text = "1.15";
+                ((Button)rw.Controls.Find("btnWrite", true)[0]).PerformClick();
+                SimDetectors.Pump(() => SimValue(w, 600).value == 115, "1.15 written as 115, not one unit less");
                 value.Text = "6.25";
                 ((Button)rw.Controls.Find("btnWrite", true)[0]).PerformClick();
                 SimDetectors.Pump(() => SimValue(w, 600).value == 625 && status.Text == "Written.", "value written");
