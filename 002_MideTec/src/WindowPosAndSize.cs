@@ -15,7 +15,8 @@ namespace MideTec
         public static Point GetLocation(Form owner, Form child)
         {
             var p = new Point(owner.Left + (owner.Width - child.Width) / 2, owner.Top + (owner.Height - child.Height) / 2);
-            return Utils.GetValidLocation(owner, new Point(System.Math.Max(p.X, 0), System.Math.Max(p.Y, 0)), MinVisible);
+            Rectangle wa = Screen.FromControl(owner).WorkingArea;
+            return Utils.GetValidLocation(owner, new Point(System.Math.Max(p.X, wa.X), System.Math.Max(p.Y, wa.Y)), MinVisible);
         }
 
         /// <summary>A saved location of (0, 0) or less means none was saved.</summary>
