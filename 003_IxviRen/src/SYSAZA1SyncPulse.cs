@@ -68,8 +68,11 @@ namespace IxviRen
 
         ~SYSAZA1SyncPulse()
         {
-            _timer.Stop();
-            _timer.Dispose();
+            if (_timer != null)
+            {
+                _timer.Stop();
+                _timer.Dispose();
+            }
 
         }
 
