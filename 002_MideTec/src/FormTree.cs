@@ -493,7 +493,7 @@ namespace MideTec
             if (_remotesiteBatchManager == null)
                 return;
             string[] lines = System.IO.File.ReadAllLines(csv);
-            string[] first = (lines.Length > 0 ? lines[0] : string.Empty).Split(new[] { CultureInfo.CurrentCulture.TextInfo.ListSeparator }, StringSplitOptions.RemoveEmptyEntries);
+            string[] first = (lines.Length > 0 ? lines[0] : string.Empty).Split(new[] { CultureInfo.CurrentCulture.TextInfo.ListSeparator }, StringSplitOptions.None);
             _remotesiteBatchManager.OurJob = first.Length > 4 && System.IO.File.Exists(first[4]) ? RemoteSiteBatchManager.JobType.firmwareUpload : RemoteSiteBatchManager.JobType.sysaza1VoltageCheck;
             _remotesiteBatchManager.FeedbackAvailable += new RemoteSiteBatchManager.FeedbackAvailableDelegate(_remotesiteBatchUploader_FeedbackAvailable);
             _remotesiteBatchManager.OpenAndParseCSVFile();
