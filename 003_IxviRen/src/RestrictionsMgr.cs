@@ -254,12 +254,14 @@ namespace IxviRen
 
             System.Xml.Serialization.XmlSerializer ser = new System.Xml.Serialization.XmlSerializer(typeof(RestrictionSet));
 
-            System.IO.TextWriter fs = new System.IO.StreamWriter(currdir + "\\SNBR9999.xml");
-            // The serializer is built for RestrictionSet while a List is passed, so this call
-            // throws InvalidOperationException.
-            ser.Serialize(fs, _listOfRestrictionSets);
+            // LoadRestrictions reads one RestrictionSet per SNBR*.xml file.
+            for (int i = 0; i < _listOfRestrictionSets.Count; i++)
+            {
+                System.IO.TextWriter fs = new System.IO.StreamWriter(currdir + "\\SNBR" + (9999 - i).ToString("D4") + ".xml");
+                ser.Serialize(fs, _listOfRestrictionSets[i]);
+                fs.Dispose();
+            }
             ser = null;
-            fs.Dispose();
         }
     }
 }
