@@ -373,11 +373,15 @@ namespace MideTecMain
                         server.Content = System.Text.Encoding.ASCII.GetBytes("DET-Soft|1|" + v + "|x|" + server.Url + "|setup.exe\n");
                         w.Click(null, "toolStripMenuItemHelpCheckForUpdates_Click");
                         SimDetectors.Pump(() => said.Count == 2 && idle(), "the same version reported");
+                        // An older major version with a higher build is not newer.
+                        server.Content = System.Text.Encoding.ASCII.GetBytes("DET-Soft|1|" + (v.Major - 1) + "." + v.Minor + "." + (v.Build + 1) + "." + v.Revision + "|x|" + server.Url + "|setup.exe\n");
+                        w.Click(null, "toolStripMenuItemHelpCheckForUpdates_Click");
+                        SimDetectors.Pump(() => said.Count == 3 && idle(), "the older version reported as no new one");
                         server.Listener.Close();
                         w.Click(null, "toolStripMenuItemHelpCheckForUpdates_Click");
-                        SimDetectors.Pump(() => said.Count == 3 && idle(), "no connection reported");
+                        SimDetectors.Pump(() => said.Count == 4 && idle(), "no connection reported");
                     }
-                    Assert.Equal(new[] { "NEW_VERSION", "NO_NEW_VERSION", "NO_CONNECTIVITY" }, said);
+                    Assert.Equal(new[] { "NEW_VERSION", "NO_NEW_VERSION", "NO_NEW_VERSION", "NO_CONNECTIVITY" }, said);
                     Assert.DoesNotContain("/setup.exe", server.Asked);
                 }
                 finally

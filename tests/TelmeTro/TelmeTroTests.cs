@@ -185,6 +185,8 @@ public class TelmeTroTests : IDisposable
         // Consecutive counters: the gap is the time between the vehicles less the second one's occupancy.
         Assert.Equal(4f - 12f / 61, vehicles[1].timegap, 3);
 
+        // A record of the first fetched entry that lies before the start is left out.
+        Assert.Equal(new[] { 61, 48 }, lane.GetHistoricValues(new DateTime(2026, 12, 13, 12, 0, 7), new DateTime(2026, 12, 14)).Select(v => v.speed).ToArray());
         Assert.Equal(2, lane.GetDataportStorageDetails().numOfEntries);
         Assert.Empty(lane.GetHistoricValues(new DateTime(2026, 12, 14), new DateTime(2026, 12, 15)));
     }
