@@ -298,67 +298,67 @@ namespace TelmeTro
         /// </summary>
         public void getDataports()
         {
-            bool flag = false;
-            List<string[]> list = new List<string[]>();
-            Dictionary<string, string> dictionary = null;
-            JArray array = JArray.Parse(HttpHelper.GetResponseFromHttpGet((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "devices/" + this._rid.ToString() + "/data-sources")));
-            for (int i = 0; i < array.Count; i++)
+            bool macListFound = false;
+            List<string[]> newDeviceKeyAndName = new List<string[]>();
+            Dictionary<string, string> macListMembers = null;
+            JArray dpArray = JArray.Parse(HttpHelper.GetResponseFromHttpGet((HttpWebRequest)WebRequest.Create(Properties.TelmeTroSettings.Default.PortalsApiUrl + "devices/" + this._rid.ToString() + "/data-sources")));
+            for (int i = 0; i < dpArray.Count; i++)
             {
-                string str = array[i].SelectToken("info.description.name").ToString();
+                string dataSourceName = dpArray[i].SelectToken("info.description.name").ToString();
                 // "_macList" or "UID list" holds a JSON object mapping a detector key to its name.
                 // Only its latest value is used.
-                if ((str == "_macList") || (str == "UID list"))
+                if ((dataSourceName == "_macList") || (dataSourceName == "UID list"))
                 {
-                    flag = true;
+                    macListFound = true;
                     // An empty detector list stops the search, but the flag is still set, so no
                     // new PODs are added and none are removed.
-                    if (!array[i].SelectToken("data").HasValues)
+                    if (!dpArray[i].SelectToken("data").HasValues)
                     {
                         break;
                     }
-                    string str2 = array[i].SelectToken("data")[0][1].ToString();
-                    dictionary = JsonConvert.DeserializeObject<Dictionary<string, string>>(str2);
-                    LogSystem.AddToLog(new LogEntry(Severity.Info, "CloudDevice.getDataports", "macListMembers.Count = " + dictionary.Count.ToString() + "(" + str2.ToString() + ")"));
+                    string macListJson = dpArray[i].SelectToken("data")[0][1].ToString();
+                    macListMembers = JsonConvert.DeserializeObject<Dictionary<string, string>>(macListJson);
+                    LogSystem.AddToLog(new LogEntry(Severity.Info, "CloudDevice.getDataports", "macListMembers.Count = " + macListMembers.Count.ToString() + "(" + macListJson + ")"));
                     LogSystem.AddToLog(new LogEntry(Severity.Info, "CloudDevice.getDataports", "_pd1ByMac.Count = " + this._pd1ByMac.Count.ToString()));
-                    foreach (string str3 in dictionary.Keys)
+                    foreach (string mac in macListMembers.Keys)
                     {
-                        if (this._pd1ByMac.ContainsKey(str3))
+                        if (this._pd1ByMac.ContainsKey(mac))
                         {
-                            this._pd1ByMac[str3]._name = dictionary[str3];
+                            this._pd1ByMac[mac]._name = macListMembers[mac];
                             continue;
                         }
-                        list.Add(new string[] { str3, dictionary[str3] });
+                        newDeviceKeyAndName.Add(new string[] { mac, macListMembers[mac] });
                     }
                     break;
                 }
             }
-            if (this._model.Contains("BS2-P") & flag)
+            if (this._model.Contains("BS2-P") & macListFound)
             {
-                LogSystem.AddToLog(new LogEntry(Severity.Info, "CloudDevice.getDataports", "newDeviceKeyAndName.Count = " + list.Count.ToString()));
-                LogSystem.AddToLog(new LogEntry(Severity.Info, "CloudDevice.getDataports", "dpArray.Count = " + array.Count.ToString()));
-                for (int j = 0; j < list.Count; j++)
+                LogSystem.AddToLog(new LogEntry(Severity.Info, "CloudDevice.getDataports", "newDeviceKeyAndName.Count = " + newDeviceKeyAndName.Count.ToString()));
+                LogSystem.AddToLog(new LogEntry(Severity.Info, "CloudDevice.getDataports", "dpArray.Count = " + dpArray.Count.ToString()));
+                for (int j = 0; j < newDeviceKeyAndName.Count; j++)
                 {
-                    string str4 = list[j][0];
-                    string name = list[j][1];
-                    for (int k = 0; k < array.Count; k++)
+                    string mac = newDeviceKeyAndName[j][0];
+                    string name = newDeviceKeyAndName[j][1];
+                    for (int k = 0; k < dpArray.Count; k++)
                     {
                         // A new POD is matched to the data source whose name equals the POD's
                         // name. A POD with no such data source is not added.
-                        if (array[k].SelectToken("info.description.name").ToString() == name)
+                        if (dpArray[k].SelectToken("info.description.name").ToString() == name)
                         {
-                            Dataport port = new Dataport(this, name, str4, array[k].SelectToken("rid").ToString());
-                            if (!this._dataportByAlias.ContainsKey(str4))
+                            Dataport port = new Dataport(this, name, mac, dpArray[k].SelectToken("rid").ToString());
+                            if (!this._dataportByAlias.ContainsKey(mac))
                             {
-                                this._dataportByAlias.Add(str4, port);
+                                this._dataportByAlias.Add(mac, port);
                             }
                             else
                             {
-                                this._dataportByAlias[str4]._name = name;
+                                this._dataportByAlias[mac]._name = name;
                             }
-                            CloudPOD d = new CloudPOD(this, name, str4, array[k].SelectToken("rid").ToString());
+                            CloudPOD d = new CloudPOD(this, name, mac, dpArray[k].SelectToken("rid").ToString());
                             // Adding the same MAC twice throws, which ends the whole sync.
-                            this._pd1ByMac.Add(str4, d);
-                            this._pd1ByMac[str4].RawJson = this._dataportByAlias[str4].RawJson = array[k].ToString();
+                            this._pd1ByMac.Add(mac, d);
+                            this._pd1ByMac[mac].RawJson = this._dataportByAlias[mac].RawJson = dpArray[k].ToString();
                             LogSystem.AddToLog(new LogEntry(Severity.Info, "CloudDevice.getDataports", "_pd1ByMac.Count = " + this._pd1ByMac.Count.ToString()));
                             if (this.ResourceAdded != null)
                             {
@@ -369,31 +369,31 @@ namespace TelmeTro
                         }
                     }
                 }
-                List<string> list2 = new List<string>();
+                List<string> removedMacs = new List<string>();
                 // Removal runs only when a list was read. A missing list leaves every known POD in
                 // place.
-                if ((((dictionary != null) && (this._pd1ByMac != null)) && (this._pd1ByMac.Count > 0)))
+                if ((((macListMembers != null) && (this._pd1ByMac != null)) && (this._pd1ByMac.Count > 0)))
                 {
-                    foreach (string str6 in this._pd1ByMac.Keys)
+                    foreach (string mac in this._pd1ByMac.Keys)
                     {
-                        if (!dictionary.ContainsKey(str6))
+                        if (!macListMembers.ContainsKey(mac))
                         {
-                            list2.Add(str6);
+                            removedMacs.Add(mac);
                         }
                     }
-                    foreach (string str7 in list2)
+                    foreach (string mac in removedMacs)
                     {
                         if (this.ResourceRemoved != null)
                         {
-                            this.ResourceRemoved(this, this._pd1ByMac[str7]);
+                            this.ResourceRemoved(this, this._pd1ByMac[mac]);
                         }
-                        this._pd1ByMac.Remove(str7);
+                        this._pd1ByMac.Remove(mac);
                     }
                 }
             }
             else if (this._model.Contains("BS2-T"))
             {
-                this.getBS2TDataports(array);
+                this.getBS2TDataports(dpArray);
             }
             // Raised once after every sync, with -1 and 0.
             if (this.ProgressUpdate != null)
@@ -404,10 +404,9 @@ namespace TelmeTro
 
         private void getBS2TDataports(JArray dpArray)
         {
-            int num2;
-            Dictionary<string, string> dictionary2 = null;
-            List<string[]> list = new List<string[]>();
-            string str = "";
+            int rs485ID;
+            Dictionary<string, string> idList = null;
+            List<string[]> newDeviceKeyAndName = new List<string[]>();
             for (int j = 0; j < dpArray.Count; j++)
             {
                 // BS2-T stations keep their SYSAZA list only under "UID list".
@@ -417,38 +416,37 @@ namespace TelmeTro
                     {
                         break;
                     }
-                    string str2 = dpArray[j].SelectToken("data")[0][1].ToString();
-                    dictionary2 = JsonConvert.DeserializeObject<Dictionary<string, string>>(str2);
-                    LogSystem.AddToLog(new LogEntry(Severity.Info, "CloudDevice.getDataports", "idList.Count = " + dictionary2.Count.ToString() + "(" + str2.ToString() + ")"));
+                    string idListJson = dpArray[j].SelectToken("data")[0][1].ToString();
+                    idList = JsonConvert.DeserializeObject<Dictionary<string, string>>(idListJson);
+                    LogSystem.AddToLog(new LogEntry(Severity.Info, "CloudDevice.getDataports", "idList.Count = " + idList.Count.ToString() + "(" + idListJson + ")"));
                     LogSystem.AddToLog(new LogEntry(Severity.Info, "CloudDevice.getDataports", "_sysazaByRS485ID.Count = " + this._sysazaByRS485ID.Count.ToString()));
-                    foreach (string str4 in dictionary2.Keys)
+                    foreach (string id in idList.Keys)
                     {
-                        if (this._sysazaByRS485ID.ContainsKey(str4))
+                        if (this._sysazaByRS485ID.ContainsKey(id))
                         {
-                            this._sysazaByRS485ID[str4]._name = dictionary2[str4];
+                            this._sysazaByRS485ID[id]._name = idList[id];
                             continue;
                         }
-                        list.Add(new string[] { str4, dictionary2[str4] });
+                        newDeviceKeyAndName.Add(new string[] { id, idList[id] });
                     }
                     break;
                 }
             }
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < newDeviceKeyAndName.Count; i++)
             {
                 for (int k = 0; k < dpArray.Count; k++)
                 {
-                    string str5 = list[i][0];
-                    string name = list[i][1];
-                    string str7 = "";
+                    string id = newDeviceKeyAndName[i][0];
+                    string name = newDeviceKeyAndName[i][1];
                     // Only numeric keys are matched, against a unit text like "det / trafficData,
                     // (3)" for key "3". A key that matches several data sources raises
                     // ResourceAdded for each, but only the first is stored.
-                    if (int.TryParse(str5, out num2) && (dpArray[k].SelectToken("unit").ToString() == (str7 = string.Format("det / trafficData, ({0:D1})", num2))))
+                    if (int.TryParse(id, out rs485ID) && (dpArray[k].SelectToken("unit").ToString() == string.Format("det / trafficData, ({0:D1})", rs485ID)))
                     {
-                        CloudSYSAZA sysaza = new CloudSYSAZA(this, name, str5, dpArray[k].SelectToken("rid").ToString());
-                        if (!this._sysazaByRS485ID.ContainsKey(str5))
+                        CloudSYSAZA sysaza = new CloudSYSAZA(this, name, id, dpArray[k].SelectToken("rid").ToString());
+                        if (!this._sysazaByRS485ID.ContainsKey(id))
                         {
-                            this._sysazaByRS485ID.Add(str5, sysaza);
+                            this._sysazaByRS485ID.Add(id, sysaza);
                         }
                         LogSystem.AddToLog(new LogEntry(Severity.Info, "CloudDevice.getDataports", "_sysazaByRS485ID.Count = " + this._sysazaByRS485ID.Count.ToString()));
                         if (this.ResourceAdded != null)
@@ -459,24 +457,24 @@ namespace TelmeTro
                     }
                 }
             }
-            List<string> list2 = new List<string>();
+            List<string> removedIDs = new List<string>();
             // Removal runs only when a non-empty list was read and ElriVan are known.
-            if ((((((dictionary2 != null) && (dictionary2.Count > 0)) && (this._sysazaByRS485ID != null)) && (this._sysazaByRS485ID.Count > 0)) && (dictionary2.Count > 0)))
+            if ((((((idList != null) && (idList.Count > 0)) && (this._sysazaByRS485ID != null)) && (this._sysazaByRS485ID.Count > 0)) && (idList.Count > 0)))
             {
-                foreach (string str8 in this._sysazaByRS485ID.Keys)
+                foreach (string id in this._sysazaByRS485ID.Keys)
                 {
-                    if (!dictionary2.ContainsKey(str8))
+                    if (!idList.ContainsKey(id))
                     {
-                        list2.Add(str8);
+                        removedIDs.Add(id);
                     }
                 }
-                foreach (string str9 in list2)
+                foreach (string id in removedIDs)
                 {
                     if (this.ResourceRemoved != null)
                     {
-                        this.ResourceRemoved(this, this._sysazaByRS485ID[str9]);
+                        this.ResourceRemoved(this, this._sysazaByRS485ID[id]);
                     }
-                    this._sysazaByRS485ID.Remove(str9);
+                    this._sysazaByRS485ID.Remove(id);
                 }
             }
         }

@@ -31,46 +31,44 @@ namespace LorbeTec
             PointF D = new PointF(fourPoints[3].X, fourPoints[3].Y);
 
 
-                float AuotentF = C.X - A.X;
-                float BuotentF = C.Y - A.Y;
-                float CuotentF = D.X - B.X;
-                float DuotentF = D.Y - B.Y;
+                float acDx = C.X - A.X;
+                float acDy = C.Y - A.Y;
+                float bdDx = D.X - B.X;
+                float bdDy = D.Y - B.Y;
                 // Cross product of the two diagonal directions. It is zero when they are parallel,
                 // and tF then fails the check below.
-                float EuotentF = BuotentF * CuotentF - AuotentF * DuotentF;
-                // tF places the crossing point along AC: e = A + tF·(C − A).
-                float tF = ((A.X - B.X) * DuotentF + (B.Y - A.Y) * CuotentF) /
-                             EuotentF;
-                float sF = ((B.X - A.X) * BuotentF + (A.Y - B.Y) * AuotentF) /
-                             -EuotentF;
+                float cross = acDy * bdDx - acDx * bdDy;
+                // tF places the crossing point along AC: centre = A + tF·(C − A).
+                float tF = ((A.X - B.X) * bdDy + (B.Y - A.Y) * bdDx) /
+                             cross;
 
                 if (float.IsInfinity(tF))
                 {
                     throw new ArgumentException("points must be in specific order, clock-wise");
                 }
 
-                PointF eF = new PointF(A.X + (AuotentF * tF), A.Y + BuotentF * tF);
+                PointF centre = new PointF(A.X + (acDx * tF), A.Y + acDy * tF);
                 // The Y differences are negated for screen coordinates, where Y grows downward.
-                // Atan2 keeps the full quadrant, so B and A may lie on either side of e.
-                float w1F = (float) Math.Atan2(eF.Y - B.Y, B.X - eF.X);
-                float w2F = (float) Math.Atan2(eF.Y - A.Y, eF.X - A.X);
-                // Every output corner keeps its input distance from e, with D opposite B and C
+                // Atan2 keeps the full quadrant, so B and A may lie on either side of centre.
+                float angleB = (float) Math.Atan2(centre.Y - B.Y, B.X - centre.X);
+                float angleA = (float) Math.Atan2(centre.Y - A.Y, centre.X - A.X);
+                // Every output corner keeps its input distance from centre, with D opposite B and C
                 // opposite A.
-                float zvetF = Convert.ToSingle( Math.Sqrt(Math.Pow((eF.Y - B.Y), 2) + Math.Pow((B.X - eF.X), 2)));
-                float zvetAF = Convert.ToSingle( Math.Sqrt(Math.Pow((eF.Y - A.Y), 2) + Math.Pow((A.X - eF.X), 2)));
-                float zvetCF = Convert.ToSingle( Math.Sqrt(Math.Pow((eF.Y - C.Y), 2) + Math.Pow((C.X - eF.X), 2)));
-                float zvetDF = Convert.ToSingle( Math.Sqrt(Math.Pow((eF.Y - D.Y), 2) + Math.Pow((D.X - eF.X), 2)));
-                float uhelF = Convert.ToSingle(angleDeg*Math.PI/180);
-                float w11F = w1F + uhelF;
-                float w22F = w2F - uhelF;
-                B.X = eF.X + Convert.ToSingle((zvetF*Math.Cos(w11F)));
-                B.Y = eF.Y - Convert.ToSingle((zvetF*Math.Sin(w11F)));
-                A.X = eF.X - Convert.ToSingle((zvetAF*Math.Cos(w22F)));
-                A.Y = eF.Y - Convert.ToSingle((zvetAF*Math.Sin(w22F)));
-                D.X = eF.X - Convert.ToSingle((zvetDF*Math.Cos(w11F)));
-                D.Y = eF.Y + Convert.ToSingle((zvetDF*Math.Sin(w11F)));
-                C.X = eF.X + Convert.ToSingle((zvetCF*Math.Cos(w22F)));
-                C.Y = eF.Y + Convert.ToSingle((zvetCF*Math.Sin(w22F)));
+                float distB = Convert.ToSingle( Math.Sqrt(Math.Pow((centre.Y - B.Y), 2) + Math.Pow((B.X - centre.X), 2)));
+                float distA = Convert.ToSingle( Math.Sqrt(Math.Pow((centre.Y - A.Y), 2) + Math.Pow((A.X - centre.X), 2)));
+                float distC = Convert.ToSingle( Math.Sqrt(Math.Pow((centre.Y - C.Y), 2) + Math.Pow((C.X - centre.X), 2)));
+                float distD = Convert.ToSingle( Math.Sqrt(Math.Pow((centre.Y - D.Y), 2) + Math.Pow((D.X - centre.X), 2)));
+                float angleRad = Convert.ToSingle(angleDeg*Math.PI/180);
+                float newAngleB = angleB + angleRad;
+                float newAngleA = angleA - angleRad;
+                B.X = centre.X + Convert.ToSingle((distB*Math.Cos(newAngleB)));
+                B.Y = centre.Y - Convert.ToSingle((distB*Math.Sin(newAngleB)));
+                A.X = centre.X - Convert.ToSingle((distA*Math.Cos(newAngleA)));
+                A.Y = centre.Y - Convert.ToSingle((distA*Math.Sin(newAngleA)));
+                D.X = centre.X - Convert.ToSingle((distD*Math.Cos(newAngleB)));
+                D.Y = centre.Y + Convert.ToSingle((distD*Math.Sin(newAngleB)));
+                C.X = centre.X + Convert.ToSingle((distC*Math.Cos(newAngleA)));
+                C.Y = centre.Y + Convert.ToSingle((distC*Math.Sin(newAngleA)));
 
 
                 return new PointF[] {A, B, C, D};
@@ -99,47 +97,44 @@ namespace LorbeTec
             PointD D = new PointD(fourPoints[3].X, fourPoints[3].Y);
 
 
-            double AuotentF = C.X - A.X;
-            double BuotentF = C.Y - A.Y;
+            double acDx = C.X - A.X;
+            double acDy = C.Y - A.Y;
 
-            double CuotentF = D.X - B.X;
-            double DuotentF = D.Y - B.Y;
+            double bdDx = D.X - B.X;
+            double bdDy = D.Y - B.Y;
 
-            double EuotentF = BuotentF * CuotentF - AuotentF * DuotentF;
+            double cross = acDy * bdDx - acDx * bdDy;
 
-            double tF = ((A.X - B.X) * DuotentF + (B.Y - A.Y) * CuotentF) /
-                         EuotentF;
-
-            double sF = ((B.X - A.X) * BuotentF + (A.Y - B.Y) * AuotentF) /
-                         -EuotentF;
+            double tF = ((A.X - B.X) * bdDy + (B.Y - A.Y) * bdDx) /
+                         cross;
 
             if (double.IsInfinity(tF))
             {
                 throw new ArgumentException("points must be in specific order, clock-wise");
             }
 
-            PointD eF = new PointD(A.X + (AuotentF * tF), A.Y + BuotentF * tF);
+            PointD centre = new PointD(A.X + (acDx * tF), A.Y + acDy * tF);
 
-            double w1F = Math.Atan2(eF.Y - B.Y, B.X - eF.X);
-            double w2F = (float)Math.Atan2(eF.Y - A.Y, eF.X - A.X);
+            double angleB = Math.Atan2(centre.Y - B.Y, B.X - centre.X);
+            double angleA = (float)Math.Atan2(centre.Y - A.Y, centre.X - A.X);
 
-            double zvetF = Math.Sqrt(Math.Pow((eF.Y - B.Y), 2) + Math.Pow((B.X - eF.X), 2));
-            double zvetAF = Math.Sqrt(Math.Pow((eF.Y - A.Y), 2) + Math.Pow((A.X - eF.X), 2));
-            double zvetCF = Math.Sqrt(Math.Pow((eF.Y - C.Y), 2) + Math.Pow((C.X - eF.X), 2));
-            double zvetDF = Math.Sqrt(Math.Pow((eF.Y - D.Y), 2) + Math.Pow((D.X - eF.X), 2));
+            double distB = Math.Sqrt(Math.Pow((centre.Y - B.Y), 2) + Math.Pow((B.X - centre.X), 2));
+            double distA = Math.Sqrt(Math.Pow((centre.Y - A.Y), 2) + Math.Pow((A.X - centre.X), 2));
+            double distC = Math.Sqrt(Math.Pow((centre.Y - C.Y), 2) + Math.Pow((C.X - centre.X), 2));
+            double distD = Math.Sqrt(Math.Pow((centre.Y - D.Y), 2) + Math.Pow((D.X - centre.X), 2));
 
-            double uhelF = angleDeg * Math.PI / 180;
+            double angleRad = angleDeg * Math.PI / 180;
 
-            var x = w1F + uhelF;
-            double w22F = w2F - uhelF;
-            B.X = eF.X + (zvetF * Math.Cos(x));
-            B.Y = eF.Y - (zvetF * Math.Sin(x));
-            A.X = eF.X - (zvetAF * Math.Cos(w22F));
-            A.Y = eF.Y - (zvetAF * Math.Sin(w22F));
-            D.X = eF.X - (zvetDF * Math.Cos(x));
-            D.Y = eF.Y + (zvetDF * Math.Sin(x));
-            C.X = eF.X + (zvetCF * Math.Cos(w22F));
-            C.Y = eF.Y + (zvetCF * Math.Sin(w22F));
+            var newAngleB = angleB + angleRad;
+            double newAngleA = angleA - angleRad;
+            B.X = centre.X + (distB * Math.Cos(newAngleB));
+            B.Y = centre.Y - (distB * Math.Sin(newAngleB));
+            A.X = centre.X - (distA * Math.Cos(newAngleA));
+            A.Y = centre.Y - (distA * Math.Sin(newAngleA));
+            D.X = centre.X - (distD * Math.Cos(newAngleB));
+            D.Y = centre.Y + (distD * Math.Sin(newAngleB));
+            C.X = centre.X + (distC * Math.Cos(newAngleA));
+            C.Y = centre.Y + (distC * Math.Sin(newAngleA));
 
 
             return new PointD[] { A, B, C, D };
