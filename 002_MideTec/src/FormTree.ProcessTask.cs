@@ -27,21 +27,21 @@ namespace MideTec
         /// query or init, firmware upload, voltage read) leave it Active so a completion handler
         /// can finish it.
         /// </summary>
-        private void ProcessTask(GUITask _currentTask)
+        private void ProcessTask(GUITask currentTask)
         {
             // A task already Active is never entered twice; the state flips to Active before any
             // work so a re-entrant call for the same task returns at once.
-            if (_currentTask.State == GUITaskState.State_Running)
+            if (currentTask.State == GUITaskState.State_Running)
                 return;
             else
-                _currentTask.State = GUITaskState.State_Running;
+                currentTask.State = GUITaskState.State_Running;
             // The shape of TaskArg depends on TaskType. Object-array tasks index fixed positions,
             // so producers must keep the argument order matching each case below.
-            switch (_currentTask.TaskType)
+            switch (currentTask.TaskType)
             {
                 case GUITaskType.SCAN_PORT:
                     {
-                    IxviRen.COMPort port = (_currentTask.TaskArg as IxviRen.COMPort);
+                    IxviRen.COMPort port = (currentTask.TaskArg as IxviRen.COMPort);
                     // Scanning touches the tree view, so off the UI thread the call is marshalled
                     // with a blocking Invoke. The task stays running until the scan's end
                     // (scanner_ScanComplet) completes it.
@@ -59,7 +59,7 @@ namespace MideTec
                 case GUITaskType.SCAN_PORT_CUSTOMRANGE:
                     // TaskArg holds: [0] port, [1] first ID, [2] last ID, [3] auto-connect flag.
                     // Convert accepts boxed ints, strings or bools in these slots.
-                    object[] args = (_currentTask.TaskArg as object[]);
+                    object[] args = (currentTask.TaskArg as object[]);
                     IxviRen.COMPort port1 = (args[0] as IxviRen.COMPort);
                     int ScanIDsFrom = Convert.ToInt32(args[1]);
                     int ScanIDsTo = Convert.ToInt32(args[2]);
@@ -81,7 +81,7 @@ namespace MideTec
                     break;
                 case GUITaskType.REMOVE_TREENODE:
                     {
-                        System.Windows.Forms.TreeNode node = (_currentTask.TaskArg as System.Windows.Forms.TreeNode);
+                        System.Windows.Forms.TreeNode node = (currentTask.TaskArg as System.Windows.Forms.TreeNode);
                         IxviRen.Detector detector = node.Tag as IxviRen.Detector;
                         // Only detector nodes carry a Detector with a port. Unhooking the events
                         // before the node is removed stops status callbacks for a detector that no
@@ -96,7 +96,7 @@ namespace MideTec
                             detector.WriteParamSucceeded -= new Detector.WriteParamSucceededEventHandler(det_WriteParamSucceeded);
                         }
                         RemoveNode(node);
-                        _currentTask.State = GUITaskState.State_CompleteSuccess;
+                        currentTask.State = GUITaskState.State_CompleteSuccess;
                     }
                     break;
                 case GUITaskType.READ_INIFILE_BY_PORT_AND_DETECTORID:
@@ -104,7 +104,7 @@ namespace MideTec
                         // TaskArg holds: [0] RS485 ID, [1] COMPort. On success the task stays
                         // Active while the INI read runs in the background, shown with the wait
                         // cursor and progress bar.
-                        object[] objArr = (_currentTask.TaskArg as object[]);
+                        object[] objArr = (currentTask.TaskArg as object[]);
                         int id = Convert.ToInt32(objArr[0]);
                         COMPort port2 = ((objArr[1] as IxviRen.COMPort));
                         Detector det = port2.detectorList.GetDetectorWithID(id);
@@ -119,12 +119,12 @@ namespace MideTec
                             {
                                 // ReadIniFile returned false, so no async read began and nothing
                                 // else will complete this task.
-                                _currentTask.State = GUITaskState.State_CompleteSuccess;
+                                currentTask.State = GUITaskState.State_CompleteSuccess;
                             }
                         }
                         else
                         {
-                            _currentTask.State = GUITaskState.State_CompleteSuccess;
+                            currentTask.State = GUITaskState.State_CompleteSuccess;
                         }
                     }
                     break;
@@ -132,7 +132,7 @@ namespace MideTec
                     {
                         // TaskArg holds: [0] detector ID, [1] COMPort, [2] parameter ID, [3]
                         // value. When no detector has that ID the task is left Active.
-                        object[] objArr = (_currentTask.TaskArg as object[]);
+                        object[] objArr = (currentTask.TaskArg as object[]);
                         int id = Convert.ToInt32(objArr[0]);
                         COMPort port2 = (objArr[1] as IxviRen.COMPort);
                         int paramID = Convert.ToInt32(objArr[2]);
@@ -142,7 +142,7 @@ namespace MideTec
                         {
                             // TaskArg is replaced with the Detector here so det_ProcessDone can
                             // reach it. After this point the original array is gone.
-                            _currentTask.TaskArg = det;
+                            currentTask.TaskArg = det;
                             // Subscribe before starting the async call so a fast completion cannot
                             // be missed.
                             det.ProcessDone += new Detector.ProcessDoneEventHandler(det_ProcessDone);
@@ -152,7 +152,7 @@ namespace MideTec
                     break;
                 case GUITaskType.CAMERA_QUERY_SETTINGS:
                     {
-                        Detector det = (_currentTask.TaskArg as Detector);
+                        Detector det = (currentTask.TaskArg as Detector);
                         if ((det != null) && (det.Camera != null))
                         {
                             // Camera settings are read only after the parameter descriptors are
@@ -165,18 +165,18 @@ namespace MideTec
                             else
                             {
                                 System.Windows.Forms.MessageBox.Show(String.Format(Properties.Resources.String369, Environment.NewLine), Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
-                                _currentTask.State = GUITaskState.State_CompleteFailed;
+                                currentTask.State = GUITaskState.State_CompleteFailed;
                             }
                         }
                         else
                         {
-                            _currentTask.State = GUITaskState.State_CompleteFailed;
+                            currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
                 case GUITaskType.CAMERA_INITIALIZE:
                     {
-                        Detector det = (_currentTask.TaskArg as Detector);
+                        Detector det = (currentTask.TaskArg as Detector);
                         if ((det != null) && (det.Camera != null))
                         {
                             det.ProcessDone += new Detector.ProcessDoneEventHandler(det_ProcessDone);
@@ -184,13 +184,13 @@ namespace MideTec
                         }
                         else
                         {
-                            _currentTask.State = GUITaskState.State_CompleteFailed;
+                            currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
                 case GUITaskType.UPLOAD_FIRMWARE:
                     {
-                        Detector det = (_currentTask.TaskArg as Detector);
+                        Detector det = (currentTask.TaskArg as Detector);
                         // newFirmwareFileName must be set on the detector before this task is
                         // queued. A missing path or file fails the task.
                         if ((det != null) && (det.newFirmwareFileName != null))
@@ -211,12 +211,12 @@ namespace MideTec
                             }
                             else
                             {
-                                _currentTask.State = GUITaskState.State_CompleteFailed;
+                                currentTask.State = GUITaskState.State_CompleteFailed;
                             }
                         }
                         else
                         {
-                            _currentTask.State = GUITaskState.State_CompleteFailed;
+                            currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
@@ -227,20 +227,20 @@ namespace MideTec
                         // decides the outcome.
                         try
                         {
-                            port = (_currentTask.TaskArg as IxviRen.COMPort);
+                            port = (currentTask.TaskArg as IxviRen.COMPort);
                         }
                         catch
                         {
-                            _currentTask.State = GUITaskState.State_CompleteFailed;
+                            currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                         if (port != null)
                         {
                             OpenCOMPortCB(port);
-                            _currentTask.State = GUITaskState.State_CompleteSuccess;
+                            currentTask.State = GUITaskState.State_CompleteSuccess;
                         }
                         else
                         {
-                            _currentTask.State = GUITaskState.State_CompleteFailed;
+                            currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
@@ -249,13 +249,13 @@ namespace MideTec
                         IxviRen.COMPort port = null;
                         try
                         {
-                            port = (_currentTask.TaskArg as IxviRen.COMPort);
+                            port = (currentTask.TaskArg as IxviRen.COMPort);
                         }
                         catch
                         {
                             if (_remotesiteBatchManager != null)
                                 _remotesiteBatchManager.AddFeedback(Environment.NewLine + port.ToString() + " not closed, unknown error occured.");
-                            _currentTask.State = GUITaskState.State_CompleteFailed;
+                            currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                         // Pending tasks for this port are dropped first, then every per-port
                         // dialog permission is released, and only after that is the port closed,
@@ -276,17 +276,17 @@ namespace MideTec
                             port.Close();
                             if (_remotesiteBatchManager != null)
                                 _remotesiteBatchManager.AddFeedback(Environment.NewLine + port.ToString() + " closed.");
-                            _currentTask.State = GUITaskState.State_CompleteSuccess;
+                            currentTask.State = GUITaskState.State_CompleteSuccess;
                         }
                         else
                         {
-                            _currentTask.State = GUITaskState.State_CompleteFailed;
+                            currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
                 case GUITaskType.RESTORE_FORMS:
                     {
-                        SessionInfo sessionInfo = _currentTask.TaskArg as SessionInfo;
+                        SessionInfo sessionInfo = currentTask.TaskArg as SessionInfo;
                         if (sessionInfo != null)
                         {
                             foreach (FormTypePosNSize formTypePosNSize in sessionInfo.listOfForms)
@@ -411,7 +411,7 @@ namespace MideTec
                             }
                         }
 
-                        _currentTask.State = GUITaskState.State_CompleteSuccess;
+                        currentTask.State = GUITaskState.State_CompleteSuccess;
                     }
                     break;
                 case GUITaskType.OPEN_REMOTE_SITE:
@@ -426,7 +426,7 @@ namespace MideTec
                             // TaskArg holds [0] host, [1] port as a string, [2] data port name.
                             // Any parse failure queues OPEN_REMOTE_SITE_FAILED_REASON as the fail
                             // follow-up, so the batch still moves on.
-                            object[] objArr = (_currentTask.TaskArg as object[]);
+                            object[] objArr = (currentTask.TaskArg as object[]);
                             host = (objArr[0] as String);
                             port = int.Parse(objArr[1] as String);
                             dataportname = (objArr[2] as String);
@@ -435,10 +435,10 @@ namespace MideTec
                         }
                         catch (Exception ex)
                         {
-                            GUITask task = new GUITask(_currentTask,
+                            GUITask task = new GUITask(currentTask,
                                 cStandardGUIScanInterval, null, null, GUITaskType.OPEN_REMOTE_SITE_FAILED_REASON, new object[] { host, ex });
-                            _currentTask.NextTaskOnFail = task;
-                            _currentTask.State = GUITaskState.State_CompleteFailed;
+                            currentTask.NextTaskOnFail = task;
+                            currentTask.State = GUITaskState.State_CompleteFailed;
                         }
 
                         if (goForIt)
@@ -468,23 +468,23 @@ namespace MideTec
                                         guiTask_portToRemoteSite_LoginResult);
                                     ipPort.SendQueryChallange();
 
-                                    _currentTask.State = GUITaskState.State_CompleteSuccess;
+                                    currentTask.State = GUITaskState.State_CompleteSuccess;
                                 }
                                 else
                                 {
-                                    GUITask task = new GUITask(_currentTask,
+                                    GUITask task = new GUITask(currentTask,
                                         cStandardGUIScanInterval, null, null, GUITaskType.OPEN_REMOTE_SITE_FAILED_REASON,
                                             new object[] { host, new Exception("connect failed - no further information") });
-                                    _currentTask.NextTaskOnFail = task;
-                                    _currentTask.State = GUITaskState.State_CompleteFailed;
+                                    currentTask.NextTaskOnFail = task;
+                                    currentTask.State = GUITaskState.State_CompleteFailed;
                                 }
                             }
                             catch (Exception ex)
                             {
-                                GUITask task = new GUITask(_currentTask,
+                                GUITask task = new GUITask(currentTask,
                                         cStandardGUIScanInterval, null, null, GUITaskType.OPEN_REMOTE_SITE_FAILED_REASON, new object[] { host, ex });
-                                _currentTask.NextTaskOnFail = task;
-                                _currentTask.State = GUITaskState.State_CompleteFailed;
+                                currentTask.NextTaskOnFail = task;
+                                currentTask.State = GUITaskState.State_CompleteFailed;
                             }
                         }
                     }
@@ -493,7 +493,7 @@ namespace MideTec
                     {
                         String host;
 
-                        object[] objArr = (_currentTask.TaskArg as object[]);
+                        object[] objArr = (currentTask.TaskArg as object[]);
                         host = (objArr[0] as String);
                         Exception e = (objArr[1] as Exception);
 
@@ -505,7 +505,7 @@ namespace MideTec
                         GUITask BatchConnectTask = new GUITask(null, cStandardGUIScanInterval, null, null, GUITaskType.GOTO_NEXT_REMOTE_SITE, null);
                         AddTaskToTaskQueue(BatchConnectTask);
 
-                        _currentTask.State = GUITaskState.State_CompleteSuccess;
+                        currentTask.State = GUITaskState.State_CompleteSuccess;
                     }
                     break;
                 case GUITaskType.DISCONNECT_FROM_REMOTE_SITE:
@@ -513,7 +513,7 @@ namespace MideTec
                         String host = "<unable to resolve>";
                         try
                         {
-                            IPPort ipPort = (_currentTask.TaskArg as IPPort);
+                            IPPort ipPort = (currentTask.TaskArg as IPPort);
                             // The address is read before the null check, so a null TaskArg throws
                             // and lands in the catch with the "<unable to resolve>" host text.
                             host = ipPort.IPAddress.ToString();
@@ -532,20 +532,20 @@ namespace MideTec
 
                                 if(_remotesiteBatchManager!=null)
                                     _remotesiteBatchManager.AddFeedback(Environment.NewLine + "Disconnected from " + host);
-                                _currentTask.State = GUITaskState.State_CompleteSuccess;
+                                currentTask.State = GUITaskState.State_CompleteSuccess;
                             }
                             else
                             {
                                 if (_remotesiteBatchManager != null)
                                     _remotesiteBatchManager.AddFeedback(Environment.NewLine + "Disconnecting from " + host + ": Error occured");
-                                _currentTask.State = GUITaskState.State_CompleteFailed;
+                                currentTask.State = GUITaskState.State_CompleteFailed;
                             }
                         }
                         catch (Exception e)
                         {
                             if (_remotesiteBatchManager != null)
                                 _remotesiteBatchManager.AddFeedback(Environment.NewLine + "Disconnecting from " + host + ": Exception occured: " + e.Message);
-                            _currentTask.State = GUITaskState.State_CompleteFailed;
+                            currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
@@ -560,7 +560,7 @@ namespace MideTec
                                 // OPEN_REMOTE_SITE reads.
                                 GUITask guiTask = new GUITask(null, 2500, null, null, GUITaskType.OPEN_REMOTE_SITE, (object[])_remotesiteBatchManager.Site);
                                 AddTaskToTaskQueue(guiTask);
-                                _currentTask.State = GUITaskState.State_CompleteSuccess;
+                                currentTask.State = GUITaskState.State_CompleteSuccess;
                                 break;
                             }
 
@@ -572,11 +572,11 @@ namespace MideTec
                             _remotesiteBatchManager.FeedbackAvailable -= new RemoteSiteBatchManager.FeedbackAvailableDelegate(
                                 _remotesiteBatchUploader_FeedbackAvailable);
 
-                            _currentTask.State = GUITaskState.State_CompleteSuccess;
+                            currentTask.State = GUITaskState.State_CompleteSuccess;
                         }
                         else
                         {
-                            _currentTask.State = GUITaskState.State_CompleteFailed;
+                            currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
@@ -585,7 +585,7 @@ namespace MideTec
                         // TaskArg holds [0] COMPort, [1] boxed int ID, [2] binary file path. The
                         // ID is unboxed with a direct cast, so it must be a real int and not a
                         // string or a long.
-                        object[] objArr = (_currentTask.TaskArg as object[]);
+                        object[] objArr = (currentTask.TaskArg as object[]);
                         COMPort port = (objArr[0] as COMPort);
                         int id = (int)objArr[1];
                         String binFile = objArr[2] as String;
@@ -598,7 +598,7 @@ namespace MideTec
                             detector.Port.ProgressUpdate += new COMPort.ProgressUpdateDelegate(guiTask_Port_ProgressUpdate);
                             // The task is kept in detector.Tag so the upload-done handler can mark
                             // this task and carry the batch on.
-                            detector.Tag = _currentTask;
+                            detector.Tag = currentTask;
 
                             _remotesiteBatchManager.AddFeedback(Properties.Resources.String466);
                             // The last character of the resource string is trimmed before it is
@@ -613,13 +613,13 @@ namespace MideTec
                             _remotesiteBatchManager.AddFeedback(Properties.Resources.String466);
                             _remotesiteBatchManager.AddFeedback(Environment.NewLine + "ID " + id +
                                 ": that ID not found in the detector list!! ");
-                            _currentTask.State = GUITaskState.State_CompleteFailed;
+                            currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
                 case GUITaskType.CHECK_SYSAZA1_VOLTAGE_BATCH:
                     {
-                        object[] objArr = (_currentTask.TaskArg as object[]);
+                        object[] objArr = (currentTask.TaskArg as object[]);
                         COMPort port = (objArr[0] as COMPort);
                         int id = (int)objArr[1];
 
@@ -635,7 +635,7 @@ namespace MideTec
                             // OnlineStatusChanged is also watched so that a detector going offline
                             // during the read can end the task.
                             detector.OnlineStatusChanged += new Detector.OnlineStatusChangedEventHandler(guiTask_det_OnlineStatusChanged);
-                            detector.Tag = _currentTask;
+                            detector.Tag = currentTask;
 
                             _remotesiteBatchManager.AddFeedback(Properties.Resources.String466);
                             _remotesiteBatchManager.AddFeedback(Environment.NewLine + detector.FWDetectorTypeStr + ": " +
@@ -648,13 +648,13 @@ namespace MideTec
                             _remotesiteBatchManager.AddFeedback(Properties.Resources.String466);
                             _remotesiteBatchManager.AddFeedback(Environment.NewLine + "But ID " + id +
                                 " is not a SYSAZA1-PIR, or has its Parameter Descriptors are not available! ");
-                            _currentTask.State = GUITaskState.State_CompleteFailed;
+                            currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
                 case GUITaskType.SHOW_DELAY_DIALOG:
                     {
-                        object[] objArr = (_currentTask.TaskArg as object[]);
+                        object[] objArr = (currentTask.TaskArg as object[]);
                         String str = (objArr[0] as String);
                         int delay = (int)objArr[1];
 
@@ -670,31 +670,31 @@ namespace MideTec
                         {
                             ShowDelayMsgCB(str, 1000);
                         }
-                        _currentTask.State = GUITaskState.State_CompleteSuccess;
+                        currentTask.State = GUITaskState.State_CompleteSuccess;
 
                     }
                     break;
                 case GUITaskType.RELEASE_FUNCTION:
                     {
-                        object[] objArr = _currentTask.TaskArg as object[];
+                        object[] objArr = currentTask.TaskArg as object[];
                         COMPort port = objArr[0] as COMPort;
                         GUIFunctionManager.Functions function = (GUIFunctionManager.Functions)objArr[1];
 
                         port.GUIDialogPermissionManager.Release(function);
 
-                        _currentTask.State = GUITaskState.State_CompleteSuccess;
+                        currentTask.State = GUITaskState.State_CompleteSuccess;
                     }
                     break;
                 case GUITaskType.TDA1_CONFIGDLG:
                     {
-                        object obj = _currentTask.TaskArg;
+                        object obj = currentTask.TaskArg;
 
                         PerformClickDelegate dgPerformClick = new PerformClickDelegate(PerformClickCB);
                         // Invoked through the tree view so the click runs on the UI thread
                         // whichever thread processes the queue.
                         treeView1.Invoke(dgPerformClick, new object[] { toolStripMenuItemTDA1Config });
 
-                        _currentTask.State = GUITaskState.State_CompleteSuccess;
+                        currentTask.State = GUITaskState.State_CompleteSuccess;
                     }
                     break;
                 case GUITaskType.CLOUD_GETDATAPORTS:
@@ -702,19 +702,19 @@ namespace MideTec
                         try
                         {
                             // With no CloudDevice the task still ends Done, with nothing fetched.
-                            CloudDevice cloudDevice = _currentTask.TaskArg as CloudDevice;
+                            CloudDevice cloudDevice = currentTask.TaskArg as CloudDevice;
                             if (cloudDevice != null)
                             {
                                 cloudDevice.getDataports();
                             }
 
-                            _currentTask.State = GUITaskState.State_CompleteSuccess;
+                            currentTask.State = GUITaskState.State_CompleteSuccess;
                         }
                         catch (Exception ex2)
                         {
                             LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_GETDATAPORTS", "Exception occured: " + ex2.Message));
                             MessageBox.Show(Properties.Resources.String559 + ": " + ex2.Message, Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                            _currentTask.State = GUITaskState.State_CompleteFailed;
+                            currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
@@ -722,28 +722,28 @@ namespace MideTec
                     {
                         try
                         {
-                            Portal portal = _currentTask.TaskArg as Portal;
+                            Portal portal = currentTask.TaskArg as Portal;
                             // A null Portal leaves the task Active, since State is only set inside
                             // this branch.
                             if (portal != null)
                             {
                                 portal.getDevices();
 
-                                _currentTask.State = GUITaskState.State_CompleteSuccess;
+                                currentTask.State = GUITaskState.State_CompleteSuccess;
                             }
                         }
                         catch (Exception ex2)
                         {
                             LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_GETDEVICES", "Exception occured: " + ex2.Message));
                             MessageBox.Show(Properties.Resources.String569 + ": " + ex2.Message, Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                            _currentTask.State = GUITaskState.State_CompleteFailed;
+                            currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
                 case GUITaskType.CLOUD_RENAMEPOD1:
                     {
                         // TaskArg holds [0] CloudPOD, [1] new name.
-                        object[] arguments = _currentTask.TaskArg as object[];
+                        object[] arguments = currentTask.TaskArg as object[];
                         CloudPOD cloudPOD = arguments[0] as CloudPOD;
                         string name = arguments[1] as string;
 
@@ -751,31 +751,31 @@ namespace MideTec
                         {
                             cloudPOD.Rename(name);
 
-                            _currentTask.State = GUITaskState.State_CompleteSuccess;
+                            currentTask.State = GUITaskState.State_CompleteSuccess;
                         }
                         catch (Exception ex2)
                         {
                             LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_RENAMEPOD1", "Exception occured: " + ex2.Message));
                             MessageBox.Show(Properties.Resources.String570 + ": " + ex2.Message, Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                            _currentTask.State = GUITaskState.State_CompleteFailed;
+                            currentTask.State = GUITaskState.State_CompleteFailed;
                             break;
                         }
                     }
                     break;
                 case GUITaskType.CLOUD_READMACLIST:
                     {
-                        CloudDevice device = _currentTask.TaskArg as CloudDevice;
+                        CloudDevice device = currentTask.TaskArg as CloudDevice;
                         try
                         {
                             device.ReadMacListVariable();
 
-                            _currentTask.State = GUITaskState.State_CompleteSuccess;
+                            currentTask.State = GUITaskState.State_CompleteSuccess;
                         }
                         catch (Exception ex2)
                         {
                             LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_READMACLIST", "Exception occured: " + ex2.Message));
                             MessageBox.Show(Properties.Resources.String571 + ": " + ex2.Message, Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                            _currentTask.State = GUITaskState.State_CompleteFailed;
+                            currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
                     break;
@@ -784,7 +784,7 @@ namespace MideTec
                         // TaskArg holds seven strings-or-objects in this order: portal, serial
                         // number, password, friendly name, hardware version, firmware version,
                         // thing code.
-                        object[] arguments = _currentTask.TaskArg as object[];
+                        object[] arguments = currentTask.TaskArg as object[];
                         Portal portal = arguments[0] as Portal;
                         string SN = arguments[1] as string;
                         string password = arguments[2] as string;
@@ -797,20 +797,20 @@ namespace MideTec
                         {
                             portal.AddNewDevice(SN, password, friendlyname, hardwareVersion, firmwareVersion, thingCode);
 
-                            _currentTask.State = GUITaskState.State_CompleteSuccess;
+                            currentTask.State = GUITaskState.State_CompleteSuccess;
                             break;
                         }
                         catch (Exception ex2)
                         {
                             LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_ADDNEWDEVICETOPORTAL", "Exception occured: " + ex2.Message));
                             MessageBox.Show(Properties.Resources.String572 + ": "+ ex2.Message, Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                            _currentTask.State = GUITaskState.State_CompleteFailed;
+                            currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                         break;
                     }
                 case GUITaskType.CLOUD_GET_GPS_LOCATION_OF_POD:
                     {
-                        var tmpObj = _currentTask.TaskArg;
+                        var tmpObj = currentTask.TaskArg;
                         var arguments = tmpObj as object[];
                         var device = arguments[0] as CloudDevice;
                         var pod = arguments[1] as GUIPod;
@@ -835,13 +835,13 @@ namespace MideTec
                                 }
                             }
                             pod.LatLongRot = gpsData;
-                            _currentTask.State = GUITaskState.State_CompleteSuccess;
+                            currentTask.State = GUITaskState.State_CompleteSuccess;
                         }
                         break;
                     }
                 case GUITaskType.CLOUD_UPDATEOCCUPANCYSTATUS:
                     {
-                        CloudDevice device = _currentTask.TaskArg as CloudDevice;
+                        CloudDevice device = currentTask.TaskArg as CloudDevice;
 
                         // A missing device leaves the task Active.
                         if (device == null)
@@ -857,18 +857,18 @@ namespace MideTec
                             if (device.activationStatus == CloudDevice.ActivationStatus.Activated)
                             {
                                 device.GetAndUpdateStatus();
-                                _currentTask.State = GUITaskState.State_CompleteSuccess;
+                                currentTask.State = GUITaskState.State_CompleteSuccess;
                             }
                             else
                             {
                                 MessageBox.Show(Properties.Resources.String558, Properties.Resources.String100, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                _currentTask.State = GUITaskState.State_CompleteFailed;
+                                currentTask.State = GUITaskState.State_CompleteFailed;
                             }
                         }
                         catch (Exception e)
                         {
                             MessageBox.Show(Properties.Resources.String573 + ": " + e.Message, Properties.Resources.String100, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                            _currentTask.State = GUITaskState.State_CompleteFailed;
+                            currentTask.State = GUITaskState.State_CompleteFailed;
                         }
 
                         break;
@@ -876,7 +876,7 @@ namespace MideTec
                 // A queued type with no case here (a follow-up poll, a node selection) ends at
                 // once, so its chain and the queue move on.
                 default:
-                    _currentTask.State = GUITaskState.State_CompleteFailed;
+                    currentTask.State = GUITaskState.State_CompleteFailed;
                     break;
             }
         }

@@ -194,14 +194,13 @@ namespace MideTec
         }
 
         /// <summary>
-        /// The parameter hides the field of the same name, so state changes here apply to the task
-        /// passed in.
+        /// State changes here apply to the task passed in, the current one.
         /// </summary>
-        private void ProcessTask(GUITask _currentTask)
+        private void ProcessTask(GUITask task)
         {
-            _currentTask.State = GUITaskState.State_Running;
+            task.State = GUITaskState.State_Running;
 
-            GUITaskType taskType = _currentTask.TaskType;
+            GUITaskType taskType = task.TaskType;
             string RowTag;
             Detector detector;
             ushort paramID;
@@ -220,7 +219,7 @@ namespace MideTec
 
                         if (RowTag != null && RowTag.Contains("Parameter_"))
                         {
-                            detector = _currentTask.TaskArg as Detector;
+                            detector = task.TaskArg as Detector;
                             // Every row whose tag contains "Parameter_" must start with it and end
                             // in a number in the ushort range, or Convert.ToUInt16 throws on this
                             // thread.
@@ -228,24 +227,24 @@ namespace MideTec
                             // The array order (Detector, ushort, int) must match the unboxing in
                             // GetDetectorParamValue. Unboxing needs the exact type, so paramID
                             // must stay a ushort and the 50 an int.
-                            GUITask nextTask = new GUITask(_currentTask, 30, null, null, GUITaskType.READ_PARAMVALUE_BY_UNIQUEID, new object[]{detector,paramID,50});
+                            GUITask nextTask = new GUITask(task, 30, null, null, GUITaskType.READ_PARAMVALUE_BY_UNIQUEID, new object[]{detector,paramID,50});
                             this.AddTaskToTaskQueue(nextTask);
 
                         }
                     }
-                    _currentTask.State = GUITaskState.State_CompleteSuccess;
+                    task.State = GUITaskState.State_CompleteSuccess;
                     break;
 
                 case GUITaskType.READ_PARAMVALUE_BY_UNIQUEID:
 
-                    object[] args = _currentTask.TaskArg as object[];
+                    object[] args = task.TaskArg as object[];
                     Detector det = args[0] as Detector;
                     // Unboxing throws InvalidCastException unless args[1] was boxed as a ushort.
                     ushort ParamID = (ushort)args[1];
                     int timeViolation = (int)args[2];
                     det.GetValueByUniqueID(ParamID,timeViolation);
 
-                    _currentTask.State = GUITaskState.State_CompleteSuccess;
+                    task.State = GUITaskState.State_CompleteSuccess;
 
                     break;
 
@@ -255,7 +254,7 @@ namespace MideTec
                     break;
 
                 case GUITaskType.READ_INIFILE:
-                    object[] args2 = _currentTask.TaskArg as object[];
+                    object[] args2 = task.TaskArg as object[];
                     
                     Detector aDetector = args2[0] as Detector;
                     DataGridViewCell dgvCell = args2[1] as DataGridViewCell;
@@ -280,7 +279,7 @@ namespace MideTec
                     
 
 
-                    _currentTask.State = GUITaskState.State_CompleteSuccess;
+                    task.State = GUITaskState.State_CompleteSuccess;
                     break;
             }
 

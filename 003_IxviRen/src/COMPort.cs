@@ -1623,8 +1623,8 @@ namespace IxviRen
             bool detectorAnswering = true;
             string bufferString = String.Empty;
             byte[] eatmsg;
-            OutgoingMessage eatom; //dummy, response not actually needed
-            IncomingMsg eatim;
+            OutgoingMessage request; //dummy, response not actually needed
+            IncomingMsg reply;
             //load firmwarefile: each line is a string; 
             //each string contains a complete message
             //but a message may consist of several strings
@@ -1659,12 +1659,12 @@ namespace IxviRen
                             bufferString = "923#RunInstruction to enter Boothandler mode did not receive 'E5' response";
                             System.Threading.Thread.Sleep(50);
                             eatmsg = det.RunInstruction(Protocol.instructions.bootHandler, null);
-                            eatom = new OutgoingMessage(eatmsg, 5, 100);
+                            request = new OutgoingMessage(eatmsg, 5, 100);
                             try
                             {
                                 // The reply is not needed; a timeout here is expected while the
                                 // detector restarts into the boot handler.
-                                eatim = _TransportLayer.AddToSendQueue(eatom, false);
+                                reply = _TransportLayer.AddToSendQueue(request, false);
                             }
                             catch (TimeoutException)
                             {
@@ -1676,11 +1676,11 @@ namespace IxviRen
 
                         bufferString = "902#Detector did not respond to Kill Application command";
                         eatmsg = det.ComposeKillApplicationMsg();
-                        eatom = new OutgoingMessage(eatmsg, 6, 10000);
+                        request = new OutgoingMessage(eatmsg, 6, 10000);
                         trxID = _transactionIDManager.NewID(det);
-                        eatom.AddTransactionID(trxID);
+                        request.AddTransactionID(trxID);
 
-                        eatim = _TransportLayer.AddToSendQueue(eatom, true);
+                        reply = _TransportLayer.AddToSendQueue(request, true);
                         // Kill is confirmed only by a completion byte that the transport stores as
                         // IncomingSerialPortMsg. Anything else is raised as TimeoutException and
                         // reported as a TIMEOUT result.
@@ -1705,12 +1705,12 @@ namespace IxviRen
                             {
                                 erasePagesCount = 0x0d;
                             }
-                            eatom = new OutgoingMessage(det.ComposeEraseApplicationMsg(erasePagesCount), 0, 20000);
+                            request = new OutgoingMessage(det.ComposeEraseApplicationMsg(erasePagesCount), 0, 20000);
                             trxID = _transactionIDManager.NewID(det);
-                            eatom.AddTransactionID(trxID);
+                            request.AddTransactionID(trxID);
                             try
                             {
-                                eatim = _TransportLayer.Send(eatom);
+                                reply = _TransportLayer.Send(request);
                             }
                             catch (TimeoutException)
                             {
@@ -1724,10 +1724,10 @@ namespace IxviRen
                             catch (NullReferenceException)
                             { }
 
-                            // If the very first Send times out, eatim was never assigned and this
+                            // If the very first Send times out, reply was never assigned and this
                             // line throws NullReferenceException. The outer catch then only logs
                             // it, and no FirmwareUploadDone event is raised.
-                            _incomingMsg = eatim.AsByteArray;
+                            _incomingMsg = reply.AsByteArray;
                             if ((_incomingMsg != null)
                                 && (_incomingMsg[0] == (byte)Protocol.Responses.Complete))
                             {
@@ -1751,13 +1751,13 @@ namespace IxviRen
                         while ((_firmwareData.Position < _firmwareData.Length) && (!worker.CancellationPending))
                         {
                             bufferString = "904#Detector did not respond to write firmware page command";
-                            eatom = new OutgoingMessage(det.ComposeWriteSegmentMsg(_firmwareData.AtCurrentPosition), 2, 15000);
+                            request = new OutgoingMessage(det.ComposeWriteSegmentMsg(_firmwareData.AtCurrentPosition), 2, 15000);
                             trxID = _transactionIDManager.NewID(det);
-                            eatom.AddTransactionID(trxID);
+                            request.AddTransactionID(trxID);
                             // Segments go into the transport's send queue without waiting. A null
                             // result means no reply has arrived yet; a reply is checked only when
                             // present.
-                            eatim = _TransportLayer.AddToSendQueue(eatom, false);
+                            reply = _TransportLayer.AddToSendQueue(request, false);
                             try
                             {
                                 _transactionIDManager.Release(trxID);
@@ -1765,9 +1765,9 @@ namespace IxviRen
                             catch (NullReferenceException)
                             { }
 
-                            if (eatim != null)
+                            if (reply != null)
                             {
-                                _incomingMsg = eatim.AsByteArray;
+                                _incomingMsg = reply.AsByteArray;
                                 if (_incomingMsg[0] != (byte)Protocol.Responses.Complete)
                                 {
                                     throw new ELRIVANException(bufferString);
@@ -1794,26 +1794,26 @@ namespace IxviRen
                         //always send a last, dummy message to get all segments send over to detector
                         //as the protocol is concerned sendbunch will throw an timeout exception if not all segments have been delivered,
                         //therefore a LAST segment *is* required
-                        eatim = _TransportLayer.SendBunchOfMessagesAtOnce(null);
-                        if ((eatim != null) && (eatim.AsByteArray[0] != (byte)Protocol.Responses.Complete))
+                        reply = _TransportLayer.SendBunchOfMessagesAtOnce(null);
+                        if ((reply != null) && (reply.AsByteArray[0] != (byte)Protocol.Responses.Complete))
                         {
                             throw new ELRIVANException(bufferString);
                         }
                         System.Threading.Thread.Sleep(100);
                         
                         bufferString = "905#Unable to release application in detector";
-                        eatom = new OutgoingMessage(det.ComposeReleaseApplicationMsg(), 1, DTO);
+                        request = new OutgoingMessage(det.ComposeReleaseApplicationMsg(), 1, DTO);
                         trxID = _transactionIDManager.NewID(det);
-                        eatom.AddTransactionID(trxID);
-                        eatim = _TransportLayer.Send(eatom); 
+                        request.AddTransactionID(trxID);
+                        reply = _TransportLayer.Send(request); 
                         try
                         {
                             _transactionIDManager.Release(trxID);
                         }
                         catch (NullReferenceException) 
-                        {   //eatim was null, IDManager returned null as detector object has been removed
+                        {   //reply was null, IDManager returned null as detector object has been removed
                         }
-                        _incomingMsg = eatim.AsByteArray;
+                        _incomingMsg = reply.AsByteArray;
                         if (_incomingMsg[0] != (byte)Protocol.Responses.Complete)
                         {
                             throw new ELRIVANException(bufferString);
@@ -1822,17 +1822,17 @@ namespace IxviRen
                         System.Threading.Thread.Sleep(50);
 
                         bufferString = "906#Unable to launch application in detector, try power cycle";
-                        eatom = new OutgoingMessage(det.ComposeLaunchApplicationMsg(), 1, 1000);
+                        request = new OutgoingMessage(det.ComposeLaunchApplicationMsg(), 1, 1000);
                         trxID = _transactionIDManager.NewID(det);
-                        eatom.AddTransactionID(trxID);
-                        eatim = _TransportLayer.Send(eatom);
-                        _incomingMsg = eatim.AsByteArray;
+                        request.AddTransactionID(trxID);
+                        reply = _TransportLayer.Send(request);
+                        _incomingMsg = reply.AsByteArray;
                         try
                         {
                             _transactionIDManager.Release(trxID);
                         }
                         catch (NullReferenceException)
-                        {   //eatim was null, IDManager returned null as detector object has been removed
+                        {   //reply was null, IDManager returned null as detector object has been removed
                         }
                         if (_incomingMsg[0] != (byte)Protocol.Responses.Complete)
                         {
