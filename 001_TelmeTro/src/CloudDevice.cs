@@ -1139,9 +1139,9 @@ namespace TelmeTro
             NumberFormatInfo provider = new CultureInfo("en-US", false).NumberFormat;
             try
             {
-                data.Latitude = double.Parse(((object)j.SelectToken("locLat.value")).ToString(), provider);
-                data.Longitude = double.Parse(((object)j.SelectToken("locLong.value")).ToString(), provider);
-                data.rot = float.Parse(((object)j.SelectToken("locRot.value")).ToString(), provider);
+                data.Latitude = double.Parse(j.SelectToken("locLat.value").ToString(), provider);
+                data.Longitude = double.Parse(j.SelectToken("locLong.value").ToString(), provider);
+                data.rot = float.Parse(j.SelectToken("locRot.value").ToString(), provider);
             }
             catch (NullReferenceException)
             {
@@ -1208,12 +1208,12 @@ namespace TelmeTro
             {                
                 // The job list is stored as JSON text inside the "_msgQueue" data source's meta
                 // description, so it is parsed twice.
-                JToken jList = ((JToken)JObject.Parse(((object)jMsgQueue.SelectToken("info.description.meta")).ToString())).SelectToken("jobList", false);
+                JToken jList = JObject.Parse(jMsgQueue.SelectToken("info.description.meta").ToString()).SelectToken("jobList", false);
 
                 if (jList != null)
                 {                    
                     string[] original = jList.ToObject<string[]>();
-                    string jCurrJob = ((object)jMsgQueue.SelectToken("data").ToObject<JArray>()[0][1]).ToString();
+                    string jCurrJob = jMsgQueue.SelectToken("data").ToObject<JArray>()[0][1].ToString();
                     // The current job is read from the second comma field of the latest value, as
                     // "ID:name}". For example, "x,05:foo}" gives ID 5 and name "foo".
                     details.currentJobName = jCurrJob.Split(',')[1].Split(':')[1].TrimEnd(new char[] { '}' });

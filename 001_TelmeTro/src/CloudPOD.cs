@@ -220,8 +220,8 @@ namespace TelmeTro
         {
             public int Compare(CloudPOD x, CloudPOD y)
             {
-                var a = (CloudPOD)x;
-                var b = (CloudPOD)y;
+                var a = x;
+                var b = y;
                 return String.Compare(a._name, b._name);
             }
         }

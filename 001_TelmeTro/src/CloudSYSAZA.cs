@@ -221,7 +221,7 @@ namespace TelmeTro
                 var record = new VehicleRecord();
                 record.timestamp = datestamp;
                 record.position = VehiclePosition.Unknown;
-                var row = (string[])((JContainer)(trafficData[i] as JArray)).ToObject(typeof(string[]));
+                var row = (string[])(trafficData[i] as JArray).ToObject(typeof(string[]));
                 // Columns are matched by position with varNames. Extra columns on either side are
                 // ignored, and unknown names are skipped.
                 for (var j = 0; j < row.Length && j < varNames.Length; j++)
@@ -267,8 +267,8 @@ namespace TelmeTro
         {
             public int Compare(CloudSYSAZA x, CloudSYSAZA y)
             {
-                var a = (CloudSYSAZA)x;
-                var b = (CloudSYSAZA)y;
+                var a = x;
+                var b = y;
                 // Orders by name using culture-sensitive comparison.
                 return String.Compare(a._name, b._name);
             }

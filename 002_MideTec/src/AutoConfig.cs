@@ -627,7 +627,7 @@ namespace MideTec
                         byte val = (byte)dpv.RawValue;
                         // Parameter 111 arrives in km/h. The text box shows km/h or mph, while the
                         // Tag keeps the raw km/h value. Example: 100 shows as 62 mph.
-                        float valMph = (float)val * 0.6213712f;
+                        float valMph = val * 0.6213712f;
                         if (det == _master && _TXstate != AutoConfigTXState.TX_SetAppData && tbTriggerVMax.Visible)
                         {
                             SetControlText(tbTriggerVMax, String.Format("{0:F0}", (radioButtonAutoconfigKph.Checked) ? val : valMph));
@@ -799,10 +799,10 @@ namespace MideTec
             Detector det = sender as Detector;
             try
             {
-                ushort pid = (sender as Detector).IniFile.GetUniqueID((int)rawMessage[4], (int)rawMessage[5]);
+                ushort pid = (sender as Detector).IniFile.GetUniqueID(rawMessage[4], rawMessage[5]);
                 DetParam param = (sender as Detector).IniFile.GetParamByID(pid);
                 int index = 6;
-                string msg = string.Format(Resources.String69, ((sender as Detector) as Detector).ToString(), param.paramID, _lastWritten.value, param.ExtractValueFromMsg(rawMessage, ref index, sender as Detector));
+                string msg = string.Format(Resources.String69, (sender as Detector).ToString(), param.paramID, _lastWritten.value, param.ExtractValueFromMsg(rawMessage, ref index, sender as Detector));
                 DialogResult result = MessageBox.Show(msg, Resources.String100, MessageBoxButtons.AbortRetryIgnore);
                 Output(msg + " (" + Resources.String129 + result.ToString() + ")", true);
                 HandleParamWriteFailedDialogResponse(result);
@@ -837,11 +837,11 @@ namespace MideTec
             }
             catch (NullReferenceException)
             {
-                ShowInfo(string.Format(Resources.String70, ((sender as Detector) as Detector).ToString()));
+                ShowInfo(string.Format(Resources.String70, (sender as Detector).ToString()));
             }
             catch (IndexOutOfRangeException)
             {
-                ShowInfo(string.Format(Resources.String70, ((sender as Detector) as Detector).ToString()));
+                ShowInfo(string.Format(Resources.String70, (sender as Detector).ToString()));
 
             }
         }
@@ -1195,13 +1195,13 @@ namespace MideTec
                     {
                         _lastWritten.set(det.IDOfDetector, _uniqueIDUSOperationMode, 0);
                         Output(string.Format(Resources.String74, det.ToString()), true);
-                        det.SetRawParamAsync((int)_uniqueIDUSOperationMode, 0);                       
+                        det.SetRawParamAsync(_uniqueIDUSOperationMode, 0);                       
                     }
                     else
                     {
                         _lastWritten.set(det.IDOfDetector, _uniqueIDUSOperationMode, 1);
                         Output(string.Format(Resources.String75, det.ToString()), true);
-                        det.SetRawParamAsync((int)_uniqueIDUSOperationMode, 1);   
+                        det.SetRawParamAsync(_uniqueIDUSOperationMode, 1);   
                     }
 
                     if (_currentDetIndex == checkedListBoxAutoConfigDetectors.Items.Count)
@@ -1340,7 +1340,7 @@ namespace MideTec
                     {
                         foreach (Detector d in checkedListBoxAutoConfigDetectors.Items)
                         {
-                            Output(string.Format(Resources.String80, d.ToString(), ((float)_bkgDist[d]/1000.0f).ToString()), true);
+                            Output(string.Format(Resources.String80, d.ToString(), (_bkgDist[d] / 1000.0f).ToString()), true);
                             if (_bkgDist[d] > _largestBkgDist)
                             {
                                 _largestBkgDist = _bkgDist[d];
@@ -1481,7 +1481,7 @@ namespace MideTec
                     else
                     {
                         det = (Detector)checkedListBoxAutoConfigDetectors.Items[_currentDetIndex++];
-                        if (_port.IniFileManager.IniFileStatus((ushort)det.FWPDID, (ushort)det.BHFamily) != IniFile.Status.IsFull)
+                        if (_port.IniFileManager.IniFileStatus(det.FWPDID, det.BHFamily) != IniFile.Status.IsFull)
                         {
                             _TXstate = AutoConfigTXState.TX_ReadIniFile;
                             _port.IniFileManager.ReadIniFile(det);
@@ -1634,13 +1634,13 @@ namespace MideTec
                     {
                         _lastWritten.set(det.IDOfDetector, _uniqueIDUSOperationMode, 0);
                         Output(string.Format(Resources.String74, det.ToString()), true);
-                        det.SetRawParamAsync((int)_uniqueIDUSOperationMode, 0);                       
+                        det.SetRawParamAsync(_uniqueIDUSOperationMode, 0);                       
                     }
                     else
                     {
                         _lastWritten.set(det.IDOfDetector, _uniqueIDUSOperationMode, 1);
                         Output(string.Format(Resources.String75, det.ToString()), true);
-                        det.SetRawParamAsync((int)_uniqueIDUSOperationMode, 1);   
+                        det.SetRawParamAsync(_uniqueIDUSOperationMode, 1);   
                     }
 
                     if (_currentDetIndex == checkedListBoxAutoConfigDetectors.Items.Count)
@@ -1788,7 +1788,7 @@ namespace MideTec
                     {
                         foreach (Detector d in checkedListBoxAutoConfigDetectors.Items)
                         {
-                            Output(string.Format(Resources.String80, d.ToString(), ((float)_bkgDist[d]/1000.0f).ToString()), true);
+                            Output(string.Format(Resources.String80, d.ToString(), (_bkgDist[d] / 1000.0f).ToString()), true);
                             if (_bkgDist[d] > _largestBkgDist)
                             {
                                 _largestBkgDist = _bkgDist[d];
@@ -1914,7 +1914,7 @@ namespace MideTec
                     else
                     {
                         det = (Detector)checkedListBoxAutoConfigDetectors.Items[_currentDetIndex++];
-                        if (_port.IniFileManager.IniFileStatus((ushort)det.FWPDID, (ushort)det.BHFamily) != IniFile.Status.IsFull)
+                        if (_port.IniFileManager.IniFileStatus(det.FWPDID, det.BHFamily) != IniFile.Status.IsFull)
                         {
                             _TXstate = AutoConfigTXState.TX_ReadIniFile;
                             _port.IniFileManager.ReadIniFile(det);
@@ -2023,7 +2023,7 @@ namespace MideTec
                         det = (Detector)checkedListBoxAutoConfigDetectors.Items[_currentDetIndex++];
                         _lastWritten.set(det.IDOfDetector, _uniqueIDUSOperationMode, 0);
                         Output(string.Format(Resources.String74, det.ToString()), true);
-                        det.SetRawParamAsync((int)_uniqueIDUSOperationMode, 0);
+                        det.SetRawParamAsync(_uniqueIDUSOperationMode, 0);
                         ResetTimer(TXTimerIntervalProcess);
 
                     }
@@ -2450,8 +2450,8 @@ namespace MideTec
                         {
                             // Writes the value back as text with up to two decimals, e.g. 5230
                             // becomes "5.23". The decimal separator follows the current culture.
-                            d.SetFormattedParamAsync(169, ((float)_bkgDist[d] / 1000.0f).ToString("#.##"));
-                            Output(string.Format(Resources.String80, d.ToString(), ((float)_bkgDist[d]/1000.0f).ToString("#.##")), true);
+                            d.SetFormattedParamAsync(169, (_bkgDist[d] / 1000.0f).ToString("#.##"));
+                            Output(string.Format(Resources.String80, d.ToString(), (_bkgDist[d] / 1000.0f).ToString("#.##")), true);
                         }
                         _TXstate = AutoConfigTXState.TX_ReadBlanking;
                         _currentDetIndex = 0;
@@ -2513,13 +2513,13 @@ namespace MideTec
                         {
                             _lastWritten.set(det.IDOfDetector, _uniqueIDUSOperationMode, 0);
                             Output(string.Format(Resources.String74, det.ToString()), true);
-                            det.SetRawParamAsync((int)_uniqueIDUSOperationMode, 0);
+                            det.SetRawParamAsync(_uniqueIDUSOperationMode, 0);
                         }
                         else
                         {
                             _lastWritten.set(det.IDOfDetector, _uniqueIDUSOperationMode, 1);
                             Output(string.Format(Resources.String75, det.ToString()), true);
-                            det.SetRawParamAsync((int)_uniqueIDUSOperationMode, 1);
+                            det.SetRawParamAsync(_uniqueIDUSOperationMode, 1);
                         }
                         _TXstate = AutoConfigTXState.TX_SetMasterSlaveConfiguration;
                         ResetTimer(TXTimerIntervalProcess);

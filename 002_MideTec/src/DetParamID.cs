@@ -10,12 +10,12 @@ namespace MideTec
     {
         public enum BS2_ParamID : ushort
         {
-            modem_gprs_apn = (ushort)Protocol.UniqueIDs.cBS2APN,
-            modem_gprs_user = (ushort)Protocol.UniqueIDs.cBS2User,
-            modem_gprs_passwd = (ushort)Protocol.UniqueIDs.cBS2Passwd,
-            modem_gprs_optional = (ushort)Protocol.UniqueIDs.cBS2ATOption,
-            modem_pin_code = (ushort)Protocol.UniqueIDs.cBS2SIMPIN,
-            modem_pin_use = (ushort)Protocol.UniqueIDs.cSIMPINused
+            modem_gprs_apn = Protocol.UniqueIDs.cBS2APN,
+            modem_gprs_user = Protocol.UniqueIDs.cBS2User,
+            modem_gprs_passwd = Protocol.UniqueIDs.cBS2Passwd,
+            modem_gprs_optional = Protocol.UniqueIDs.cBS2ATOption,
+            modem_pin_code = Protocol.UniqueIDs.cBS2SIMPIN,
+            modem_pin_use = Protocol.UniqueIDs.cSIMPINused
         }
     }
 }

@@ -605,7 +605,7 @@ namespace MideTec
 				{
                     // The descriptors are loaded by the firmware's PDID. On failure the load is
                     // completed with false, which falls back to the default PDID.
-                    if (port.IniFileManager.LoadParameterDescriptors((int)det.FWPDID))
+                    if (port.IniFileManager.LoadParameterDescriptors(det.FWPDID))
 					{
 						ManageParamDescriptorLoadProcessCompletion(det, true);
 					}

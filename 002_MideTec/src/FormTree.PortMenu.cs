@@ -63,7 +63,7 @@ namespace MideTec
                     System.Threading.Timer t = new System.Threading.Timer(timercallback,arg1,
                         dueTime= ( (60000 - (DateTime.Now.Second *1000)) - DateTime.Now.Millisecond),
                         60000 );
-                    MessageBox.Show("OK, resetting in " + ((float)dueTime/1000f).ToString() + "seconds");
+                    MessageBox.Show("OK, resetting in " + (dueTime / 1000f).ToString() + "seconds");
                     // Storing the timer in port.Tag is what lets the same menu item find and stop
                     // it later, and keeps it referenced for as long as it runs.
                     port.Tag = t ;
@@ -655,7 +655,7 @@ namespace MideTec
 
                     // Extended settings are rebuilt only for closed ports; open ports keep theirs
                     // until they are reopened.
-                    foreach (COMPort port in (IEnumerable)_ixviRen)
+                    foreach (COMPort port in _ixviRen)
                     {
                         if (!port.IsOpen)
                         {
@@ -842,7 +842,7 @@ namespace MideTec
                                 {
                                     if (subC.Tag.GetType().ToString() == "IxviRen.Detector" && p != null)
                                     {
-                                        info.AddDetectorToPort(p, (int)((Detector)subC.Tag).IDOfDetector);
+                                        info.AddDetectorToPort(p, ((Detector)subC.Tag).IDOfDetector);
                                     }
                                 }
                             }

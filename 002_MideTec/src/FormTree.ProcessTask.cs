@@ -558,7 +558,7 @@ namespace MideTec
                                 // The next site's connect is delayed by 2500 ms rather than the
                                 // standard interval. Site must be an object array in the order
                                 // OPEN_REMOTE_SITE reads.
-                                GUITask guiTask = new GUITask(null, 2500, null, null, GUITaskType.OPEN_REMOTE_SITE, (object[])_remotesiteBatchManager.Site);
+                                GUITask guiTask = new GUITask(null, 2500, null, null, GUITaskType.OPEN_REMOTE_SITE, _remotesiteBatchManager.Site);
                                 AddTaskToTaskQueue(guiTask);
                                 currentTask.State = GUITaskState.State_CompleteSuccess;
                                 break;

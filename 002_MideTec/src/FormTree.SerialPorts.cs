@@ -371,7 +371,7 @@ namespace MideTec
                 if (p.GUIDialogPermissionManager.checkAndUse(GUIFunctionManager.Functions.PortScanRange, out Rejection))
                 {
                     PortScanRangeDialog portScanDialog = new PortScanRangeDialog(this.Location);
-                    portScanDialog.Location = WindowPosAndSize.GetLocation((Form)this, (Form)portScanDialog);
+                    portScanDialog.Location = WindowPosAndSize.GetLocation(this, portScanDialog);
                     portScanDialog.Port = p;
                     portScanDialog.RangeStart = p.ScanFrom;
                     portScanDialog.RangeEnd = p.ScanTo;
@@ -739,7 +739,7 @@ namespace MideTec
                 if (p.GUIDialogPermissionManager.checkAndUse(GUIFunctionManager.Functions.RAC_button, out Rejection))
                 {
                     RAC rac = new RAC(selectedDetector);
-                    rac.Location = WindowPosAndSize.GetLocation((Form)this, (Form)rac);
+                    rac.Location = WindowPosAndSize.GetLocation(this, rac);
 
                     DialogResult r = rac.ShowDialog();
 

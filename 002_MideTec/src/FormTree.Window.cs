@@ -303,7 +303,7 @@ namespace MideTec
             }
 
             // shut down all running tasks on comports (this means the command thread, in case it was left alone)
-            StopTaskOnComports((TaskType)0);
+            StopTaskOnComports(0);
             // The one-second pause gives the comport command threads time to exit after
             // StopTaskOnComports before the ports are closed below.
             Thread.Sleep(1000); //allow threads to escape

@@ -499,7 +499,7 @@ namespace MideTec
             _remotesiteBatchManager.OpenAndParseCSVFile();
             frmLogWindow.OpenLogWindow();
             if (_remotesiteBatchManager.NumberOfEntries > 0)
-                AddTaskToTaskQueue(new GUITask(null, cStandardGUIScanInterval, null, null, GUITaskType.OPEN_REMOTE_SITE, (object[])_remotesiteBatchManager.Site));
+                AddTaskToTaskQueue(new GUITask(null, cStandardGUIScanInterval, null, null, GUITaskType.OPEN_REMOTE_SITE, _remotesiteBatchManager.Site));
         }
 
         /// <summary>A CSV file dragged onto the window is taken as a remote-site batch.</summary>

@@ -451,7 +451,7 @@ namespace MideTec
         {
 
             _mutex.WaitOne();
-            GUITask tmpTask = (GUITask)_taskQueue[0];
+            GUITask tmpTask = _taskQueue[0];
             _taskQueue.RemoveAt(0);
             _mutex.ReleaseMutex();
 

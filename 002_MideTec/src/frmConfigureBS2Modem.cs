@@ -133,7 +133,7 @@ namespace MideTec
         {
             // Subscribe before requesting the page so the reply can't arrive unheard.
             _ourBS2.ParamValueUpdate += new Detector.ParamValueUpdateHandler(_ourBS2_ParamValueUpdate);
-            _ourBS2.GetParameterValuePage((int)_ourBS2.IniFile.GetPageNumberByDetParamID(100));
+            _ourBS2.GetParameterValuePage(_ourBS2.IniFile.GetPageNumberByDetParamID(100));
         }
 
         private void _ourBS2_ParamValueUpdate(object sender, DetParamValue dpv)

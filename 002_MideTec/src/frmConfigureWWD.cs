@@ -447,12 +447,12 @@ namespace MideTec
                 long minRange;
                 long maxRange;
 
-                divisor = (long)e.ParamDescriptor.scaleDivisor;
+                divisor = e.ParamDescriptor.scaleDivisor;
                 // Converts the raw limits to display units in long to avoid int overflow. Integer
                 // division truncates: min 5, multiplier 10, divisor 4 shows 12. A divisor of 0
                 // shows the raw limit.
-                minRange = divisor != 0 ? (long)e.ParamDescriptor.minValue * (long)e.ParamDescriptor.scaleMultiplier / divisor : (long)e.ParamDescriptor.minValue;
-                maxRange = divisor != 0 ? (long)e.ParamDescriptor.maxValue * (long)e.ParamDescriptor.scaleMultiplier / divisor : (long)e.ParamDescriptor.maxValue;
+                minRange = divisor != 0 ? e.ParamDescriptor.minValue * e.ParamDescriptor.scaleMultiplier / divisor : e.ParamDescriptor.minValue;
+                maxRange = divisor != 0 ? e.ParamDescriptor.maxValue * e.ParamDescriptor.scaleMultiplier / divisor : e.ParamDescriptor.maxValue;
 
                 MessageBox.Show(paramName + ": " + string.Format(MideTec.Properties.Resources.String174,minRange, maxRange, MideTec.Properties.Resources.String100));
                 if (tbox != null)

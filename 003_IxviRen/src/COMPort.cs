@@ -399,7 +399,7 @@ namespace IxviRen
                 ExSerialPort sp = new ExSerialPort(this._portName, this.BaudRate, this.parity, this.Databits, this.Stopbits);
                 //attach event handlers for the layer that handles port lifetime and sniffer events
                 AttachToTransportLayerEvents();
-                converged = _TransportLayer.Open((SerialPort)sp);
+                converged = _TransportLayer.Open(sp);
                 if (! converged)
                 {
                     DetachFromTransportLayerEvents();
@@ -1102,7 +1102,7 @@ namespace IxviRen
                         break;
 
                     case (byte)Protocol.requests.bootHandler:
-                        id = (int)(msg[5]);
+                        id = msg[5];
                         break;
 
                     case (byte)Protocol.Responses.OpaqueResponse:
@@ -1353,7 +1353,7 @@ namespace IxviRen
                     {
                         // Returns the second byte of the reply, or 0 for no reply or a one-byte
                         // reply.
-                        return (int)_incomingMsg[1];
+                        return _incomingMsg[1];
                     }
                     else
                     {
@@ -1512,7 +1512,7 @@ namespace IxviRen
 
                 //only load descriptors if the number of pages in the BHInfo correspond to the set of firmwares known to DET-Soft
                 //WithinGracePeriod is already checked at the beginning of ReadIniFile
-                inifile = _iniFileManager.IniFileFor(det.FWPDID, (ushort)det.BHFamily);
+                inifile = _iniFileManager.IniFileFor(det.FWPDID, det.BHFamily);
                 if (inifile.ListOfPages.Count == det.FWNumOfPages)
                 {
                     for (int index = 0; (index < det.FWNumOfPages) && (!worker.CancellationPending); index++)
@@ -1526,7 +1526,7 @@ namespace IxviRen
 
                             // Integer percent after each page. Example: 4 pages gives 25, 50, 75,
                             // 100.
-                            det.progress = (int)(100 * (index + 1) / det.FWNumOfPages); //signal "in progress" to cache log system
+                            det.progress = 100 * (index + 1) / det.FWNumOfPages; //signal "in progress" to cache log system
 
                             //notify application that detector is about to be refreshed
                             if (COMPortDataHasArrived != null && !worker.CancellationPending)

@@ -198,7 +198,7 @@ namespace IxviRen
         internal COMPortTRX(IPPort ipPort, string name)
             : this()
         {
-            _ipPort = ipPort as IPPort;
+            _ipPort = ipPort;
             _portLocation = PortLocation.TCPPort;
             _name = name;
             // Copied once at construction time. The batched wait later reads the live
@@ -343,7 +343,7 @@ namespace IxviRen
 
                 // A port that is not an ExSerialPort becomes null, and the NullReferenceException
                 // that follows is not among the caught types.
-                _serialPort = (ExSerialPort) port as ExSerialPort;
+                _serialPort = (ExSerialPort) port;
 
                 // Fix an issue with some pcs where this value is set wrongly..
                 _serialPort.Handshake = Handshake.None;
@@ -1044,7 +1044,7 @@ namespace IxviRen
                     {
                         // A state of zero means not a single byte arrived.
                         if (
-                            ((byte)_respState == 0) && (NoResponseReceived != null))
+                            (_respState == 0) && (NoResponseReceived != null))
                         {
                             NoResponseReceived(this, _openTransactionID);
                         }

@@ -385,7 +385,7 @@ namespace IxviRen
                 // Despite its name this is the time in seconds the vehicle occupies the point:
                 // length over speed in m/s. Speed in tenths of km/h divided by 36 gives m/s, so 4
                 // m at 720 (72 km/h, 20 m/s) gives 0.2 s and occupancy 200.
-                float speedMPS = (float)Length / ((float)Speed / (3.6f * 10.0f));
+                float speedMPS = (float)Length / (Speed / (3.6f * 10.0f));
                 rec.occupancy = Convert.ToInt32(speedMPS * 1000);
             }
             catch

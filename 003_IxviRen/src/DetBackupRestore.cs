@@ -63,8 +63,8 @@ namespace IxviRen
                     if (!_listOfParamIDsToSave.Contains(p.paramID))
                     {
                         _listOfParamIDsToSave.Add(p.paramID);
-                        if (!_listOfPageIDs.Contains((ushort)p.pageNr))
-                            _listOfPageIDs.Add((ushort)p.pageNr);
+                        if (!_listOfPageIDs.Contains(p.pageNr))
+                            _listOfPageIDs.Add(p.pageNr);
                         continue;
                     }
                 }
@@ -76,8 +76,8 @@ namespace IxviRen
                             _listOfParamIDsToSave.Add(p.bitSourceID);
                             DetParam dp = _det.IniFile.GetParamByID(p.bitSourceID);
                             if (dp != null)
-                                if (!_listOfPageIDs.Contains((ushort)dp.pageNr))
-                                    _listOfPageIDs.Add((ushort)dp.pageNr);                           
+                                if (!_listOfPageIDs.Contains(dp.pageNr))
+                                    _listOfPageIDs.Add(dp.pageNr);                           
                         }
                         _listOfParamIDsToSave.Add(p.paramID);
                     }

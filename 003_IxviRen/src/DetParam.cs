@@ -185,7 +185,7 @@ namespace IxviRen
             {
                 // Five bits allow 32 unit codes, but only the first entries are named; an unknown
                 // code falls back to the blank unit rather than throwing.
-                int unitIndex = (int)(_dataType >> 9) & 0x1F;
+                int unitIndex = _dataType >> 9 & 0x1F;
                 return (unitIndex < _units.Length) ? _units[unitIndex] : _units[0];
             }
         }
@@ -587,7 +587,7 @@ namespace IxviRen
             switch (dataTypeIndex)
             {
                 case 0://uint8
-                    val = (byte)msg[offset++];
+                    val = msg[offset++];
                     break;
                 case 1://int8
                     val = (sbyte)msg[offset++];
@@ -603,7 +603,7 @@ namespace IxviRen
                     val = (UInt32)((msg[offset++] << 24) + (msg[offset++] << 16) + (msg[offset++] << 8) + msg[offset++]);
                     break;
                 case 5://int32
-                    val = (Int32)((msg[offset++] << 24) + (msg[offset++] << 16) + (msg[offset++] << 8) + msg[offset++]);
+                    val = (msg[offset++] << 24) + (msg[offset++] << 16) + (msg[offset++] << 8) + msg[offset++];
                     break;
                 case 6://bit
                     long b = (long)det.DetParamValues[_bitSourceID].RawValue;

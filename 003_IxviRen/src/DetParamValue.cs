@@ -179,7 +179,7 @@ namespace IxviRen
                 y *= _detParam.graphScale;
                 // Normalizes to the parameter's range; equal min and max gives a division by zero
                 // in floating point, not an exception.
-                y /= (float)(_detParam.maxValue - _detParam.minValue);
+                y /= _detParam.maxValue - _detParam.minValue;
                 if (double.IsNaN(y))
                     return 0;
                 return Convert.ToInt32(Math.Max(int.MinValue, Math.Min(int.MaxValue, y)));
@@ -207,16 +207,16 @@ namespace IxviRen
             long result;
             if (_detParam.isBit)
             {
-                return result = (value > 0) ? (long)1 : (long)0;
+                return result = (value > 0) ? 1 : 0;
             }
 
             _helperDouble = value;
 
             if (_detParam.paramHasScale)
             {
-                _helperDouble *= (double)detParam.scaleDivisor;
-                _helperDouble /= (double)detParam.scaleMultiplier;
-                _helperDouble -= (double)_detParam.scaleOffset;
+                _helperDouble *= detParam.scaleDivisor;
+                _helperDouble /= detParam.scaleMultiplier;
+                _helperDouble -= _detParam.scaleOffset;
             }
 
             if (_detParam.isInverted)
@@ -250,11 +250,11 @@ namespace IxviRen
                     catch (FormatException)
                     {
                         //bool
-                        string val = (string)value.ToLower();
+                        string val = value.ToLower();
                         if (val == "true" || val == "on")
-                            result = (long)1;
+                            result = 1;
                         else
-                            result = (long)0;
+                            result = 0;
                     }
                 }
                 else
@@ -275,7 +275,7 @@ namespace IxviRen
                         if (_detParam.paramUnits == "ascii")
                         {
                             // Only the first character is used.
-                            result = (long)Encoding.ASCII.GetBytes(value)[0];
+                            result = Encoding.ASCII.GetBytes(value)[0];
                         }
                         else
                         {
@@ -302,9 +302,9 @@ namespace IxviRen
 
                             if (_detParam.paramHasScale)
                             {
-                                bla *= (double)_detParam.scaleDivisor;
-                                bla /= (double)_detParam.scaleMultiplier;
-                                bla -= (double)_detParam.scaleOffset;
+                                bla *= _detParam.scaleDivisor;
+                                bla /= _detParam.scaleMultiplier;
+                                bla -= _detParam.scaleOffset;
                             }
 
                             //invert if requested
@@ -403,9 +403,9 @@ namespace IxviRen
 
                 if (_detParam.paramHasScale)
                 {
-                    _helperDouble += (double)_detParam.scaleOffset;
-                    _helperDouble *= (double)_detParam.scaleMultiplier;
-                    _helperDouble /= (double)_detParam.scaleDivisor;
+                    _helperDouble += _detParam.scaleOffset;
+                    _helperDouble *= _detParam.scaleMultiplier;
+                    _helperDouble /= _detParam.scaleDivisor;
                 }
                 // Time values ignore scaling and are split from the raw seconds, e.g. 3723 gives
                 // 1:02:03.

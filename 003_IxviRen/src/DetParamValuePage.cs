@@ -72,7 +72,7 @@ namespace IxviRen
             _pageNr = pagenr;
             // The IniFile is looked up from the detector's firmware ID and family, unlike the
             // other constructor, which is handed one.
-            _inifile = det.Port.IniFileManager.IniFileFor(det.FWPDID, (UInt16)det.BHFamily);
+            _inifile = det.Port.IniFileManager.IniFileFor(det.FWPDID, det.BHFamily);
             _structureInfoAvailable = false;
             _bitValuePage = false;
         }
@@ -150,7 +150,7 @@ namespace IxviRen
                 switch (type)
                 {
                     case 0: // Byte
-                        value = (byte)_paramValueArray[offset++];
+                        value = _paramValueArray[offset++];
                         break;
                     case 1: // Char
                         value = (sbyte)_paramValueArray[offset++];
@@ -168,7 +168,7 @@ namespace IxviRen
                         value = (UInt32)((_paramValueArray[offset++] << 24) + (_paramValueArray[offset++] << 16) + (_paramValueArray[offset++] << 8) + (_paramValueArray[offset++]));
                         break;
                     case 5: // Int32
-                        value = (Int32)((_paramValueArray[offset++] << 24) + (_paramValueArray[offset++] << 16) + (_paramValueArray[offset++] << 8) + (_paramValueArray[offset++]));
+                        value = (_paramValueArray[offset++] << 24) + (_paramValueArray[offset++] << 16) + (_paramValueArray[offset++] << 8) + (_paramValueArray[offset++]);
                         break;
                     case 6: // Bit
                         // A Bit parameter holds no bytes of its own here. It is read from its
@@ -185,7 +185,7 @@ namespace IxviRen
                         // The size comes from the IniFile, and an array that is too short surfaces
                         // as the IndexOutOfRangeException caught below.
                         byte[] bytearray = new byte[_sizeArray[index]];
-                        Buffer.BlockCopy(_paramValueArray, offset, bytearray, 0, (int)_sizeArray[index]);
+                        Buffer.BlockCopy(_paramValueArray, offset, bytearray, 0, _sizeArray[index]);
                         offset += _sizeArray[index];
                         value = bytearray;
                         break;

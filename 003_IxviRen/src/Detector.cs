@@ -254,7 +254,7 @@ namespace IxviRen
         private Dictionary<int, DetParamValue> _detParamValues;
         public Dictionary<int, DetParamValue> DetParamValues { get { return _detParamValues; } set { _detParamValues = value; } }
 
-        public IniFile IniFile { get { if ((_port != null) && (_port.IniFileManager != null)) return _port.IniFileManager.IniFileFor(this._fwPDID, (UInt16)this._bhFamily); else return null; } }
+        public IniFile IniFile { get { if ((_port != null) && (_port.IniFileManager != null)) return _port.IniFileManager.IniFileFor(this._fwPDID, _bhFamily); else return null; } }
 
         private EventLog _eventLogger;
         public EventLog EventLogger { get { return _eventLogger; } set { _eventLogger = value; } }
@@ -307,7 +307,7 @@ namespace IxviRen
                        (UInt64)_bhDetType * 10000000 +
                        (UInt64)(_bhMfgYear * 100000) +
                        (UInt64)(_bhMfgWeek * 1000) +
-                       (UInt64)_bhUniqueMfgIndex;
+                       _bhUniqueMfgIndex;
                 return res;
             }
         }
@@ -708,21 +708,21 @@ namespace IxviRen
                                     WriteParamFailed.Invoke(this, dvt.theBitParameter.paramID, msg);
                             }
                         else if (this.WriteParamFailed != null)
-                            this.WriteParamFailed.Invoke(this, (UInt16)uniqueID, msg);
+                            this.WriteParamFailed.Invoke(this, uniqueID, msg);
                     }
                     catch (IndexOutOfRangeException)
                     {
                         // A message that is too short or null is still reported, using the invalid
                         // parameter ID, so callers waiting on a write always get an answer.
-                        uniqueID = (ushort)this.IniFile.InvalidParamID;
+                        uniqueID = IniFile.InvalidParamID;
                         if (this.WriteParamFailed != null)
-                            WriteParamFailed.Invoke(this, (UInt16)uniqueID, msg);
+                            WriteParamFailed.Invoke(this, uniqueID, msg);
                     }
                     catch (NullReferenceException)
                     {
-                        uniqueID = (ushort)this.IniFile.InvalidParamID;
+                        uniqueID = IniFile.InvalidParamID;
                         if (this.WriteParamFailed != null)
-                            WriteParamFailed.Invoke(this, (UInt16)uniqueID, msg);
+                            WriteParamFailed.Invoke(this, uniqueID, msg);
                     }
                     break;
                 #endregion writeparam failed
@@ -1568,7 +1568,7 @@ namespace IxviRen
                 msg[len++] = (byte)(2 + data.Length);
                 msg[len++] = (byte)(2 + data.Length);
                 msg[len++] = 0x68;
-                msg[len] = (byte)((int)CBRequest & 0x0F);
+                msg[len] = (byte)(CBRequest & 0x0F);
                 msg[len] += (_bitFCB) ? (byte)(1 << 5) : (byte)0x00;
                 msg[len] += 0x40;
                 msg[len++] += 0x10;
@@ -2057,8 +2057,8 @@ namespace IxviRen
                     _bhFamily = cust;
                     // The ini file must exist, and be full, before the per-parameter value
                     // structures are built.
-                    if (!_port.IniFileManager.IniFileExistsFor(_fwPDID, (ushort)_bhFamily))
-                        _port.IniFileManager.MakeNewIniFile(_fwPDID, (ushort)_bhFamily);
+                    if (!_port.IniFileManager.IniFileExistsFor(_fwPDID, _bhFamily))
+                        _port.IniFileManager.MakeNewIniFile(_fwPDID, _bhFamily);
                     if (this.IniFile.IniFileStatus == IxviRen.IniFile.Status.IsFull)
                         this.IniFile.InstantiateParamValueStructures(this);
                     _minDetSoftVersion = msg[ptr++];

@@ -319,7 +319,7 @@ namespace IxviRen
                 }
 
                 if (!foundPage)
-                    _priorityPageList.Add((int)newParam.pageNr);
+                    _priorityPageList.Add(newParam.pageNr);
             }
 
             foundPage = false;
@@ -337,7 +337,7 @@ namespace IxviRen
                 }
 
                 if (!foundPage)
-                    _pagesWithBitValuesOnly.Add((int)newParam.pageNr);
+                    _pagesWithBitValuesOnly.Add(newParam.pageNr);
             }
         }
 

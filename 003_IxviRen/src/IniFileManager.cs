@@ -311,13 +311,13 @@ namespace IxviRen
 
         public bool ReadIniFile(Detector det)
         {
-            IniFile ini = IniFileFor(det.FWPDID, (UInt16)det.BHFamily);
+            IniFile ini = IniFileFor(det.FWPDID, det.BHFamily);
             if (ini == null)
-                ini = MakeNewIniFile(det.FWPDID, (UInt16)det.BHFamily);
+                ini = MakeNewIniFile(det.FWPDID, det.BHFamily);
             if (ini.IniFileStatus != IniFile.Status.IsFull)
             {
                 _inifileList.Remove(ini);
-                ini = MakeNewIniFile(det.FWPDID, (UInt16)det.BHFamily);
+                ini = MakeNewIniFile(det.FWPDID, det.BHFamily);
                 _current = ini;
                 _comPort.COMPortDataHasArrived += new COMPort.COMPortEventHandler(comPort_COMPortDataHasArrived);
                 det.ReadParameterDescriptorData();
@@ -337,12 +337,12 @@ namespace IxviRen
                 case MessageType.DET_INIFILEDATA:
                     if (e.RawMessage != null)
                     {
-                        _ini = IniFileFor(e.Detector.FWPDID, (UInt16)e.Detector.BHFamily);
+                        _ini = IniFileFor(e.Detector.FWPDID, e.Detector.BHFamily);
                         _ini.AddParametersFromMsg(e.RawMessage, det);
                     }
                     else if (e.Detector.progress == -1)
                     {
-                        _ini = IniFileFor(e.Detector.FWPDID, (UInt16)e.Detector.BHFamily);
+                        _ini = IniFileFor(e.Detector.FWPDID, e.Detector.BHFamily);
                         _ini.UpdateStatus(IniFile.Status.HasParamInfo);
                         SaveParameterDescriptors();
                         _ini.InstantiateParamValueStructures(p);
@@ -359,7 +359,7 @@ namespace IxviRen
                     if (e.LastTask == TaskType.TASK_READINIFILE)
                     {
                         p.COMPortDataHasArrived -= new COMPort.COMPortEventHandler(comPort_COMPortDataHasArrived);
-                        _ini = IniFileFor(e.Detector.FWPDID, (UInt16)e.Detector.BHFamily);
+                        _ini = IniFileFor(e.Detector.FWPDID, e.Detector.BHFamily);
                         _ini.PrepareFileFromDisk();
                         if (ProcessComplete != null)
                             ProcessComplete(det, TaskType.TASK_READINIFILE);
@@ -376,7 +376,7 @@ namespace IxviRen
 
         private void DecodeGetPageInfoMsg(byte[] msg, Detector det)
         {
-            IniFile _ini = IniFileFor(det.FWPDID, (UInt16)det.BHFamily);
+            IniFile _ini = IniFileFor(det.FWPDID, det.BHFamily);
             if (_ini == null)
                 return;
 
@@ -396,7 +396,7 @@ namespace IxviRen
                     {
                         pi.PageUniqueID = (UInt16)((msg[6] * 256) + msg[7]);
                         pi.Attribute = msg[8];
-                        pi.NameOfPage = det.ExtractString(msg, 10, (int)msg[9]);
+                        pi.NameOfPage = det.ExtractString(msg, 10, msg[9]);
                     }
                     _ini.UpdatePageInfo(pi);
                 }

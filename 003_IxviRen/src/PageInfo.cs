@@ -143,7 +143,7 @@ namespace IxviRen
             }
             set
             {
-                if (((int)value & 1) == 1)
+                if ((value & 1) == 1)
                 {
                     _attribute |= 1;
                 }
@@ -151,7 +151,7 @@ namespace IxviRen
                 {
                     _attribute &= (255 - 1);
                 }
-                if (((int)value & 2) == 2)
+                if ((value & 2) == 2)
                 {
                     _attribute |= 2;
                 }

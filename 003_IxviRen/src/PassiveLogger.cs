@@ -61,16 +61,16 @@ namespace IxviRen
                 latestDecode = _decoder.DecodeTLSTrafficData(rawdata);
                 // ID 0 is never recorded as a detector. Each ID is reported only once for the life
                 // of the logger.
-                if (!_detectorIDList.Contains((uint)latestDecode.ID) && latestDecode.ID != 0)
+                if (!_detectorIDList.Contains(latestDecode.ID) && latestDecode.ID != 0)
                 {
-                    _detectorIDList.Add((uint)latestDecode.ID);
+                    _detectorIDList.Add(latestDecode.ID);
                     if (NewDetectorFound != null)
-                       NewDetectorFound(this, new Detector((int)latestDecode.ID));
+                       NewDetectorFound(this, new Detector(latestDecode.ID));
                    
                 }
                 // Masked IDs still count as found detectors, but their traffic data is not passed
                 // on.
-                if (latestDecode.origin == TLSDataDecoded.Origin.Detector && NewTLSData != null && _IDsOfMaskedDetectorsList.IndexOf((uint)latestDecode.ID) == -1)
+                if (latestDecode.origin == TLSDataDecoded.Origin.Detector && NewTLSData != null && _IDsOfMaskedDetectorsList.IndexOf(latestDecode.ID) == -1)
                     NewTLSData(this, latestDecode);
 
                 if (latestDecode.origin == TLSDataDecoded.Origin.Outstation && NewMsgFromPrimary != null)

@@ -387,7 +387,7 @@ namespace IxviRen
         /// <returns>enumerator object</returns>
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return (IEnumerator)_portlist.GetEnumerator();
+            return _portlist.GetEnumerator();
         }
 
         public COMPort[] AllOpenPorts

@@ -58,7 +58,7 @@ namespace IxviRen
         public String ToString(bool len = false, bool pos = false)
         {
             String fString = "";
-            fString = string.Format("{0,3:D} ,{1,4:N1}, {2,4}  , {3,1} ,  {4,6:N2}   ,  {5,6:N2} , {6,6:F3}", v_speed, v_length / 10.0f, v_class & 0x3f, pos ? LanePositionString : "   ", (float)v_occupancy / 100.0, (float)v_tgap / 100.0, (float)v_timestamp / 1000.0f);
+            fString = string.Format("{0,3:D} ,{1,4:N1}, {2,4}  , {3,1} ,  {4,6:N2}   ,  {5,6:N2} , {6,6:F3}", v_speed, v_length / 10.0f, v_class & 0x3f, pos ? LanePositionString : "   ", v_occupancy / 100.0, v_tgap / 100.0, v_timestamp / 1000.0f);
             return fString;
         }
 

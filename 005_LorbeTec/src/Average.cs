@@ -41,7 +41,7 @@ namespace LorbeTec
       if (_maxAge != TimeSpan.Zero)
         return (GetAverage(_maxAge));
 
-      return ((double)unchecked((long)_sum)/((double)_valueList.Count));
+      return (unchecked((long)_sum) / ((double)_valueList.Count));
     }
 
     public object GetAverage(TimeSpan ts)
@@ -69,7 +69,7 @@ namespace LorbeTec
       }
 
       // With an empty list the divisor is zero, so the result is NaN.
-      return ((double)sum/((double)(_valueList.Count - bottomIndex)));
+      return (sum / ((double)(_valueList.Count - bottomIndex)));
     }
 
     public void Reset()

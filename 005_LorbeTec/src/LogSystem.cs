@@ -203,7 +203,7 @@ namespace LorbeTec
                         // Dequeue on an empty queue throws InvalidOperationException. The catch
                         // below then waits up to one second on the semaphore, so an idle
                         // dispatcher wakes each second or on the next AddToLog.
-                        lentry = (LogEntry) _instance._logQueue.Dequeue();
+                        lentry = _instance._logQueue.Dequeue();
                     }
 
                     // check for new sources

@@ -357,7 +357,7 @@ namespace GraphView
                 pointSetHelper = new PointSet();
                 pointSetHelper.color = p.color;
                 pointSetHelper.pen = new Pen(p.color);
-                pointSetHelper.sbrush = new SolidBrush(Color.FromArgb((int)p.pen.Color.A, (p.pen.Color.R + 2 * 255) / 3, (p.pen.Color.G + 2 * 255) / 3, (p.pen.Color.B + 2 * 255) / 3));
+                pointSetHelper.sbrush = new SolidBrush(Color.FromArgb(p.pen.Color.A, (p.pen.Color.R + 2 * 255) / 3, (p.pen.Color.G + 2 * 255) / 3, (p.pen.Color.B + 2 * 255) / 3));
                 pointSetHelper.Label = p.Label == null ? null : String.Copy(p.Label);
                 pointSetHelper.LabelYPos = p.LabelYPos;
                 pointSetHelper.Binary = p.Binary;
@@ -497,7 +497,7 @@ namespace GraphView
                 PointSet ps = new PointSet();
                 ps.color = color;
                 ps.pen = new Pen(color);
-                ps.sbrush = new SolidBrush(Color.FromArgb((int)ps.pen.Color.A, (ps.pen.Color.R + 2 * 255) / 3, (ps.pen.Color.G + 2 * 255) / 3, (ps.pen.Color.B + 2 * 255) / 3));
+                ps.sbrush = new SolidBrush(Color.FromArgb(ps.pen.Color.A, (ps.pen.Color.R + 2 * 255) / 3, (ps.pen.Color.G + 2 * 255) / 3, (ps.pen.Color.B + 2 * 255) / 3));
 
                 ps.Label = label;
                 ps.LabelYPos = PosY;
@@ -607,7 +607,7 @@ namespace GraphView
                         // A change of state is drawn as a square step: a horizontal line to the
                         // midpoint in time, a vertical edge there, then the new level up to now.
                         // With a last X of 1000 and now at 1400, the edge sits at X 1200.
-                        _helperX = (int)_lastPointInSet.X + (int)((((int)_RightPointOnCurrentDisplayMS & 268435455) - (int)_lastPointInSet.X) / 2);
+                        _helperX = _lastPointInSet.X + (((int)_RightPointOnCurrentDisplayMS & 268435455) - _lastPointInSet.X) / 2;
 
                         _pointSetHelper.points.Add(new Point(_helperX, _lastPointInSet.Y));
                         _pointSetHelper.points.Add(new Point(_helperX, value + _pointSetHelper.LabelYPos)); 
@@ -616,7 +616,7 @@ namespace GraphView
                 else
                 {
                     _lastPointInSet = _pointSetHelper.points[_pointSetHelper.points.Count - 1];
-                    _helperX = (int)_lastPointInSet.X + (int)((((int)_RightPointOnCurrentDisplayMS & 268435455) - (int)_lastPointInSet.X) / 2);
+                    _helperX = _lastPointInSet.X + (((int)_RightPointOnCurrentDisplayMS & 268435455) - _lastPointInSet.X) / 2;
 
                     _pointSetHelper.points.Add(new Point(_helperX, _lastPointInSet.Y) );
                     _pointSetHelper.points.Add(new Point(_helperX, value + _pointSetHelper.LabelYPos));
@@ -731,7 +731,7 @@ namespace GraphView
                         {
                             if (s.points.Count > 1)
                             {
-                                for (int i = (int)s.IndexAtLastRead + 1; i < s.points.Count; i++)
+                                for (int i = s.IndexAtLastRead + 1; i < s.points.Count; i++)
                                     _graphics.DrawLine(s.pen, s.points[i - 1], s.points[i]);
                             }
 
@@ -796,7 +796,7 @@ namespace GraphView
                                 // Drawing continues from IndexAtLastRead, so only segments added
                                 // since the previous tick are drawn. That index is then set to the
                                 // last point.
-                                for (int i = (int)s.IndexAtLastRead; i < s.points.Count; i++)
+                                for (int i = s.IndexAtLastRead; i < s.points.Count; i++)
                                 {
                                     if (s.Binary)
                                         if (s.points[i].Y - s.LabelYPos > 0)
@@ -884,7 +884,7 @@ namespace GraphView
                             {
                                 // Only the segments between the last drawn index and the right
                                 // index are drawn, so the bitmap builds up without redrawing.
-                                for (int i = (int)s.indexLeftLastDrawn + 1; i <= s.indexRight; i++)
+                                for (int i = s.indexLeftLastDrawn + 1; i <= s.indexRight; i++)
                                     _graphics.DrawLine(s.pen, s.points[i - 1], s.points[i]);
 
                                 s.indexLeftLastDrawn = s.indexRight;
@@ -1044,7 +1044,7 @@ namespace GraphView
                     // Only points between the set's left and right indices, as set by
                     // UpdateIndices, are drawn. The guard i > 1 keeps points[i - 2] inside the
                     // list.
-                    for (int i = (int)ps.indexLeft + 1; i <= ps.indexRight; i++)
+                    for (int i = ps.indexLeft + 1; i <= ps.indexRight; i++)
                     {
                         if (ps.Binary)
                             if (ps.points[i].Y - ps.LabelYPos > 0)
@@ -1074,7 +1074,7 @@ namespace GraphView
 
         private void DrawMarker(Graphics g, int StartingTime, Matrix matrix)
         {
-            DrawMarker(g, StartingTime, (int)(StartingTime + _panel.Width * _msPerPixel), matrix);
+            DrawMarker(g, StartingTime, StartingTime + _panel.Width * _msPerPixel, matrix);
         }
 
         private void DrawMarker(Graphics g, int StartingTime, int EndTime, Matrix matrix)
@@ -1288,7 +1288,7 @@ namespace GraphView
                 foreach (PointSet ps in _graphdata.DataSet.Values)
                 {
                     ps.pen = new Pen(ps.color);
-                    ps.sbrush = new SolidBrush(Color.FromArgb((int)ps.pen.Color.A, (ps.pen.Color.R + 2 * 255) / 3, (ps.pen.Color.G + 2 * 255) / 3, (ps.pen.Color.B + 2 * 255) / 3));
+                    ps.sbrush = new SolidBrush(Color.FromArgb(ps.pen.Color.A, (ps.pen.Color.R + 2 * 255) / 3, (ps.pen.Color.G + 2 * 255) / 3, (ps.pen.Color.B + 2 * 255) / 3));
                 }
 
                 // The first frame is composed in History mode from the first recorded sample. The

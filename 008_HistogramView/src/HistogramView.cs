@@ -277,23 +277,23 @@ namespace HistogramView
                 // miss, even for the dictionary that is not incremented.
                 if (!_occurrences.ContainsKey(value))
                 {
-                    _occurrences.Add(value, (uint)0);
+                    _occurrences.Add(value, 0);
                 }
 
                 if (!_specialOccurances.ContainsKey(value))
                 {
-                    _specialOccurances.Add(value, (uint)0);
+                    _specialOccurances.Add(value, 0);
                 }
 
                 if (!special)
                 {
                     // The normal count is the lower bar segment; the special count is stacked on
                     // top of it, so the total height is the sum of both.
-                    _occurrences[value] = _occurrences[(float)value] + (uint)1;
+                    _occurrences[value] = _occurrences[(float)value] + 1;
                 }
                 else
                 {
-                    _specialOccurances[value] = _specialOccurances[(float)value] + (uint)1;
+                    _specialOccurances[value] = _specialOccurances[(float)value] + 1;
                 }
 
                 PointF pt1 = new PointF(value, 0);
@@ -310,9 +310,9 @@ namespace HistogramView
                 }
                 else
                 {
-                    pt2 = new PointF(value, (float)_occurrences[value]);
+                    pt2 = new PointF(value, _occurrences[value]);
 
-                    pt3 = new PointF(value, (float)_specialOccurances[value] + pt2.Y);
+                    pt3 = new PointF(value, _specialOccurances[value] + pt2.Y);
                 }
 
                 PointF[] ptList = new PointF[3] { pt1, pt2, pt3 };

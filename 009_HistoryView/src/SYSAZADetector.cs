@@ -215,7 +215,7 @@ namespace HistoryView
                                 speed * 10,                                 // speed
                                 0,
                                 counter,                                    // SYSAZA specific field (can't use it as lane id)
-                                ((float)length) / 10.0f);   // meters 
+                                length / 10.0f);   // meters 
 
                             // update data
                             _listOfVehicles.Add(tmpDP);

@@ -173,7 +173,7 @@ namespace LogView
 						// Only the reads from the shared history are done under the mutex. The
 						// rest of the loop runs without it.
 						CompleteVehicleRecord vehicle = history[ i ].cvr;
-						int DetID = (int)history[ i ].DetID;
+						int DetID = history[i].DetID;
 						mutex.ReleaseMutex();
 						if ( !_lastTransmittedLTCByDetID.ContainsKey( DetID ) )
 							_lastTransmittedLTCByDetID.Add( DetID, -1 );
@@ -217,7 +217,7 @@ namespace LogView
 									// is to make sure it is done only if there's at least one vehicle:
 								{
 									string descriptorForDetectorID = this.ComposeDescriptorMessage(
-										(int)DetID, 0); // Last argument is needed only for pulse counts, not sent now
+                                        DetID, 0); // Last argument is needed only for pulse counts, not sent now
 									if (!descriptorsByDetID.ContainsKey(DetID))
                                         descriptorsByDetID.Add(DetID, descriptorForDetectorID);
 									else
@@ -238,41 +238,41 @@ namespace LogView
 							{
 								// Otherwise update appropriate entries in appropriate dictionaries:
 								#region Boring interval stuff
-								if (!this._volumeByDetID.ContainsKey((int)DetID))
-									this._volumeByDetID.Add((int)DetID, 1);
+								if (!this._volumeByDetID.ContainsKey(DetID))
+									this._volumeByDetID.Add(DetID, 1);
 								else
-									this._volumeByDetID[(int)DetID]++;
+									this._volumeByDetID[DetID]++;
 
-								if (!this._volumeByDetIDandClassID.ContainsKey((int)DetID))
-									this._volumeByDetIDandClassID.Add((int)DetID, new Dictionary<int, int>());
-								if (!this._volumeByDetIDandClassID[(int)DetID].ContainsKey(vehicle.classID))
-									this._volumeByDetIDandClassID[(int)DetID].Add(vehicle.classID, 1);
+								if (!this._volumeByDetIDandClassID.ContainsKey(DetID))
+									this._volumeByDetIDandClassID.Add(DetID, new Dictionary<int, int>());
+								if (!this._volumeByDetIDandClassID[DetID].ContainsKey(vehicle.classID))
+									this._volumeByDetIDandClassID[DetID].Add(vehicle.classID, 1);
 								else
-									this._volumeByDetIDandClassID[(int)DetID][vehicle.classID]++;
+									this._volumeByDetIDandClassID[DetID][vehicle.classID]++;
 
-								if (!this._lengthSumByDetID.ContainsKey((int)DetID))
-									this._lengthSumByDetID.Add((int)DetID, vehicle.length);
+								if (!this._lengthSumByDetID.ContainsKey(DetID))
+									this._lengthSumByDetID.Add(DetID, vehicle.length);
 								else
-									this._lengthSumByDetID[(int)DetID] += vehicle.length;
+									this._lengthSumByDetID[DetID] += vehicle.length;
 
-								if (!this._lengthSumByDetIDandClassID.ContainsKey((int)DetID))
-									this._lengthSumByDetIDandClassID.Add((int)DetID, new Dictionary<int, double>());
-								if (!this._lengthSumByDetIDandClassID[(int)DetID].ContainsKey(vehicle.classID))
-									this._lengthSumByDetIDandClassID[(int)DetID].Add(vehicle.classID, vehicle.length);
+								if (!this._lengthSumByDetIDandClassID.ContainsKey(DetID))
+									this._lengthSumByDetIDandClassID.Add(DetID, new Dictionary<int, double>());
+								if (!this._lengthSumByDetIDandClassID[DetID].ContainsKey(vehicle.classID))
+									this._lengthSumByDetIDandClassID[DetID].Add(vehicle.classID, vehicle.length);
 								else
-									this._lengthSumByDetIDandClassID[(int)DetID][vehicle.classID] += vehicle.length;
+									this._lengthSumByDetIDandClassID[DetID][vehicle.classID] += vehicle.length;
 
-								if (!this._speedSumByDetID.ContainsKey((int)DetID))
-									this._speedSumByDetID.Add((int)DetID, vehicle.speed);
+								if (!this._speedSumByDetID.ContainsKey(DetID))
+									this._speedSumByDetID.Add(DetID, vehicle.speed);
 								else
-									this._speedSumByDetID[(int)DetID] += vehicle.speed;
+									this._speedSumByDetID[DetID] += vehicle.speed;
 
-								if (!this._speedSumByDetIDandClassID.ContainsKey((int)DetID))
-									this._speedSumByDetIDandClassID.Add((int)DetID, new Dictionary<int, double>());
-								if (!this._speedSumByDetIDandClassID[(int)DetID].ContainsKey(vehicle.classID))
-									this._speedSumByDetIDandClassID[(int)DetID].Add(vehicle.classID, vehicle.speed);
+								if (!this._speedSumByDetIDandClassID.ContainsKey(DetID))
+									this._speedSumByDetIDandClassID.Add(DetID, new Dictionary<int, double>());
+								if (!this._speedSumByDetIDandClassID[DetID].ContainsKey(vehicle.classID))
+									this._speedSumByDetIDandClassID[DetID].Add(vehicle.classID, vehicle.speed);
 								else
-									this._speedSumByDetIDandClassID[(int)DetID][vehicle.classID] += vehicle.speed;
+									this._speedSumByDetIDandClassID[DetID][vehicle.classID] += vehicle.speed;
 								#endregion
 							}
 							// Only vehicles that were actually accepted advance lastIndex. Entries

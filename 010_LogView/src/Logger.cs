@@ -1495,7 +1495,7 @@ namespace LogView
                 int x = 0;
                 try
                 {
-                    x = (int)GetRTBTextLength(rtbLoggerOutput);
+                    x = GetRTBTextLength(rtbLoggerOutput);
                 }
                 catch (ObjectDisposedException)
                 {
@@ -1614,7 +1614,7 @@ namespace LogView
                 int x = 0;
                 try
                 {
-                    x = (int)GetRTBTextLength(rtbLoggerOutput);
+                    x = GetRTBTextLength(rtbLoggerOutput);
                 }
                 catch (ObjectDisposedException)
                 {
@@ -1719,15 +1719,15 @@ namespace LogView
                         _dbConnection.AddTrafficData(
                             det.IDOfDetector,
                             dateTime,
-                            (float)tdd.vehicles[i].v_speed,
-                            (float)tdd.vehicles[i].v_length / 10F,
+                            tdd.vehicles[i].v_speed,
+                            tdd.vehicles[i].v_length / 10F,
                             Convert.ToByte(tdd.vehicles[i].v_class),
                             accumulatedLanePosition,
-                            (float)tdd.vehicles[i].v_occupancy / 100F,
-                            (float)tdd.vehicles[i].v_tgap / 100F,
+                            tdd.vehicles[i].v_occupancy / 100F,
+                            tdd.vehicles[i].v_tgap / 100F,
                             tdd.TLSStatusByte.AsByteValue,
                             tdd.VehicleCounter - (Convert.ToUInt32(tdd.vehicles.Length - i - 1)),
-                            (float)tdd.vehicles[i].v_timestamp / (float)400F
+                            tdd.vehicles[i].v_timestamp / (float)400F
                             );
                         #endregion write traffic data to database
 
@@ -1861,15 +1861,15 @@ namespace LogView
                                     CompleteVehicleRecord.Create(
                                         dateTime,
                                         dateTime.ToString("HH:mm:ss"),
-                                        ((float)(tdd.vehicles[i].v_speed)/ 10F).ToString(),
-                                        ((float)(tdd.vehicles[i].v_length) / 10F).ToString(),
+                                        (tdd.vehicles[i].v_speed / 10F).ToString(),
+                                        (tdd.vehicles[i].v_length / 10F).ToString(),
                                         tdd.vehicles[i].v_class.ToString(),
                                         accumulatedLanePosition,
-                                        ((float)(tdd.vehicles[i].v_occupancy)/ 1000F).ToString(),
-                                        ((float)(tdd.vehicles[i].v_tgap)/ 1000F).ToString(),
+                                        (tdd.vehicles[i].v_occupancy / 1000F).ToString(),
+                                        (tdd.vehicles[i].v_tgap / 1000F).ToString(),
                                         tdd.TLSStatusByte.AsHexString,
                                         (tdd.VehicleCounter - (Convert.ToUInt32(tdd.vehicles.Length - i - 1))).ToString(),
-                                        ((float)tdd.vehicles[i].v_timestamp / 400F).ToString()
+                                        (tdd.vehicles[i].v_timestamp / 400F).ToString()
                                         )
                                ));
                         }
@@ -2318,14 +2318,14 @@ namespace LogView
                         tdd.ID,
                         DateTime.Now.Hour,
                         tdd.vehicles[i].v_speed,
-                        ((float)(tdd.vehicles[i].v_length) / 10F),
+                        (tdd.vehicles[i].v_length / 10F),
                         (tdd.vehicles[i].v_class & 0x3F),
-                        ((float)tdd.vehicles[i].v_occupancy / 100D),
-                        ((float)tdd.vehicles[i].v_tgap / 100D),
+                        (tdd.vehicles[i].v_occupancy / 100D),
+                        (tdd.vehicles[i].v_tgap / 100D),
                         (tdd.TLSStatusByte.AsHexString),
                         ((tdd.VehicleCounter - (tdd.vehicles.Length - i - 1))),
                         strLaneInfo,
-                        ((float)(tdd.vehicles[i].v_timestamp) / (_SYSAZA1RefSpeedCalculator == null ? 400F : 1000F)),
+                        (tdd.vehicles[i].v_timestamp / (_SYSAZA1RefSpeedCalculator == null ? 400F : 1000F)),
                         Environment.NewLine,
                         DateTime.Now.Minute,
                         DateTime.Now.Second,
@@ -2335,14 +2335,14 @@ namespace LogView
                         tdd.ID,
                         DateTime.Now.Hour,
                         tdd.vehicles[i].v_speed,
-                        ((float)(tdd.vehicles[i].v_length) / 10F),
+                        (tdd.vehicles[i].v_length / 10F),
                         (tdd.vehicles[i].v_class & 0x3F),
-                        ((float)tdd.vehicles[i].v_occupancy / 100D),
-                        ((float)tdd.vehicles[i].v_tgap / 100D),
+                        (tdd.vehicles[i].v_occupancy / 100D),
+                        (tdd.vehicles[i].v_tgap / 100D),
                         (tdd.TLSStatusByte.AsHexString),
                         ((tdd.VehicleCounter - (tdd.vehicles.Length - i - 1))),
                         strLaneInfo,
-                        ((float)(tdd.vehicles[i].v_timestamp) / (_SYSAZA1RefSpeedCalculator == null ? 400F : 1000F)),
+                        (tdd.vehicles[i].v_timestamp / (_SYSAZA1RefSpeedCalculator == null ? 400F : 1000F)),
                         Environment.NewLine,
                         DateTime.Now.Minute,
                         DateTime.Now.Second,
@@ -2355,15 +2355,15 @@ namespace LogView
                     txt = String.Format("{0,3:D},{1,2:D2}:{12,2:D2}:{13,2:D2}.{14,3:D3},{2,5:F1} ,{3,4:N1}, {4,4}  , {9,1} ,  {5,6:N2}   ,  {6,6:N2} , {7,4} , {8,9:G} , {10,6:F3}{11}",
                         tdd.ID,
                         DateTime.Now.Hour,
-                        ((float)tdd.vehicles[i].dummy1 / 10F),
-                        ((float)(tdd.vehicles[i].v_length) / 10F),
+                        (tdd.vehicles[i].dummy1 / 10F),
+                        (tdd.vehicles[i].v_length / 10F),
                         (tdd.vehicles[i].v_class & 0x3F),
-                        ((float)tdd.vehicles[i].v_occupancy / 100D),
-                        ((float)tdd.vehicles[i].v_tgap / 100D),
+                        (tdd.vehicles[i].v_occupancy / 100D),
+                        (tdd.vehicles[i].v_tgap / 100D),
                         (tdd.TLSStatusByte.AsHexString),
                         ((tdd.VehicleCounter - (tdd.vehicles.Length - i - 1))),
                         strLaneInfo,
-                        ((float)(tdd.vehicles[i].v_timestamp) / (_SYSAZA1RefSpeedCalculator == null ? 400F : 1000F)),
+                        (tdd.vehicles[i].v_timestamp / (_SYSAZA1RefSpeedCalculator == null ? 400F : 1000F)),
                         Environment.NewLine,
                         DateTime.Now.Minute,
                         DateTime.Now.Second,
@@ -2372,15 +2372,15 @@ namespace LogView
                     txt1 = String.Format("{0,3:D}, {1,2:D2}:{12,2:D2}:{13,2:D2} ,{2,5:F1} ,{3,4:N1}, {4,4}  , {9,1} ,  {5,6:N2}   ,  {6,6:N2} , {7,4} , {8,9:G} , {10,6:F3}{11}",
                         tdd.ID,
                         DateTime.Now.Hour,
-                        ((float)tdd.vehicles[i].dummy1 / 10F),
-                        ((float)(tdd.vehicles[i].v_length) / 10F),
+                        (tdd.vehicles[i].dummy1 / 10F),
+                        (tdd.vehicles[i].v_length / 10F),
                         (tdd.vehicles[i].v_class & 0x3F),
-                        ((float)tdd.vehicles[i].v_occupancy / 100D),
-                        ((float)tdd.vehicles[i].v_tgap / 100D),
+                        (tdd.vehicles[i].v_occupancy / 100D),
+                        (tdd.vehicles[i].v_tgap / 100D),
                         (tdd.TLSStatusByte.AsHexString),
                         ((tdd.VehicleCounter - (tdd.vehicles.Length - i - 1))),
                         strLaneInfo,
-                        ((float)(tdd.vehicles[i].v_timestamp) / (_SYSAZA1RefSpeedCalculator == null ? 400F : 1000F)),
+                        (tdd.vehicles[i].v_timestamp / (_SYSAZA1RefSpeedCalculator == null ? 400F : 1000F)),
                         Environment.NewLine,
                         DateTime.Now.Minute,
                         DateTime.Now.Second,
@@ -2505,9 +2505,9 @@ namespace LogView
                 // and the display still comes out as 1.
                 if (row.Cells[1].Tag == null || (uint)(row.Cells[1].Tag) > lifetimeCounter)
                 {
-                    row.Cells[1].Tag = lifetimeCounter - (uint)1;
+                    row.Cells[1].Tag = lifetimeCounter - 1;
                 }
-                row.Cells[1].Value = (object)(lifetimeCounter - (uint)(row.Cells[1].Tag));
+                row.Cells[1].Value = lifetimeCounter - (uint)(row.Cells[1].Tag);
                 #endregion update counter
             }
         }
@@ -2946,7 +2946,7 @@ namespace LogView
                 // Setting the baseline to the current counter makes the volume read 0 until the
                 // next vehicle. The value must be a uint, or the unboxing cast in UpdateGrid
                 // throws.
-                row.Cells[1].Tag = (object)det.LifetimeVehicleCounter;
+                row.Cells[1].Tag = det.LifetimeVehicleCounter;
                 UpdateGrid(det, null, det.LifetimeVehicleCounter);
             }
             else if (e.ColumnIndex == 0 && e.RowIndex == -1) // averageSpeed column header

@@ -566,7 +566,7 @@ namespace ParamGridView
                     {
                         try
                         {
-                            DataGridViewRow row = (_dgv.Rows[rowIndex] as DataGridViewRow);
+                            DataGridViewRow row = _dgv.Rows[rowIndex];
                             if (row != null)
                             {
                                 RowDescriptor rd = row.Tag as RowDescriptor;
@@ -574,7 +574,7 @@ namespace ParamGridView
                                 {
                                     // Only combobox cells get a Tag in AddParameterCB; text value
                                     // cells never do.
-                                    if ((row.Cells[2] as DataGridViewCell).Tag != null)  // combobox style cell
+                                    if (row.Cells[2].Tag != null)  // combobox style cell
                                     {
                                         DataGridViewComboBoxCell cell = row.Cells[2] as DataGridViewComboBoxCell;
                                         int[] vals = cell.Tag as int[];

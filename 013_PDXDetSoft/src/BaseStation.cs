@@ -719,7 +719,7 @@ namespace PD_X_DetSoft
                     year = year / 100;
                     year = year * 100;
                     year += txFrame.rxRaw[6];
-                    newTime = new DateTime(year, (int)txFrame.rxRaw[7], (int)txFrame.rxRaw[8], (int)txFrame.rxRaw[9], (int)txFrame.rxRaw[10], (int)txFrame.rxRaw[11]);
+                    newTime = new DateTime(year, txFrame.rxRaw[7], txFrame.rxRaw[8], txFrame.rxRaw[9], txFrame.rxRaw[10], txFrame.rxRaw[11]);
                     DateTime now = DateTime.Now;
                     TimeSpan diff = TimeSpan.Parse("00:01:00");
                     TimeSpan ts = now - newTime;

@@ -80,7 +80,7 @@ namespace PD_X_DetSoft
         /// </summary>
         public double giveLoadStatus()
         {
-            return (((double)pos) / ((double)len) * 100.0);
+            return (pos / ((double)len) * 100.0);
         }
 
         public void incIndex()

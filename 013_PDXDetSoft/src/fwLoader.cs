@@ -141,7 +141,7 @@ namespace PD_X_DetSoft
             String str = "";
             // Division by an empty frame list gives NaN or infinity in floating point rather than
             // an exception.
-            str = " " + String.Format("{0:0.0}", (((float)currentFrame / (float)frames.Count) * 100));
+            str = " " + String.Format("{0:0.0}", ((currentFrame / (float)frames.Count) * 100));
             str = str + "% (" + currentFrame + "/" + frames.Count + ", ";
             str += getDuration() + ")";
             return str;
@@ -150,7 +150,7 @@ namespace PD_X_DetSoft
         public  string toResendInfoString()
         {
             String str = "";
-            str = " " + String.Format("{0:0.0}", (((float)resendPos / (float)missingFrames.Length) * 100));
+            str = " " + String.Format("{0:0.0}", ((resendPos / (float)missingFrames.Length) * 100));
             str = str + "% (" + resendPos + "/" + missingFrames.Length + ")";
 
             return str;

@@ -92,7 +92,7 @@ namespace PD_X_DetSoft
                         {
                             // parse the available data and update the view
                             sb.Append(String.Format("{0}:\t{1} [{2}]{3}",
-                                Locale.GetLocalizedName((UInt16)_iniFileHelp._det.BHFamily, dpv.detParam.paramID) ?? dpv.detParam.ToString(), dpv.ToString(), dpv.detParam.paramUnits, Environment.NewLine));
+                                Locale.GetLocalizedName(_iniFileHelp._det.BHFamily, dpv.detParam.paramID) ?? dpv.detParam.ToString(), dpv.ToString(), dpv.detParam.paramUnits, Environment.NewLine));
 
                             AddValueToCell(dpv.Row, dpv.ToString(), dpv.RawString());
 
@@ -134,9 +134,9 @@ namespace PD_X_DetSoft
             try
             {
                 var row = _paramGrid.AddParameter(dp.pageNr, dp.paramNr, dp.paramID,
-                    Locale.GetLocalizedName((UInt16)_iniFileHelp._det.BHFamily, dp.paramID) ?? dp.ToString(),
+                    Locale.GetLocalizedName(_iniFileHelp._det.BHFamily, dp.paramID) ?? dp.ToString(),
                     dp.isVolatile, !_iniFileHelp._ulm.CanEditParameter(dp), dp,
-                    Locale.GetEnumValues((UInt16)_iniFileHelp._det.BHFamily, dp.paramID));
+                    Locale.GetEnumValues(_iniFileHelp._det.BHFamily, dp.paramID));
                 
                 // Records which grid row shows this parameter.
                 dp.Row = row.Index;
@@ -200,7 +200,7 @@ namespace PD_X_DetSoft
                     // page is requested instead.
                     if (detparam.isBit)
                     {
-                        var actualPageNr = _iniFileHelp._iniFile.GetPageNumberByDetParamID((int)detparam.bitSourceID);
+                        var actualPageNr = _iniFileHelp._iniFile.GetPageNumberByDetParamID(detparam.bitSourceID);
 
                         if (!pages.Contains(actualPageNr))
                         {

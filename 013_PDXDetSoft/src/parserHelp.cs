@@ -7,7 +7,7 @@ namespace PD_X_DetSoft
         /// </summary>
         public static macAdresse statusFrame_MacAdr(ref byte[] data)
         {
-            return new macAdresse((long)data[11]);
+            return new macAdresse(data[11]);
         }
 
         public static byte statusFrame_RSSI(ref byte[] data)
@@ -30,7 +30,7 @@ namespace PD_X_DetSoft
         /// </summary>
         public static ushort byteTouShort(ref byte[] data, int pos)
         {
-            return (ushort)(0 + ((ushort)data[pos] << 8) + (ushort)data[pos + 1]);
+            return (ushort)(0 + (data[pos] << 8) + data[pos + 1]);
         }
     }
 }

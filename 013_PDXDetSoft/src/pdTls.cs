@@ -341,7 +341,7 @@ namespace PD_X_DetSoft
                 if (data[0] != RenvinexBegin) v = false;
                 if (data[1] != adr) v = false;
                 if (data[2] != (byte)TlsFkt.GetRenvinexPage) v = false;
-                l = (int)data[3];
+                l = data[3];
                 // The length byte counts only the payload; the frame adds 5 bytes, so a 1-byte
                 // payload makes a 6-byte frame.
                 if (data.Length != l + 5) v = false;

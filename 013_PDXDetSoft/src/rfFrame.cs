@@ -69,10 +69,10 @@ namespace PD_X_DetSoft
                 {
                 case TeRfFrameTyp.RfFrameTypeGetPage:
                     s += "Page;";
-                    s += ((Byte)this._data[0]).ToString() + ";";
+                    s += this._data[0].ToString() + ";";
                     s += (this._data.Length - 1).ToString() + ";";
                     for (Int32 i = 0; i < this._data.Length - 1; i++)
-                        s += ((Byte)this._data[i + 1]) + ";";
+                        s += this._data[i + 1] + ";";
                     break;
                 case TeRfFrameTyp.RfFrameTypeServiceMsg:
                     s += "Service;";
@@ -82,19 +82,19 @@ namespace PD_X_DetSoft
                     s += "SetParam;";
                     // Big-endian: bytes 0x01,0x2C give uid 300; the next four bytes give a signed
                     // 32-bit value in the same order.
-                    Int32 uid = (Int32)((Byte)this._data[0] << 8);
+                    Int32 uid = this._data[0] << 8;
                     uid += this._data[1];
                     s += uid.ToString() + ";";
-                    Int32 v = (Int32)((Byte)this._data[2] << 24);
-                    v += (Int32)((Byte)this._data[3] << 16);
-                    v += (Int32)((Byte)this._data[4] << 8);
-                    v += (Int32)this._data[5];
+                    Int32 v = this._data[2] << 24;
+                    v += this._data[3] << 16;
+                    v += this._data[4] << 8;
+                    v += this._data[5];
                     s += v.ToString() + ";";
                     break;
                 case TeRfFrameTyp.RfFrameTypeDtu:
                     s += "Dtu;";
                     for (Int32 i = 0; i < this._data.Length; i++)
-                        s += ((Byte)this._data[i]) + ";";
+                        s += this._data[i] + ";";
                     break;
                 case TeRfFrameTyp.RfFrameTypeShort:
                     s += "Short;";
@@ -139,13 +139,13 @@ namespace PD_X_DetSoft
                         break;
                     case TeRfFrameTyp.RfFrameTypeSetParamByUid:
                         s += "SetParam=";
-                        Int32 uid = (Int32)((Byte)this._data[0] << 8);
+                        Int32 uid = this._data[0] << 8;
                         uid += this._data[1];
                         s += uid.ToString() + "; ";
-                        Int32 v = (Int32)((Byte)this._data[2] << 24);
-                        v += (Int32)((Byte)this._data[3] << 16);
-                        v += (Int32)((Byte)this._data[4] << 8);
-                        v += (Int32)this._data[5];
+                        Int32 v = this._data[2] << 24;
+                        v += this._data[3] << 16;
+                        v += this._data[4] << 8;
+                        v += this._data[5];
                         s += v.ToString() + "; ";
                         break;
                     case TeRfFrameTyp.RfFrameTypeDtu:

@@ -215,11 +215,11 @@ namespace IxviRen.Properties {
                         setArray[i++] = item;
                     }
 
-                    this["AllCOMPortSettings"] = (COMPortSettings[])setArray;
+                    this["AllCOMPortSettings"] = setArray;
                 }
                 else
                 {
-                    this["AllCOMPortSettings"] = (COMPortSettings[])null;
+                    this["AllCOMPortSettings"] = null;
                 }
             }
         }
@@ -263,11 +263,11 @@ namespace IxviRen.Properties {
                         setArray[i++] = item;
                     }
 
-                    this["COMPortSettingsTemplates"] = (COMPortSettingsTemplate[])setArray;
+                    this["COMPortSettingsTemplates"] = setArray;
                 }
                 else
                 {
-                    this["COMPortSettingsTemplates"] = (COMPortSettingsTemplate[])null;
+                    this["COMPortSettingsTemplates"] = null;
                 }
             }
         }
