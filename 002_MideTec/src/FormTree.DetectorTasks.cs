@@ -119,8 +119,8 @@ namespace MideTec
 							// Image 15 marks a base station without a key and 19 one with a key.
 							// ChangeStatic keeps the animation manager's resting image in step
 							// with the node image.
-							detectorNode.ImageIndex = 15;
-							detectorNode.SelectedImageIndex = 15;
+							detectorNode.ImageIndex = (int)TreeViewIcons.PARKING_BS;
+							detectorNode.SelectedImageIndex = (int)TreeViewIcons.PARKING_BS;
 							_aniManager.ChangeStatic(detectorNode, 15);
 							// Without a key the uplink animation is stopped whatever state it was
 							// in.
@@ -135,8 +135,8 @@ namespace MideTec
 								// tooltip reads "SN: 0x1A2B, K".
 								detectorNode.ToolTipText ="SN: 0x" + baseStation.SerialNumber.ToUpper() +", "+ detectorNode.ToolTipText;
 							}
-							detectorNode.ImageIndex = 19;
-							detectorNode.SelectedImageIndex = 19;
+							detectorNode.ImageIndex = (int)TreeViewIcons.PARKING_BS_COMMISSIONED;
+							detectorNode.SelectedImageIndex = (int)TreeViewIcons.PARKING_BS_COMMISSIONED;
 							_aniManager.ChangeStatic(detectorNode, 19);
 						}
 					}

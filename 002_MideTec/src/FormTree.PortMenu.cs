@@ -146,7 +146,7 @@ namespace MideTec
                     node = FindCOMPortInTree(p);
                     if (node != null)
                     {
-                        UpdatePortImage(node[0], 13);
+                        UpdatePortImage(node[0], (int)TreeViewIcons.PORT_OPEN);
                     }
 
                     AttacheGUIToPortEvents(p);

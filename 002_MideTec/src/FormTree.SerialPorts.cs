@@ -230,8 +230,8 @@ namespace MideTec
                 {
                     MessageBox.Show(Properties.Resources.String17, Properties.Resources.String100);
                     p.PortStatusUpdate -= new COMPort.PortStatusUpdateDelegate(p_PortStatusUpdate);
-                    treeView1.SelectedNode.ImageIndex = 14;
-                    treeView1.SelectedNode.SelectedImageIndex = 14;
+                    treeView1.SelectedNode.ImageIndex = (int)TreeViewIcons.PORT_UNAVAILABLE;
+                    treeView1.SelectedNode.SelectedImageIndex = (int)TreeViewIcons.PORT_UNAVAILABLE;
                     p.IsRemoved = true;
                 }
             }
@@ -255,8 +255,8 @@ namespace MideTec
                 {
                     MessageBox.Show(Properties.Resources.String17, Properties.Resources.String100);
                     p.PortStatusUpdate -= new COMPort.PortStatusUpdateDelegate(p_PortStatusUpdate);
-                    treeView1.SelectedNode.ImageIndex = 14;
-                    treeView1.SelectedNode.SelectedImageIndex = 14;
+                    treeView1.SelectedNode.ImageIndex = (int)TreeViewIcons.PORT_UNAVAILABLE;
+                    treeView1.SelectedNode.SelectedImageIndex = (int)TreeViewIcons.PORT_UNAVAILABLE;
                     p.IsRemoved = true;
                 }
             }
@@ -276,8 +276,8 @@ namespace MideTec
                     {
                         MessageBox.Show(Properties.Resources.String17, Properties.Resources.String100);
                         p.PortStatusUpdate -= new COMPort.PortStatusUpdateDelegate(p_PortStatusUpdate);
-                        treeView1.SelectedNode.ImageIndex = 14;
-                        treeView1.SelectedNode.SelectedImageIndex = 14;
+                        treeView1.SelectedNode.ImageIndex = (int)TreeViewIcons.PORT_UNAVAILABLE;
+                        treeView1.SelectedNode.SelectedImageIndex = (int)TreeViewIcons.PORT_UNAVAILABLE;
                         p.IsRemoved = true;
                     }
                 }
@@ -477,8 +477,8 @@ namespace MideTec
         {
             // Scan for COM ports
             TreeNode RootNode = treeView1.Nodes.Add(Properties.Resources.String1);
-            RootNode.ImageIndex = 0;
-            RootNode.SelectedImageIndex = 0;
+            RootNode.ImageIndex = (int)TreeViewIcons.COMPUTER;
+            RootNode.SelectedImageIndex = (int)TreeViewIcons.COMPUTER;
 
             if (_ixviRen.NumberOfPorts > 0)
             {
@@ -488,8 +488,8 @@ namespace MideTec
                     // locate it later. The visible text is the short name, which
                     // GetElaborateComportNames may then replace.
                     TreeNode tempNode = RootNode.Nodes.Add(_ixviRen.GetPortByName(name).Path, name);
-                    tempNode.ImageIndex = 12;
-                    tempNode.SelectedImageIndex = 12;
+                    tempNode.ImageIndex = (int)TreeViewIcons.PORT_CLOSED;
+                    tempNode.SelectedImageIndex = (int)TreeViewIcons.PORT_CLOSED;
                     tempNode.Tag = _ixviRen.GetPortByName(name);
                 }
                 UpdateMenuAvailability();
@@ -499,8 +499,8 @@ namespace MideTec
                 // With no ports, a placeholder node keyed "dummyNode" is added; a later port scan
                 // removes it.
                 TreeNode tempNode = RootNode.Nodes.Add("dummyNode", Properties.Resources.String211);
-                tempNode.ImageIndex = 1;
-                tempNode.SelectedImageIndex = 1;
+                tempNode.ImageIndex = (int)TreeViewIcons.EMPTY;
+                tempNode.SelectedImageIndex = (int)TreeViewIcons.EMPTY;
             }
             RootNode.Expand();
 
@@ -634,8 +634,8 @@ namespace MideTec
                 // removed.
                 if (tDrops.Length > 0)
                 {
-                    tDrops[0].ImageIndex = 12;
-                    tDrops[0].SelectedImageIndex = 12;
+                    tDrops[0].ImageIndex = (int)TreeViewIcons.PORT_CLOSED;
+                    tDrops[0].SelectedImageIndex = (int)TreeViewIcons.PORT_CLOSED;
                     tDrops[0].Nodes.Clear();
                     tDrops[0].Collapse();
                 }
@@ -667,8 +667,8 @@ namespace MideTec
                     else
                         tDrop = root.Nodes.Add(_ixviRen.GetPortByName(s).Path, s);
 
-                    tDrop.ImageIndex = 12;
-                    tDrop.SelectedImageIndex = 12;
+                    tDrop.ImageIndex = (int)TreeViewIcons.PORT_CLOSED;
+                    tDrop.SelectedImageIndex = (int)TreeViewIcons.PORT_CLOSED;
                     tDrop.Tag = _ixviRen.GetPortByName(s);
 
                     COMPort p = tDrop.Tag as COMPort;
@@ -694,8 +694,8 @@ namespace MideTec
 
                     if (tNodes.Length > 0)
                     {
-                        tNodes[0].ImageIndex = 14;
-                        tNodes[0].SelectedImageIndex = 14;
+                        tNodes[0].ImageIndex = (int)TreeViewIcons.PORT_UNAVAILABLE;
+                        tNodes[0].SelectedImageIndex = (int)TreeViewIcons.PORT_UNAVAILABLE;
                         tNodes[0].Nodes.Clear();
                         tNodes[0].Collapse();
                     }

@@ -174,23 +174,23 @@ namespace MideTec
                     // Offline base stations show image 15 whether or not they are commissioned.
                     if (D.BHFamily == 7 || D.BHFamily == 10 || D.BHFamily == 9)
                     {
-                        tn.ImageIndex = 15;
-                        tn.SelectedImageIndex = 15;
+                        tn.ImageIndex = (int)TreeViewIcons.PARKING_BS;
+                        tn.SelectedImageIndex = (int)TreeViewIcons.PARKING_BS;
                     }
                     else if (D.FWDetectorTypeStr.Contains("SYSAZA1"))
                     {
-                        tn.ImageIndex = 6;
-                        tn.SelectedImageIndex = 6;
+                        tn.ImageIndex = (int)TreeViewIcons.DETECTOR_SYSAZA1_COMMISSIONED;
+                        tn.SelectedImageIndex = (int)TreeViewIcons.DETECTOR_SYSAZA1_COMMISSIONED;
                     }
                     else if (D.BHFamily == 8)
                     {
-                        tn.ImageIndex = 23;
-                        tn.SelectedImageIndex = 23;
+                        tn.ImageIndex = (int)TreeViewIcons.PARKING_SD;
+                        tn.SelectedImageIndex = (int)TreeViewIcons.PARKING_SD;
                     }
                     else
                     {
-                        tn.ImageIndex = 11;
-                        tn.SelectedImageIndex = 11;
+                        tn.ImageIndex = (int)TreeViewIcons.DETECTOR_SYSAZA3_COMMISSIONED;
+                        tn.SelectedImageIndex = (int)TreeViewIcons.DETECTOR_SYSAZA3_COMMISSIONED;
                     }
                 }
                 else
@@ -199,67 +199,67 @@ namespace MideTec
                     // (6 or 3) and their default image (11 or 8).
                     if (D.BHFamily == 7 || D.BHFamily == 10 || D.BHFamily == 9)
                     {
-                        tn.ImageIndex = 15;
-                        tn.SelectedImageIndex = 15;
+                        tn.ImageIndex = (int)TreeViewIcons.PARKING_BS;
+                        tn.SelectedImageIndex = (int)TreeViewIcons.PARKING_BS;
                     }
                     else if (D.FWDetectorTypeStr.Contains("SYSAZA1"))
                     {
-                        tn.ImageIndex = 3;
-                        tn.SelectedImageIndex = 3;
+                        tn.ImageIndex = (int)TreeViewIcons.DETECTOR_SYSAZA1;
+                        tn.SelectedImageIndex = (int)TreeViewIcons.DETECTOR_SYSAZA1;
                     }
                     else if (D.BHFamily == 8)
                     {
-                        tn.ImageIndex = 23;
-                        tn.SelectedImageIndex = 23;
+                        tn.ImageIndex = (int)TreeViewIcons.PARKING_SD;
+                        tn.SelectedImageIndex = (int)TreeViewIcons.PARKING_SD;
                     }
                     else
                     {
-                        tn.ImageIndex = 8;
-                        tn.SelectedImageIndex = 8;
+                        tn.ImageIndex = (int)TreeViewIcons.DETECTOR_SYSAZA3;
+                        tn.SelectedImageIndex = (int)TreeViewIcons.DETECTOR_SYSAZA3;
                     }
                 }
             }
             else if (D.OnlineStatus == DetectorOnlineStatus.Online)
             {
                 if(D.BHFamily == 7 || D.BHFamily == 10 || D.BHFamily == 9){
-                    tn.ImageIndex = 16;
-                    tn.SelectedImageIndex = 16;
+                    tn.ImageIndex = (int)TreeViewIcons.PARKING_BS_OFFLINE;
+                    tn.SelectedImageIndex = (int)TreeViewIcons.PARKING_BS_OFFLINE;
                 }
                 else if (D.FWDetectorTypeStr.Contains("SYSAZA1"))
                 {
-                    tn.ImageIndex = 4;
-                    tn.SelectedImageIndex = 4;
+                    tn.ImageIndex = (int)TreeViewIcons.DETECTOR_SYSAZA1_OFFLINE;
+                    tn.SelectedImageIndex = (int)TreeViewIcons.DETECTOR_SYSAZA1_OFFLINE;
                 }
                 else
                 {
-                    tn.ImageIndex = 9;
-                    tn.SelectedImageIndex = 9;
+                    tn.ImageIndex = (int)TreeViewIcons.DETECTOR_SYSAZA3_OFFLINE;
+                    tn.SelectedImageIndex = (int)TreeViewIcons.DETECTOR_SYSAZA3_OFFLINE;
                 }
             }
             else if (D.OnlineStatus == DetectorOnlineStatus.ForcedOffline)
             {
                 if (D.BHFamily == 7 || D.BHFamily == 10 || D.BHFamily == 9)
                 {
-                    tn.ImageIndex = 16;
-                    tn.SelectedImageIndex = 16;
+                    tn.ImageIndex = (int)TreeViewIcons.PARKING_BS_OFFLINE;
+                    tn.SelectedImageIndex = (int)TreeViewIcons.PARKING_BS_OFFLINE;
                 }
                 else if (D.FWDetectorTypeStr.Contains("SYSAZA1"))
                 {
-                    tn.ImageIndex = 5;
-                    tn.SelectedImageIndex = 5;
+                    tn.ImageIndex = (int)TreeViewIcons.DETECTOR_SYSAZA1_FORCEDOFFLINE;
+                    tn.SelectedImageIndex = (int)TreeViewIcons.DETECTOR_SYSAZA1_FORCEDOFFLINE;
                 }
                 else
                 {
-                    tn.ImageIndex = 10;
-                    tn.SelectedImageIndex = 10;
+                    tn.ImageIndex = (int)TreeViewIcons.DETECTOR_SYSAZA3_FORCEDOFFLINE;
+                    tn.SelectedImageIndex = (int)TreeViewIcons.DETECTOR_SYSAZA3_FORCEDOFFLINE;
                 }
             }
         	// This check runs last, so an unknown detector always shows image 2 whatever its
         	// online state.
         	if(D.isUnknown)
         	{
-                tn.ImageIndex = 2;
-                tn.SelectedImageIndex = 2;
+                tn.ImageIndex = (int)TreeViewIcons.ADDRESS_CONFLICT;
+                tn.SelectedImageIndex = (int)TreeViewIcons.ADDRESS_CONFLICT;
         	}
         }
 

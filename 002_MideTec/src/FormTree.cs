@@ -929,7 +929,7 @@ namespace MideTec
                 if (p == null || owner[0].Nodes.ContainsKey(p.Path))
                     continue;
                 TreeNode tn = owner[0].Nodes.Add(p.Path, name);
-                tn.ImageIndex = tn.SelectedImageIndex = 12;
+                tn.ImageIndex = tn.SelectedImageIndex = (int)TreeViewIcons.PORT_CLOSED;
                 tn.Tag = p;
             }
             owner[0].Expand();
