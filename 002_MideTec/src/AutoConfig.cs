@@ -675,7 +675,7 @@ namespace MideTec
             {
                 if ( det.OnlineStatus != DetectorOnlineStatus.Offline && !det.isUnknown)
                 {
-                    if (det.BHFamily == 0 || det.BHFamily == 2)
+                    if (det.BHFamily == (int)Protocol.BHFamily.SYSAZA3X_Overhead || det.BHFamily == (int)Protocol.BHFamily.SYSAZA4X_Overhead)
                     {
                         checkedListBoxAutoConfigDetectors.Items.Add(det);
                         if (det.Camera != null)
@@ -3102,7 +3102,7 @@ namespace MideTec
             // Requires firmware 150 from revision 8 on, or any later version, family 0 or 2, and
             // detector type 3 to 8. && binds tighter than ||, so the revision test applies only to
             // version 150.
-            return ((det.FWVersion == 150 && det.FWRevision >= 8 || det.FWVersion > 150) && (det.BHFamily == 0 || det.BHFamily == 2) && (det.BHDetType >= 3 && det.BHDetType <= 8));
+            return ((det.FWVersion == 150 && det.FWRevision >= 8 || det.FWVersion > 150) && (det.BHFamily == (int)Protocol.BHFamily.SYSAZA3X_Overhead || det.BHFamily == (int)Protocol.BHFamily.SYSAZA4X_Overhead) && (det.BHDetType >= 3 && det.BHDetType <= 8));
         }
 
         private void SetIRMaskCheckboxes(byte mask)

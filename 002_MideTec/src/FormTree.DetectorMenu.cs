@@ -471,7 +471,7 @@ namespace MideTec
             {
                 MessageBox.Show(Resources.String114, Resources.String8);
             }
-            else if (det.BHFamily != 0x8 && det.BHFamily != 0xb && det.Port.BaudRate != 9600)
+            else if (det.BHFamily != (int)Protocol.BHFamily.POD && det.BHFamily != (int)Protocol.BHFamily.TLS && det.Port.BaudRate != 9600)
             {
                 MessageBox.Show(string.Format(Properties.Resources.String385,Environment.NewLine),Properties.Resources.String100);
             }

@@ -628,7 +628,7 @@ namespace MideTec
                         // Voltages are read only from BHFamily 4 detectors with their descriptors
                         // loaded. IniFile is not null-checked, so a detector without one throws
                         // here.
-                        if (detector != null && detector.BHFamily == 4
+                        if (detector != null && detector.BHFamily == (int)Protocol.BHFamily.SYSAZA1_PIR
                             && detector.IniFile.IniFileStatus == IniFile.Status.IsFull)
                         {
                             detector.ProcessDone += new Detector.ProcessDoneEventHandler(guiTask_det_ProcessDone);

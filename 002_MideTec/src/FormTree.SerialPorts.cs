@@ -340,7 +340,7 @@ namespace MideTec
 
             foreach (Detector d in port.detectorList)
             {
-                if (d.BHFamily == 7 || d.BHFamily == 10 || d.BHFamily == 9)
+                if (d.BHFamily == (int)Protocol.BHFamily.PDBS_RFBridge || d.BHFamily == (int)Protocol.BHFamily.BS2_Traffic || d.BHFamily == (int)Protocol.BHFamily.BS2_Parking)
                 {
                     if (d.Tag is pdContainer)
                         (d.Tag as pdContainer).Stop();

@@ -140,7 +140,7 @@ namespace MideTec
 
                 // Families 7, 9 and 10 get an animated icon that changes every 500 ms through
                 // images 16, 17, 15 and 18.
-                if (det.BHFamily == 7 || det.BHFamily == 10 || det.BHFamily == 9)
+                if (det.BHFamily == (int)Protocol.BHFamily.PDBS_RFBridge || det.BHFamily == (int)Protocol.BHFamily.BS2_Traffic || det.BHFamily == (int)Protocol.BHFamily.BS2_Parking)
                 {
                     _aniManager.Add(tn, treeView1, 500, new int[] { 16, 17, 15, 18 });
                 }
@@ -172,7 +172,7 @@ namespace MideTec
                 if ((D.Commissioned & 1) == 1)
                 {
                     // Offline base stations show image 15 whether or not they are commissioned.
-                    if (D.BHFamily == 7 || D.BHFamily == 10 || D.BHFamily == 9)
+                    if (D.BHFamily == (int)Protocol.BHFamily.PDBS_RFBridge || D.BHFamily == (int)Protocol.BHFamily.BS2_Traffic || D.BHFamily == (int)Protocol.BHFamily.BS2_Parking)
                     {
                         tn.ImageIndex = (int)TreeViewIcons.PARKING_BS;
                         tn.SelectedImageIndex = (int)TreeViewIcons.PARKING_BS;
@@ -182,7 +182,7 @@ namespace MideTec
                         tn.ImageIndex = (int)TreeViewIcons.DETECTOR_SYSAZA1_COMMISSIONED;
                         tn.SelectedImageIndex = (int)TreeViewIcons.DETECTOR_SYSAZA1_COMMISSIONED;
                     }
-                    else if (D.BHFamily == 8)
+                    else if (D.BHFamily == (int)Protocol.BHFamily.POD)
                     {
                         tn.ImageIndex = (int)TreeViewIcons.PARKING_SD;
                         tn.SelectedImageIndex = (int)TreeViewIcons.PARKING_SD;
@@ -197,7 +197,7 @@ namespace MideTec
                 {
                     // The commissioned and uncommissioned branches differ only in their SYSAZA1 image
                     // (6 or 3) and their default image (11 or 8).
-                    if (D.BHFamily == 7 || D.BHFamily == 10 || D.BHFamily == 9)
+                    if (D.BHFamily == (int)Protocol.BHFamily.PDBS_RFBridge || D.BHFamily == (int)Protocol.BHFamily.BS2_Traffic || D.BHFamily == (int)Protocol.BHFamily.BS2_Parking)
                     {
                         tn.ImageIndex = (int)TreeViewIcons.PARKING_BS;
                         tn.SelectedImageIndex = (int)TreeViewIcons.PARKING_BS;
@@ -207,7 +207,7 @@ namespace MideTec
                         tn.ImageIndex = (int)TreeViewIcons.DETECTOR_SYSAZA1;
                         tn.SelectedImageIndex = (int)TreeViewIcons.DETECTOR_SYSAZA1;
                     }
-                    else if (D.BHFamily == 8)
+                    else if (D.BHFamily == (int)Protocol.BHFamily.POD)
                     {
                         tn.ImageIndex = (int)TreeViewIcons.PARKING_SD;
                         tn.SelectedImageIndex = (int)TreeViewIcons.PARKING_SD;
@@ -221,7 +221,7 @@ namespace MideTec
             }
             else if (D.OnlineStatus == DetectorOnlineStatus.Online)
             {
-                if(D.BHFamily == 7 || D.BHFamily == 10 || D.BHFamily == 9){
+                if(D.BHFamily == (int)Protocol.BHFamily.PDBS_RFBridge || D.BHFamily == (int)Protocol.BHFamily.BS2_Traffic || D.BHFamily == (int)Protocol.BHFamily.BS2_Parking){
                     tn.ImageIndex = (int)TreeViewIcons.PARKING_BS_OFFLINE;
                     tn.SelectedImageIndex = (int)TreeViewIcons.PARKING_BS_OFFLINE;
                 }
@@ -238,7 +238,7 @@ namespace MideTec
             }
             else if (D.OnlineStatus == DetectorOnlineStatus.ForcedOffline)
             {
-                if (D.BHFamily == 7 || D.BHFamily == 10 || D.BHFamily == 9)
+                if (D.BHFamily == (int)Protocol.BHFamily.PDBS_RFBridge || D.BHFamily == (int)Protocol.BHFamily.BS2_Traffic || D.BHFamily == (int)Protocol.BHFamily.BS2_Parking)
                 {
                     tn.ImageIndex = (int)TreeViewIcons.PARKING_BS_OFFLINE;
                     tn.SelectedImageIndex = (int)TreeViewIcons.PARKING_BS_OFFLINE;
@@ -579,8 +579,8 @@ namespace MideTec
                         bool commissioned = (D.Commissioned & 1) == 1;
                         // NCD means known, not N/A, offline, not commissioned and with a type.
                         bool NCD = !isUnknown && !isNA && offline && !commissioned && !isNone;
-                        bool isPodBase = D.BHFamily == 7 || D.BHFamily == 9;
-                        bool isOtherBase = D.BHFamily == 10;
+                        bool isPodBase = D.BHFamily == (int)Protocol.BHFamily.PDBS_RFBridge || D.BHFamily == (int)Protocol.BHFamily.BS2_Parking;
+                        bool isOtherBase = D.BHFamily == (int)Protocol.BHFamily.BS2_Traffic;
                         bool portAttached = D.Port.PortIsAttached;
 
       					// first set the appropriate stuff

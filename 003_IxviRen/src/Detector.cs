@@ -239,11 +239,11 @@ namespace IxviRen
 
         // is available for T30, V3, SYSAZA1-PIR
         private Camera _camera;
-        public Camera Camera { get { if ((_bhFamily == 2) || (_bhFamily == 3)) return _camera; else return null; } }
+        public Camera Camera { get { if ((_bhFamily == (int)Protocol.BHFamily.SYSAZA4X_Overhead) || (_bhFamily == (int)Protocol.BHFamily.SYSAZA4X_SideMount)) return _camera; else return null; } }
 
         // is available for T30, V3, SYSAZA1-PIR
         private SYSAZA1VoltageStatus _sysaza1VoltageStatus;
-        public SYSAZA1VoltageStatus VoltageStatus { get { if (_bhFamily == 4) return _sysaza1VoltageStatus; else return null; } }
+        public SYSAZA1VoltageStatus VoltageStatus { get { if (_bhFamily == (int)Protocol.BHFamily.SYSAZA1_PIR) return _sysaza1VoltageStatus; else return null; } }
 
         private bool _scanemode;
         public bool scanMode { get { return _scanemode; } set { _scanemode = value; } }
@@ -421,7 +421,7 @@ namespace IxviRen
 
             // Only firmware version <= 100 with revision < 82, on a family other than 4, gets the
             // plain bytes back. Every other detector gets the XOR-decoded text.
-            if ((FWVersion <= 100) && (FWRevision < 82) && (BHFamily != 4))
+            if ((FWVersion <= 100) && (FWRevision < 82) && (BHFamily != (int)Protocol.BHFamily.SYSAZA1_PIR))
                 return s1;
             else
                 return s2;
@@ -1784,7 +1784,7 @@ namespace IxviRen
         /// </summary>
         public void SendSYSAZA1SyncMessage()
         {
-            if (this.BHFamily == 4)
+            if (this.BHFamily == (int)Protocol.BHFamily.SYSAZA1_PIR)
             {
                 byte[] msg = ComposeSYSAZA1SyncMessage();
                 _port.QueueTask(TaskType.TASK_SENDBROADCASTMSGRAW, null, msg);
@@ -1800,7 +1800,7 @@ namespace IxviRen
         /// </summary>
         public void SendSYSAZA3SyncTimerResetMessage()
         {
-            if ((BHFamily == 0) || (BHFamily == 1))
+            if ((BHFamily == (int)Protocol.BHFamily.SYSAZA3X_Overhead) || (BHFamily == (int)Protocol.BHFamily.SYSAZA3X_SideMount))
             {
                 byte[] msg = ComposeSYSAZA1SyncMessage();
                 _port.QueueTask(TaskType.TASK_SENDBROADCASTMSGRAW, null, msg);
@@ -2067,7 +2067,7 @@ namespace IxviRen
                     // The commissioned byte is present only from DetSoft version 2 onward, or in
                     // the one firmware 110.99 on family 0. Reading it in any other case would
                     // shift every field after it.
-                    if (_minDetSoftVersion >= 2 || (_fwVersion == 110 && _fwRevision == 99 && _bhFamily==0))
+                    if (_minDetSoftVersion >= 2 || (_fwVersion == 110 && _fwRevision == 99 && _bhFamily==(int)Protocol.BHFamily.SYSAZA3X_Overhead))
                         _commissioned = msg[ptr++];
 
                     _fwSiteName = string.Empty;
@@ -2077,14 +2077,14 @@ namespace IxviRen
                     ptr += len;
 
                     // create a camera if this is camera (firmware) present at the detector
-                    if ((this._bhFamily == 2) ||
-                        (this._bhFamily == 3))
+                    if ((this._bhFamily == (int)Protocol.BHFamily.SYSAZA4X_Overhead) ||
+                        (this._bhFamily == (int)Protocol.BHFamily.SYSAZA4X_SideMount))
                     {
                         if (this._camera == null) 
                             _camera = new Camera(this);
                     }
                     // create a sysaza1 voltage status if this is a MXH detector
-                    if (this._bhFamily == 4)
+                    if (this._bhFamily == (int)Protocol.BHFamily.SYSAZA1_PIR)
                     {
                         if (_sysaza1VoltageStatus == null)
                         {

@@ -182,7 +182,7 @@ namespace IxviRen
 			}
 			// This returns true when only the family tag is missing and the detector reports
 			// family 0.
-			if (tagsFound == tags.Length - 1 && !tagFlags[1] && _det.BHFamily == 0)
+			if (tagsFound == tags.Length - 1 && !tagFlags[1] && _det.BHFamily == (int)Protocol.BHFamily.SYSAZA3X_Overhead)
 			{
 				return true;
 			}

@@ -666,7 +666,7 @@ namespace LogView
 
             foreach (Detector detector in _comPort.detectorList)
             {
-                if (detector.BHFamily == 4 &&
+                if (detector.BHFamily == (int)Protocol.BHFamily.SYSAZA1_PIR &&
                     detector.OnlineStatus == DetectorOnlineStatus.Online)
                 {
                     count++;

@@ -1085,7 +1085,7 @@ namespace PD_X_DetSoft
             // family leaves the cloud off.
             try
             {
-                if (det.BHFamily == 7)
+                if (det.BHFamily == (int)Protocol.BHFamily.PDBS_RFBridge)
                     _cloudStatus = CloudStatus.NotSet;
             }
             catch { _cloudStatus = CloudStatus.DontUseCloud; }

@@ -96,7 +96,7 @@ namespace PD_X_DetSoft
             this.baseStation.pdPollerEvent += new Event_PdPoller(eventHandler);
             // Cloud forwarding is started only for station family 7; every other family just logs
             // that it was skipped.
-            if (det.BHFamily == 7)
+            if (det.BHFamily == (int)Protocol.BHFamily.PDBS_RFBridge)
                 {
                 LorbeTec.LogSystem.AddToLog(new LorbeTec.LogEntry(LorbeTec.Severity.DEBUG, "PdPoller.PdPoller", "Starting cloud thread"));
                 this.baseStation.StartCloudQueue();
