@@ -1433,9 +1433,7 @@ namespace IxviRen
         #region to string display functions
         public override string ToString()
         {
-            string str = "funny name";
-            str = string.Format("{0}, (ID:{1})", _fwDetTypeStr, _ID);
-            return str;
+            return string.Format("{0}, (ID:{1})", _fwDetTypeStr, _ID);
         }
 
 

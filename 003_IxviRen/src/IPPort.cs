@@ -850,8 +850,7 @@ namespace IxviRen
         private byte[] ComposeQueryPortNamesMsg()
         {
             // Query port names is just the 4-byte command 16.
-            byte[] temp = BitConverter.GetBytes(16);
-            return temp;
+            return BitConverter.GetBytes(16);
         }
 
         internal bool OpenRemotePort(string name)

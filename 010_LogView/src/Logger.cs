@@ -2410,8 +2410,7 @@ namespace LogView
             if (rtb.InvokeRequired)
             {
                 GetRTBTextLengthDelegate myDelegate = new GetRTBTextLengthDelegate(GetRTBTextLength);
-                int TextLength = (int)rtb.Invoke(myDelegate, rtb);
-                return TextLength;
+                return (int)rtb.Invoke(myDelegate, rtb);
             }
             else
             {

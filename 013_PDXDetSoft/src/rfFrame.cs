@@ -238,8 +238,7 @@ namespace PD_X_DetSoft
             }
         public static Byte[] buildSetUid(macAdresse mac, UInt16 uid, Int64 val)
             {
-            Byte[] ret = new Byte[] { };
-            return ret;
+            return new Byte[] { };
             }
         private void setInvalid()
             {
