@@ -137,52 +137,52 @@ namespace MideTec
 
         private void SYSAZA2PIRUSConfig_DlgDisposed(object sender, EventArgs e)
         {
-            SYSAZA2Config a = sender as SYSAZA2Config;
-            if (a != null)
+            SYSAZA2Config dlg = sender as SYSAZA2Config;
+            if (dlg != null)
             {
-                a.AutoConfigCompleted -= new SYSAZA2Config.AutoConfigCompletedDelegate(autoConfig_Completed);
-                a.Disposed -= new EventHandler(autoConfig_DlgDisposed);
-                a.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.SYSAZA2Config);
-                a = null;
+                dlg.AutoConfigCompleted -= new SYSAZA2Config.AutoConfigCompletedDelegate(autoConfig_Completed);
+                dlg.Disposed -= new EventHandler(autoConfig_DlgDisposed);
+                dlg.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.SYSAZA2Config);
+                dlg = null;
             }
         }
 
 
         private void autoConfig_DlgDisposed(object sender, EventArgs e)
         {
-            AutoConfig a = sender as AutoConfig;
-            if (a != null)
+            AutoConfig dlg = sender as AutoConfig;
+            if (dlg != null)
             {
-                a.AutoConfigCompleted -= new AutoConfig.AutoConfigCompletedDelegate(autoConfig_Completed);
-                a.Disposed -= new EventHandler(autoConfig_DlgDisposed);
-                a.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.AutoConfig);
-                a = null;
+                dlg.AutoConfigCompleted -= new AutoConfig.AutoConfigCompletedDelegate(autoConfig_Completed);
+                dlg.Disposed -= new EventHandler(autoConfig_DlgDisposed);
+                dlg.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.AutoConfig);
+                dlg = null;
             }
 
         }
 
         private void sideMount_DlgDisposed(object sender, EventArgs e)
         {
-            SideMountConfig a = sender as SideMountConfig;
-            if (a != null)
+            SideMountConfig dlg = sender as SideMountConfig;
+            if (dlg != null)
             {
-                a.Disposed -= new EventHandler(sideMount_DlgDisposed);
-                a.SideMountParamUpdate -= new SideMountConfig.UpdateParamValuesDelegate(dlg_SideMountParamUpdate);
-                a.AutoConfigCompleted -= new SideMountConfig.AutoConfigCompletedDelegate(autoConfig_Completed);
-                a.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.SideMountConfig);
-                a = null;
+                dlg.Disposed -= new EventHandler(sideMount_DlgDisposed);
+                dlg.SideMountParamUpdate -= new SideMountConfig.UpdateParamValuesDelegate(dlg_SideMountParamUpdate);
+                dlg.AutoConfigCompleted -= new SideMountConfig.AutoConfigCompletedDelegate(autoConfig_Completed);
+                dlg.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.SideMountConfig);
+                dlg = null;
             }
         }
 
         private void SYSAZA1PIRConfig_DlgDisposed(object sender, EventArgs e)
         {
-            SYSAZA1Config a = sender as SYSAZA1Config;
-            if (a != null)
+            SYSAZA1Config dlg = sender as SYSAZA1Config;
+            if (dlg != null)
             {
-                a.Disposed -= new EventHandler(SYSAZA1PIRConfig_DlgDisposed);
-                a.AutoConfigCompleted -= new SYSAZA1Config.AutoConfigCompletedDelegate(autoConfig_Completed);
-                a.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.SYSAZA1Config);
-                a = null;
+                dlg.Disposed -= new EventHandler(SYSAZA1PIRConfig_DlgDisposed);
+                dlg.AutoConfigCompleted -= new SYSAZA1Config.AutoConfigCompletedDelegate(autoConfig_Completed);
+                dlg.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.SYSAZA1Config);
+                dlg = null;
             }
         }
 

@@ -655,7 +655,7 @@ namespace MideTec
                 case GUITaskType.SHOW_DELAY_DIALOG:
                     {
                         object[] objArr = (currentTask.TaskArg as object[]);
-                        String str = (objArr[0] as String);
+                        String message = (objArr[0] as String);
                         int delay = (int)objArr[1];
 
                         if (this.InvokeRequired)
@@ -664,11 +664,11 @@ namespace MideTec
                             // The delay is given in seconds and turned into milliseconds. For
                             // example, 5 gives 5000 ms. The direct branch below passes 1000
                             // whatever the delay is.
-                            this.Invoke(dgShowDelayMsgCB, new object[] { str, delay * 1000 });
+                            this.Invoke(dgShowDelayMsgCB, new object[] { message, delay * 1000 });
                         }
                         else
                         {
-                            ShowDelayMsgCB(str, 1000);
+                            ShowDelayMsgCB(message, 1000);
                         }
                         currentTask.State = GUITaskState.State_CompleteSuccess;
 
@@ -687,8 +687,6 @@ namespace MideTec
                     break;
                 case GUITaskType.TDA1_CONFIGDLG:
                     {
-                        object obj = currentTask.TaskArg;
-
                         PerformClickDelegate dgPerformClick = new PerformClickDelegate(PerformClickCB);
                         // Invoked through the tree view so the click runs on the UI thread
                         // whichever thread processes the queue.
@@ -710,10 +708,10 @@ namespace MideTec
 
                             currentTask.State = GUITaskState.State_CompleteSuccess;
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_GETDATAPORTS", "Exception occured: " + ex2.Message));
-                            MessageBox.Show(Properties.Resources.String559 + ": " + ex2.Message, Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_GETDATAPORTS", "Exception occured: " + ex.Message));
+                            MessageBox.Show(Properties.Resources.String559 + ": " + ex.Message, Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
@@ -732,10 +730,10 @@ namespace MideTec
                                 currentTask.State = GUITaskState.State_CompleteSuccess;
                             }
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_GETDEVICES", "Exception occured: " + ex2.Message));
-                            MessageBox.Show(Properties.Resources.String569 + ": " + ex2.Message, Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_GETDEVICES", "Exception occured: " + ex.Message));
+                            MessageBox.Show(Properties.Resources.String569 + ": " + ex.Message, Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
@@ -753,10 +751,10 @@ namespace MideTec
 
                             currentTask.State = GUITaskState.State_CompleteSuccess;
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_RENAMEPOD1", "Exception occured: " + ex2.Message));
-                            MessageBox.Show(Properties.Resources.String570 + ": " + ex2.Message, Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_RENAMEPOD1", "Exception occured: " + ex.Message));
+                            MessageBox.Show(Properties.Resources.String570 + ": " + ex.Message, Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             currentTask.State = GUITaskState.State_CompleteFailed;
                             break;
                         }
@@ -771,10 +769,10 @@ namespace MideTec
 
                             currentTask.State = GUITaskState.State_CompleteSuccess;
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_READMACLIST", "Exception occured: " + ex2.Message));
-                            MessageBox.Show(Properties.Resources.String571 + ": " + ex2.Message, Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_READMACLIST", "Exception occured: " + ex.Message));
+                            MessageBox.Show(Properties.Resources.String571 + ": " + ex.Message, Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                     }
@@ -800,10 +798,10 @@ namespace MideTec
                             currentTask.State = GUITaskState.State_CompleteSuccess;
                             break;
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_ADDNEWDEVICETOPORTAL", "Exception occured: " + ex2.Message));
-                            MessageBox.Show(Properties.Resources.String572 + ": "+ ex2.Message, Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                            LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_ADDNEWDEVICETOPORTAL", "Exception occured: " + ex.Message));
+                            MessageBox.Show(Properties.Resources.String572 + ": "+ ex.Message, Properties.Resources.String100, System.Windows.Forms.MessageBoxButtons.OK, MessageBoxIcon.Hand);
                             currentTask.State = GUITaskState.State_CompleteFailed;
                         }
                         break;

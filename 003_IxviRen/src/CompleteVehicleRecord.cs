@@ -203,7 +203,7 @@ namespace IxviRen
         /// <returns></returns>
         public static CompleteVehicleRecord Create(DateTime date, string logEntryTime, string Speed, string Length, string ClassID, string Position, string Occupancy, string TimeGap, string Status, string LifetimeCounter, string SyncTimer)
         {
-            CompleteVehicleRecord obj = new CompleteVehicleRecord();
+            CompleteVehicleRecord vehicleRecord = new CompleteVehicleRecord();
 
             bool parseResult = false;
             DateTime parsedTime;
@@ -213,7 +213,7 @@ namespace IxviRen
             if (!parseResult)
                 throw new FormatException("Unable to parse time: " + logEntryTime);
 
-            obj.timeStamp = new DateTime(date.Year,
+            vehicleRecord.timeStamp = new DateTime(date.Year,
                                 date.Month,
                                 date.Day,
                                 parsedTime.Hour,
@@ -227,7 +227,7 @@ namespace IxviRen
                 throw new FormatException("Unable to parse speed: " + Speed);
             // Speed in km/h becomes tenths, e.g. "87.6" gives 876. Convert.ToInt32 rounds half to
             // even.
-            obj.speed = Convert.ToInt32(tempSpeed * 10);
+            vehicleRecord.speed = Convert.ToInt32(tempSpeed * 10);
 
             float tempLength = 0;
             parseResult = float.TryParse(Length, out tempLength);
@@ -235,11 +235,11 @@ namespace IxviRen
                 throw new FormatException("Unable to parse length:  " + Length);
             // Metres become hundredths, e.g. "4.35" gives 435. A log value of 0 stays 0 and is not
             // turned into the -1 "not measured" marker.
-            obj.length = Convert.ToInt32(tempLength * 100);
+            vehicleRecord.length = Convert.ToInt32(tempLength * 100);
 
             // ClassID is parsed straight into the field, so on failure it is overwritten with 0
             // before the exception.
-            parseResult = int.TryParse(ClassID, out obj.classID);
+            parseResult = int.TryParse(ClassID, out vehicleRecord.classID);
             if (!parseResult)
                 throw new FormatException("Unable to parse ClassID:  " + ClassID);
 
@@ -251,16 +251,16 @@ namespace IxviRen
                     switch (Position.Trim())
                     {
                         case "^--":
-                            obj.position = VehiclePosition.Left;
+                            vehicleRecord.position = VehiclePosition.Left;
                             break;
                         case "-^-":
-                            obj.position = VehiclePosition.Middle;
+                            vehicleRecord.position = VehiclePosition.Middle;
                             break;
                         case "--^":
-                            obj.position = VehiclePosition.Right;
+                            vehicleRecord.position = VehiclePosition.Right;
                             break;
                         default:
-                            obj.position = VehiclePosition.Unknown;
+                            vehicleRecord.position = VehiclePosition.Unknown;
                             break;
                     }
                 }
@@ -271,15 +271,15 @@ namespace IxviRen
             if (!parseResult)
                 throw new FormatException("Unable to parse Occupancy: " + Occupancy);
             // Occupancy becomes thousandths, e.g. "0.125" gives 125.
-            obj.occupancy = Convert.ToInt32(tempOccupancy * 1000);
+            vehicleRecord.occupancy = Convert.ToInt32(tempOccupancy * 1000);
             
             float tempTimeGap = 0;
             parseResult = float.TryParse(TimeGap, out tempTimeGap);
             if (!parseResult)
                 throw new FormatException("Unable to parse Time Gap: " + TimeGap);
-            obj.timegap = Convert.ToInt32(tempTimeGap * 1000);
+            vehicleRecord.timegap = Convert.ToInt32(tempTimeGap * 1000);
             
-            obj.status = 0;
+            vehicleRecord.status = 0;
             if (Status != null)
             {
                 // Skips the two characters of "0x", as in the status-only overload. Text without
@@ -288,7 +288,7 @@ namespace IxviRen
                 {
                     try
                     {
-                        obj.status = int.Parse(Status.Substring(2), System.Globalization.NumberStyles.HexNumber);
+                        vehicleRecord.status = int.Parse(Status.Substring(2), System.Globalization.NumberStyles.HexNumber);
                     }
                     catch (Exception e)
                     {
@@ -299,7 +299,7 @@ namespace IxviRen
 
             // lifetimeCounter is parsed straight into the field, so it becomes 0 on failure before
             // the exception.
-            parseResult = int.TryParse(LifetimeCounter, out obj.lifetimeCounter);
+            parseResult = int.TryParse(LifetimeCounter, out vehicleRecord.lifetimeCounter);
             if (!parseResult)
                 throw new FormatException("Unable to parse LifetimeCounter: " + LifetimeCounter);
 
@@ -308,9 +308,9 @@ namespace IxviRen
             if (!parseResult)
                 throw new FormatException("Unable to parse Sync Timer: " + SyncTimer);
             // Seconds become thousandths, e.g. "1.5" gives 1500.
-            obj.syncTimer = Convert.ToInt32(tempSyncTimer * 1000);
+            vehicleRecord.syncTimer = Convert.ToInt32(tempSyncTimer * 1000);
 
-            return obj;
+            return vehicleRecord;
 
         }
 
@@ -323,25 +323,25 @@ namespace IxviRen
         /// <returns></returns>
         public static CompleteVehicleRecord Create(DateTime date, string logEntryTime, string Status)
         {
-            CompleteVehicleRecord obj = new CompleteVehicleRecord();
+            CompleteVehicleRecord vehicleRecord = new CompleteVehicleRecord();
             bool parseResult = false;
 
             // Only this overload sets recordType; the full overload leaves it at the enum's
             // default.
-            obj.recordType = RecordType.detectorStatus;
+            vehicleRecord.recordType = RecordType.detectorStatus;
 
             DateTime parsedTime;
             parseResult = DateTime.TryParse(logEntryTime, out parsedTime);
             if (!parseResult)
                 throw new FormatException("Unable to parse time: " + logEntryTime);
-            obj.timeStamp = new DateTime(date.Year,
+            vehicleRecord.timeStamp = new DateTime(date.Year,
                                         date.Month,
                                         date.Day,
                                         parsedTime.Hour,
                                         parsedTime.Minute,
                                         parsedTime.Second,
                                         parsedTime.Millisecond);
-            obj.status = 0;
+            vehicleRecord.status = 0;
             if (Status != null)
             {
                 if (Status.Contains("0x"))
@@ -350,7 +350,7 @@ namespace IxviRen
                     {
                         // Skips only the two characters of "0x", so "0x1F" gives 31; the text must
                         // start with the prefix.
-                        obj.status = int.Parse(Status.Substring(2), System.Globalization.NumberStyles.HexNumber);
+                        vehicleRecord.status = int.Parse(Status.Substring(2), System.Globalization.NumberStyles.HexNumber);
                     }
                     catch (Exception e)
                     {
@@ -359,7 +359,7 @@ namespace IxviRen
                 }
             }
 
-            return obj;
+            return vehicleRecord;
         }
 
         /// <summary>
