@@ -283,9 +283,9 @@ namespace PD_X_DetSoft
             txRaw[2] = (byte)TlsFkt.GetRenvinexPage;
             txRaw[3] = 0x01;
             txRaw[4] = pageNr;
-            byte cs = 0x00;
-            for (int i = 1; i < txRaw.Length - 1; i++) cs += txRaw[i];
-            txRaw[txRaw.Length - 1] = cs;
+            byte checksum = 0x00;
+            for (int i = 1; i < txRaw.Length - 1; i++) checksum += txRaw[i];
+            txRaw[txRaw.Length - 1] = checksum;
         }
 
         private void buildTlsUserData(byte[] UserData)
@@ -303,10 +303,10 @@ namespace PD_X_DetSoft
             txRaw[4] = buildCtr();
             txRaw[5] = adr;
             for (int i = 0; i < UserData.Length; i++) txRaw[6 + i] += UserData[i];
-            byte cs = 0x00;
+            byte checksum = 0x00;
             // The checksum covers control, address and payload, which are bytes 4 up to 4+len+2.
-            for (int i = 4; i < 4 + UserData.Length + 2; i++) cs += txRaw[i];
-            txRaw[txRaw.Length - 2] = cs;
+            for (int i = 4; i < 4 + UserData.Length + 2; i++) checksum += txRaw[i];
+            txRaw[txRaw.Length - 2] = checksum;
             txRaw[txRaw.Length - 1] = End;
         }
 
@@ -334,51 +334,51 @@ namespace PD_X_DetSoft
 
         private bool isRenvinexPage(ref byte[] data)
         {
-            bool v = true;
+            bool valid = true;
             try
             {
-                int l = 0;
-                if (data[0] != RenvinexBegin) v = false;
-                if (data[1] != adr) v = false;
-                if (data[2] != (byte)TlsFkt.GetRenvinexPage) v = false;
-                l = data[3];
+                int payloadLength = 0;
+                if (data[0] != RenvinexBegin) valid = false;
+                if (data[1] != adr) valid = false;
+                if (data[2] != (byte)TlsFkt.GetRenvinexPage) valid = false;
+                payloadLength = data[3];
                 // The length byte counts only the payload; the frame adds 5 bytes, so a 1-byte
                 // payload makes a 6-byte frame.
-                if (data.Length != l + 5) v = false;
-                byte cs = 0x00;
-                for (int i = 1; i < data.Length - 1; i++) cs += data[i];
-                if (cs != data[data.Length - 1]) v = false;
+                if (data.Length != payloadLength + 5) valid = false;
+                byte checksum = 0x00;
+                for (int i = 1; i < data.Length - 1; i++) checksum += data[i];
+                if (checksum != data[data.Length - 1]) valid = false;
             }
             catch
             {
-                v = false;
+                valid = false;
             }
-            return v;
+            return valid;
         }
 
         private bool isLfHead(ref byte[] data)
         {
-            bool v = true;
-            byte cs = 0x00;
+            bool valid = true;
+            byte checksum = 0x00;
             try
             {
                 // The sum is taken before the length check; a short array makes an index throw,
-                // which leaves v true because the catch does not clear it.
-                for (int i = 4; i < data.Length - 2; i++) cs += data[i];
-                if (data.Length < 5) v = false;
-                if (data[0] != LfBegin) v = false;
-                if (data[3] != LfBegin) v = false;
-                if (data[1] != data[2]) v = false;
-                if (data[1] + 6 != data.Length) v = false;
-                if (data[data.Length - 1] != End) v = false;
-                if (cs != data[data.Length - 2]) v = false;
+                // which leaves valid true because the catch does not clear it.
+                for (int i = 4; i < data.Length - 2; i++) checksum += data[i];
+                if (data.Length < 5) valid = false;
+                if (data[0] != LfBegin) valid = false;
+                if (data[3] != LfBegin) valid = false;
+                if (data[1] != data[2]) valid = false;
+                if (data[1] + 6 != data.Length) valid = false;
+                if (data[data.Length - 1] != End) valid = false;
+                if (checksum != data[data.Length - 2]) valid = false;
                 // The reply function is taken only from a frame that passed every check.
-                if (v) rxFkt = (TlsFkt)(data[4] & 0x0f);
+                if (valid) rxFkt = (TlsFkt)(data[4] & 0x0f);
             }
             catch { }
             // Every call overwrites ValidLf, including calls made only to test the header.
-            _validLf = v;
-            return v;
+            _validLf = valid;
+            return valid;
         }
     }
 }
