@@ -310,7 +310,8 @@ namespace IxviRen
                             //invert if requested
                             if (_detParam.isInverted)
                             {
-                                bla = 1000 / bla;
+                                if (bla != 0)
+                                    bla = 1000 / bla;
                             }
 
                             // Rounds to the nearest raw value, as DoubleToRaw does.
