@@ -30,6 +30,8 @@ namespace IxviRen
 
         [NonSerialized]
         private UserLevelManager _userLevelManager;
+        [NonSerialized]
+        private UserLevelManager.UserLevelChangedDelegate _levelHandler;
 
         public string this[UInt16 paramID]
         {
@@ -98,7 +100,8 @@ namespace IxviRen
             _priorityPageList = new System.Collections.Generic.List<int>();
 
             _userLevelManager = SelbeFenLib.GetSelbeFenLib().GetUserLevelManager();
-            _userLevelManager.UserLevelChanged += new UserLevelManager.UserLevelChangedDelegate(ulm_UserLevelChanged);
+            _levelHandler = new UserLevelManager.UserLevelChangedDelegate(new WeakLevelHandler(this).Handle);
+            _userLevelManager.UserLevelChanged += _levelHandler;
 
             _listOfPages = new System.Collections.Generic.List<PageInfo>();
             _PDID = PDID;
@@ -140,7 +143,8 @@ namespace IxviRen
         internal void PrepareFileFromDisk()
         {
             _userLevelManager = SelbeFenLib.GetSelbeFenLib().GetUserLevelManager();
-            _userLevelManager.UserLevelChanged += new UserLevelManager.UserLevelChangedDelegate(ulm_UserLevelChanged);
+            _levelHandler = new UserLevelManager.UserLevelChangedDelegate(new WeakLevelHandler(this).Handle);
+            _userLevelManager.UserLevelChanged += _levelHandler;
 
             InstantiateLocaleInformation();
 
@@ -154,13 +158,40 @@ namespace IxviRen
             {
                 if (_detParamLocale != null)
                     _detParamLocale = null;
-                _userLevelManager.UserLevelChanged -= new UserLevelManager.UserLevelChangedDelegate(ulm_UserLevelChanged);
+                _userLevelManager.UserLevelChanged -= _levelHandler;
             }
         }
 
         private void ulm_UserLevelChanged(object o, UserLevel newLevel)
         {
             ChoseParamList(newLevel);
+        }
+
+        /// <summary>
+        /// Holds the file weakly, as PageInfo's does its page: the user-level manager's event does
+        /// not keep a file, and with it its pages, reachable.
+        /// </summary>
+        private sealed class WeakLevelHandler
+        {
+            private readonly WeakReference _ini;
+
+            public WeakLevelHandler(IniFile ini)
+            {
+                _ini = new WeakReference(ini);
+            }
+
+            public void Handle(object o, UserLevel newLevel)
+            {
+                IniFile ini = _ini.Target as IniFile;
+                if (ini != null)
+                    ini.ulm_UserLevelChanged(o, newLevel);
+            }
+        }
+
+        ~IniFile()
+        {
+            if (_userLevelManager != null)
+                _userLevelManager.UserLevelChanged -= _levelHandler;
         }
 
         private void ChoseParamList(UserLevel ulm)
