@@ -100,7 +100,7 @@ namespace IxviRen
             _priorityPageList = new System.Collections.Generic.List<int>();
 
             _userLevelManager = SelbeFenLib.GetSelbeFenLib().GetUserLevelManager();
-            _levelHandler = new UserLevelManager.UserLevelChangedDelegate(new WeakLevelHandler(this).Handle);
+            _levelHandler = WeakUserLevelHandler.For(this, (ini, o, newLevel) => ini.ulm_UserLevelChanged(o, newLevel));
             _userLevelManager.UserLevelChanged += _levelHandler;
 
             _listOfPages = new System.Collections.Generic.List<PageInfo>();
@@ -143,7 +143,7 @@ namespace IxviRen
         internal void PrepareFileFromDisk()
         {
             _userLevelManager = SelbeFenLib.GetSelbeFenLib().GetUserLevelManager();
-            _levelHandler = new UserLevelManager.UserLevelChangedDelegate(new WeakLevelHandler(this).Handle);
+            _levelHandler = WeakUserLevelHandler.For(this, (ini, o, newLevel) => ini.ulm_UserLevelChanged(o, newLevel));
             _userLevelManager.UserLevelChanged += _levelHandler;
 
             InstantiateLocaleInformation();
@@ -165,27 +165,6 @@ namespace IxviRen
         private void ulm_UserLevelChanged(object o, UserLevel newLevel)
         {
             ChoseParamList(newLevel);
-        }
-
-        /// <summary>
-        /// Holds the file weakly, as PageInfo's does its page: the user-level manager's event does
-        /// not keep a file, and with it its pages, reachable.
-        /// </summary>
-        private sealed class WeakLevelHandler
-        {
-            private readonly WeakReference _ini;
-
-            public WeakLevelHandler(IniFile ini)
-            {
-                _ini = new WeakReference(ini);
-            }
-
-            public void Handle(object o, UserLevel newLevel)
-            {
-                IniFile ini = _ini.Target as IniFile;
-                if (ini != null)
-                    ini.ulm_UserLevelChanged(o, newLevel);
-            }
         }
 
         ~IniFile()

@@ -190,7 +190,7 @@ namespace IxviRen
             // Get access to UserLevelManager to register for userlevel change events
             _ulm = SelbeFenLib.GetSelbeFenLib().GetUserLevelManager();
             // Register event
-            _levelHandler = new UserLevelManager.UserLevelChangedDelegate(new WeakLevelHandler(this).Handle);
+            _levelHandler = WeakUserLevelHandler.For(this, (page, o, newLevel) => page.userLevelManager_UserLevelChanged(o, newLevel));
             _ulm.UserLevelChanged += _levelHandler;
 
             Poll = false;
@@ -204,7 +204,7 @@ namespace IxviRen
             // Get access to UserLevelManager to register for userlevel change events
             _ulm = SelbeFenLib.GetSelbeFenLib().GetUserLevelManager();
             // Register event
-            _levelHandler = new UserLevelManager.UserLevelChangedDelegate(new WeakLevelHandler(this).Handle);
+            _levelHandler = WeakUserLevelHandler.For(this, (page, o, newLevel) => page.userLevelManager_UserLevelChanged(o, newLevel));
             _ulm.UserLevelChanged += _levelHandler;
 
             ChoseParamList(UserLevelManager.userLevel);
@@ -218,25 +218,6 @@ namespace IxviRen
         void userLevelManager_UserLevelChanged(object o, UserLevel newLevel)
         {
             ChoseParamList(newLevel);
-        }
-
-        private sealed class WeakLevelHandler
-        {
-            private readonly WeakReference _page;
-
-            public WeakLevelHandler(PageInfo page)
-            {
-                _page = new WeakReference(page);
-            }
-
-            public void Handle(object o, UserLevel newLevel)
-            {
-                PageInfo page = _page.Target as PageInfo;
-                if (page != null)
-                {
-                    page.userLevelManager_UserLevelChanged(o, newLevel);
-                }
-            }
         }
 
         /// <summary>
