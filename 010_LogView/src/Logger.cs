@@ -349,9 +349,7 @@ namespace LogView
 
                     #region Cloud Uploader stuff
 
-                    _cloudWorkerThread = new BackgroundWorker();
-                    _cloudWorkerThread.DoWork += new DoWorkEventHandler(ProcessTrafficDataForCloud);
-                    _cloudWorkerThread.WorkerSupportsCancellation = true;
+                    _cloudWorkerThread = NewCloudWorker();
 
                     _trafficDataHistoricValues = new Dictionary<int, TrafficDataItem>();
                     _trafficDataHistoricValuesIndex = 0;
@@ -595,6 +593,14 @@ namespace LogView
             // Hooked last, so the layout changes made during OnLoad do not fire the handler.
             LocationChanged += new EventHandler(LocationPositionChangedHandler);
             SizeChanged += new EventHandler(LocationPositionChangedHandler);
+        }
+
+        private BackgroundWorker NewCloudWorker()
+        {
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += new DoWorkEventHandler(ProcessTrafficDataForCloud);
+            worker.WorkerSupportsCancellation = true;
+            return worker;
         }
 
         private void ProcessTrafficDataForCloud(object sender, DoWorkEventArgs e)
@@ -3954,11 +3960,7 @@ namespace LogView
                     // worker still in its sleep can't be started again: a new one takes over, and
                     // the old one ends at its next look at its own cancellation.
                     if (_cloudWorkerThread != null && _cloudWorkerThread.IsBusy && _cloudWorkerThread.CancellationPending)
-                    {
-                        _cloudWorkerThread = new BackgroundWorker();
-                        _cloudWorkerThread.DoWork += new DoWorkEventHandler(ProcessTrafficDataForCloud);
-                        _cloudWorkerThread.WorkerSupportsCancellation = true;
-                    }
+                        _cloudWorkerThread = NewCloudWorker();
                     if (_cloudWorkerThread != null && !_cloudWorkerThread.IsBusy)
                         _cloudWorkerThread.RunWorkerAsync();
                     _processDataForCloud = true;
