@@ -54,7 +54,7 @@ namespace VLCInt
         public delegate void TakeSnapshotDelegate(object sender, uint number,int vClass);
 
         /// <summary>
-        /// The list is not locked, yet Add runs on detector threads and timerCB on timer threads.
+        /// Locked by Add, which runs on detector threads, and by timerCB, which runs on timer threads.
         /// </summary>
         private List<SnapshotItem> _snapshotList;       // Time, vehicle number
         private Timer _timer;
@@ -84,12 +84,15 @@ namespace VLCInt
         {
             // A negative delay makes the time earlier than now and makes Timer.Change throw.
             DateTime dateAndTime = DateTime.Now + new TimeSpan(0, 0, 0, 0, delay);
-            _snapshotList.Add(new SnapshotItem(dateAndTime, vehicleCounter, vehicleClass));
-
-            // If it's only item turn timer on with interval 'delay'
-            if (_snapshotList.Count == 1)
+            lock (_snapshotList)
             {
-                _timer.Change(delay, Timeout.Infinite);
+                _snapshotList.Add(new SnapshotItem(dateAndTime, vehicleCounter, vehicleClass));
+
+                // If it's only item turn timer on with interval 'delay'
+                if (_snapshotList.Count == 1)
+                {
+                    _timer.Change(delay, Timeout.Infinite);
+                }
             }
         }
 
@@ -100,27 +103,29 @@ namespace VLCInt
         /// <param name="arg"></param>
         public void timerCB(Object arg)
         {
-            // Get item, remove from list
-            SnapshotItem item = _snapshotList[0];
-            _snapshotList.RemoveAt(0);
-
-            // If there are other items
-            if (_snapshotList.Count > 0)
+            SnapshotItem item;
+            lock (_snapshotList)
             {
-                // Get the timer to go off at their time
-                try
+                // Get item, remove from list
+                item = _snapshotList[0];
+                _snapshotList.RemoveAt(0);
+
+                // If there are other items
+                if (_snapshotList.Count > 0)
                 {
-                    // Time left until the next item; a negative value means it is already due.
-                    int timeout = Convert.ToInt32((_snapshotList[0].SnapshotTime - DateTime.Now).TotalMilliseconds);
-                    // Timer.Change throws ArgumentOutOfRangeException for values below -1, so an
-                    // overdue item fires at 0; exactly -1 disables the timer and strands the
-                    // queue.
-                    _timer.Change(timeout, Timeout.Infinite);
-                }
-                catch (ArgumentOutOfRangeException e)
-                {
-                    // Negative delay means we're late
-                    _timer.Change(0, Timeout.Infinite);
+                    // Get the timer to go off at their time
+                    try
+                    {
+                        // Time left until the next item; a negative value means it is already due.
+                        int timeout = Math.Max(0, Convert.ToInt32((_snapshotList[0].SnapshotTime - DateTime.Now).TotalMilliseconds));
+                        // An overdue item fires at 0: -1 would disable the timer and strand the queue.
+                        _timer.Change(timeout, Timeout.Infinite);
+                    }
+                    catch (ArgumentOutOfRangeException e)
+                    {
+                        // Negative delay means we're late
+                        _timer.Change(0, Timeout.Infinite);
+                    }
                 }
             }
 
