@@ -74,13 +74,13 @@ namespace IxviRen
                 {
                     throw x;
                 }
-                // A new root must already exist; it does not change _rootDirectory, so ActualPath
-                // keeps using the constructor's path.
+                // A new root must already exist; ActualPath then makes its dated folders under it.
                 if (!di.Exists)
                 {
                     throw new ArgumentException("path does not exist or inaccessible");
                 }
                 _rootPath = value;
+                _rootDirectory = di;
             }
             get
             {

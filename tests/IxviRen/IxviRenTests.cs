@@ -293,4 +293,29 @@ public class IxviRenTests
         Assert.False(ulm.ApplyKey(new byte[24]));
         Assert.Equal(UserLevel.User, UserLevelManager.userLevel);
     }
+
+    [Fact]
+    public void LoggerPathMakesTheDatedFolderUnderANewRootPath()
+    {
+        string first = Path.Combine(Path.GetTempPath(), "loggerpath-" + Guid.NewGuid().ToString("N"));
+        string second = Path.Combine(Path.GetTempPath(), "loggerpath-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(first);
+        Directory.CreateDirectory(second);
+        try
+        {
+            var lp = new LoggerPath(first, true);
+            Assert.Equal(first, Path.GetDirectoryName(lp.ActualPath));
+
+            lp.RootPath = second;
+            string actual = lp.ActualPath;
+            Assert.Equal(second, Path.GetDirectoryName(actual));
+            Assert.StartsWith("LOGS_", Path.GetFileName(actual));
+            Assert.True(Directory.Exists(actual));
+        }
+        finally
+        {
+            Directory.Delete(first, true);
+            Directory.Delete(second, true);
+        }
+    }
 }
