@@ -886,7 +886,7 @@ namespace IxviRen
                 //delete any tasks remaining in the queue
                 if ((_taskQueue2 != null) && (_taskQueue2.Count > 0))
                 {
-                    _taskQueue2.Clear();
+                    ClearTaskQueue();
                 }
             }
             else
@@ -1715,6 +1715,7 @@ namespace IxviRen
                             catch (TimeoutException)
                             {
                                 //it's ok
+                                reply = null;
                             }
 
                             try
@@ -1724,10 +1725,9 @@ namespace IxviRen
                             catch (NullReferenceException)
                             { }
 
-                            // If the very first Send times out, reply was never assigned and this
-                            // line throws NullReferenceException. The outer catch then only logs
-                            // it, and no FirmwareUploadDone event is raised.
-                            _incomingMsg = reply.AsByteArray;
+                            // A Send that timed out leaves no reply, so the kill's reply is not
+                            // taken for the erase's; after three such tries the upload fails.
+                            _incomingMsg = (reply != null) ? reply.AsByteArray : null;
                             if ((_incomingMsg != null)
                                 && (_incomingMsg[0] == (byte)Protocol.Responses.Complete))
                             {

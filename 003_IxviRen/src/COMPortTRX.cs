@@ -691,7 +691,7 @@ namespace IxviRen
             
             if (string.Equals(_name, incomingMsg.SerialPortName)) 
             {
-                // Assigned but never used, like transID below.
+                // A reply carries the ID of the message (or first message of a bunch) it answers.
                 openID = _openTransactionID;
 
                 transID = incomingMsg.TransactionID;
@@ -702,11 +702,15 @@ namespace IxviRen
                 latencyList.Add(_ipPort.IPChannelLatency);
                     
                 // The message must be queued before the release, or the woken sender finds an
-                // empty queue and reports a timeout.
-                AddToIncomingMessageQueue(incomingMsg);
+                // empty queue and reports a timeout. A late reply to an earlier message is
+                // neither queued nor wakes the sender, which waits on for its own reply.
+                if (transID == openID)
+                {
+                    AddToIncomingMessageQueue(incomingMsg);
 
-                // Any time we get a return, release the semaphore...
-                ReleaseRXTXSemaphore();
+                    // Any time we get a return, release the semaphore...
+                    ReleaseRXTXSemaphore();
+                }
 
                 /* for the sniffer, forward the message onto anyone who might be
                     listening...                    */
