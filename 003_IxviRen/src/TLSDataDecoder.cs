@@ -138,8 +138,9 @@ namespace IxviRen
                                     // after 13 fixed bytes: 6 plain, 7 with length, 10 with
                                     // timestamp, 11 with both. Sizes are tried in that order, so a
                                     // remainder of 42 fits both 6 and 7 and is read as 7 records
-                                    // of 6 bytes.
-                                    if ((msg.Length - 13) % 6 == 0)
+                                    // of 6 bytes; one that fits both 6 and 10 (30: 3 records with
+                                    // timestamp) is read as records of 10 bytes.
+                                    if ((msg.Length - 13) % 6 == 0 && (msg.Length - 13) % 10 != 0)
                                     {
                                         hasLength = false;
                                         hasTimestamp = false;
@@ -192,7 +193,8 @@ namespace IxviRen
                                             }
                                             if (hasTimestamp)
                                             {
-                                                vehicles[i].v_timestamp = msg[offset + 19] * 256u + msg[offset + 20];
+                                                // The timestamp's low 16 bits are the record's last two bytes.
+                                                vehicles[i].v_timestamp = msg[offset + recordSize + 9] * 256u + msg[offset + recordSize + 10];
                                             }
                                         }
                                         decoded.vehicles = vehicles;

@@ -153,8 +153,8 @@ namespace IxviRen
         }
 
         /// <summary>
-        /// Copies only traffic-data messages fully. It expects at least one vehicle, because
-        /// wdd.vehicles[0] is read without a check.
+        /// Copies only traffic-data messages fully. A traffic-data message without a vehicle (function
+        /// 0x0B) keeps an empty vehicle array.
         /// </summary>
         public static TLSDataDecoded ConvertToTDD(WelranoDataDecoded wdd)
         {
@@ -174,14 +174,17 @@ namespace IxviRen
 
                 tdd.VehicleCounter = wdd.VehicleCounter;
 
-                tdd.vehicles = new Vehicle[1];
-                tdd.vehicles[0] = new Vehicle();
-                // This assigns the same Vehicle object, so the divisions below also change the
-                // source message's vehicle.
-                tdd.vehicles[0] = wdd.vehicles[0];
-                // Scales occupancy and time gap by ten; an occupancy of 1234 becomes 123.
-                tdd.vehicles[0].v_occupancy /= 10;
-                tdd.vehicles[0].v_tgap /= 10;
+                if (wdd.vehicles.Length > 0)
+                {
+                    tdd.vehicles = new Vehicle[1];
+                    tdd.vehicles[0] = new Vehicle();
+                    // This assigns the same Vehicle object, so the divisions below also change the
+                    // source message's vehicle.
+                    tdd.vehicles[0] = wdd.vehicles[0];
+                    // Scales occupancy and time gap by ten; an occupancy of 1234 becomes 123.
+                    tdd.vehicles[0].v_occupancy /= 10;
+                    tdd.vehicles[0].v_tgap /= 10;
+                }
 
                 tdd.userData = null;
 

@@ -24,12 +24,11 @@ namespace IxviRen
         {
             get
             {
-                // Both tests use the same mask, so any lane bit set gives Middle and Right is
-                // never returned.
-                if ((_ergebnisByte & 0xC0) > 0)
+                // Bit 6 gives Middle and bit 7 Right; with both set, Middle is returned.
+                if ((_ergebnisByte & 0x40) > 0)
                     return LanePosition.Middle;
 
-                if ((_ergebnisByte & 0xC0) > 0)
+                if ((_ergebnisByte & 0x80) > 0)
                     return LanePosition.Right;
 
                 return LanePosition.Left;

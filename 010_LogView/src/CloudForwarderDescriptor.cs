@@ -273,6 +273,7 @@ namespace LogView
 									this._speedSumByDetIDandClassID[DetID].Add(vehicle.classID, vehicle.speed);
 								else
 									this._speedSumByDetIDandClassID[DetID][vehicle.classID] += vehicle.speed;
+								_lastTransmittedLTCByDetID[DetID] = vehicle.lifetimeCounter;
 								#endregion
 							}
 							// Only vehicles that were actually accepted advance lastIndex. Entries
@@ -380,6 +381,8 @@ namespace LogView
                     else
                         descriptorsByDetID.Add(key, descriptorForDetectorID);
                     this.descriptorsByDetID = descriptorsByDetID;
+					// The fields differ from one interval to the next, so each summary's descriptor is sent.
+					_dataDescriptorSentByDetID[key] = false;
 					#endregion
 				}
 
@@ -511,8 +514,8 @@ namespace LogView
 			try
 			{
 				// Descriptors go out only for detectors marked unsent in
-				// _dataDescriptorSentByDetID. In interval mode no such entries are ever added in
-				// this class.
+				// _dataDescriptorSentByDetID. In interval mode every summary marks its detector
+				// unsent.
 				if (descriptorsByDetID != null && descriptorsByDetID.Count > 0)
 					foreach (var detID in descriptorsByDetID.Keys)
 						if (_dataDescriptorSentByDetID.ContainsKey(detID) && 

@@ -154,6 +154,48 @@ public class IxviRenTests
         Assert.Equal(TLSDataDecoded.Origin.Outstation, request.origin);
         Assert.Equal(TLSDataDecoded.typeOfMessage.E5, decoder.DecodeTLSTrafficData(new byte[] { 0xE5 }).content);
         Assert.Empty(decoder.DecodeTLSTrafficData(new byte[] { 0x68, 9, 9, 0x68, 0x08 }).vehicles);
+
+        // records with length and timestamp (11 bytes): the timestamp follows the length byte
+        TLSDataDecoded timed = decoder.DecodeTLSTrafficData(Ix.LongFrame(0x08, 7,
+            0x00, 0, 0, 1, 0x2C,
+            90, 0x42, 0, 5, 0, 100, 45, 0, 0, 0x12, 0x34,
+            55, 0x81, 0, 7, 1, 0, 120, 0, 0, 0x56, 0x78));
+        Assert.Equal(new[] { 45, 120 }, timed.vehicles.Select(v => v.v_length));
+        Assert.Equal(new uint[] { 0x1234, 0x5678 }, timed.vehicles.Select(v => v.v_timestamp));
+
+        // three records with timestamp (10 bytes each) are not taken for five plain ones
+        TLSDataDecoded three = decoder.DecodeTLSTrafficData(Ix.LongFrame(0x08, 7,
+            0x00, 0, 0, 1, 0x2C,
+            90, 0x42, 0, 5, 0, 100, 0, 0, 0x12, 0x34,
+            55, 0x81, 0, 7, 1, 0, 0, 0, 0x56, 0x78,
+            60, 0x01, 0, 9, 0, 50, 0, 0, 0x60, 0x00));
+        Assert.Equal(new[] { 90, 55, 60 }, three.vehicles.Select(v => v.v_speed));
+        Assert.Equal(new uint[] { 0x1234, 0x5678, 0x6000 }, three.vehicles.Select(v => v.v_timestamp));
+    }
+
+    [Fact]
+    public void WelranoFramesWithoutAVehicleAreReportedAndTheLaneIsRead()
+    {
+        COMPort port = (COMPort)Ix.New("COMPort", "ttyTEST", null);
+        Ix.Set(port, "EventLog", Ix.New("EventLog"));
+        Detector det = new Detector(5, port);
+        Ix.Call(det, "DecodeBHInfo", Ix.Frame(5, 0x21, 2, 0, 0, 1, 2, 20 << 2, 7, 15, 3, (byte)Protocol.BHCustomer.Braroro1Welrano));
+        var data = new List<TLSDataDecoded>();
+        det.NewTLSData += (s, t) => data.Add(t);
+
+        // function 0x0B: traffic data, but no vehicle record
+        det.p_COMPortDataHasArrived(port, new COMPortEventArgs(MessageType.DET_RAWDATA, det, Ix.LongFrame(0x0B, 5, 0x22, 0x5C)));
+        Assert.Equal(TLSDataDecoded.typeOfMessage.trafficData, data.Single().content);
+        Assert.Equal(5, data.Single().ID);
+        Assert.Empty(data.Single().vehicles);
+
+        // result byte: bit 0 vehicle follows, bit 6 middle lane, bit 7 right lane
+        object decoder = Ix.New("WelranoDataDecoder", null, null);
+        Func<byte, object> lane = result => Ix.Get(Ix.Get(Ix.Call(decoder, "DecodeWelranoTrafficData",
+            Ix.LongFrame(0x08, 5, 0x22, 0, 0, 0, result, 2, 0x2C, 1, 0, 0, 0, 0, 0, 44, 0)), "welranoErgebnisbyte"), "Position");
+        Assert.Equal(LanePosition.Left, lane(0x01));
+        Assert.Equal(LanePosition.Middle, lane(0x41));
+        Assert.Equal(LanePosition.Right, lane(0x81));
     }
 
     [Fact]

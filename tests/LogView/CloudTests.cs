@@ -91,6 +91,12 @@ namespace LogView.Tests
 
             Assert.Equal("{cmd:setTrafficData,5:[[15,8,30,0,63,70,50,3,2,1]],7:[[15,8,30,0,90,90,1,1]]}", message);
             Assert.Equal("{cmd:setTrafficDataDesc, 5:[15,[H,M,S,V,V1,V3,C,CL1,CL3]]}", forwarder.descriptorsByDetID[5]);
+            forwarder.SendDescriptorToCloud(MainRoadKey);
+            Assert.Equal("_input={cmd:setTrafficDataDesc, 7:[15,[H,M,S,V,V1,C,CL1]]}", LatestInput());
+
+            // the lifetime counter is the one of the detector's last vehicle
+            Assert.Equal("{cmd:setTrafficData,5:[[15,8,30,0,       503]],7:[[15,8,30,0,         9]]}",
+                new CloudForwarderDescriptor("15,LTC").ComposeMessage(new Mutex(), history, new DateTime(2024, 3, 5, 8, 30, 0)));
             Assert.Equal(TimeSpan.FromHours(2), new CloudForwarderDescriptor("2h,V").Interval);
         }
 
