@@ -63,8 +63,8 @@ namespace MideTec
             // the task chain.
             ppRemote.RemotePortNamesReceived -= new IPPort.RemotePortNamesReceivedDelegate(guiTask_portToRemoteSite_COMPortNamesReceived);
 
-            // When the remote site returns no port names, nothing is queued here, not even the
-            // disconnect or the rescan.
+            // When the remote site returns no port names, only the disconnect and the rescan are
+            // queued.
             if (PortNames != null && PortNames.Length > 0)
             {
                 StringBuilder sbufPortNames = new StringBuilder(Properties.Resources.String461);
@@ -114,15 +114,15 @@ namespace MideTec
                         AddTaskToTaskQueue(t1);
                         AddTaskToTaskQueue(t2);
                     }
-
-                // The disconnect and rescan tasks are queued whether or not any port name matched,
-                // so the remote session is always closed and scanning resumes.
-                GUITask tDisconnect = new GUITask(null, 1000, null, null, GUITaskType.DISCONNECT_FROM_REMOTE_SITE, ppRemote);
-                AddTaskToTaskQueue(tDisconnect);
-
-                GUITask tRestartScanning = new GUITask(null, cStandardGUIScanInterval, null, null, GUITaskType.GOTO_NEXT_REMOTE_SITE, null);
-                AddTaskToTaskQueue(tRestartScanning);
             }
+
+            // The disconnect and rescan tasks are queued whether or not any port name came or
+            // matched, so the remote session is always closed and scanning resumes.
+            GUITask tDisconnect = new GUITask(null, 1000, null, null, GUITaskType.DISCONNECT_FROM_REMOTE_SITE, ppRemote);
+            AddTaskToTaskQueue(tDisconnect);
+
+            GUITask tRestartScanning = new GUITask(null, cStandardGUIScanInterval, null, null, GUITaskType.GOTO_NEXT_REMOTE_SITE, null);
+            AddTaskToTaskQueue(tRestartScanning);
         }
 
         /// <summary>
@@ -261,11 +261,11 @@ namespace MideTec
 
                 if (_remotesiteBatchManager != null)
                     _remotesiteBatchManager.AddFeedback("detector went offline!");
-            }
 
-            // Runs on every status change, not only on Lost, and it dereferences _currentTask with
-            // no null check.
-            _currentTask.State = GUITaskState.State_CompleteFailed;
+                // Only going offline ends the voltage check, as failed.
+                if (_currentTask != null && _currentTask.TaskType == GUITaskType.CHECK_SYSAZA1_VOLTAGE_BATCH)
+                    _currentTask.State = GUITaskState.State_CompleteFailed;
+            }
         }
 
         private void toolStripMenuItemDetectorReloadParameterDescriptor_Click(object sender, EventArgs e)

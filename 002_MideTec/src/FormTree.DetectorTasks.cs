@@ -49,7 +49,8 @@ namespace MideTec
 				LogSystem.AddToLog(new LogEntry(Severity.Debug, "MainForm.toolStripMenuitemBaseStationSettings_Click", "bsContainer.Start()"));
 				bsContainer.Start();
 
-				// det.Tag holds the open container. DlgGetCIKCloudKeyDlg_disposed checks for this
+				// det.Tag holds the open container until it closes (parking_ContainerDisposed).
+				// DlgGetCIKCloudKeyDlg_disposed checks for this
 				// type to pass a new CIK straight to the base station instead of storing it on the
 				// detector.
 				det.Tag = bsContainer;
@@ -270,8 +271,10 @@ namespace MideTec
 			(sender as pdContainer).SerialNumberUpdate -= new pdContainer.SNUpdateDelegate(baseStation_SerialNumberUpdate);
 			(sender as pdContainer).HttpUplinkStatusChanged -= new pdContainer.HttpUplinkStatusChangedDelegate(baseStation_HttpUplinkStatusChanged);
 			
-            // The detector is recovered from the container's Tag, which was set before Start.
+            // The detector is recovered from the container's Tag, which was set before Start. Its
+            // own Tag lets go of the closed container, so a later CIK is stored on the detector.
             Detector det = (sender as pdContainer).Tag as Detector;
+			det.Tag = null;
 			det.Port.AttachToSerialPortEvents();
 			det.Port.GUIDialogPermissionManager.Release(GUIFunctionManager.Functions.PDBaseStation);
 		}

@@ -820,17 +820,20 @@ namespace MideTec
                             try
                             {
                                 // A WebException whose message holds "404" means the cloud has no
-                                // such sensor. The method returns leaving the task Active. Other
-                                // WebExceptions are swallowed, and pod gets an empty GPSData.
+                                // such sensor. Any WebException fails the task and leaves the
+                                // pod's location as it was; other ones are logged.
                                 gpsData = device.GetPODLocation(pod.mac);
                             }
                             catch (WebException ex)
                             {
+                                currentTask.State = GUITaskState.State_CompleteFailed;
                                 if (ex.Message.Contains("404"))
                                 {
                                     MessageBox.Show("This POD does not exist in the cloud, update your POD list first","Error",MessageBoxButtons.OK);
                                     return;
                                 }
+                                LogSystem.AddToLog(new LogEntry(Severity.Error, "MainForm.ProcessTask_CLOUD_GET_GPS_LOCATION_OF_POD", "Exception occured: " + ex.Message));
+                                break;
                             }
                             pod.LatLongRot = gpsData;
                             currentTask.State = GUITaskState.State_CompleteSuccess;

@@ -150,6 +150,17 @@ namespace MideTecMain
                     SimDetectors.Pump(() => dlg.IsDisposed, "key dialog closed");
                     Assert.Equal(new string('1', 40), container.GetBaseStation().key);
                     ClosePort(w, port, container);
+
+                    // With the station's window closed, a key given later is kept on the detector.
+                    w.Click(station, "toolStripMenuItemPortAssignCIK_Click");
+                    dlg = Application.OpenForms.OfType<DlgGetCIKCloudKey>().Single();
+                    ((Button)dlg.Controls.Find("btnPickCloudDeviceFromTree", true)[0]).PerformClick();
+                    typeof(FormTree).GetMethod("treeView1_NodeMouseClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                        .Invoke(w.Form, new object[] { w.Tree, new TreeNodeMouseClickEventArgs(device, MouseButtons.Left, 1, 0, 0) });
+                    typeof(Control).GetMethod("OnSizeChanged", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(dlg, new object[] { EventArgs.Empty });
+                    ((Button)dlg.Controls.Find("btnAssign", true)[0]).PerformClick();
+                    SimDetectors.Pump(() => dlg.IsDisposed, "key dialog closed");
+                    Assert.Equal(new string('1', 40), ((Detector)station.Tag).Tag);
                 }
                 finally
                 {
@@ -216,9 +227,11 @@ namespace MideTecMain
             string input = SimSite.Input(SimSite.Detector(3, 177));
             using (var a = new DetectorSim.Simulator(DetectorSim.SimInput.Parse(input), 0, null, null))
             using (var b = new DetectorSim.Simulator(DetectorSim.SimInput.Parse(input), 0, null, null))
+            // A site between them lists no ports: the batch leaves it and goes on.
+            using (var none = new DetectorSim.RelayServer(new DetectorSim.Bus[0], "pw", 0))
             using (var w = new MainWindow(NoDetectors))
             {
-                File.WriteAllLines(csv, new[] { "127.0.0.1," + a.Relay.Port + ",pw,COM1," + fw + ",3", "127.0.0.1," + b.Relay.Port + ",pw,COM1," + fw + ",3" });
+                File.WriteAllLines(csv, new[] { "127.0.0.1," + a.Relay.Port + ",pw,COM1," + fw + ",3", "127.0.0.1," + none.Port + ",pw,COM1," + fw + ",3", "127.0.0.1," + b.Relay.Port + ",pw,COM1," + fw + ",3" });
                 Drop(w, csv);
                 SimDetectors.Pump(() => a.Buses[0].Detectors[0].Data.firmware.Count == 1, "firmware at the first site", 30000);
                 SimDetectors.Pump(() => b.Buses[0].Detectors[0].Data.firmware.Count == 1, "firmware at the second site", 30000);
@@ -254,6 +267,9 @@ namespace MideTecMain
                 var feedback = Drop(w, csv);
                 SimDetectors.Pump(() => { lock (feedback) return feedback.Any(m => m.Contains("FW 3V15R2;2211;2214;2217;2220;2223;2226;2229")); }, "voltages reported", 30000);
                 w.WaitIdle(30000);
+                // A detector coming online with no check running ends no task.
+                typeof(FormTree).GetMethod("guiTask_det_OnlineStatusChanged", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(w.Form, new object[] { det.Tag, DetectorOnlineStatus.Online });
                 Application.OpenForms.OfType<frmLogWindow>().Single().Close();
             }
             File.Delete(csv);

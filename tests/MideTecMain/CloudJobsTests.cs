@@ -121,6 +121,21 @@ namespace MideTecMain
             _w.WaitIdle();
             Assert.Equal(new[] { "0x00000000000001a1" }, Texts(device));
 
+            // Bay 2 is listed again, and the cloud goes out of reach once the list is read: its
+            // location lookup fails and says so.
+            var failed = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            LorbeTec.LogSystem.AddSource("MainForm.ProcessTask_CLOUD_GET_GPS_LOCATION_OF_POD", failed.Enqueue);
+            Post("e000000000000000000000000000000000000013", "{\"0x00000000000001a1\": \"Bay 1\", \"0x00000000000001a2\": \"Bay 2\"}");
+            string api = TelmeTroSettings.Default.PortalsApiUrl;
+            CloudDevice.ResourceAddedDelegate outOfReach = (s, d) => TelmeTroSettings.Default.PortalsApiUrl = "http://127.0.0.1:1/api/portals/v1/";
+            ((CloudDevice)device.Tag).ResourceAdded += outOfReach;
+            _w.Click(device, "toolStripMenuItemPortalDeviceGetDataports_Click");
+            _w.WaitIdle();
+            ((CloudDevice)device.Tag).ResourceAdded -= outOfReach;
+            TelmeTroSettings.Default.PortalsApiUrl = api;
+            Assert.Equal(2, Texts(device).Length);
+            SimDetectors.Pump(() => failed.Count == 1, "failed location lookup logged");
+
             SignIn();
             Assert.Single(_w.Tree.Nodes.Cast<TreeNode>(), n => n.Name == User);
         }
