@@ -117,7 +117,7 @@ namespace IxviRen
             try
             {
                 FileStream fs = new FileStream(fullname, FileMode.Open);
-                System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new SavedDataBinder() };
                 bu = (BackupData)bf.Deserialize(fs);
                 _dictionaryOfParamValues = bu.Data;
                 fs.Dispose();

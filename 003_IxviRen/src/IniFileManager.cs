@@ -125,7 +125,7 @@ namespace IxviRen
                 {
                     f = new FileStream(fi.FullName, FileMode.Open);
                     s = new CryptoStream(f, decryptor, CryptoStreamMode.Read);
-                    bf = new BinaryFormatter();
+                    bf = new BinaryFormatter { Binder = new SavedDataBinder() };
                     IniFile refFile = (IniFile)bf.Deserialize(s);
                     s.Dispose();
                     f.Dispose();
@@ -183,7 +183,7 @@ namespace IxviRen
                     {
                         f = new FileStream(fi.FullName, FileMode.Open);
                         s = new CryptoStream(f, decryptor, CryptoStreamMode.Read);
-                        bf = new BinaryFormatter();
+                        bf = new BinaryFormatter { Binder = new SavedDataBinder() };
                         IniFile retVal = (IniFile)bf.Deserialize(s);
                         s.Dispose();
                         f.Dispose();
@@ -238,7 +238,7 @@ namespace IxviRen
                     {
                         f = new FileStream(fi.FullName, FileMode.Open);
                         s = new CryptoStream(f, decryptor, CryptoStreamMode.Read);
-                        bf = new BinaryFormatter();
+                        bf = new BinaryFormatter { Binder = new SavedDataBinder() };
                         IniFile retVal = (IniFile)bf.Deserialize(s);
                         s.Dispose();
                         f.Dispose();

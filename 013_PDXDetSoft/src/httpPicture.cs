@@ -42,7 +42,7 @@ namespace PD_X_DetSoft
             Bitmap bM = null;
             try
             {
-                bM = getPicture(_IPAddressOfCamera, "640x480", "", "");
+                bM = getPicture(_IPAddressOfCamera, "640x480", pdContainer._settings._cam.camLogin, pdContainer._settings._cam.camPassword);
                 try
                 {
                     // The file name is stamped into a 30-pixel strip at the bottom of the 640x480
@@ -91,15 +91,12 @@ namespace PD_X_DetSoft
         }
 
         /// <summary>
-        /// The login and pw parameters are overwritten with fixed values. The resolution parameter
-        /// is not used, because the Axis URL fixes 640x480.
+        /// The resolution parameter is not used, because the Axis URL fixes 640x480.
         /// </summary>
         private Bitmap getPicture(String ip, String resolution, String login, String pw)
         {
             Bitmap bM = null;
 
-            login = "admin";
-            pw = "CAMERA_PASSWORD";
             try
             {
                 String url = "http://";

@@ -17,6 +17,8 @@ namespace PD_X_DetSoft
         public String autoIntervallStr;
         public Boolean isAxis;
         public Boolean soundOn;
+        public String camLogin;
+        public String camPassword;
         #endregion
 
         #region Constructors
@@ -27,6 +29,9 @@ namespace PD_X_DetSoft
             this.pictureOnIntervallOn = true;
             // Parsed by getAutoIntervall(): "00:01:00" gives one minute.
             this.autoIntervallStr = "00:01:00";
+            // The camera's sign-in; a cameraSettings.xml without them gives these.
+            this.camLogin = "admin";
+            this.camPassword = "CAMERA_PASSWORD";
             }
         #endregion
 

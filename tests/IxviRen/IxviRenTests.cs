@@ -24,6 +24,14 @@ public class IxviRenTests
         return condition();
     }
 
+    /// <summary>A type that no descriptor file holds; records whether a reading built it.</summary>
+    [Serializable]
+    class NotADescriptor
+    {
+        public static bool Built;
+        [System.Runtime.Serialization.OnDeserialized] void Read(System.Runtime.Serialization.StreamingContext c) { Built = true; }
+    }
+
     [Fact]
     public void PortListListsRefreshesAndRemovesPortsAndOpensOneWithItsSavedSettings()
     {
@@ -65,7 +73,7 @@ public class IxviRenTests
     [Fact]
     public void ParameterDescriptorsAreCachedOnDiskAndLoadedBack()
     {
-        string file = Ix.DescriptorFile(0, 901);
+        string file = Ix.DescriptorFile(0, 901), other = Ix.DescriptorFile(0, 903);
         try
         {
             Detector det = Ix.DetectorWithDescriptors(901);
@@ -82,10 +90,21 @@ public class IxviRenTests
             Assert.Equal("Gain", ini.GetParamByID(300).ToString());
             Assert.Equal(500u, ini.GetParamByID(300).maxValue);
             Assert.Equal(1, ini.GetParamByID(301).pageNr);
+
+            // A .param file holding another type, under the same key, is not read into objects.
+            var rijndael = new System.Security.Cryptography.RijndaelManaged();
+            using (var f = new FileStream(other, FileMode.Create))
+            using (var s = new System.Security.Cryptography.CryptoStream(f, rijndael.CreateEncryptor((byte[])Ix.Get(reloaded, "baLong"), (byte[])Ix.Get(reloaded, "baShort")), System.Security.Cryptography.CryptoStreamMode.Write))
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(s, new NotADescriptor());
+            reloaded.LoadParameterDescriptors();
+            Assert.False(reloaded.LoadParameterDescriptors(903, 0));
+            Assert.False(NotADescriptor.Built);
+            Assert.NotNull(reloaded.IniFileFor(901, 0));
         }
         finally
         {
             File.Delete(file);
+            File.Delete(other);
         }
     }
 

@@ -7,6 +7,14 @@ namespace IxviRenDevice
     [Collection("IxviRenDevice")]
     public class BackupTests
     {
+        /// <summary>A type that no backup holds; records whether a restore built it.</summary>
+        [System.Serializable]
+        class NotABackup
+        {
+            public static bool Built;
+            [System.Runtime.Serialization.OnDeserialized] void Read(System.Runtime.Serialization.StreamingContext c) { Built = true; }
+        }
+
         [Fact]
         public void ABackupRestoresTheValuesWritableAtTheUserLevel()
         {
@@ -32,6 +40,14 @@ namespace IxviRenDevice
                     Assert.Equal(600, detection[0].value);
                     Assert.Equal(-20, detection[1].value);
                     Assert.Equal(9, site.SimDetector(0).pages[0].@params[1].value);
+
+                    // A file holding another type is not read into objects, and the restore still ends.
+                    using (var f = new FileStream(file, FileMode.Create))
+                        new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(f, new NotABackup());
+                    restored = false;
+                    det.RestoreDetectorDataFromFile(file, SelbeFenLib.GetSelbeFenLib().GetUserLevelManager());
+                    SimSite.Wait(() => restored, "end of the second restore");
+                    Assert.False(NotABackup.Built);
                 }
                 finally
                 {

@@ -107,6 +107,7 @@ namespace MideTecMain
                         {
                             var c = Listener.GetContext();
                             Asked.Enqueue(c.Request.Url.AbsolutePath);
+                            if (c.User != null) Asked.Enqueue(c.User.Identity.Name + ":" + ((System.Net.HttpListenerBasicIdentity)c.User.Identity).Password);
                             byte[] body = Content;
                             c.Response.ContentLength64 = body.Length;
                             try { c.Response.OutputStream.Write(body, 0, body.Length); c.Response.Close(); } catch (System.Net.HttpListenerException) { }

@@ -74,13 +74,17 @@ namespace PDXDetSoftTests
                 using (var bitmap = new System.Drawing.Bitmap(640, 480))
                     bitmap.Save(jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
                 camera.Content = jpeg.ToArray();
+                camera.Listener.AuthenticationSchemes = System.Net.AuthenticationSchemes.Basic;
                 Test("detector mac=10-00-04\n", run =>
                 {
                     pdContainer._settings._cam.camIp = camera.Url.Substring(7).TrimEnd('/');
+                    pdContainer._settings._cam.camLogin = "viewer";
+                    pdContainer._settings._cam.camPassword = "station7";
                     Invoke(Field(run.Bs, "tnListForm"), "menuPicture_Click", null, EventArgs.Empty);
                     string pics = Path.Combine(TodaysLogs, "PIC");
                     Assert.True(WaitFor(() => Directory.Exists(pics) && Directory.GetFiles(pics, "PIC-*-MANUAL.jpg").Any(f => new FileInfo(f).Length > 0)));
                     Assert.Contains("/snapshot.jpg", camera.Asked);
+                    Assert.Contains("viewer:station7", camera.Asked); // the sign-in of the camera settings
                 });
             }
         }
