@@ -113,19 +113,10 @@ namespace VLCInt
                 // If there are other items
                 if (_snapshotList.Count > 0)
                 {
-                    // Get the timer to go off at their time
-                    try
-                    {
-                        // Time left until the next item; a negative value means it is already due.
-                        int timeout = Math.Max(0, Convert.ToInt32((_snapshotList[0].SnapshotTime - DateTime.Now).TotalMilliseconds));
-                        // An overdue item fires at 0: -1 would disable the timer and strand the queue.
-                        _timer.Change(timeout, Timeout.Infinite);
-                    }
-                    catch (ArgumentOutOfRangeException e)
-                    {
-                        // Negative delay means we're late
-                        _timer.Change(0, Timeout.Infinite);
-                    }
+                    // Get the timer to go off at their time; an item that is already due fires at 0
+                    // (a negative value would disable the timer or make Change throw).
+                    int timeout = Math.Max(0, Convert.ToInt32((_snapshotList[0].SnapshotTime - DateTime.Now).TotalMilliseconds));
+                    _timer.Change(timeout, Timeout.Infinite);
                 }
             }
 
