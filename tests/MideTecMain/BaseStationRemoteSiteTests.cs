@@ -137,29 +137,27 @@ namespace MideTecMain
                     w.WaitIdle();
                     TreeNode device = portal.Nodes.Cast<TreeNode>().Single(n => ((TelmeTro.CloudDevice)n.Tag).name == "Car park north");
 
-                    w.Click(station, "toolStripMenuItemPortAssignCIK_Click");
-                    var dlg = Application.OpenForms.OfType<DlgGetCIKCloudKey>().Single();
-                    ((Button)dlg.Controls.Find("btnPickCloudDeviceFromTree", true)[0]).PerformClick();
-                    Assert.Equal("PickCloudDevice", w.Field("_mainViewState").ToString());
-                    typeof(FormTree).GetMethod("treeView1_NodeMouseClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                        .Invoke(w.Form, new object[] { w.Tree, new TreeNodeMouseClickEventArgs(device, MouseButtons.Left, 1, 0, 0) });
-                    Assert.Equal(FormWindowState.Normal, dlg.WindowState);
-                    // Xvfb has no window manager to minimize and restore the dialog: its restore's SizeChanged.
-                    typeof(Control).GetMethod("OnSizeChanged", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(dlg, new object[] { EventArgs.Empty });
-                    ((Button)dlg.Controls.Find("btnAssign", true)[0]).PerformClick();
-                    SimDetectors.Pump(() => dlg.IsDisposed, "key dialog closed");
+                    // The station's key, picked from the cloud device's node.
+                    Action assignKey = () =>
+                    {
+                        w.Click(station, "toolStripMenuItemPortAssignCIK_Click");
+                        var dlg = Application.OpenForms.OfType<DlgGetCIKCloudKey>().Single();
+                        ((Button)dlg.Controls.Find("btnPickCloudDeviceFromTree", true)[0]).PerformClick();
+                        Assert.Equal("PickCloudDevice", w.Field("_mainViewState").ToString());
+                        typeof(FormTree).GetMethod("treeView1_NodeMouseClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                            .Invoke(w.Form, new object[] { w.Tree, new TreeNodeMouseClickEventArgs(device, MouseButtons.Left, 1, 0, 0) });
+                        Assert.Equal(FormWindowState.Normal, dlg.WindowState);
+                        // Xvfb has no window manager to minimize and restore the dialog: its restore's SizeChanged.
+                        typeof(Control).GetMethod("OnSizeChanged", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(dlg, new object[] { EventArgs.Empty });
+                        ((Button)dlg.Controls.Find("btnAssign", true)[0]).PerformClick();
+                        SimDetectors.Pump(() => dlg.IsDisposed, "key dialog closed");
+                    };
+                    assignKey();
                     Assert.Equal(new string('1', 40), container.GetBaseStation().key);
                     ClosePort(w, port, container);
 
                     // With the station's window closed, a key given later is kept on the detector.
-                    w.Click(station, "toolStripMenuItemPortAssignCIK_Click");
-                    dlg = Application.OpenForms.OfType<DlgGetCIKCloudKey>().Single();
-                    ((Button)dlg.Controls.Find("btnPickCloudDeviceFromTree", true)[0]).PerformClick();
-                    typeof(FormTree).GetMethod("treeView1_NodeMouseClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-                        .Invoke(w.Form, new object[] { w.Tree, new TreeNodeMouseClickEventArgs(device, MouseButtons.Left, 1, 0, 0) });
-                    typeof(Control).GetMethod("OnSizeChanged", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(dlg, new object[] { EventArgs.Empty });
-                    ((Button)dlg.Controls.Find("btnAssign", true)[0]).PerformClick();
-                    SimDetectors.Pump(() => dlg.IsDisposed, "key dialog closed");
+                    assignKey();
                     Assert.Equal(new string('1', 40), ((Detector)station.Tag).Tag);
                 }
                 finally
