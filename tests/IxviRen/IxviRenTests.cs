@@ -24,14 +24,6 @@ public class IxviRenTests
         return condition();
     }
 
-    /// <summary>A type that no descriptor file holds; records whether a reading built it.</summary>
-    [Serializable]
-    class NotADescriptor
-    {
-        public static bool Built;
-        [System.Runtime.Serialization.OnDeserialized] void Read(System.Runtime.Serialization.StreamingContext c) { Built = true; }
-    }
-
     [Fact]
     public void PortListListsRefreshesAndRemovesPortsAndOpensOneWithItsSavedSettings()
     {
@@ -95,10 +87,10 @@ public class IxviRenTests
             var rijndael = new System.Security.Cryptography.RijndaelManaged();
             using (var f = new FileStream(other, FileMode.Create))
             using (var s = new System.Security.Cryptography.CryptoStream(f, rijndael.CreateEncryptor((byte[])Ix.Get(reloaded, "baLong"), (byte[])Ix.Get(reloaded, "baShort")), System.Security.Cryptography.CryptoStreamMode.Write))
-                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(s, new NotADescriptor());
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(s, new NotSavedData());
             reloaded.LoadParameterDescriptors();
             Assert.False(reloaded.LoadParameterDescriptors(903, 0));
-            Assert.False(NotADescriptor.Built);
+            Assert.False(NotSavedData.Built);
             Assert.NotNull(reloaded.IniFileFor(901, 0));
         }
         finally
@@ -379,4 +371,12 @@ public class IxviRenTests
             Directory.Delete(second, true);
         }
     }
+}
+
+/// <summary>A type that no saved file (descriptor or backup) holds; records whether a reading built it.</summary>
+[Serializable]
+internal class NotSavedData
+{
+    public static bool Built;
+    [System.Runtime.Serialization.OnDeserialized] void Read(System.Runtime.Serialization.StreamingContext c) { Built = true; }
 }

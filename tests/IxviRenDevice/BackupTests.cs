@@ -7,14 +7,6 @@ namespace IxviRenDevice
     [Collection("IxviRenDevice")]
     public class BackupTests
     {
-        /// <summary>A type that no backup holds; records whether a restore built it.</summary>
-        [System.Serializable]
-        class NotABackup
-        {
-            public static bool Built;
-            [System.Runtime.Serialization.OnDeserialized] void Read(System.Runtime.Serialization.StreamingContext c) { Built = true; }
-        }
-
         [Fact]
         public void ABackupRestoresTheValuesWritableAtTheUserLevel()
         {
@@ -43,11 +35,11 @@ namespace IxviRenDevice
 
                     // A file holding another type is not read into objects, and the restore still ends.
                     using (var f = new FileStream(file, FileMode.Create))
-                        new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(f, new NotABackup());
+                        new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(f, new NotSavedData());
                     restored = false;
                     det.RestoreDetectorDataFromFile(file, SelbeFenLib.GetSelbeFenLib().GetUserLevelManager());
                     SimSite.Wait(() => restored, "end of the second restore");
-                    Assert.False(NotABackup.Built);
+                    Assert.False(NotSavedData.Built);
                 }
                 finally
                 {
