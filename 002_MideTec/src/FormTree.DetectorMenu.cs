@@ -314,8 +314,10 @@ namespace MideTec
             Detector det = sender as Detector;
             RemoveProgressBar();
             SetCursor(Cursors.Default);
+            // A read that ends without complete descriptors opens no waiting dialog.
             if (task == TaskType.TASK_READINIFILE)
-                this.ManageParamDescriptorLoadProcessCompletion(det, true);
+                this.ManageParamDescriptorLoadProcessCompletion(det,
+                    det.Port.IniFileManager.IniFileStatus(det.FWPDID, det.BHFamily) == IniFile.Status.IsFull);
         }
 
         private void toolStripMenuItemDetectorChangeID_Click(object sender, EventArgs e)

@@ -1581,6 +1581,14 @@ namespace IxviRen
             {
                 _incomingMsg = null;
             }
+            catch (ELRIVANException x)
+            {
+                // The page counts differ: the descriptors are not complete, so they are neither
+                // marked read nor saved. The task still ends with DET_DONE.
+                if (EventLog != null)
+                    EventLog.Add(this, x.Message);
+                return det;
+            }
             try
             {
                 // A timeout leaves the last ID unreleased inside the loop, so it is released again

@@ -12,8 +12,13 @@ namespace IxviRenDevice
         [Fact]
         public void DescriptorsAreReadFromTheDetectorCachedOnDiskAndLoadedBackOnTheNextOpen()
         {
-            using (var site = new SimSite(SimSite.Input(SimSite.Detector(5, 911))))
+            // Detector 6's last two pages report the same page ID, so fewer pages are kept than it has.
+            using (var site = new SimSite(SimSite.Input(SimSite.Detector(5, 911), SimSite.Detector(6, 912).Replace("\"id\": 3,", "\"id\": 2,"))))
             {
+                site.FindWithDescriptors(6);
+                Assert.NotEqual(IniFile.Status.IsFull, site.Port.IniFileManager.IniFileStatus(912, 0));
+                Assert.False(File.Exists(SimSite.DescriptorFile(0, 912)));
+
                 Detector det = site.FindWithDescriptors(5);
 
                 DetParam height = det.IniFile.GetParamByID(600);
