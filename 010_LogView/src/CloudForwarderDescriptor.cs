@@ -540,10 +540,9 @@ namespace LogView
 			}
 			try
 			{
-				// The date is sent at most once per day of the year, and only after a write that
-				// succeeds with an empty response. Comparing DayOfYear alone does not notice a
-				// change of year.
-				if (_dateTimeOfLastCloudUpdate.DayOfYear < DateTime.Now.DayOfYear)
+				// The date is sent at most once per day, and only after a write that succeeds
+				// with an empty response.
+				if (_dateTimeOfLastCloudUpdate.Date < DateTime.Now.Date)
 				{
 					string responseMsg = _httpDataAPI.write(cIK, "_input", string.Format("{{cmd:setDate," +
 					    "y:{0},m:{1},d:{2}}}",

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using IxviRen;
@@ -73,6 +74,12 @@ namespace LogView.Tests
             // the status goes on as the hex it was logged with
             var flagged = new TrafficDataItem(5, CompleteVehicleRecord.Create(DateTime.Today, "08:15:32", "5", "4.5", "1", "---", "0.12", "1.5", "0x1A", "503", "0"));
             Assert.Contains(",0x1A]", new CloudForwarderDescriptor("0,STAT").ComposeMessage(new Mutex(), new Dictionary<int, TrafficDataItem> { { 0, flagged } }, DateTime.Now));
+
+            // the date goes out once a day, also when the last one went out late last year
+            typeof(CloudForwarderDescriptor).GetField("_dateTimeOfLastCloudUpdate", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(forwarder, new DateTime(DateTime.Now.Year - 1, 12, 31, 23, 0, 0));
+            forwarder.SendDateUpdateMessage(MainRoadKey);
+            Assert.StartsWith("_input={cmd:setDate,y:", LatestInput());
         }
 
         [Fact]
