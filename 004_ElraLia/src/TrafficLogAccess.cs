@@ -189,9 +189,8 @@ namespace ElraLia
             _cmdAddTrafficData.Parameters["SyncTimer"].Value = SyncTimer;
 
             _cmdAddTrafficData.Connection = _connection;
-            // Returns true only when no row was affected, so a successful single-row insert
-            // returns false.
-            return (_cmdAddTrafficData.ExecuteNonQuery() == 0);
+            // Returns true when the row was inserted.
+            return (_cmdAddTrafficData.ExecuteNonQuery() > 0);
         }
 
         public Boolean InsertToTrafficTable(TrafficDataRowEntry rowEntry)
@@ -209,8 +208,8 @@ namespace ElraLia
             _cmdAddTrafficData.Parameters["SyncTimer"].Value = rowEntry.SyncTimer;
             
             _cmdAddTrafficData.Connection = _connection;
-            // Same return rule as above: true means zero rows were inserted.
-            return (_cmdAddTrafficData.ExecuteNonQuery() == 0);
+            // Same return rule as above: true means the row was inserted.
+            return (_cmdAddTrafficData.ExecuteNonQuery() > 0);
         }
 
         #endregion
