@@ -430,8 +430,8 @@ namespace MideTec
                         "Error", MessageBoxButtons.OK);
                 return;
             }
-            // Only the item text is handed to the POD, without _remotePath.
-            _fwFileName = string.Copy(listViewFTPServer.SelectedItems[0].Text);
+            // The POD gets the file's path from the server's root, e.g. "fw/v2/POD.txt".
+            _fwFileName = string.Join("/", new List<string>(_remotePath) { listViewFTPServer.SelectedItems[0].Text });
             _currentState = PODFotaStates.attachToLogDataport;
             // Runs the first step right away, which attaches to _log before any command is
             // written.

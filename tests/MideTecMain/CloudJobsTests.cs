@@ -410,7 +410,8 @@ namespace MideTecMain
         {
             string root = Path.Combine(Path.GetTempPath(), "ftp-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(root);
-            File.WriteAllText(Path.Combine(root, "POD_0301_ENC.txt"), "firmware");
+            Directory.CreateDirectory(Path.Combine(root, "fw"));
+            File.WriteAllText(Path.Combine(root, "fw", "POD_0301_ENC.txt"), "firmware");
             // Picked from the temporary folder itself: Mono's file dialog remembers the folder for the next one.
             string local = Path.Combine(Path.GetTempPath(), "POD_" + Guid.NewGuid().ToString("N") + "_ENC.txt");
             File.WriteAllText(local, "new firmware");
@@ -451,9 +452,13 @@ namespace MideTecMain
                             pick.Start();
                             Field<Button>(dlg, "btnUploadFTP").PerformClick();
                         }
-                        Assert.Equal(new[] { "POD_0301_ENC.txt", Path.GetFileName(local) }, files.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
+                        Assert.Equal(new[] { "fw", Path.GetFileName(local) }, files.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
                         Assert.Equal("new firmware", File.ReadAllText(Path.Combine(root, Path.GetFileName(local))));
+                        // The firmware is picked in a folder of the server.
                         files.Items[0].Selected = true;
+                        typeof(CDFWUpdate).GetMethod("ListViewFTPServer_DoubleClick", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(dlg, new object[] { files, EventArgs.Empty });
+                        Assert.Equal(new[] { "[..]", "POD_0301_ENC.txt" }, files.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
+                        files.Items[1].Selected = true;
                         Field<DataGridView>(dlg, "dgvPODList").Rows[0].Cells["CheckBox"].Value = true;
                         Field<Button>(dlg, "btnStart").PerformClick();
                         SimDetectors.Pump(() => FotaStatus(dlg).StartsWith("Upload Command"), "upload command");
@@ -469,7 +474,7 @@ namespace MideTecMain
                     t.Start();
                     _w.Click(device, "toolStripMenuItemPortalDeviceUploadFirmware_Click");
                 }
-                Assert.Equal("{\"cmd\":\"addMsg\",\"msg\":\"fwUpdate,id:417,path:POD_0301_ENC.txt\"}", input);
+                Assert.Equal("{\"cmd\":\"addMsg\",\"msg\":\"fwUpdate,id:417,path:fw/POD_0301_ENC.txt\"}", input);
                 Assert.Equal("No more PODs to update!", done);
             }
             finally
