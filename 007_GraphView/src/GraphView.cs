@@ -628,12 +628,14 @@ namespace GraphView
         //Add multiple values for same _RightPointOnDisplayMS
         public void AddValues(ushort[] uniqueIDs, int[] values)
         {
-            // All values share one time stamp. They are added without the label offset, without
-            // duplicate merging and without the empty-set seeding, and an unknown ID throws
+            // Each value is added as AddValue, or AddBinaryValue for a binary set, adds it: with
+            // the label offset, and an empty set seeded. An unknown ID throws
             // KeyNotFoundException.
-            int time = (int)_RightPointOnCurrentDisplayMS & 268435455;
             for (int i = 0; i < uniqueIDs.Length; i++)
-                _graphdata.DataSet[uniqueIDs[i]].points.Add(new Point(time, values[i]));
+                if (_graphdata.DataSet[uniqueIDs[i]].Binary)
+                    AddBinaryValue(uniqueIDs[i], values[i]);
+                else
+                    AddValue(uniqueIDs[i], values[i]);
         }
 
 

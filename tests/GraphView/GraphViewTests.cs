@@ -26,6 +26,10 @@ public class GraphViewTests
         Pump(100);
         graph.AddValue(7, 9);
         Assert.Throws<Exception>(() => graph.AddValue(8, 1));
+        // values added together go in as single ones do: offset, and a new set seeded
+        graph.AddSet(9, Color.Blue, "count", 20, false);
+        graph.AddSet(10, Color.Green, "presence", 30, true);
+        graph.AddValues(new ushort[] { 9, 10 }, new[] { 3, 1 });
 
         GraphData saved = null;
         graph.WriteGraphDataRequest += (s, d) => saved = d;
@@ -35,6 +39,8 @@ public class GraphViewTests
         var points = saved.DataSet[7].points;
         Assert.Equal(15, points[0].Y);
         Assert.Equal(19, points[points.Count - 1].Y);
+        Assert.Equal(new[] { 23, 23 }, saved.DataSet[9].points.ConvertAll(p => p.Y));
+        Assert.Equal(new[] { 31, 31, 31 }, saved.DataSet[10].points.ConvertAll(p => p.Y));
 
         var viewer = new GraphView.GraphView(panel, Color.White);
         viewer.Load(saved);
