@@ -430,8 +430,9 @@ namespace MideTec
                         "Error", MessageBoxButtons.OK);
                 return;
             }
-            // The POD gets the file's path from the server's root, e.g. "fw/v2/POD.txt".
-            _fwFileName = string.Join("/", new List<string>(_remotePath) { listViewFTPServer.SelectedItems[0].Text });
+            // The POD gets the path the file has on the server, without the leading "/", e.g.
+            // "fw/v2/POD.txt".
+            _fwFileName = (GetPath(_remotePath) + "/" + listViewFTPServer.SelectedItems[0].Text).Substring(1);
             _currentState = PODFotaStates.attachToLogDataport;
             // Runs the first step right away, which attaches to _log before any command is
             // written.
